@@ -1,0 +1,7 @@
+namespace AlraVex
+{
+    public interface IGameStarter
+    {
+        void StartGame();
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+/// <summary>
+/// A serializable module with no fields of its own.
+/// </summary>
+[Serializable]
+public class BackButtonMHModule : MHModule
+{
+
+}

@@ -1,0 +1,7 @@
+namespace BestHTTP.ServerSentEvents
+{
+    /// <summary>
+    /// Called for a registered event.
+    /// </summary>
+    public delegate void OnEventDelegate(EventSource eventSource, Message message);
+}

@@ -1,0 +1,21 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+using Jalbelio.Framework;
+using Jalbelio.Framework.Resources;
+using Jalbelio.Events;
+using Jalbelio.Events.DebugChannel;
+
+/// <summary>
+/// Has no behaviour. Adding it to an object changes nothing.
+/// </summary>
+public class DebugConfig : MonoBehaviour {
+
+	void Start () {
+
+	}
+
+	void Update () {
+		
+	}
+}

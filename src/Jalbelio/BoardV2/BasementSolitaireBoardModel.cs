@@ -1,0 +1,21 @@
+using UnityEngine;
+using Jalbelio.Base;
+using Jalbelio.Events;
+using Jalbelio.Events.Basement;
+
+namespace Jalbelio.BoardV2
+{
+	public class BasementSolitaireBoardModel : SolitaireBoardModel
+	{
+		public BasementSolitaireBoardModel(AnimatorType animatorType) : base(animatorType)
+		{
+			
+		}
+
+		protected override void InitController()
+		{
+			// Puts the basement controller in place of the default one.
+			boardController = new BasementBoardController(this);
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace Jalbelio.BoardV2
+{
+    public interface IMoveAnimator
+    {
+        void Animate(MovePayload movePayload);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Jalbelio.BoardV2
+{
+    public interface IMoveCallbackListener
+    {
+        void AttachListeners(MovePayload movePayload);
+    }
+}

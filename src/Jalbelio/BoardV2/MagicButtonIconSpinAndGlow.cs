@@ -1,0 +1,65 @@
+using UnityEngine;
+using UnityEngine.UI;
+using DG.Tweening;
+using Jalbelio.Base;
+
+namespace Jalbelio.BoardV2
+{
+    public class MagicButtonIconSpinAndGlow : LanmeLia
+    {
+        public Button linkedButton;
+
+        public GameObject animationTarget;
+        Sequence loop;
+        public float loopTime = 15f;
+
+        private void Start()
+        {
+            loop = DOTween.Sequence();
+            // The first spin comes after one delay of loopTime, then once per interval. The
+            // sequence has no loops set, so with the 15 default it fires once at 15 s and ends at
+            // 30 s.
+            loop.SetDelay(loopTime);
+
+            loop.AppendCallback(() =>
+            {
+                StartAnimation();
+            });
+            loop.AppendInterval(loopTime);
+
+            // Clearing the field when the tween is killed stops OnDestroy from killing a tween
+            // that has already finished.
+            loop.OnKill(() =>
+            {
+                loop = null;
+            });
+            loop.Play();
+        }
+
+        private void StartAnimation()
+        {
+            // A button that is set but not interactable skips this run only; a later run still
+            // checks again.
+            if(linkedButton != null && linkedButton.interactable == false) {
+                return;
+            }
+
+            GameObject targetObject = animationTarget;
+            if (animationTarget == null)
+            {
+                targetObject = gameObject;
+            }
+
+            AnimationHelper.StartAllAnimationsInChildren(targetObject, "MAGIC_SPIN_GLOW");
+        }
+
+        private void OnDestroy()
+        {
+            if (loop != null)
+            {
+                loop.Kill();
+                loop = null;
+            }
+        }
+    }
+}

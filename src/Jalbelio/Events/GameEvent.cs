@@ -1,0 +1,11 @@
+using Jalbelio.Utils;
+
+namespace Jalbelio.Events
+{
+    // Events
+
+    public class GameEvent
+    {
+    }
+
+}

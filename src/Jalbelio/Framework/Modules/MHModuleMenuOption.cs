@@ -1,0 +1,10 @@
+namespace Jalbelio.Framework.Modules
+{
+	/// <summary>
+	/// Empty type.
+	/// </summary>
+	public class MHModuleMenuOption
+	{
+
+	}
+}
