@@ -2,7 +2,7 @@ using Jalbelio.Events;
 using Jalbelio.Logger;
 using Jalbelio.Navigation;
 using Jalbelio.Base;
-using AlraVex.DrabeLia;
+using static AlraVex.DrabeLia;
 using NavigationChannel = Jalbelio.Navigation.NavigationChannel;
 
 /// <summary>

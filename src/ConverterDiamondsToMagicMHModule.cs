@@ -1,6 +1,6 @@
 using UnityEngine;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Framework.Modules;
 using Jalbelio.Currencies;
 using Jalbelio.Currencies.Converters;

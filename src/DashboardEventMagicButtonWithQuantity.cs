@@ -3,10 +3,10 @@ using Jalbelio.Events;
 using AlraVex;
 using Jalbelio.Framework;
 using Jalbelio.Currencies;
-using Jalbelio.Currencies.Currency;
+using static Jalbelio.Currencies.Currency;
 using Jalbelio.DashboardEvents;
 using Jalbelio.Ui.Theme1;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using System;
 
 /// <summary>

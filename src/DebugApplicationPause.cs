@@ -1,5 +1,5 @@
 using Jalbelio.Base;
-using Jalbelio.Events.DebugChannel;
+using static Jalbelio.Events.DebugChannel;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Jalbelio.Events;

@@ -5,7 +5,7 @@ using UnityEngine.Events;
 
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.DebugChannel;
+using static Jalbelio.Events.DebugChannel;
 using Jalbelio.Events.UserChannel;
 
 public class DebugBackButton : LanmeLia

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using Jalbelio.Framework;
 using Jalbelio.Framework.Resources;
 using Jalbelio.Events;
-using Jalbelio.Events.DebugChannel;
+using static Jalbelio.Events.DebugChannel;
 
 /// <summary>
 /// Has no behaviour. Adding it to an object changes nothing.

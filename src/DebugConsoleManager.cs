@@ -7,7 +7,7 @@ using UnityEngine.Events;
 
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.DebugChannel;
+using static Jalbelio.Events.DebugChannel;
 using Jalbelio.Events.UserChannel;
 using Jalbelio.Localization;
 using Jalbelio.BoardV2.Test;
@@ -16,7 +16,7 @@ using Jalbelio.Navigation;
 using Jalbelio.Notifications;
 using Jalbelio.SplitTests;
 using Jalbelio.Framework.Facebook;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Leaderboard;
 
 

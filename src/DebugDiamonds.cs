@@ -1,10 +1,10 @@
 using Jalbelio.Base;
 using Jalbelio.Currencies;
-using Jalbelio.Currencies.CurrenciesChannel;
+using static Jalbelio.Currencies.CurrenciesChannel;
 using Jalbelio.Diamonds;
 using Jalbelio.Events;
-using Jalbelio.Events.DebugChannel;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.DebugChannel;
+using static Jalbelio.Events.StickyChannel;
 using UnityEngine;
 using UnityEngine.Events;
 

@@ -2,8 +2,8 @@ using UnityEngine;
 using Jalbelio.Base;
 using Jalbelio.Currencies;
 using Jalbelio.Events;
-using Jalbelio.Events.DebugChannel;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.DebugChannel;
+using static Jalbelio.Events.StickyChannel;
 using AlraVex;
 using Jalbelio.BoardV2;
 

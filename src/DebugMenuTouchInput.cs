@@ -4,8 +4,8 @@ using UnityEngine.EventSystems;
 using Jalbelio.Analytics;
 using Jalbelio.Analytics.Parameters;
 using Jalbelio.Base;
-using Jalbelio.Events.DebugChannel;
-using Jalbelio.Events.GameEvent;
+using static Jalbelio.Events.DebugChannel;
+using static Jalbelio.Events.GameEvent;
 using Jalbelio.Notifications;
 using JetBrains.Annotations;
 

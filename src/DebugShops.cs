@@ -4,7 +4,7 @@ using UnityEngine.Events;
 
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.DebugChannel;
+using static Jalbelio.Events.DebugChannel;
 using Jalbelio.Navigation;
 using Jalbelio.Events.Logger;
 using Jalbelio.BoardV2;

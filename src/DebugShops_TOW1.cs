@@ -1,11 +1,11 @@
 using UnityEngine;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.DebugChannel;
+using static Jalbelio.Events.DebugChannel;
 using Jalbelio.Navigation;
 using DRADAFEN;
 using AlraVex;
-using AlraVex.DrabeLia;
+using static AlraVex.DrabeLia;
 using DRADAFEN.UnityIAP;
 
 /// <summary> Debug methods for shops </summary>

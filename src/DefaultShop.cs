@@ -3,8 +3,8 @@ using UnityEngine;
 using Jalbelio.Events;
 using DRADAFEN;
 using AlraVex;
-using ShopChannel;
-using Jalbelio.Events.StickyChannel;
+using static ShopChannel;
+using static Jalbelio.Events.StickyChannel;
 
 /// <summary>
 /// Class for default shop

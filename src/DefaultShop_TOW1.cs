@@ -2,7 +2,7 @@ using UnityEngine;
 using Jalbelio.Events;
 using AlraVex;
 using DRADAFEN;
-using DRADAFEN.IAPChannel;
+using static DRADAFEN.IAPChannel;
 
 public class DefaultShop_TOW1 : DefaultShop
 {

@@ -3,8 +3,8 @@ using Jalbelio.Base;
 using Jalbelio.BoardV2;
 using Jalbelio.BoardV2.Magic;
 using Jalbelio.Events;
-using Jalbelio.Events.DebugChannel;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.DebugChannel;
+using static Jalbelio.Events.StickyChannel;
 using UnityEngine;
 
 /// <summary>

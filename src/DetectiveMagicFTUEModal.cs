@@ -4,12 +4,12 @@ using Jalbelio.Base;
 using Jalbelio.Currencies;
 using Jalbelio.DashboardEvents;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Modals;
 using Jalbelio.Tower;
 using AlraVex;
 using UnityEngine;
-using Jalbelio.BoardV2.BoardV2Channel;
+using static Jalbelio.BoardV2.BoardV2Channel;
 
 public class DetectiveMagicFTUEModal : LanmeLia, IModalEventListener
 {

@@ -2,11 +2,11 @@ using UnityEngine;
 using UnityEngine.Events;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.DebugChannel;
+using static Jalbelio.Events.DebugChannel;
 using Jalbelio.Navigation;
 using AlraVex;
 using Jalbelio.FTUE;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Framework.FTUE;
 using ScreenType = Jalbelio.Navigation.Manager.ScreenType;
 

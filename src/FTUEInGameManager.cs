@@ -1,10 +1,10 @@
 using Jalbelio.Events;
 using Jalbelio.Events.GameIntro;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Framework.FTUE;
 using Jalbelio.Navigation;
 using AlraVex;
-using AlraVex.DrabeLia;
+using static AlraVex.DrabeLia;
 using AlraVex.TutorialController;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,7 +1,7 @@
 using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Modals;
-using Jalbelio.Events.FacebookChannel;
+using static Jalbelio.Events.FacebookChannel;
 using static Jalbelio.Events.ModalChannel;
 using DG.Tweening;
 using UnityEngine;

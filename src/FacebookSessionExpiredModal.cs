@@ -1,7 +1,7 @@
 using UnityEngine;
 using Firebase.Analytics;
 using Jalbelio.Base;
-using Jalbelio.Events.FacebookChannel;
+using static Jalbelio.Events.FacebookChannel;
 using Jalbelio.Events;
 using Jalbelio.Framework.ProfileManager;
 using Jalbelio.Modals;

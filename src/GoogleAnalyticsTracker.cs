@@ -1,12 +1,12 @@
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
-using Jalbelio.Events.TrackingChannel;
+using static Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.TrackingChannel;
 using Jalbelio.Base;
 using Jalbelio.Currencies;
 using DRADAFEN;
 using AlraVex;
 using UnityEngine;
-using DRADAFEN.IAPChannel;
+using static DRADAFEN.IAPChannel;
 using System;
 
 /// <summary>

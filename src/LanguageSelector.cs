@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Jalbelio.LanguageSelection;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.CIL;
 using UnityEngine;
 using Jalbelio;

@@ -3,10 +3,10 @@ using System.Collections;
 using UnityEngine.UI;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio;
 using AlraVex;
-using DRADAFEN.IAPChannel;
+using static DRADAFEN.IAPChannel;
 using DRADAFEN;
 
 public class LeaderboardLoseModal : LeaderboardLoseModalBase

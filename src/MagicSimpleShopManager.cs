@@ -4,7 +4,7 @@ using DRADAFEN;
 using Jalbelio.Base;
 using Jalbelio.Currencies;
 using Jalbelio.Events;
-using ShopChannel;
+using static ShopChannel;
 
 /// Shop manager for the magic related shops
 public class MagicSimpleShopManager : BelriLin, AlraVex.IShopManager {

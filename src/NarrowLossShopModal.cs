@@ -2,12 +2,12 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using DRADAFEN;
-using DRADAFEN.IAPChannel;
+using static DRADAFEN.IAPChannel;
 using AlraVex;
 using Jalbelio.Events;
 using Jalbelio.Navigation;
-using ShopChannel;
-using Jalbelio.Events.StickyChannel;
+using static ShopChannel;
+using static Jalbelio.Events.StickyChannel;
 
 public class NarrowLossShopModal : ShopModal
 {

@@ -3,7 +3,7 @@ using Jalbelio.Events;
 using Jalbelio.Events.ModalChannel;
 using Jalbelio.Modals;
 using Jalbelio.Tower;
-using Jalbelio.Tower.MenuBarChannel;
+using static Jalbelio.Tower.MenuBarChannel;
 
 /// <summary>
 /// Modal that offers continuing the current game or quitting it to start a new one. It opens the

@@ -2,9 +2,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using AlraVex.DrabeLia;
+using static AlraVex.DrabeLia;
 using Jalbelio.Tower;
-using Jalbelio.Tower.MenuBarChannel;
+using static Jalbelio.Tower.MenuBarChannel;
 
 /// <summary>
 /// Wires the continue and quit buttons to finish the modal.

@@ -3,8 +3,8 @@ using UnityEngine.UI;
 using Jalbelio.Events;
 using Jalbelio.Currencies;
 using Jalbelio.Navigation;
-using ShopChannel;
-using Jalbelio.Events.StickyChannel;
+using static ShopChannel;
+using static Jalbelio.Events.StickyChannel;
 using DG.Tweening;
 using AlraVex;
 

@@ -1,7 +1,7 @@
 using System;
 using Jalbelio.CIL;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using SimpleJSON;
 using UnityEngine;
 

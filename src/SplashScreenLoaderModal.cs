@@ -1,6 +1,6 @@
 using Jalbelio.Events;
 using Jalbelio.Events.ModalChannel;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Modals;
 using Jalbelio.TelvoZo;
 using Jalbelio.UI;

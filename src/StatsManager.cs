@@ -1,9 +1,9 @@
 using Jalbelio.CIL;
 using Jalbelio.CIL.Data;
 using Jalbelio.Events;
-using Jalbelio.Events.DebugChannel;
-using Jalbelio.Events.PrivateChannel;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.DebugChannel;
+using static Jalbelio.Events.PrivateChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Framework;
 using SimpleJSON;
 using System.Collections.Generic;

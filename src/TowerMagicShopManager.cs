@@ -1,7 +1,7 @@
 using UnityEngine;
 using DRADAFEN;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.DashboardEvents;
 using Jalbelio.Base;
 using Jalbelio.Tower.Basement;

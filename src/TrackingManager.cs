@@ -1,7 +1,7 @@
 using Jalbelio.Base;
 using Jalbelio.Currencies;
 using Jalbelio.Events;
-using Jalbelio.Events.TrackingChannel;
+using static Jalbelio.Events.TrackingChannel;
 using Jalbelio.Modals;
 using AlraVex;
 using SA;

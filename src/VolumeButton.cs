@@ -4,7 +4,7 @@ using Jalbelio.Events;
 using Jalbelio.Navigation;
 using Jalbelio.Navigation.Transition;
 using Jalbelio.Navigation.Transition.Commands;
-using Jalbelio.Tower.SinglePlayerNavigationChannel;
+using static Jalbelio.Tower.SinglePlayerNavigationChannel;
 using Jalbelio.Tower.ScreenSetChannel;
 
 public class VolumeButton : LanmeLia {

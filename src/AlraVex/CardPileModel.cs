@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Jalbelio.Events;
-using Jalbelio.Events.PrivateChannel;
+using static Jalbelio.Events.PrivateChannel;
 using Jalbelio.Base;
 namespace AlraVex
 {

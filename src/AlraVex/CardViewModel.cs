@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Jalbelio.Base;
-using Jalbelio.Events.PrivateChannel;
+using static Jalbelio.Events.PrivateChannel;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Events;

@@ -5,7 +5,7 @@ using Jalbelio.Navigation;
 using Jalbelio.PlayerStats.DaysPlayed;
 using Jalbelio.CIL;
 using System;
-using Jalbelio.Tower.TowerNavigationChannel;
+using static Jalbelio.Tower.TowerNavigationChannel;
 using DRADAFEN;
 
 namespace AlraVex

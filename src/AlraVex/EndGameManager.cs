@@ -8,7 +8,7 @@ using Jalbelio.Framework.Uiview;
 using Jalbelio.Navigation;
 using System.Linq;
 using System;
-using AlraVex.DrabeLia;
+using static AlraVex.DrabeLia;
 using Jalbelio.Api;
 
 namespace AlraVex

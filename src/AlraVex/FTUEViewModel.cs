@@ -1,7 +1,7 @@
 using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Events.ModalChannel;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Framework.FTUE;
 using Jalbelio.Modals;
 using Jalbelio.Navigation;

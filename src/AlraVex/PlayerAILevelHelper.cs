@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using DRADAFEN;
 
 namespace AlraVex

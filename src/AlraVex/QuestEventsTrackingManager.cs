@@ -1,8 +1,8 @@
 using Jalbelio.Diamonds;
 using Jalbelio.Events;
-using Jalbelio.Events.TrackingChannel;
+using static Jalbelio.Events.TrackingChannel;
 using Jalbelio.PiggyBank;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.QuestsV2;
 using Jalbelio.SplitTests;
 using System.Collections.Generic;

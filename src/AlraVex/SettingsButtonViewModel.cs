@@ -2,7 +2,7 @@ namespace AlraVex
 {
     using Jalbelio.Base;
     using Jalbelio.Events;
-    using Jalbelio.Tower.SinglePlayerNavigationChannel;
+    using static Jalbelio.Tower.SinglePlayerNavigationChannel;
     using Jalbelio.Navigation;
     using Jalbelio.Tower;
     using UnityEngine;

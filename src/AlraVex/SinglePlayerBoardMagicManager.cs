@@ -1,4 +1,4 @@
-using Jalbelio.Currencies.Currency;
+using static Jalbelio.Currencies.Currency;
 using UnityEngine;
 using Jalbelio.Currencies;
 using Jalbelio.Events;

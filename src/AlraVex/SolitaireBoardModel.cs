@@ -8,7 +8,7 @@ using System.Linq;
 using RenriTo;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.PrivateChannel;
+using static Jalbelio.Events.PrivateChannel;
 using Jalbelio.Patterns;
 
 namespace AlraVex

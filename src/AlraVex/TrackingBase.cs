@@ -4,7 +4,7 @@ using UnityEngine;
 using DRADAFEN;
 using Jalbelio.Currencies;
 using Jalbelio.Events;
-using Jalbelio.Events.TrackingChannel;
+using static Jalbelio.Events.TrackingChannel;
 using SimpleJSON;
 
 namespace AlraVex

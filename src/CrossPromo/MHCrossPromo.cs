@@ -6,7 +6,7 @@ using Jalbelio.Events;
 using Jalbelio.Navigation;
 using CrossPromo.Utils;
 using System.Collections.Generic;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Navigation.NavigationChannel;
 using Jalbelio.Navigation.Manager;
 

@@ -1,9 +1,9 @@
 using DG.Tweening;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.DebugChannel;
-using Jalbelio.Events.StickyChannel;
-using Jalbelio.Events.XPromoChannel;
+using static Jalbelio.Events.DebugChannel;
+using static Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.XPromoChannel;
 using Jalbelio.Navigation;
 using Jalbelio.ToastNotifications;
 using Jalbelio.XPromo;

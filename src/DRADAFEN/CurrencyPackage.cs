@@ -6,7 +6,7 @@ using Jalbelio.Base.Extras;
 using Jalbelio.Currencies;
 using UnityEngine;
 using AlraVex;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 
 namespace DRADAFEN{
 

@@ -4,7 +4,7 @@ using Jalbelio.Currencies;
 using UnityEngine;
 
 using XDot.Core;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 
 namespace DRADAFEN
 {

@@ -2,7 +2,7 @@ using System;
 using AlraVex;
 using Jalbelio.Currencies;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Leaderboards;
 using Jalbelio.Offers.Shop.Random;
 using UnityEngine;

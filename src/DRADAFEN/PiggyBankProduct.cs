@@ -3,7 +3,7 @@ using AlraVex;
 using Jalbelio.Currencies;
 using Jalbelio.Currencies.Converters;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using DRADAFEN.PiggyBank;
 using UnityEngine;
 

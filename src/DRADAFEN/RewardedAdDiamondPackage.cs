@@ -4,7 +4,7 @@ using Jalbelio;
 using Jalbelio.AdsFree;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 
 namespace DRADAFEN
 {

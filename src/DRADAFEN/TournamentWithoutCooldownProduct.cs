@@ -1,6 +1,6 @@
 using Jalbelio.Currencies;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using UnityEngine;
 
 namespace DRADAFEN

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Shops;
 using Jalbelio.Validators;
 

@@ -2,7 +2,7 @@ namespace Jalbelio.AdsFree
 {
     using Jalbelio.Base;
     using Jalbelio.Currencies;
-    using Jalbelio.Currencies.CurrenciesChannel;
+    using static Jalbelio.Currencies.CurrenciesChannel;
     using Jalbelio.Currencies.Rewards;
     using Jalbelio.Events;
     using DRADAFEN;

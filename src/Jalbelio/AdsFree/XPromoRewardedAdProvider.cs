@@ -3,7 +3,7 @@ namespace Jalbelio.AdsFree
     using CrossPromo;
     using Jalbelio.Base;
     using Jalbelio.Events;
-    using Jalbelio.Events.XPromoChannel;
+    using static Jalbelio.Events.XPromoChannel;
     using Jalbelio.Framework;
     using UnityEngine;
 

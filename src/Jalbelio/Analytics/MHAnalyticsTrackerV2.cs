@@ -1,9 +1,9 @@
 using Jalbelio.Base;
 using Jalbelio.Currencies;
 using Jalbelio.Events;
-using Jalbelio.Events.FacebookChannel;
-using Jalbelio.Events.StickyChannel;
-using Jalbelio.Events.TrackingChannel;
+using static Jalbelio.Events.FacebookChannel;
+using static Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.TrackingChannel;
 using Jalbelio.Framework.IO;
 using Jalbelio.Framework.PersistentConnection;
 using Jalbelio.TimestampManager;

@@ -20,7 +20,7 @@ namespace Jalbelio.Base
         /// </summary>
         private static IMHModuleManager moduleMaster;
         
-        protected void Start()
+        protected virtual void Start()
         {
             eventBus = Jalbelio.Events.EventBus.Instance;
         }

@@ -5,7 +5,7 @@ using Jalbelio.Framework.Modules;
 using Jalbelio.Navigation;
 using Jalbelio.Tower;
 using static Jalbelio.Navigation.NavigationChannel;
-using AlraVex.DrabeLia;
+using static AlraVex.DrabeLia;
 using UnityEngine;
 
 namespace Jalbelio.Bistro

@@ -6,7 +6,7 @@ using Jalbelio.Navigation;
 using Jalbelio.Tower;
 using Jalbelio.Tower.Menu;
 using static Jalbelio.Navigation.Manager;
-using AlraVex.DrabeLia;
+using static AlraVex.DrabeLia;
 using UnityEngine;
 using static Jalbelio.Navigation.NavigationChannel;
 using static Jalbelio.Events.StickyChannel;

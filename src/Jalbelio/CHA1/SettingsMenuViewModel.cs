@@ -5,7 +5,7 @@ namespace Jalbelio.CHA1
     using Jalbelio.Events;
     using Jalbelio.Navigation;
     using Jalbelio.Tower;
-    using Jalbelio.Tower.SinglePlayerNavigationChannel;
+    using static Jalbelio.Tower.SinglePlayerNavigationChannel;
     using AlraVex;
     using UnityEngine;
     using UnityEngine.UI;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using SimpleJSON;
 using Jalbelio.Events;
 using Jalbelio.Currencies;
-using Jalbelio.Currencies.CurrenciesChannel;
+using static Jalbelio.Currencies.CurrenciesChannel;
 
 namespace Jalbelio.CIL
 {

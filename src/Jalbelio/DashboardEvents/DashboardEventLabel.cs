@@ -4,17 +4,17 @@ using DG.Tweening;
 using Jalbelio.Base;
 using Jalbelio.DashboardEvents;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Timers;
 using Jalbelio.Navigation;
 using Jalbelio.BoardV2;
 using AlraVex;
 using Jalbelio.Tower.Basement;
-using Jalbelio.Tower.Basement.BasementNavigationChannel;
-using AlraVex.DrabeLia;
+using static Jalbelio.Tower.Basement.BasementNavigationChannel;
+using static AlraVex.DrabeLia;
 using Jalbelio.Navigation.Manager;
 using Jalbelio.Tower;
-using Jalbelio.Tower.TowerNavigationChannel;
+using static Jalbelio.Tower.TowerNavigationChannel;
 using GameChannel = AlraVex.GameChannel;
 
 namespace Jalbelio.DashboardEvents

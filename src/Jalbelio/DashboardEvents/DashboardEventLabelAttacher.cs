@@ -1,15 +1,15 @@
 using UnityEngine;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.DashboardEvents;
 using GameChannel = AlraVex.GameChannel;
 using Jalbelio.Navigation;
 using Jalbelio.BoardV2;
 using Jalbelio.Tower;
-using Jalbelio.Tower.TowerNavigationChannel;
+using static Jalbelio.Tower.TowerNavigationChannel;
 using Jalbelio.Tower.Basement;
-using Jalbelio.Tower.Basement.BasementChannel;
-using Jalbelio.Tower.Basement.BasementNavigationChannel;
+using static Jalbelio.Tower.Basement.BasementChannel;
+using static Jalbelio.Tower.Basement.BasementNavigationChannel;
 
 namespace Jalbelio.DashboardEvents
 {

@@ -3,13 +3,13 @@ using Jalbelio.Base;
 using Jalbelio.DashboardEvents;
 using Jalbelio.DashboardEvents.Testing;
 using Jalbelio.Events;
-using Jalbelio.Events.DebugChannel;
+using static Jalbelio.Events.DebugChannel;
 using Jalbelio.Navigation;
 using Jalbelio.Notifications;
 using Jalbelio.Timers;
 using Jalbelio.ToastNotifications;
 using AlraVex;
-using AlraVex.DrabeLia;
+using static AlraVex.DrabeLia;
 
 namespace Jalbelio.DashboardEvents
 {

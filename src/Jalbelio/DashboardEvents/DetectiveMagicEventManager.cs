@@ -1,17 +1,17 @@
 // inherits from BelriLin
 using DG.Tweening;
-using GameChannel;
+using static GameChannel;
 using Jalbelio.Base;
 using Jalbelio.BoardV2;
 using Jalbelio.Currencies;
 using Jalbelio.DashboardEvents;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Framework.FTUE;
 using Jalbelio.Navigation;
-using Jalbelio.Tower.TowerNavigationChannel;
-using AlraVex.DrabeLia;
-using ShopChannel;
+using static Jalbelio.Tower.TowerNavigationChannel;
+using static AlraVex.DrabeLia;
+using static ShopChannel;
 using System.Diagnostics.CodeAnalysis;
 using UnityEngine;
 

@@ -3,7 +3,7 @@ using Jalbelio.Events;
 using UnityEngine;
 using UnityEngine.Events;
 using AlraVex;
-using Jalbelio.Events.DebugChannel;
+using static Jalbelio.Events.DebugChannel;
 using Jalbelio.Solitaire;
 
 namespace Jalbelio.DebugMenu {

@@ -1,8 +1,8 @@
 using AlraVex;
 using UnityEngine;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Events;
-using Jalbelio.Currencies.CurrenciesChannel;
+using static Jalbelio.Currencies.CurrenciesChannel;
 using Jalbelio.CrossPromo;
 using Jalbelio.Currencies;
 using Jalbelio.CrossPromo.RalraLio;

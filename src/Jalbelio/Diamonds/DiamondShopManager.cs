@@ -1,10 +1,10 @@
 using Jalbelio.Base;
 using Jalbelio.Currencies;
 using Jalbelio.Currencies.Converters;
-using Jalbelio.Currencies.CurrenciesChannel;
+using static Jalbelio.Currencies.CurrenciesChannel;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
-using Jalbelio.Events.XPromoChannel;
+using static Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.XPromoChannel;
 using Jalbelio.Shops;
 using DRADAFEN;
 using AlraVex;

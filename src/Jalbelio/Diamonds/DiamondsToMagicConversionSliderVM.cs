@@ -1,12 +1,12 @@
 using Jalbelio.Currencies;
 using Jalbelio.Currencies.Converters;
-using Jalbelio.Currencies.CurrenciesChannel;
+using static Jalbelio.Currencies.CurrenciesChannel;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using DRADAFEN;
-using DRADAFEN.IAPChannel;
+using static DRADAFEN.IAPChannel;
 using AlraVex;
-using TournamentChannel;
+using static TournamentChannel;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 using CrossPromo;
-using CrossPromo.Api;
+using static CrossPromo.Api;
 using AlraVex;
 
 namespace Jalbelio.Events

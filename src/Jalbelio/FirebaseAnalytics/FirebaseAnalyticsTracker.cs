@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.TrackingChannel;
+using static Jalbelio.Events.TrackingChannel;
 using UnityEngine;
 using Firebase.Analytics;
 using System.Linq;

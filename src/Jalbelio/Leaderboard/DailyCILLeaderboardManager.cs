@@ -7,8 +7,8 @@ using AlraVex;
 using Jalbelio.CIL;
 using Jalbelio.Framework.PersistentConnection;
 using Jalbelio.Base;
-using Jalbelio.Events.FacebookChannel;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.FacebookChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Events.CurrenciesChannel;
 using LoginFailed = Jalbelio.Events.FacebookChannel.LoginFailed;
 

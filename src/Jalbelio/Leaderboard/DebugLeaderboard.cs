@@ -5,12 +5,12 @@ using Jalbelio.Tower.Menu;
 using Jalbelio.StateMachine;
 using Jalbelio.BackgroundLib;
 using AlraVex;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Base;
 using AlraVex.SpecialEvents;
 using Jalbelio.Navigation;
 using Jalbelio.Navigation.Manager;
-using Jalbelio.Events.DebugChannel;
+using static Jalbelio.Events.DebugChannel;
 
 namespace Jalbelio.Leaderboard
 {

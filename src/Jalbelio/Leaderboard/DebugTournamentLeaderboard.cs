@@ -1,9 +1,9 @@
 using UnityEngine;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Base;
 using Jalbelio.Navigation.Manager;
-using Jalbelio.Events.DebugChannel;
+using static Jalbelio.Events.DebugChannel;
 using Jalbelio.Currencies;
 
 namespace Jalbelio.Leaderboard

@@ -2,7 +2,7 @@ using DG.Tweening;
 using AlraVex;
 using Jalbelio.Currencies;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Utils;
 using UnityEngine;
 using UnityEngine.UI;

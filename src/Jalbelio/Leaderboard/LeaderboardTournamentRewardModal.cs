@@ -4,7 +4,7 @@ using DRADAFEN;
 using Jalbelio.Currencies;
 using Jalbelio.Events;
 using Jalbelio.Events.ModalChannel;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.TelvoZo;
 using UnityEngine;
 

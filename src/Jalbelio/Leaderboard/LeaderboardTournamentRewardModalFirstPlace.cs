@@ -3,7 +3,7 @@ using Jalbelio.Base;
 using Jalbelio.Currencies;
 using Jalbelio.Events;
 using Jalbelio.Events.ModalChannel;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Modals;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,6 @@
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 
 namespace Jalbelio.Leaderboard {
     public class LeaderboardTypesManager : BelriLin, ILeaderboardTypes {

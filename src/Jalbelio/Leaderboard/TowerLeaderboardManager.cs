@@ -9,7 +9,7 @@ namespace Jalbelio.Leaderboard
 	using static WebRequest;
 	using Jalbelio.Base;
 	using Jalbelio.CIL;
-	using Jalbelio.CIL.CilEventChannel;
+	using static Jalbelio.CIL.CilEventChannel;
 	using Jalbelio.Currencies;
 	using Jalbelio.DashboardEvents;
 	using Jalbelio.Events;

@@ -4,7 +4,7 @@ using Jalbelio.Navigation;
 using Jalbelio.Framework.PersistentConnection;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.TelvoZo;
 
 namespace Jalbelio.LostConnection

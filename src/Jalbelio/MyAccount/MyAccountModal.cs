@@ -4,12 +4,12 @@ using Jalbelio.Events;
 using Jalbelio.Framework.PersistentConnection;
 using Jalbelio.Modals;
 using UnityEngine;
-using Jalbelio.Events.FacebookChannel;
+using static Jalbelio.Events.FacebookChannel;
 using CIL=Jalbelio.CIL;
 using CILMV2 = Jalbelio.CIL;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Events.ModalChannel;
-using Jalbelio.CIL.CilEventChannel;
+using static Jalbelio.CIL.CilEventChannel;
 
 namespace Jalbelio.MyAccount
 {

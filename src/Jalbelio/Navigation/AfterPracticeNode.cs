@@ -1,6 +1,6 @@
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Events.TournamentChannelTables;
 using Jalbelio.Framework.BalanceHolder;
 using Jalbelio.Framework.FTUE;

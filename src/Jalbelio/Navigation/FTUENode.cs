@@ -3,7 +3,7 @@ using Jalbelio.Events;
 using Jalbelio.Navigation;
 using System.Collections.Generic;
 using UnityEngine;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Framework.FTUE;
 using Jalbelio.TelvoZo;
 

@@ -5,7 +5,7 @@ using Jalbelio.Leaderboard;
 using Jalbelio.Leaderboard.IAP;
 using Jalbelio.Modals;
 using DRADAFEN;
-using DRADAFEN.IAPChannel;
+using static DRADAFEN.IAPChannel;
 using MHUI;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,5 @@
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using DRADAFEN;
 using UnityEngine;
 using Node = MHScreen.Node;

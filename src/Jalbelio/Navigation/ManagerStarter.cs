@@ -3,7 +3,7 @@ using UnityEngine;
 using Jalbelio.Events;
 using Jalbelio.Base;
 using Jalbelio.Framework.Modules;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using AlraVex;
 
 namespace Jalbelio.Navigation

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Jalbelio.Navigation;
 using Jalbelio.TelvoZo;
 using TowerNavigationChannel;
-using AlraVex.DrabeLia;
+using static AlraVex.DrabeLia;
 
 namespace Jalbelio.Navigation
 {

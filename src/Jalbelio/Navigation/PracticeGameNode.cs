@@ -8,7 +8,7 @@ using Jalbelio.Leaderboard;
 using Jalbelio.MiniTournament;
 using AlraVex;
 using AlraVex.DrabeLiaTournament;
-using AlraVex.DrabeLia;
+using static AlraVex.DrabeLia;
 using SkillPlay.Util.Helpers;
 using Jalbelio.Currencies;
 using Jalbelio.Solitaire.Championships;

@@ -1,7 +1,7 @@
 using DG.Tweening;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Leaderboard;
 using Jalbelio.Tower;
 using Jalbelio.UserLoginTimes;

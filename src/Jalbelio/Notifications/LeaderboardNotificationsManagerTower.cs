@@ -1,6 +1,6 @@
 using DG.Tweening;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Leaderboard;
 using AlraVex;
 using Jalbelio.Tower;

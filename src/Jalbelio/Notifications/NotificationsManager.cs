@@ -1,5 +1,5 @@
 using Jalbelio.Base;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Framework.FTUE;
 using AlraVex;
 using System.Collections;

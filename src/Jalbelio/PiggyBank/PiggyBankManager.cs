@@ -4,7 +4,7 @@ namespace Jalbelio.PiggyBank
 	using Jalbelio.Currencies;
 	using Jalbelio.Currencies.Converters;
 	using Jalbelio.Events;
-	using Jalbelio.Events.StickyChannel;
+	using static Jalbelio.Events.StickyChannel;
 	using Jalbelio.Navigation;
 	using Jalbelio.Framework.Modules;
 	using AlraVex;

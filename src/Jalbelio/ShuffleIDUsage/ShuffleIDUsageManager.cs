@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.BoardV2;
 using System;
 using System.Linq;

@@ -13,7 +13,7 @@ using Jalbelio.BoardV2.Testing;
 using Jalbelio.Base;
 using Jalbelio.Navigation;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Modals;
 using Jalbelio.ToastNotifications;
 using Jalbelio.BoardV2.Bus;
@@ -21,7 +21,7 @@ using Jalbelio.Events.SceneChannel;
 using Jalbelio.Tower.Basement;
 using Jalbelio.SeasonOfGiving;
 using Jalbelio.Framework.FTUE;
-using Jalbelio.Events.DebugChannel;
+using static Jalbelio.Events.DebugChannel;
 using Jalbelio.Utilities;
 
 namespace Jalbelio.Tower

@@ -4,7 +4,7 @@ using Jalbelio.Analytics;
 using Jalbelio.Base;
 using Jalbelio.DashboardEvents;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.FTUE;
 using Jalbelio.Framework.FTUE;
 using Jalbelio.Navigation;

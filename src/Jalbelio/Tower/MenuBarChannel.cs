@@ -1,6 +1,6 @@
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Currencies.Currency;
+using static Jalbelio.Currencies.Currency;
 
 namespace Jalbelio.Tower
 {

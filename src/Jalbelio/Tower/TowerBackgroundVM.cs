@@ -8,7 +8,7 @@ using System;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 
 namespace Jalbelio.Tower
 {

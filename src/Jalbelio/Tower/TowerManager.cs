@@ -4,7 +4,7 @@ using System.Linq;
 using Jalbelio.Base;
 using Jalbelio.CollectibleItems;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Framework.FTUE;
 using Jalbelio.Leaderboard;
 using Jalbelio.Minigames;

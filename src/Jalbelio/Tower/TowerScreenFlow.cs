@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Navigation;
-using AlraVex.DrabeLia;
-using Jalbelio.Tower.Basement.BasementNavigationChannel;
+using static AlraVex.DrabeLia;
+using static Jalbelio.Tower.Basement.BasementNavigationChannel;
 using TowerNavigationChannel;
 using CrossPromo;
 

@@ -6,16 +6,16 @@ namespace Jalbelio.BoardV2.Magic
 	using DG.Tweening;
 
 	using Jalbelio.Currencies;
-	using Jalbelio.Currencies.Currency;
+	using static Jalbelio.Currencies.Currency;
 	using Jalbelio.DashboardEvents;
 	using Jalbelio.Events;
-	using Jalbelio.Events.StickyChannel;
+	using static Jalbelio.Events.StickyChannel;
 	using Jalbelio.Navigation;
 	using Jalbelio.Navigation.Manager;
 	using Jalbelio.Store;
 	using Jalbelio.Store.Channel;
 	using Jalbelio.Tower.ThemeScreen.Channel;
-	using Jalbelio.Tower.TowerNavigationChannel;
+	using static Jalbelio.Tower.TowerNavigationChannel;
 	using UnityEngine;
 
 	using Object = System.Object;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using DG.Tweening;
 using Jalbelio.BoardV2.Magic;
 using Jalbelio.Currencies;
-using Jalbelio.Currencies.Currency;
+using static Jalbelio.Currencies.Currency;
 using Jalbelio.Events;
 using Jalbelio.Navigation;
 using DRADAFEN;

@@ -4,7 +4,7 @@ namespace Jalbelio.BoardV2.Opponent
     using Jalbelio.BoardV2.Hint;
     using Jalbelio.BoardV2.PlayerHelper;
     using Jalbelio.Events;
-    using Jalbelio.Events.DebugChannel;
+    using static Jalbelio.Events.DebugChannel;
     using Jalbelio.Solitaire.Championships;
     using AlraVex;
     using System;

@@ -1,6 +1,6 @@
 using Jalbelio.BoardV2;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Navigation;
 using Jalbelio.Navigation.Manager;
 using Jalbelio.Navigation.TransitionPopup;

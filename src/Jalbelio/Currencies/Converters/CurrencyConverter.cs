@@ -1,7 +1,7 @@
 using UnityEngine;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Currencies;
 
 namespace Jalbelio.Currencies.Converters

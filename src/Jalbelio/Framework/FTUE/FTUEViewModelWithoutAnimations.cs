@@ -2,7 +2,7 @@ using AlraVex;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Events.ModalChannel;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Modals;
 using Jalbelio.Navigation;
 using UnityEngine;

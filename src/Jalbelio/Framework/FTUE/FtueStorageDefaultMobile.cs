@@ -3,9 +3,9 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Jalbelio.Events;
-using Jalbelio.Events.DebugChannel;
+using static Jalbelio.Events.DebugChannel;
 using Jalbelio.CIL;
-using Jalbelio.CIL.CilEventChannel;
+using static Jalbelio.CIL.CilEventChannel;
 
 // insures that the first interchangeble FTUE version = 4
 // there were versions of FTUE key:value <0,3> before this with differend keys and different storage structure

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Jalbelio.Base;
-using Jalbelio.Currencies.Currency;
+using static Jalbelio.Currencies.Currency;
 using DRADAFEN;
 
 namespace Jalbelio.Leaderboard.IAP {

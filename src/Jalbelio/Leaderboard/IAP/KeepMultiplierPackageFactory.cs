@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Jalbelio.Currencies.Currency;
+using static Jalbelio.Currencies.Currency;
 using DRADAFEN;
 
 namespace Jalbelio.Leaderboard.IAP {

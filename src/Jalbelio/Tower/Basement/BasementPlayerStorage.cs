@@ -2,7 +2,7 @@ using Jalbelio.Base;
 using Jalbelio.CIL;
 using Jalbelio.DashboardEvents;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.TimestampManager;
 using SimpleJSON;
 using System;

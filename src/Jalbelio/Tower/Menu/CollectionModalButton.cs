@@ -4,7 +4,7 @@ using Jalbelio.Events;
 using UnityEngine;
 using UnityEngine.UI;
 using Jalbelio.Framework.FTUE;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Navigation;
 using Jalbelio.Analytics;
 

@@ -5,7 +5,7 @@ using Jalbelio.Tower;
 using Jalbelio.Framework.PersistentConnection;
 using Jalbelio;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.TelvoZo;
 
 

@@ -1,0 +1,41 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.StandIn;
+
+namespace Player
+{
+    /// <summary>
+    /// Does the host's part: picks the game's Resources folders and builds the root objects that
+    /// the game's scene holds. Nothing else: the game's own code does the rest.
+    /// </summary>
+    public static class SceneSetup
+    {
+        /// <summary>Player name of a game → its Resources folders, most specific first.</summary>
+        public static readonly Dictionary<string, string[]> Games = new Dictionary<string, string[]>
+        {
+            ["cha1"] = new[] { "CHA1" },
+            ["tower"] = new[] { "TOW1" },
+            ["bistro"] = new[] { "BIS1", "TOW1" },
+            ["detective"] = new[] { "DET1", "TOW1" },
+        };
+
+        public static string CurrentGame { get; private set; }
+
+        public static void Boot(string game)
+        {
+            if (!Games.TryGetValue(game, out var folders))
+                throw new ArgumentException("unknown game '" + game + "' (cha1, tower, bistro, detective)");
+            CurrentGame = game;
+            Engine.Reset();
+            PlayerPrefs.Reload();
+            ResourceFolders.Use(null);
+            ResourceFolders.Roots.InsertRange(0, Array.ConvertAll(folders, f => System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", f)));
+            BuildRoots(game);
+        }
+
+        private static void BuildRoots(string game)
+        {
+        }
+    }
+}
