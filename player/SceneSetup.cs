@@ -28,10 +28,32 @@ namespace Player
                 throw new ArgumentException("unknown game '" + game + "' (cha1, tower, bistro, detective)");
             CurrentGame = game;
             Engine.Reset();
+            ResetStatics(System.Reflection.Assembly.Load("Game"));
             PlayerPrefs.Reload();
             ResourceFolders.Use(null);
             ResourceFolders.Roots.InsertRange(0, Array.ConvertAll(folders, f => System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", f)));
             BuildRoots(game);
+        }
+
+        /// <summary>
+        /// A boot is a fresh start of the game, as entering play mode is in Unity: the game
+        /// assembly's static fields go back to their initial values.
+        /// </summary>
+        private static void ResetStatics(System.Reflection.Assembly assembly)
+        {
+            const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Static |
+                System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
+            foreach (var type in assembly.GetTypes())
+            {
+                if (type.ContainsGenericParameters) continue;
+                foreach (var field in type.GetFields(flags))
+                {
+                    if (field.IsLiteral || field.IsInitOnly) continue;
+                    field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+                }
+                try { type.TypeInitializer?.Invoke(null, null); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
         }
 
         private static void BuildRoots(string game)
