@@ -115,6 +115,7 @@ namespace UnityEngine
         {
             if (type == typeof(Transform) || type == typeof(RectTransform)) return m_Transform;
             var c = (Component)Activator.CreateInstance(type, true);
+            Serializer.FillNulls(c);
             c.m_GameObject = this;
             components.Add(c);
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
@@ -270,6 +271,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            Serializer.FillNulls(so);
             so.name = "";
             Engine.SendMessage(so, "Awake", null);
             Engine.SendMessage(so, "OnEnable", null);
