@@ -6,7 +6,8 @@ namespace Player
 {
     /// <summary>
     /// dotnet run --project player -- cha1|tower|bistro|detective
-    /// Then type commands: wait &lt;seconds&gt;, quit.
+    /// Then type commands: screen, tap &lt;path&gt;, drag &lt;path&gt; &lt;path&gt;, key &lt;name&gt;,
+    /// wait &lt;seconds&gt;, quit.
     /// </summary>
     public static class Program
     {
@@ -20,7 +21,7 @@ namespace Player
             }
             SceneSetup.Boot(game);
             Engine.Run(1f);
-            Console.WriteLine("[player] " + game + " started; commands: wait <seconds>, quit");
+            Console.WriteLine("[player] " + game + " started; commands: screen, tap <path>, drag <path> <path>, key <name>, wait <seconds>, quit");
             string line;
             while ((line = Console.ReadLine()) != null)
             {
@@ -37,6 +38,32 @@ namespace Player
                     case "wait":
                         Engine.Run(float.TryParse(arg, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var s) ? s : 1f);
                         Console.WriteLine("[player] t=" + Time.time.ToString("F2"));
+                        break;
+                    case "screen":
+                        foreach (var row in UiInspector.Describe()) Console.WriteLine(row);
+                        break;
+                    case "tap":
+                        var tapped = UiInspector.Find(arg);
+                        if (tapped == null) { Console.WriteLine("[player] no active object at '" + arg + "'"); break; }
+                        UiInspector.Tap(tapped);
+                        Engine.Step();
+                        break;
+                    case "drag":
+                        GameObject from = null, onto = null;
+                        for (int i = arg.IndexOf(' '); i > 0 && (from == null || onto == null); i = arg.IndexOf(' ', i + 1))
+                        {
+                            from = UiInspector.Find(arg.Substring(0, i));
+                            onto = UiInspector.Find(arg.Substring(i + 1).Trim());
+                        }
+                        if (from == null || onto == null) { Console.WriteLine("[player] drag needs two active object paths: '" + arg + "'"); break; }
+                        UiInspector.Drag(from, onto);
+                        Engine.Step();
+                        break;
+                    case "key":
+                        if (!Enum.TryParse<KeyCode>(arg, true, out var key) || !Enum.IsDefined(key)) { Console.WriteLine("[player] unknown key '" + arg + "'"); break; }
+                        Input.PressKey(key);
+                        Engine.Step();
+                        Engine.Step();
                         break;
                     default:
                         Console.WriteLine("[player] unknown command '" + parts[0] + "'");

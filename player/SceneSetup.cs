@@ -32,6 +32,7 @@ namespace Player
             ResourceFolders.Use(null);
             ResourceFolders.Roots.InsertRange(0, Array.ConvertAll(folders, f => System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", f)));
             BuildRoots(game);
+            UnityEngine.SceneManagement.SceneManager.sceneBuilder = scene => BuildRoots(game);
         }
 
         private static void BuildRoots(string game)

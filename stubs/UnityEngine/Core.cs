@@ -312,7 +312,7 @@ namespace UnityEngine.Serialization
 namespace UnityEngine
 {
     /// <summary>A portrait phone screen of the game's design size.</summary>
-    public static class Screen
+    public static partial class Screen
     {
         public static int width { get; set; } = 1080;
         public static int height { get; set; } = 1920;

@@ -7,6 +7,7 @@ using UnityEngine.Events;
 using Jalbelio.Modals;
 
 namespace Jalbelio.Dashboard {
+    using Navigation = UnityEngine.UI.Navigation;
     [Serializable]
     public class ButtonDashboard : Button {
         protected Selectable.SelectionState lastState = Selectable.SelectionState.Normal;
