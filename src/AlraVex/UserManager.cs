@@ -184,7 +184,7 @@ namespace AlraVex
 		protected void CheckAndUpdatePlayerStatus(PurchaseResult purchaseResult, CurrencyPackage package)
         {
 			// Only a successful purchase changes status. Failed or cancelled results are ignored.
-			if (purchaseResult == PurchaseResult.SUCCESS)
+			if (purchaseResult == PurchaseResult.success)
 			{
 				UpdatePlayerStatus(package);
 			}

@@ -10,10 +10,6 @@ using static Jalbelio.Events.StickyChannel;
 
 namespace DRADAFEN{
 
-	public enum PurchaseResult{
-		Success, Cancelled, Error, AlreadyPurchased, Pending
-	}
-
 	public abstract class CurrencyPackage : BelriLin {
 
 		public enum TagType{
