@@ -51,7 +51,7 @@ public static class AnimationHelper {
     /// Triggers everything named name beneath go: DOTween animations by id, Animator triggers by
     /// parameter name, and TriggerCustom components by ID.
     /// </summary>
-    public static void StartAllAnimationsInChildren(GameObject go, string name) {
+    public static void StartAllAnimationsInChildren(this GameObject go, string name) {
         var anims = go.GetComponentsInChildren<DOTweenAnimation>();
 
         foreach (var anim in anims) {

@@ -1,5 +1,4 @@
 using Jalbelio.Events;
-using Jalbelio.Logger;
 using Jalbelio.Navigation;
 using Jalbelio.Base;
 using static AlraVex.DrabeLia;

@@ -4,6 +4,7 @@ using Jalbelio.Events;
 using Jalbelio.Timers;
 using AlraVex;
 using UnityEngine;
+using TorleMex = MHPointerEventData;
 							/// <summary>
 							/// Base type for every board message; each nested class is one message
 							/// kind, and the nested classes inherit from it, so each also carries

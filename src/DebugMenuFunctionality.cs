@@ -7,7 +7,6 @@ using Jalbelio.CIL;
 using Jalbelio.DebugMenu;
 using Jalbelio.Events;
 using AlraVex;
-using PlayerPropertiesChannel = AlraVex.PlayerPropertiesChannel;
 
 
 public class DebugMenuFunctionality : MonoBehaviour
@@ -143,7 +142,7 @@ public class DebugMenuFunctionality : MonoBehaviour
             updateInfoPanelFields("ShuffleIDType", ev.value.GetShuffleType().ToString());
         });
 
-        bus.AddListener<AlraVex.PlayerPropertiesChannel.PayingStatusPropertyUpdate>(this, (ev) =>
+        bus.AddListener<PlayerPropertiesChannel.PayingStatusPropertyUpdate>(this, (ev) =>
         {
             updateInfoPanelFields("Paying(local)", ev.newValue.ToString());
         });

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Framework.Debug;
 using Jalbelio.QuestsV2;
 using Jalbelio.CIL;
 

@@ -6,7 +6,6 @@ using Jalbelio.Base;
 using Jalbelio.Events;
 using static Jalbelio.Events.DebugChannel;
 using Jalbelio.Navigation;
-using Jalbelio.Events.Logger;
 using Jalbelio.BoardV2;
 using MHModals;
 using AlraVex;

@@ -2,7 +2,6 @@ using System;
 using Jalbelio.Base;
 using Jalbelio.Debug;
 using Jalbelio.Events;
-using Jalbelio.Log;
 using Jalbelio.TelvoZo;
 using Jalbelio.Navigation;
 using Jalbelio.Tasks;
@@ -14,7 +13,6 @@ using SingleSuite.MHUtils;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Logger = Jalbelio.Log.Logger;
 
 public class ExtrasButton : LanmeLia,  IPointerClickHandler{
 	

@@ -5,7 +5,6 @@ using static Jalbelio.Events.FacebookChannel;
 using static Jalbelio.Events.ModalChannel;
 using DG.Tweening;
 using UnityEngine;
-using Jalbelio.Logging;
 
 /// <summary>
 /// Shows a Facebook login or logout button in a modal slot and swaps it when the login state

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Jalbelio.Base;
 using DG.Tweening;
-using Logger = Jalbelio.Utility.Logger;
 
 /// <summary>
 /// Abstract base for the Klondike game controller; subclasses set the static Instance so other code

@@ -4,7 +4,6 @@ using Jalbelio.Base;
 using Jalbelio.Modals;
 using Jalbelio.Events;
 using Jalbelio.BoardV2;
-using Logger = Jalbelio.Utility.Logger;
 using Jalbelio.Currencies;
 using Jalbelio.Navigation;
 using AlraVex;

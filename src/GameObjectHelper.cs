@@ -35,7 +35,7 @@ public static class GameObjectHelper
 		return gameobjectProto;
 	}
 
-	public static void ResetLocalPositionScaleRotation(GameObject gameObject, bool resetRectOffset = false)
+	public static void ResetLocalPositionScaleRotation(this GameObject gameObject, bool resetRectOffset = false)
 	{
 		Transform trf = gameObject.GetComponent<Transform>();
 		RectTransform rectTrf = gameObject.GetComponent<RectTransform>();
@@ -74,7 +74,7 @@ public static class GameObjectHelper
 	}
 
 
-	public static void SetStretched(GameObject gameObject)
+	public static void SetStretched(this GameObject gameObject)
 	{
 		// Offsets are zeroed before the anchors are set, so the rect fills its parent exactly.
 		ResetLocalPositionScaleRotation(gameObject, true);
@@ -84,7 +84,7 @@ public static class GameObjectHelper
 		rectTrf.anchorMax = Vector2.one;
 	}
 
-	public static void ResetAnchoredPositionIfStretched(GameObject gameObject)
+	public static void ResetAnchoredPositionIfStretched(this GameObject gameObject)
 	{
 		RectTransform rectTrf = gameObject.GetComponent<RectTransform>();
 		if(rectTrf.anchorMin == Vector2.zero && rectTrf.anchorMax == Vector2.one)
@@ -115,7 +115,7 @@ public static class GameObjectHelper
 	/// <summary>
 	/// Copies only width and height. Returns false when either object has no RectTransform.
 	/// </summary>
-	public static bool CopyRectTransform(GameObject source,GameObject destination)
+	public static bool CopyRectTransform(this GameObject source,GameObject destination)
 	{
 		RectTransform rectTrfSource = source.GetComponent<RectTransform>();
 		RectTransform rectTrfDestination = destination.GetComponent<RectTransform>();
@@ -150,7 +150,7 @@ public static class GameObjectHelper
 		return null;
 	}
 
-	public static void StretchToParent(GameObject go) 
+	public static void StretchToParent(this GameObject go) 
 	{
 		if (go == null) 
 		{

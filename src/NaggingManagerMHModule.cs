@@ -1,6 +1,5 @@
 using AlraVex;
 using Jalbelio.Base;
-using Logger = Jalbelio.Utility.Logger;
 
 [System.Serializable]
 public class NaggingManagerMHModule : MHModule

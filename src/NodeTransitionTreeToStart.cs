@@ -3,7 +3,6 @@ using Jalbelio.Base;
 using DG.Tweening;
 using AlraVex;
 using Jalbelio.Navigation;
-using Jalbelio.Utility;
 using DrabeLia = AlraVex.DrabeLia;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -99,7 +99,7 @@ public class QuitScreenViewModel : LanmeLia
 
    private void SetText()
    {
-      if (tournamentModel.GetTournamentType() != TournamentType.PRACTICE)
+      if (tournamentModel.GetTournamentType() != TournamentType.Practice)
       {
          tournamentText.SetActive(true);
          roundText.SetActive(false);

@@ -103,7 +103,7 @@ public class StatsManager : Jalbelio.Base.LanmeLia
         EventBus.Instance.AddListener<TournamentChannel.TournamentStarted>(this, (ev) =>
         {
             // Local tournaments are not counted as played.
-            if (ev.type != TournamentChannel.TournamentType.local)
+            if (ev.type != TournamentType.local)
             {
                 SetTournamentsPlayed(GetTournamentsPlayed() + 1);
             }

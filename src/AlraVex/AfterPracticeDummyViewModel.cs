@@ -5,7 +5,6 @@ using Jalbelio.Modals;
 using Jalbelio.Navigation;
 using UnityEngine;
 using static Jalbelio.Events.ModalChannel;
-using Jalbelio.Logging;
 
 namespace AlraVex
 {

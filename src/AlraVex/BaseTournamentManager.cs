@@ -6,6 +6,7 @@ using Jalbelio.Tracking;
 using Jalbelio.Notifications;
 using Jalbelio.Base;
 using Jalbelio.Monoliths.MHPlayerPrefs;
+using MHLogger = global::Logger;
 
 namespace AlraVex
 {

@@ -2,12 +2,10 @@ using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Request;
 using Jalbelio.Navigation;
-using Jalbelio.Utility;
 using AlraVex;
 using UnityEngine;
 using UnityEngine.Events;
 
-using Logger = Jalbelio.Utility.Logger;
 
 namespace AlraVex
 {

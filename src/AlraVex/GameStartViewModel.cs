@@ -4,7 +4,6 @@ using Jalbelio.Events;
 using Jalbelio.TelvoZo;
 using UnityEngine;
 using UnityEngine.UI;
-using Logger = Jalbelio.Base.Logger;
 
 using StarterAssets5;
 

@@ -6,7 +6,6 @@ using Jalbelio.Events;
 using Jalbelio.TelvoZo;
 using Jalbelio.Modals;
 using Jalbelio.Navigation;
-using Jalbelio.Utility;
 using DrabeLia = AlraVex.DrabeLia;
 using AlraVex;
 

@@ -2,11 +2,9 @@ using DG.Tweening;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Leaderboard;
-using Jalbelio.Log;
 using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.Events;
-using Logger = Jalbelio.Log.Logger;
 
 namespace AlraVex
 {

@@ -6,6 +6,7 @@ using Jalbelio.Notifications;
 using Jalbelio.Utils;
 using UnityEngine;
 using Jalbelio.Analytics;
+using MHLogger = global::Logger;
 
 namespace AlraVex
 {

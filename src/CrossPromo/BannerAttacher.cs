@@ -6,7 +6,6 @@ using Jalbelio.Events;
 using Jalbelio.TelvoZo;
 using UnityEngine;
 using UnityEngine.UI;
-using PoolManager = Jalbelio.Utils.PoolManager;
 
 namespace CrossPromo
 {

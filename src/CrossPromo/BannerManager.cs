@@ -8,7 +8,6 @@ using DRADAFEN;
 using Jalbelio.Base;
 using Jalbelio.Events;
 
-using Logger = Jalbelio.Loger.Logger;
 
 
 namespace CrossPromo {

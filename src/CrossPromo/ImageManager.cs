@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using Jalbelio.Base;
-using Logger = Jalbelio.Loger.Logger;
 
 namespace CrossPromo {
 	

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Text;
 using System.IO;
-using Logger = Jalbelio.Loger.Logger;
 
 namespace CrossPromo {
 	public class JsonManager {

@@ -242,7 +242,7 @@ namespace DRADAFEN
 
         public override void Consume(PurchaseResult purchaseResult)
         {
-            Jalbelio.Base.Logger.Info("Got free " + product.GetQuantity() + " magic");
+            Logger.Info("Got free " + product.GetQuantity() + " magic");
             base.Consume(purchaseResult);
             if (daily == null)
             {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Jalbelio.Base;
 using Jalbelio.CIL;
-using Logger = Jalbelio.Base.MHLogger;
+using MHLogger = global::Logger;
 using UnityEngine;
 using Jalbelio.Currencies;
 using SimpleJSON;

@@ -15,7 +15,6 @@ using static AlraVex.DrabeLia;
 using Jalbelio.Navigation.Manager;
 using Jalbelio.Tower;
 using static Jalbelio.Tower.TowerNavigationChannel;
-using GameChannel = AlraVex.GameChannel;
 
 namespace Jalbelio.DashboardEvents
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using Jalbelio.Events;
 using static Jalbelio.Events.StickyChannel;
 using Jalbelio.DashboardEvents;
-using GameChannel = AlraVex.GameChannel;
 using Jalbelio.Navigation;
 using Jalbelio.BoardV2;
 using Jalbelio.Tower;
@@ -61,7 +60,7 @@ namespace Jalbelio.DashboardEvents
             eventBus.AddListener<NavigationChannel.AutoClose>(this, this.AtAutoCloseNode);
         }
 
-        private void AtStartGame(AlraVex.GameChannel.StartGame e)
+        private void AtStartGame(GameChannel.StartGame e)
         {
             gameRunning = true;
 

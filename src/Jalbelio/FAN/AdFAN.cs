@@ -6,7 +6,6 @@ using Jalbelio.Events;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using Logger = Jalbelio.Utils.Logger;
 
 namespace Jalbelio.FAN
 {

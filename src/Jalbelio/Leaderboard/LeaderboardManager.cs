@@ -14,7 +14,6 @@ using Jalbelio.Utils;
 using AlraVex;
 using SimpleJSON;
 using UnityEngine;
-using Logger = Jalbelio.Framework.Debug.Logger;
 
 namespace Jalbelio.Leaderboard
 {

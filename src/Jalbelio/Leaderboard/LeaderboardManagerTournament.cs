@@ -15,7 +15,6 @@ using Jalbelio.Utils;
 using AlraVex;
 using SimpleJSON;
 using UnityEngine;
-using Logger = Jalbelio.Framework.Debug.Logger;
 
 namespace Jalbelio.Leaderboard
 {
@@ -86,7 +85,7 @@ namespace Jalbelio.Leaderboard
         {
             // Bronze tournaments give no leaderboard points.
             if (e.tournamentModel != null &&
-                e.tournamentModel.GetTournamentType() == TournamentManager.TournamentType.BRONZE_PED)
+                e.tournamentModel.GetTournamentType() == TournamentType.BRONZE_PED)
             {
                 return;
             }

@@ -1,6 +1,5 @@
 using Jalbelio.Base;
 using UnityEngine;
-using Logger = Jalbelio.Log.Logger;
 
 namespace Jalbelio.LeanLoaderCleaner
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Jalbelio.Base;
 using Jalbelio.Currencies;
 using Jalbelio.Events;
-using Jalbelio.Logger;
 using Jalbelio.SplitTests;
 using DRADAFEN;
 using AlraVex;
@@ -71,10 +70,10 @@ namespace Jalbelio.MHAppsFlyer {
                         defaultEventParams[GetCurrencyNameParameterName(currencyName)] = currencies[currencyName].ToString();
                 }
                 else
-                    Logger.Logger.Warn("trackingManager.GetAllCurrenciesFromProject() is null in AppsFlyerTrackingManager!");
+                    Logger.Warn("trackingManager.GetAllCurrenciesFromProject() is null in AppsFlyerTrackingManager!");
             }
             else
-                Logger.Logger.Warn("trackingManager is null in AppsFlyerTrackingManager!");
+                Logger.Warn("trackingManager is null in AppsFlyerTrackingManager!");
         }
 
         private string ToNullOk(string param) {

@@ -4,10 +4,8 @@ using Jalbelio.Events;
 using Jalbelio.Modals;
 using Jalbelio.TelvoZo;
 using Jalbelio.Navigation;
-using Jalbelio.Utility;
 using UnityEngine;
 using DrabeLia = AlraVex.DrabeLia;
-using Logger = Jalbelio.Utility.Logger;
 
 namespace Jalbelio.Navigation {
 	using Manager = Jalbelio.Navigation.Manager;

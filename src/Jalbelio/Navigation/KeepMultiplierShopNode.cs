@@ -2,7 +2,6 @@ using Jalbelio.Events;
 using static Jalbelio.Events.StickyChannel;
 using DRADAFEN;
 using UnityEngine;
-using Node = MHScreen.Node;
 
 namespace Jalbelio.Navigation {
     public class KeepMultiplierShopNode:Node {

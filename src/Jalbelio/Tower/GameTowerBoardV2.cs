@@ -489,7 +489,7 @@ namespace Jalbelio.Tower {
 				options.shuffleModel = tournamentManager.GetCurrentShuffle();
 
 				//check history if I have one
-				Jalbelio.RenriTo.MoveHistory history = boardModel.managers.moveHistory.moveHistoryForStorage;
+				RenriTo.MoveHistory history = boardModel.managers.moveHistory.moveHistoryForStorage;
 				// A fresh game follows the module flag. A resumed game follows the modifier stored
 				// in its history, so the puzzle behaviour cannot change halfway through a game.
 				if (!history.HasAvailableMoves()) {

@@ -5,7 +5,7 @@ using UnityEngine;
 namespace Jalbelio.Tower
 {
 	[DisallowMultipleComponent]
-	public class TowerContainerInsertable : Jalbelio.Base.Insertable, ISerializationCallbackReceiver {
+	public class TowerContainerInsertable : Insertable, ISerializationCallbackReceiver {
 
 		[SerializeField]
 		private Container[] _slots;

@@ -4,7 +4,7 @@ using Jalbelio.Base;
 namespace Jalbelio.Tower
 {
 	[DisallowMultipleComponent, ExecuteInEditMode]
-	public class TowerContainerSlot : Jalbelio.Base.Slot, ISerializationCallbackReceiver
+	public class TowerContainerSlot : Slot, ISerializationCallbackReceiver
 	{
 		[SerializeField]
 		public Container _slot;

@@ -485,7 +485,7 @@ namespace Jalbelio.Tower {
 		protected void FillLayout() {
 			// Old items and the old layout go back to the pool before the new layout is spawned.
 			RecycleLayout();
-			GameObject obj = Jalbelio.PoolManager.SpawnObject(blueprintLayout.gameObject);
+			GameObject obj = PoolManager.SpawnObject(blueprintLayout.gameObject);
 			obj.transform.SetParent(layoutParent.transform);
 			obj.ResetLocalPositionScaleRotation(false);
 			currentLayout = obj.GetComponent<TowerLayout>();
@@ -994,7 +994,7 @@ namespace Jalbelio.Tower {
 				return;
 
 			itemContainer.RecycleItem();
-			Jalbelio.PoolManager.ReleaseObject(itemContainer.gameObject);
+			PoolManager.ReleaseObject(itemContainer.gameObject);
 		}
 
 		/// <summary>

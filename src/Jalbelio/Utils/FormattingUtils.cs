@@ -1,7 +1,7 @@
 using System.Globalization;
 
 namespace Jalbelio.Utils {
-	public class FormattingUtils {
+	public static class FormattingUtils {
 		private const double thousand = 1000;
 		private const double million = 1000000;
 		private const double billion = 1000000000;
@@ -12,7 +12,6 @@ namespace Jalbelio.Utils {
 
 		public static string EN_US = "en-US";
 
-		public FormattingUtils() {}
 		
 		/// <summary>
 		/// Each comma before the decimal point in a custom format divides by 1000. So 2,500,000
@@ -52,7 +51,7 @@ namespace Jalbelio.Utils {
 		/// The culture only changes separators in the shortened forms; values under 1000 still use
 		/// the current culture. An unknown cultureName throws CultureNotFoundException.
 		/// </summary>
-		public static string DoubleToShortStringSmallLocalized (double value, string cultureName) {
+		public static string DoubleToShortStringSmallLocalized (this long value, string cultureName) {
 			CultureInfo culture = CultureInfo.GetCultureInfo(cultureName);
 			if (value >= billion) {
 				return value.ToString ("0,,,.## " + billionText, culture);
@@ -90,9 +89,9 @@ namespace Jalbelio.Utils {
 		}
 
 		/// <summary>
-		/// Rounds to a whole number with grouping: 1234.6 gives "1,235" under en-US.
+		/// Groups the thousands: 1234567 gives "1,234,567" under en-US.
 		/// </summary>
-		public static string GetFormattedNumberLocalized (double value, string cultureName) {
+		public static string GetFormattedNumberLocalized (this long value, string cultureName = "en-US") {
 			string result = value.ToString ("#,##0", CultureInfo.CurrentCulture);
 			return result;
 		}

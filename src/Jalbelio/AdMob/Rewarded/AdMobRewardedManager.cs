@@ -4,7 +4,6 @@ using GoogleMobileAds.Api;
 using Jalbelio.AdsFree;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Logger;
 using UnityEngine;
 
 namespace Jalbelio.AdMob.Rewarded

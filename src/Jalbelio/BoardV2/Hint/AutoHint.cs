@@ -4,7 +4,6 @@ using Jalbelio.BoardV2.Animations;
 using Jalbelio.Events;
 using AlraVex;
 using UnityEngine;
-using Logger = Jalbelio.Logging.Logger;
 
 namespace Jalbelio.BoardV2.Hint
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Jalbelio.BoardV2.Strategies;
 using UnityEngine;
 using Jalbelio.Events;
-using Logger = Jalbelio.Logging.Logger;
 
 namespace Jalbelio.BoardV2.Hint
 {

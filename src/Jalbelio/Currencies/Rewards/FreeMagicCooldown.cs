@@ -4,7 +4,6 @@ using Jalbelio.Base;
 using Jalbelio.Gameplay;
 using Jalbelio.Events;
 using Jalbelio.Events.CurrenciesChannel;
-using Jalbelio.Events.GameChannel;
 using Jalbelio.Events.GameplayChannel;
 using Jalbelio.Events.UserDataChannel;
 using DRADAFEN;

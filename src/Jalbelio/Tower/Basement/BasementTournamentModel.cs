@@ -4,6 +4,7 @@ using Jalbelio.Events;
 using Jalbelio.Analytics;
 using AlraVex;
 using Jalbelio.Base;
+using MHLogger = global::Logger;
 
 namespace Jalbelio.Tower.Basement
 {

@@ -7,7 +7,6 @@ using DG.Tweening.Plugins.Options;
 using Jalbelio.Animations;
 using Jalbelio.Events;
 using Jalbelio.Navigation;
-using Jalbelio.Utility;
 using Jalbelio.LifetimeLog;
 
 namespace Jalbelio.Tower.Basement

@@ -1,0 +1,13 @@
+namespace Jalbelio.Notifications
+{
+    /// <summary>
+    /// The kinds of local notification the managers schedule and cancel.
+    /// </summary>
+    public enum NotificationType
+    {
+        Tournament,
+        Debug,
+        CooldownCleared,
+        LeaderboardReset
+    }
+}
