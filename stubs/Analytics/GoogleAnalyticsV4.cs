@@ -20,13 +20,13 @@ public class GoogleAnalyticsV4 : MonoBehaviour
     public void LogItem(ItemHitBuilder builder) => Log("item", builder);
     public void LogTransaction(TransactionHitBuilder builder) => Log("transaction", builder);
 
-    private void Log<T>(string kind, HitBuilder<T> builder) where T : HitBuilder<T>
+    private void Log<T>(string kind, HitBuilder<T> builder)
     {
         Debug.Log("[Google Analytics stand-in] " + otherTrackingCode + " " + kind + " " + builder);
     }
 }
 
-public abstract class HitBuilder<T> where T : HitBuilder<T>
+public abstract class HitBuilder<T>
 {
     protected readonly Dictionary<string, object> fields = new Dictionary<string, object>();
 
@@ -36,7 +36,7 @@ public abstract class HitBuilder<T> where T : HitBuilder<T>
     protected T Set(string key, object value)
     {
         fields[key] = value;
-        return (T)this;
+        return (T)(object)this;
     }
 
     public override string ToString()
