@@ -18,6 +18,13 @@ namespace Player
                 Console.Error.WriteLine("usage: Player cha1|tower|bistro|detective");
                 return 2;
             }
+            // The game-server stand-in; its address goes to the game through GAME_SERVER_URL
+            // (an address already set there is used instead).
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable(GameServer.ServerHost.Setting)))
+            {
+                GameServer.ServerHost.Start();
+            }
+            Console.WriteLine("[player] game server at " + Environment.GetEnvironmentVariable(GameServer.ServerHost.Setting));
             SceneSetup.Boot(game);
             Engine.Run(1f);
             Console.WriteLine("[player] " + game + " started; commands: wait <seconds>, quit");

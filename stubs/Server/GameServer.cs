@@ -99,6 +99,9 @@ namespace GameServer
             get { lock (gate) return analyticsEvents.Count; }
         }
 
+        /// <summary>Crash-report lines posted to the log input.</summary>
+        public int LogCount { get; private set; }
+
         public IList<string> CilIds
         {
             get { lock (gate) return users.Select(u => u.CilId).ToList(); }
@@ -235,6 +238,7 @@ namespace GameServer
                 }
                 if (segments[0] == "analytics") return Analytics(fields);
                 if (segments[0] == "nagging") return (200, Nagging());
+                if (segments[0] == "inputs") return (200, Data(new JsonObject { ["logged"] = ++LogCount }));
                 if (segments.Length >= 3 && segments[0] == "cil3" && last == "User") return (200, Cil(fields));
                 if (segments[0] == "shuffleUsage" && last == "Update") return (200, ShuffleUsage(fields));
                 switch (last)
