@@ -515,7 +515,8 @@ namespace GameServer
         {
             var data = Get(fields, "data");
             if (data == null) return (400, Error("no data"));
-            var payload = JsonNode.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(data)));
+            // The game puts the base64 in the query unescaped: a '+' arrives as a space.
+            var payload = JsonNode.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(data.Replace(' ', '+'))));
             var list = payload["e"] as JsonArray;
             if (list != null) analyticsEvents.AddRange(list.Select(e => e.DeepClone()));
             return (200, Data(new JsonObject { ["accepted"] = list == null ? 0 : list.Count }));
