@@ -18,11 +18,13 @@ namespace Player
                 Console.Error.WriteLine("usage: Player cha1|tower|bistro|detective");
                 return 2;
             }
-            // The game-server stand-in; its address goes to the game through GAME_SERVER_URL
-            // (an address already set there is used instead).
+            // The game-server stand-in, keeping what it was sent beside the players' data (a new
+            // install of the game finds its cloud save there); its address goes to the game
+            // through GAME_SERVER_URL (an address already set there is used instead).
             if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable(GameServer.ServerHost.Setting)))
             {
-                GameServer.ServerHost.Start();
+                GameServer.ServerHost.Start(System.IO.Path.Combine(
+                    Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".cardgames", "server"));
             }
             Console.WriteLine("[player] game server at " + Environment.GetEnvironmentVariable(GameServer.ServerHost.Setting));
             SceneSetup.Boot(game);

@@ -26,6 +26,16 @@ namespace GameServer
     {
         private HttpListener listener;
         private readonly object gate = new object();
+        private readonly string stateFile;
+
+        /// <summary>With a folder, what the server was sent is kept in it across runs.</summary>
+        public GameServer(string dataDir = null)
+        {
+            if (string.IsNullOrEmpty(dataDir)) return;
+            Directory.CreateDirectory(dataDir);
+            stateFile = Path.Combine(dataDir, "server.json");
+            if (File.Exists(stateFile)) Load(JsonNode.Parse(File.ReadAllText(stateFile)).AsObject());
+        }
 
         public string Url { get; private set; }
 
@@ -228,9 +238,22 @@ namespace GameServer
                 fields.Remove("__mvhq");
                 fields.Remove("__mvht");
             }
+            lock (gate)
+            {
+                var answer = Dispatch(path, fields);
+                if (stateFile != null)
+                {
+                    File.WriteAllText(stateFile + ".tmp", Save().ToJsonString());
+                    File.Move(stateFile + ".tmp", stateFile, true);
+                }
+                return answer;
+            }
+        }
+
+        private (int status, string body) Dispatch(string path, Dictionary<string, string> fields)
+        {
             var segments = path.Trim('/').Split('/');
             var last = segments[segments.Length - 1];
-            lock (gate)
             {
                 if (fields.TryGetValue("client_version", out var version) && string.CompareOrdinal(version, latestAppVersion) > 0)
                 {
@@ -256,6 +279,60 @@ namespace GameServer
                 }
             }
             return (404, Error("unknown endpoint " + path));
+        }
+
+        // ---------- state file ----------
+        private JsonObject Save()
+        {
+            return new JsonObject
+            {
+                ["latest_app_version"] = latestAppVersion,
+                ["users"] = new JsonArray(users.Select(u => (JsonNode)new JsonObject
+                {
+                    ["cilId"] = u.CilId, ["btoken"] = u.Btoken, ["created_at"] = u.CreatedAt,
+                    ["devices"] = new JsonArray(u.Devices.Select(d => (JsonNode)d).ToArray()),
+                    ["games"] = new JsonObject(u.Games.Select(g => KeyValuePair.Create(g.Key, (JsonNode)g.Value.DeepClone())))
+                }).ToArray()),
+                ["pushes"] = new JsonObject(pushes.Select(p => KeyValuePair.Create(p.Key, (JsonNode)new JsonArray(
+                    p.Value.Select(v => (JsonNode)new JsonObject { ["name"] = v.Key, ["value"] = v.Value }).ToArray())))),
+                ["boards"] = new JsonObject(boards.Select(b => KeyValuePair.Create(b.Key, (JsonNode)new JsonObject
+                {
+                    ["version"] = b.Value.Version,
+                    ["scores"] = new JsonArray(b.Value.Scores.Values.Select(c => (JsonNode)new JsonObject
+                    {
+                        ["id"] = c.Id, ["name"] = c.Name, ["points"] = c.Points, ["country"] = c.Country
+                    }).ToArray()),
+                    ["last"] = new JsonArray(b.Value.Last.Select(l => (JsonNode)new JsonObject
+                    {
+                        ["id"] = l.Key, ["rank"] = l.Value.rank, ["points"] = l.Value.points, ["version"] = l.Value.version
+                    }).ToArray())
+                })))
+            };
+        }
+
+        private void Load(JsonObject state)
+        {
+            latestAppVersion = (string)state["latest_app_version"] ?? "";
+            foreach (var u in state["users"].AsArray())
+            {
+                var user = new User { CilId = (string)u["cilId"], Btoken = (string)u["btoken"], CreatedAt = (long)u["created_at"] };
+                user.Devices.AddRange(u["devices"].AsArray().Select(d => (string)d));
+                foreach (var g in u["games"].AsObject()) user.Games[g.Key] = g.Value.DeepClone().AsObject();
+                users.Add(user);
+            }
+            foreach (var p in state["pushes"].AsObject())
+            {
+                pushes[p.Key] = p.Value.AsArray().Select(v => new KeyValuePair<string, string>((string)v["name"], (string)v["value"])).ToList();
+            }
+            foreach (var b in state["boards"].AsObject())
+            {
+                var board = boards[b.Key] = new Board { Version = (int)b.Value["version"] };
+                foreach (var c in b.Value["scores"].AsArray())
+                {
+                    board.Scores[(string)c["id"]] = new Score { Id = (string)c["id"], Name = (string)c["name"], Points = (long)c["points"], Country = (int)c["country"] };
+                }
+                foreach (var l in b.Value["last"].AsArray()) board.Last[(string)l["id"]] = ((int)l["rank"], (long)l["points"], (int)l["version"]);
+            }
         }
 
         private static long Now()
@@ -488,7 +565,7 @@ namespace GameServer
         {
             var data = new JsonObject
             {
-                ["baseUrls"] = new JsonArray(Url.Substring(Url.IndexOf("//")) + "/xpromo/"),
+                ["baseUrls"] = new JsonArray("//api.gamebackend.example/xpromo/"),
                 ["banners"] = new JsonArray(banners.Select(b => b.DeepClone()).ToArray())
             };
             var text = data.ToJsonString();
@@ -624,9 +701,10 @@ namespace GameServer
                     case "api/request":
                     case "staging-api/request":
                         var request = args[1].AsObject();
-                        var fields = new Dictionary<string, string>();
+                        var route = ((string)request["request"]).Split('?', 2);
+                        var fields = route.Length > 1 ? ParseForm(route[1]) : new Dictionary<string, string>();
                         foreach (var p in request["data"].AsObject()) fields[p.Key] = p.Value == null ? null : (string)p.Value;
-                        var (status, body) = server.Route("/" + (string)request["request"], fields);
+                        var (status, body) = server.Route("/" + route[0], fields);
                         answer = new JsonArray(status >= 400 ? (JsonNode)body : null, status, body);
                         break;
                     default:

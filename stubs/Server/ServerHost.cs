@@ -18,12 +18,15 @@ namespace GameServer
             get { return server; }
         }
 
-        /// <summary>Starts the stand-in once per process and sets GAME_SERVER_URL to it.</summary>
-        public static GameServer Start()
+        /// <summary>
+        /// Starts the stand-in once per process and sets GAME_SERVER_URL to it. With a folder, what
+        /// it was sent is kept there across runs (the player's), else in memory (tests).
+        /// </summary>
+        public static GameServer Start(string dataDir = null)
         {
             if (server == null)
             {
-                server = new GameServer();
+                server = new GameServer(dataDir);
                 server.Start();
                 Environment.SetEnvironmentVariable(Setting, server.Url);
             }
