@@ -36,6 +36,53 @@ namespace Player
 
         private static void BuildRoots(string game)
         {
+            BuildNavigationRoots();
+            AddStarter(game);
+        }
+
+        /// <summary>The game's navigation starter: it builds the Manager with its flow.</summary>
+        public static readonly Dictionary<string, string> Starters = new Dictionary<string, string>
+        {
+            ["cha1"] = "AlraVex.CHA1ManagerStarter",
+            ["tower"] = "Jalbelio.Tower.TowerManagerStarter",
+            ["bistro"] = "Jalbelio.Bistro.BistroManagerStarter",
+            ["detective"] = "Jalbelio.Tower.TowerDetectiveMagicStarter",
+        };
+
+        /// <summary>
+        /// What the scene holds for navigation: "AnimationManager" (coroutine host of plain
+        /// models), the "MHNavManager" canvas with one Canvas&lt;ScreenType&gt; layer per screen
+        /// type, the resource loader, SlotManager, NodeTransitionsViewModel and BackButtonManager.
+        /// Components are found by name, so a part that is not in the build yet is left out.
+        /// </summary>
+        private static void BuildNavigationRoots()
+        {
+            System.Reflection.Assembly.Load("Game");
+            Add(new GameObject("AnimationManager"), "ModelAnimator");
+            var navManager = new GameObject("MHNavManager");
+            Add(navManager, "UnityEngine.Canvas");
+            foreach (var layer in new[] { "Screen", "Modal", "Popup" })
+                new GameObject("Canvas" + layer).transform.SetParent(navManager.transform);
+            Add(new GameObject("ResourceLoader"), "Jalbelio.TelvoZo.ResourceLoader");
+            Add(new GameObject("SlotManager"), "SlotManager");
+            Add(new GameObject("NodeTransitionsViewModel"), "NodeTransitionsViewModel");
+            Add(new GameObject("BackButtonManager"), "Jalbelio.Navigation.BackButtonManager");
+        }
+
+        private static void AddStarter(string game)
+        {
+            Add(new GameObject("NavigationStarter"), Starters[game]);
+        }
+
+        private static Component Add(GameObject go, string typeName)
+        {
+            var type = TypeCache.Find(typeName);
+            if (type == null)
+            {
+                Console.WriteLine("[player] not in the build: " + typeName);
+                return null;
+            }
+            return go.AddComponent(type);
         }
     }
 }

@@ -3,7 +3,7 @@ using System.Collections;
 using DRADAFEN;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.ModalChannel;
+using static Jalbelio.Events.ModalChannel;
 using Jalbelio.Currencies;
 using UnityEngine;
 using UnityEngine.UI;

@@ -7,7 +7,7 @@ using Jalbelio.Framework.ProfileManager;
 using Jalbelio.Modals;
 using Jalbelio.Navigation;
 using Jalbelio.Localization;
-using Jalbelio.Events.ModalChannel;
+using static Jalbelio.Events.ModalChannel;
 using DG.Tweening;
 using UnityEngine.UI;
 

@@ -5,7 +5,7 @@ using static Jalbelio.Events.StickyChannel;
 using Jalbelio.CIL;
 using UnityEngine;
 using Jalbelio;
-using Jalbelio.Navigation.Manager;
+using static Jalbelio.Navigation.Manager;
 using AlraVex;
 
 /// <summary>

@@ -1,6 +1,6 @@
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Navigation.Manager;
+using static Jalbelio.Navigation.Manager;
 using UnityEngine;
 using DG.Tweening;
 

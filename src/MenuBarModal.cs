@@ -1,5 +1,5 @@
 using Jalbelio.Modals;
-using Jalbelio.Events.ModalChannel;
+using static Jalbelio.Events.ModalChannel;
 using Jalbelio.Base;
 
 /// <summary>

@@ -3,11 +3,10 @@ using Jalbelio.Base;
 using DG.Tweening;
 using AlraVex;
 using Jalbelio.Navigation;
-using Jalbelio.Utility;
 using DrabeLia = AlraVex.DrabeLia;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using ModalChannel = Jalbelio.Modals.ModalChannel;
+using ModalChannel = Jalbelio.Events.ModalChannel;
 using NavigationChannel = Jalbelio.Navigation.NavigationChannel;
 
 [Serializable]

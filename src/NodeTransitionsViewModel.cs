@@ -5,7 +5,6 @@ using System.Text;
 using Jalbelio;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Maintenance.Framework;
 using Jalbelio.Modals;
 using Jalbelio.Navigation;
 using UnityEngine;

@@ -2,7 +2,7 @@ using UnityEngine;
 using Jalbelio.Events;
 using Jalbelio.Base;
 using Jalbelio.Modals;
-using Jalbelio.Events.ModalChannel;
+using static Jalbelio.Events.ModalChannel;
 using Jalbelio.Currencies;
 using System.Collections;
 using Jalbelio;

@@ -4,7 +4,7 @@ using Jalbelio.Events;
 using Jalbelio.TelvoZo;
 using Jalbelio.Modals;
 using Jalbelio.Navigation;
-using Jalbelio.Navigation.Manager;
+using static Jalbelio.Navigation.Manager;
 using UnityEngine;
 
 /// <summary>

@@ -5,7 +5,7 @@ using Jalbelio.Events;
 using Jalbelio.TelvoZo;
 using Jalbelio.Modals;
 using Jalbelio.Navigation;
-using Jalbelio.Navigation.Manager;
+using static Jalbelio.Navigation.Manager;
 using Jalbelio.UI;
 using UnityEngine;
 

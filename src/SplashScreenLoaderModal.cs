@@ -1,5 +1,5 @@
 using Jalbelio.Events;
-using Jalbelio.Events.ModalChannel;
+using static Jalbelio.Events.ModalChannel;
 using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Modals;
 using Jalbelio.TelvoZo;

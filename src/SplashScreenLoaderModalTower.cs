@@ -1,4 +1,4 @@
-using Jalbelio.Events.ModalChannel;
+using static Jalbelio.Events.ModalChannel;
 using Jalbelio.TelvoZo;
 /// <summary>
 /// Variant of SplashScreenLoaderModal whose progress bar starts at a higher value

@@ -2,7 +2,7 @@ using DG.Tweening;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Events.SoundChannel;
-using Jalbelio.Events.ModalChannel;
+using static Jalbelio.Events.ModalChannel;
 using Jalbelio.Modals;
 using UnityEngine;
 namespace AlraVex {

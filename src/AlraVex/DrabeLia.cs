@@ -1,4 +1,4 @@
-using Jalbelio.Navigation.Manager;
+using static Jalbelio.Navigation.Manager;
 using Jalbelio.Events;
 
 namespace AlraVex

@@ -1,6 +1,6 @@
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.ModalChannel;
+using static Jalbelio.Events.ModalChannel;
 using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Framework.FTUE;
 using Jalbelio.Modals;

@@ -7,8 +7,8 @@ using Jalbelio.Navigation;
 using CrossPromo.Utils;
 using System.Collections.Generic;
 using static Jalbelio.Events.StickyChannel;
-using Jalbelio.Navigation.NavigationChannel;
-using Jalbelio.Navigation.Manager;
+using static Jalbelio.Navigation.NavigationChannel;
+using static Jalbelio.Navigation.Manager;
 
 namespace CrossPromo
 {

@@ -3,7 +3,7 @@ using UnityEngine.UI;
 
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.ModalChannel;
+using static Jalbelio.Events.ModalChannel;
 using Jalbelio.Modals;
 using Jalbelio.Navigation;
 using CrossPromo;

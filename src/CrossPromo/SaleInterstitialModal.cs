@@ -7,7 +7,7 @@ using Jalbelio.Base;
 using Jalbelio.Modals;
 using Jalbelio.Navigation;
 using Jalbelio.Events;
-using Jalbelio.Events.ModalChannel;
+using static Jalbelio.Events.ModalChannel;
 using AlraVex;
 using DRADAFEN;
 

@@ -12,7 +12,7 @@ using AlraVex;
 using Jalbelio.Tower.Basement;
 using static Jalbelio.Tower.Basement.BasementNavigationChannel;
 using static AlraVex.DrabeLia;
-using Jalbelio.Navigation.Manager;
+using static Jalbelio.Navigation.Manager;
 using Jalbelio.Tower;
 using static Jalbelio.Tower.TowerNavigationChannel;
 using GameChannel = AlraVex.GameChannel;

@@ -1,7 +1,7 @@
 using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.LanguageSelection;
-using Jalbelio.Navigation.Manager;
+using static Jalbelio.Navigation.Manager;
 using Jalbelio.Tower.Menu;
 using AlraVex;
 using System;

@@ -9,7 +9,7 @@ using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Base;
 using AlraVex.SpecialEvents;
 using Jalbelio.Navigation;
-using Jalbelio.Navigation.Manager;
+using static Jalbelio.Navigation.Manager;
 using static Jalbelio.Events.DebugChannel;
 
 namespace Jalbelio.Leaderboard

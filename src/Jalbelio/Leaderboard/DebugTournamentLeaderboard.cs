@@ -2,7 +2,7 @@ using UnityEngine;
 using Jalbelio.Events;
 using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Base;
-using Jalbelio.Navigation.Manager;
+using static Jalbelio.Navigation.Manager;
 using static Jalbelio.Events.DebugChannel;
 using Jalbelio.Currencies;
 

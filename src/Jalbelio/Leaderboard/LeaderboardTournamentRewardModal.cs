@@ -3,7 +3,7 @@ using DG.Tweening;
 using DRADAFEN;
 using Jalbelio.Currencies;
 using Jalbelio.Events;
-using Jalbelio.Events.ModalChannel;
+using static Jalbelio.Events.ModalChannel;
 using static Jalbelio.Events.StickyChannel;
 using Jalbelio.TelvoZo;
 using UnityEngine;

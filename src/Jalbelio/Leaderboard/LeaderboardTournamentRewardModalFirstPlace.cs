@@ -2,7 +2,7 @@ using System;
 using Jalbelio.Base;
 using Jalbelio.Currencies;
 using Jalbelio.Events;
-using Jalbelio.Events.ModalChannel;
+using static Jalbelio.Events.ModalChannel;
 using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Modals;
 using UnityEngine;

@@ -1,6 +1,6 @@
 using Jalbelio.Currencies;
 using Jalbelio.Events;
-using Jalbelio.Events.ModalChannel;
+using static Jalbelio.Events.ModalChannel;
 using Jalbelio.TelvoZo;
 using Jalbelio.Navigation;
 using SimpleJSON;

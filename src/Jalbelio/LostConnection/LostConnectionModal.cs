@@ -6,7 +6,7 @@ using Jalbelio.Events;
 using Jalbelio.Events.AbstractModal;
 using Jalbelio.Events.SceneChannel;
 using Jalbelio.Framework.PersistentConnection;
-using Jalbelio.Events.ModalChannel;
+using static Jalbelio.Events.ModalChannel;
 using Jalbelio.Modals;
 using Jalbelio.Base;
 

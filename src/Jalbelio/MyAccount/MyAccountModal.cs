@@ -8,7 +8,7 @@ using static Jalbelio.Events.FacebookChannel;
 using CIL=Jalbelio.CIL;
 using CILMV2 = Jalbelio.CIL;
 using static Jalbelio.Events.StickyChannel;
-using Jalbelio.Events.ModalChannel;
+using static Jalbelio.Events.ModalChannel;
 using static Jalbelio.CIL.CilEventChannel;
 
 namespace Jalbelio.MyAccount

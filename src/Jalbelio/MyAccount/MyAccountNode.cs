@@ -3,7 +3,7 @@ using Jalbelio.CIL;
 using Jalbelio.Events;
 using Jalbelio.TelvoZo;
 using Jalbelio.Navigation;
-using Jalbelio.Navigation.Manager;
+using static Jalbelio.Navigation.Manager;
 using CILMV2 = Jalbelio.CIL;
 using UnityEngine;
 

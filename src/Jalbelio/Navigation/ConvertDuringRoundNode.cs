@@ -1,7 +1,7 @@
 namespace Jalbelio.Navigation
 {
     using System.Collections.Generic;
-    using MHResources;
+    using Jalbelio.TelvoZo;
 
     /// <summary>
     /// Navigation entry that attaches the convert-during-round modal. It is always valid and needs

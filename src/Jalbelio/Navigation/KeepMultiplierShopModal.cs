@@ -1,6 +1,6 @@
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.ModalChannel;
+using static Jalbelio.Events.ModalChannel;
 using Jalbelio.Leaderboard;
 using Jalbelio.Leaderboard.IAP;
 using Jalbelio.Modals;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Jalbelio.Base;
 using Jalbelio.TelvoZo;
 using Jalbelio.MHTime;
-using Jalbelio.Navigation.NavigationChannel;
+using static Jalbelio.Navigation.NavigationChannel;
 
 namespace Jalbelio.Navigation
 {
@@ -65,7 +65,7 @@ namespace Jalbelio.Navigation
                 return new NodeResources(
                     new List<ResourceOptions>
                     {
-                        new ResourceOptions(GetResourceSlug("LeaderboardModal"), MHResources.ResourceType.Required)
+                        new ResourceOptions(GetResourceSlug("LeaderboardModal"), Jalbelio.TelvoZo.ResourceType.Required)
                     }
                 );
             }

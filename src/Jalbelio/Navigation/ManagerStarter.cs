@@ -40,7 +40,7 @@ namespace Jalbelio.Navigation
 			{
 				// Manager setup has to run before any Open is published, so both wait until
 				// modules have loaded.
-				Manager.Instance.Setup();
+				(Manager.Instance ?? new Manager(new CHA1ScreenFlow())).Setup();
 				StartNavigation();
 			});
 		}

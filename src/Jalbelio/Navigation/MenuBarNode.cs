@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.ModalChannel;
+using static Jalbelio.Events.ModalChannel;
 using Jalbelio.Events.DisplayChannel;
 using Jalbelio.Tower;
 using Jalbelio.TelvoZo;

@@ -3,7 +3,6 @@ using System.Text;
 using Jalbelio;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Maintenance.Framework;
 using Jalbelio.Modals;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -7,7 +7,7 @@ using Jalbelio.Events.NotifyChannel;
 using Jalbelio.Events.OfferChannel;
 using Jalbelio.MHC;
 using Jalbelio.Navigation;
-using Jalbelio.Navigation.Manager;
+using static Jalbelio.Navigation.Manager;
 using NavigationChannel = Jalbelio.Navigation.NavigationChannel;
 using Offer.Handler;
 using Jalbelio.Frame;

@@ -13,7 +13,7 @@ using Jalbelio.Base;
 using Jalbelio.ArtifactStorage;
 using Jalbelio.Framework.Audio;
 using Jalbelio.Navigation;
-using Jalbelio.Navigation.Manager;
+using static Jalbelio.Navigation.Manager;
 using Jalbelio.Modals;
 using Jalbelio.BoardV2;
 using Jalbelio.BoardV2.Animations;

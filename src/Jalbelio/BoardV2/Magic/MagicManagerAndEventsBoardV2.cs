@@ -11,7 +11,7 @@ namespace Jalbelio.BoardV2.Magic
 	using Jalbelio.Events;
 	using static Jalbelio.Events.StickyChannel;
 	using Jalbelio.Navigation;
-	using Jalbelio.Navigation.Manager;
+	using static Jalbelio.Navigation.Manager;
 	using Jalbelio.Store;
 	using Jalbelio.Store.Channel;
 	using Jalbelio.Tower.ThemeScreen.Channel;

@@ -2,7 +2,7 @@ using Jalbelio.BoardV2;
 using Jalbelio.Events;
 using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Navigation;
-using Jalbelio.Navigation.Manager;
+using static Jalbelio.Navigation.Manager;
 using Jalbelio.Navigation.TransitionPopup;
 using Jalbelio.Tower;
 using Jalbelio.Tower.Basement;

@@ -1,7 +1,7 @@
 using AlraVex;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.ModalChannel;
+using static Jalbelio.Events.ModalChannel;
 using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Modals;
 using Jalbelio.Navigation;

@@ -3,7 +3,7 @@ using Jalbelio.Base;
 using Jalbelio.BoardV2;
 using Jalbelio.Events;
 using Jalbelio.Framework.FTUE;
-using Jalbelio.Navigation.Manager;
+using static Jalbelio.Navigation.Manager;
 using Jalbelio.Sound;
 using UnityEngine;
 using static Jalbelio.Navigation.NavigationChannel;

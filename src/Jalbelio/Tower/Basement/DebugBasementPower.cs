@@ -1,7 +1,7 @@
 using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Navigation;
-using Jalbelio.Navigation.Manager;
+using static Jalbelio.Navigation.Manager;
 using UnityEngine;
 
 namespace Jalbelio.Tower.Basement

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Jalbelio.Events;
 using Jalbelio.Modals;
-using Jalbelio.Navigation.Manager;
+using static Jalbelio.Navigation.Manager;
 using Jalbelio.Base;
 using Jalbelio.Tower;
 using Jalbelio.StorageMHModule;

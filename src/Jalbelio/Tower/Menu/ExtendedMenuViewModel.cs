@@ -7,7 +7,7 @@ using Jalbelio.Events;
 using static Jalbelio.Events.MenuChannel;
 using Jalbelio.Menu;
 using Jalbelio.Navigation;
-using Jalbelio.Navigation.Manager;
+using static Jalbelio.Navigation.Manager;
 using AlraVex;
 
 namespace Jalbelio.Tower.Menu

@@ -1,0 +1,322 @@
+using System;
+using System.Collections.Generic;
+using Jalbelio.Base;
+using Jalbelio.Events;
+using UnityEngine;
+
+namespace Jalbelio.Navigation
+{
+    /// <summary>
+    /// The screen stack. Open attaches a screen's node, or expands a meta screen into the
+    /// screens its flow lists and opens them one after another: each closes before the next is
+    /// tried, and a node that is not valid is skipped. Close pops closed screens from the top and
+    /// resumes what is below: the next screen of a meta screen, a screen's node, or the root.
+    /// Everything runs inside Publish, so a Close and the next Open happen in the same frame.
+    /// </summary>
+    public class Manager : BelriLin
+    {
+        /// <summary>
+        /// The canvas layer of a screen ("Canvas" + name under MHNavManager), lowest first.
+        /// </summary>
+        public enum ScreenType
+        {
+            Screen,
+            Modal,
+            Popup
+        }
+
+        public static Manager Instance { get; private set; }
+
+        private IScreenFlow flow;
+        private Dictionary<string, MHScreen[]> flows = new Dictionary<string, MHScreen[]>();
+        private Dictionary<string, Node> nodes = new Dictionary<string, Node>();
+        private NavStack navStack;
+        private IEventBus eventBus = EventBus.Instance;
+        private NodeTransitionsViewModel transitions;
+
+        public Manager(IScreenFlow flow)
+        {
+            this.flow = flow;
+            navStack = new NavStack(this);
+            Instance = this;
+        }
+
+        public void Setup()
+        {
+            // Subscribed before the flow publishes, so no registration is lost to the sticky
+            // buffer's length.
+            eventBus.AddListener<StickyChannel.RegisterNode>(this, AtRegisterNode);
+            eventBus.AddListener<StickyChannel.ProviderRequestAsync<NodeTransitionsViewModel>>(this, ev => transitions = ev.instance);
+            eventBus.AddListener<NavigationChannel.Open>(this, AtOpen);
+            eventBus.AddListener<NavigationChannel.Close>(this, AtClose);
+            eventBus.AddListener<NavigationChannel.Continue>(this, AtContinue);
+            eventBus.AddListener<NavigationChannel.ResetStack>(this, AtResetStack);
+            flow.Setup(this, eventBus);
+            flows = flow.GetScreens();
+        }
+
+        private void AtRegisterNode(StickyChannel.RegisterNode ev)
+        {
+            // The first registration of a name wins, as in NodeTransitionsViewModel.
+            if (!nodes.ContainsKey(ev.screenName))
+            {
+                nodes.Add(ev.screenName, ev.node);
+            }
+        }
+
+        private void AtOpen(NavigationChannel.Open ev)
+        {
+            bool opened = OpenScreen(ev.screen, ev.args ?? ev.screen.args, true);
+            if (ev.callback != null)
+            {
+                ev.callback(opened);
+            }
+        }
+
+        private bool OpenScreen(MHScreen screen, object args, bool direct)
+        {
+            string name = screen;
+            if (screen is RootScreen)
+            {
+                return OpenNode(screen, args);
+            }
+
+            if (flows.ContainsKey(name) && (screen.IsMetaScreen || direct))
+            {
+                if (screen.IsMetaScreen)
+                {
+                    return OpenMeta(screen, args);
+                }
+
+                // A plain screen listed as a flow key opens as the screen its flow names (e.g.
+                // with another layer).
+                MHScreen retyped = flows[name][0];
+                return OpenScreen(retyped, args ?? retyped.args, retyped.IsMetaScreen);
+            }
+
+            if (screen.IsMetaScreen)
+            {
+                Debug.LogWarning("[NavMgr] No flow for meta screen " + name);
+                return false;
+            }
+
+            return OpenNode(screen, args);
+        }
+
+        private bool OpenNode(MHScreen screen, object args)
+        {
+            string name = screen;
+            Node node;
+            if (!nodes.TryGetValue(name, out node) || node == null)
+            {
+                Debug.LogError("[NavMgr] No node registered for " + name);
+                return false;
+            }
+
+            for (int i = 0; i < navStack.Count(); i++)
+            {
+                NavObject entry = navStack.Get(i);
+                if (entry.queue == null && entry.navScreen == screen && !entry.navScreen.markedForClosing)
+                {
+                    Log("[NavMgr] Already open " + name);
+                    return false;
+                }
+            }
+
+            NavObject navObject = new NavObject { navScreen = screen };
+            try
+            {
+                if (!node.IsValid(args))
+                {
+                    Debug.Log("[NavMgr] Skip " + name + " (not valid)");
+                    return false;
+                }
+
+                navStack.Add(navObject);
+                screen.markedForClosing = false;
+                node.screen = screen;
+                Debug.Log("[NavMgr] Open " + name);
+                node.Attach(screen, args);
+            }
+            catch (Exception e)
+            {
+                // A node whose parts are missing is skipped and the flow goes on.
+                Debug.LogError("[NavMgr] Skip " + name + ": " + e.Message);
+                RemoveEntry(navObject);
+                return false;
+            }
+
+            eventBus.Publish(new NavigationChannel.AutoOpen(screen, args));
+            if (transitions == null)
+            {
+                node.ShowModal();
+                node.AfterEnterAnimationFinished();
+            }
+            PublishDebugStack();
+            return true;
+        }
+
+        private bool OpenMeta(MHScreen screen, object args)
+        {
+            string name = screen;
+            NavObject entry = new NavObject { navScreen = screen, queue = (MHScreen[])flows[name].Clone() };
+            entry.queueData["args"] = args;
+            screen.markedForClosing = false;
+            navStack.Add(entry);
+            if (!nodes.ContainsKey(name))
+            {
+                nodes.Add(name, null);
+            }
+
+            Debug.Log("[NavMgr] Open meta " + name);
+            Node node = nodes[name];
+            if (node != null)
+            {
+                if (!node.IsValid(args))
+                {
+                    RemoveEntry(entry);
+                    return false;
+                }
+                node.screen = screen;
+                node.Attach(screen, args);
+            }
+
+            eventBus.Publish(new NavigationChannel.AutoOpen(screen, args));
+            return Advance(entry);
+        }
+
+        /// <summary>
+        /// Opens the next screen of a meta entry that can open; when none is left the meta entry
+        /// closes and what is below it resumes.
+        /// </summary>
+        private bool Advance(NavObject entry)
+        {
+            object metaArgs = entry.queueData["args"];
+            while (entry.queueIndex + 1 < entry.queue.Length)
+            {
+                entry.queueIndex++;
+                MHScreen item = entry.queue[entry.queueIndex];
+                object itemArgs = item.args ?? metaArgs;
+                if (item.IsMetaScreen)
+                {
+                    OpenMeta(item, itemArgs);
+                    return true;
+                }
+
+                if (OpenNode(item, itemArgs))
+                {
+                    return true;
+                }
+            }
+
+            entry.navScreen.markedForClosing = true;
+            CleanupAndResume(null);
+            return false;
+        }
+
+        private void AtClose(NavigationChannel.Close ev)
+        {
+            for (int i = navStack.Count() - 1; i >= 0; i--)
+            {
+                MHScreen stacked = navStack.Get(i).navScreen;
+                if (stacked == ev.screen && !stacked.markedForClosing)
+                {
+                    stacked.markedForClosing = true;
+                    break;
+                }
+            }
+
+            CleanupAndResume(null);
+        }
+
+        private void AtContinue(NavigationChannel.Continue ev)
+        {
+            NavObject meta = navStack.GetLastMetaScreen();
+            if (meta == null)
+            {
+                OpenScreen(ev.screen, ev.screen.args, true);
+                return;
+            }
+
+            List<MHScreen> queue = new List<MHScreen>(meta.queue);
+            queue.Insert(meta.queueIndex + 1, ev.screen);
+            meta.queue = queue.ToArray();
+            PublishDebugStack();
+        }
+
+        private void AtResetStack(NavigationChannel.ResetStack ev)
+        {
+            for (int i = navStack.Count() - 1; i >= 0; i--)
+            {
+                MHScreen stacked = navStack.Get(i).navScreen;
+                if (!(stacked is RootScreen))
+                {
+                    stacked.markedForClosing = true;
+                }
+            }
+
+            CleanupAndResume(ev.args);
+        }
+
+        /// <summary>
+        /// Pops the closed screens from the top, then resumes the new top: a meta screen goes on
+        /// with its flow, a screen or the root gets Resume.
+        /// </summary>
+        private void CleanupAndResume(object rootArgs)
+        {
+            NavObject before = navStack.Last();
+            navStack.CleanupClosedScreens(nodes, null);
+            NavObject top = navStack.Last();
+            PublishDebugStack();
+            if (top == null || top == before)
+            {
+                return;
+            }
+
+            if (top.queue != null)
+            {
+                Advance(top);
+                return;
+            }
+
+            Node node;
+            if (nodes.TryGetValue(top.navScreen, out node) && node != null)
+            {
+                node.Resume(top.navScreen is RootScreen ? rootArgs : null);
+            }
+        }
+
+        public void DeattachNode(MHScreen screen, object args)
+        {
+            Node node;
+            nodes.TryGetValue(screen, out node);
+            Debug.Log("[NavMgr] Close " + (string)screen);
+            if (node != null)
+            {
+                node.Deattach(screen, args);
+            }
+
+            eventBus.Publish(new NavigationChannel.AutoClose(screen, args));
+            if (node != null && transitions == null)
+            {
+                node.AfterExitAnimationFinished();
+            }
+        }
+
+        private void RemoveEntry(NavObject entry)
+        {
+            if (navStack.Last() == entry)
+            {
+                navStack.RemoveLast();
+            }
+        }
+
+        private void PublishDebugStack()
+        {
+            if (Debug.isDebugBuild)
+            {
+                eventBus.Publish(new NavigationChannel.DebugFullNavStack(navStack.DumpFullStack()));
+            }
+        }
+    }
+}

@@ -1,0 +1,189 @@
+using Jalbelio.Base;
+using Jalbelio.Events;
+using Jalbelio.Modals;
+using Jalbelio.TelvoZo;
+using UnityEngine;
+using UnityEngine.Events;
+
+namespace Jalbelio.Navigation
+{
+    /// <summary>
+    /// One screen of the flow: the Manager asks IsValid right before Attach, and calls Deattach
+    /// when the screen closes. A node is created once per screen name and reused across opens.
+    /// Nodes with a modal attach it with AttachModalWithCallback; NodeTransitionsViewModel then
+    /// shows it and runs the enter and exit hand-shakes through the hooks below.
+    /// </summary>
+    public abstract class Node : BelriLin
+    {
+        protected IEventBus eventBus = EventBus.Instance;
+
+        public MHScreen screen;
+        public bool hasModal = true;
+        public bool ignoreEnterTransition;
+        public bool ignoreExitTransition;
+        public bool destroyModalImmediatelyAtDetach;
+        public Modal modal;
+        public ModalViewModel modalView;
+
+        private string slotName;
+        private bool shown;
+        private bool entered;
+        private UnityAction enterCallback;
+        private UnityAction exitCallback;
+
+        public abstract bool IsValid(object args);
+
+        public abstract void Attach(MHScreen screen, object args);
+
+        public abstract void Deattach(MHScreen screen, object args);
+
+        public abstract string GetFeatureSlug();
+
+        public virtual void Resume(object args)
+        {
+        }
+
+        public virtual NodeResources GetResourcePaths()
+        {
+            return null;
+        }
+
+        protected virtual void CustomModalSetup(GameObject contentInstance)
+        {
+        }
+
+        protected FeatureSkinElementSlugs GetResourceSlug(string resourceSlug, string skinSlug = null)
+        {
+            return new FeatureSkinElementSlugs(GetFeatureSlug(), resourceSlug, skinSlug);
+        }
+
+        /// <summary>
+        /// Loads the content prefab and has SlotManager wrap it in a modal on the screen's layer,
+        /// in the slot named by the content's first label. Synchronous: modal, modalView and
+        /// CustomModalSetup are done when this returns.
+        /// </summary>
+        protected void AttachModalWithCallback(FeatureSkinElementSlugs slug, MHScreen screen)
+        {
+            GameObject prefab = ResourceLoader.LoadPrefab(slug);
+            if (prefab == null)
+            {
+                throw new UnityException("Cannot load modal prefab " + slug);
+            }
+
+            ModalInsertable insertable = prefab.GetComponent<ModalInsertable>();
+            this.screen = screen;
+            slotName = insertable.labels[0];
+            shown = false;
+            entered = false;
+            eventBus.Publish(new SlotChannel.AttachModal(insertable, slotName, screen, this, (m, v) =>
+            {
+                modal = m;
+                modalView = v;
+            }, CustomModalSetup));
+        }
+
+        public void ShowModal()
+        {
+            if (modalView == null)
+            {
+                return;
+            }
+
+            modalView.gameObject.SetActive(true);
+            if (!shown)
+            {
+                shown = true;
+                modal.myBus.Publish(new ModalChannel.AtModalShow());
+            }
+        }
+
+        public void HideModal()
+        {
+            if (modalView == null)
+            {
+                return;
+            }
+
+            modalView.gameObject.SetActive(false);
+            if (shown)
+            {
+                shown = false;
+                modal.myBus.Publish(new ModalChannel.AtModalHide());
+            }
+        }
+
+        public bool isVisible()
+        {
+            return modalView != null && modalView.gameObject.activeSelf;
+        }
+
+        /// <summary>
+        /// Lets the modal play its enter animation; done runs once AfterEnterAnimationFinished
+        /// is called. The modal base has no animation of its own, so it finishes at once unless
+        /// the content already did.
+        /// </summary>
+        public void SetStartEnterAnimationAllowed(UnityAction done)
+        {
+            enterCallback = done;
+            if (modal != null)
+            {
+                modal.myBus.Publish(new ModalChannel.AtModalEnter());
+            }
+            AfterEnterAnimationFinished();
+        }
+
+        public void AfterEnterAnimationFinished()
+        {
+            if (modal != null && !entered)
+            {
+                entered = true;
+                modal.myBus.Publish(new ModalChannel.AtModalInAnimationFinished());
+            }
+
+            UnityAction callback = enterCallback;
+            enterCallback = null;
+            if (callback != null)
+            {
+                callback();
+            }
+        }
+
+        /// <summary>
+        /// Lets the modal play its exit animation (ModalViewModel.Finish already announced it
+        /// when the modal closed itself); done runs once the modal is detached.
+        /// </summary>
+        public void SetStartExitAnimationAllowed(UnityAction done)
+        {
+            exitCallback = done;
+            if (modal != null && !modal.CurrentStatus.HasValue)
+            {
+                modal.myBus.Publish(new ModalChannel.AtModalExit());
+            }
+            AfterExitAnimationFinished();
+        }
+
+        /// <summary>
+        /// Detaches the modal from its slot. Safe to call more than once.
+        /// </summary>
+        public void AfterExitAnimationFinished()
+        {
+            if (modal != null)
+            {
+                Modal closing = modal;
+                modal = null;
+                modalView = null;
+                shown = false;
+                closing.myBus.Publish(new ModalChannel.AtModalOutAnimationFinished());
+                closing.myBus.Publish(new ModalChannel.AtModalDetach());
+                eventBus.Publish(new SlotChannel.DetachModal(slotName, screen, destroyModalImmediatelyAtDetach));
+            }
+
+            UnityAction callback = exitCallback;
+            exitCallback = null;
+            if (callback != null)
+            {
+                callback();
+            }
+        }
+    }
+}
