@@ -5,7 +5,6 @@ using Jalbelio.Framework;
 using Jalbelio.Currencies;
 using static Jalbelio.Currencies.Currency;
 using Jalbelio.DashboardEvents;
-using Jalbelio.Ui.Theme1;
 using static Jalbelio.Events.StickyChannel;
 using System;
 
@@ -123,7 +122,7 @@ public class DashboardEventMagicButtonWithQuantity : MagicButtonWithQuantity
 
 			if (ev.GetDifference() > 0 && ev.source == CurrencyUpdateSource.Shop && onMagicQuantityUpdated != null)
 			{
-				onMagicQuantityUpdated();
+				onMagicQuantityUpdated.Invoke();
 			}
 		}
 	}
@@ -142,7 +141,7 @@ public class DashboardEventMagicButtonWithQuantity : MagicButtonWithQuantity
 			canPressButton = true;
 			if (onMagicQuantityUpdated != null)
 			{
-				onMagicQuantityUpdated();
+				onMagicQuantityUpdated.Invoke();
 			}
 		}
 	}

@@ -1,3 +1,4 @@
+using Jalbelio.Base;
 using Jalbelio.DashboardEvents;
 using Jalbelio.Events;
 using Jalbelio.Leaderboard;

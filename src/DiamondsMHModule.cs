@@ -1,9 +1,7 @@
-using Jalbelio.ArcaneSpirit.Dataproviders;
 using UnityEngine;
 using Jalbelio.Events;
 using Jalbelio.Navigation;
 using Jalbelio.Framework.Modules;
-using Jalbelio.Base.Databinding;
 using Jalbelio.Base;
 using Jalbelio.Diamonds;
 

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
 using AlraVex;
-using Jalbelio.Audio;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using static Jalbelio.Events.ModalChannel;
@@ -11,10 +10,8 @@ using Jalbelio.Leaderboard;
 using Jalbelio.Modals;
 using Jalbelio.Navigation;
 using static Jalbelio.Navigation.NavigationChannel;
-using Jalbelio.ProtocolModifiers;
 using Jalbelio.QuestsV2;
 using Jalbelio.Utils;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using QuestChannel = Jalbelio.QuestsV2.QuestChannel;
@@ -219,7 +216,7 @@ public class LeaderboardTournamentModal : LanmeLia, IModalEventListener
                                                                                                   {
                                                                                                       ActivateTimer();
                                                                                                   }
-                                                                                              }, gameObject))
+                                                                                              }), gameObject)
         );
 
         // This runs before the ldbView null check and throws when the prefab was not attached.
@@ -449,14 +446,14 @@ public class LeaderboardTournamentModal : LanmeLia, IModalEventListener
                                                  if (balanceControler != null)
                                                  {
                                                      balanceControler.AddComponentsInHolders(
-                                                         gameObject, null, inputDelegateGuard: this);
+                                                         gameObject, null, true, this);
                                                  }
                                                  else
                                                  {
                                                      throw new UnityException(
                                                          "BalanceHolder prefab missing the BalanceHolder.cs!");
                                                  }
-                                             }, gameObject)
+                                             }), gameObject
         ));
     }
 
@@ -560,7 +557,7 @@ public class LeaderboardTournamentModal : LanmeLia, IModalEventListener
                                                                   // Slot is required, to make quest modal NodeSignal.DidExitModal
                                                                   // but we also need to create OnCloseButtonClick event
                                                                   questViewModel.onCloseButtonClicked += () => QuestSlideClosed();
-                                                              }, gameObject)
+                                                              }), gameObject
              )
         );
     }
@@ -626,7 +623,7 @@ public class LeaderboardTournamentModal : LanmeLia, IModalEventListener
 
     private void ShowSlide(GameObject go, Action callback)
     {
-        go.GetComponent<RectTransform>().DoLocalMoveAnchoredPosition(Vector3.zero, 0.5f)
+        go.GetComponent<RectTransform>().DoLocalMoveAnchoredPosition(Vector3.zero, 0.5f, Ease.OutQuart)
             .SetDelay(0.1f)
             .OnComplete(
                 () =>
@@ -643,7 +640,7 @@ public class LeaderboardTournamentModal : LanmeLia, IModalEventListener
     {
         // Uses the same 0.5 s duration and 0.1 s delay as ShowSlide, so a hide followed by a show
         // takes about 1.2 s.
-        go.GetComponent<RectTransform>().DoLocalMoveAnchoredPosition(new Vector3(0, offScreenPosition), 0.5f)
+        go.GetComponent<RectTransform>().DoLocalMoveAnchoredPosition(new Vector3(0, offScreenPosition), 0.5f, Ease.OutQuart)
             .SetDelay(0.1f)
             .OnComplete(
                 () =>

@@ -12,7 +12,7 @@ public class MagicSimpleShopManager : BelriLin, AlraVex.IShopManager {
 
 	public MagicSimpleShopManager() : base() {
 		AttachListeners();
-		eventBus.Publish(new Jalbelio.Events.StickyChannel.ProviderRequestAsync<AlraVex.IShopManager>(this));
+		EventBus.Instance.Publish(new Jalbelio.Events.StickyChannel.ProviderRequestAsync<AlraVex.IShopManager>(this));
 	}
 
 	/// Whether a convert shop can be opened during a round
@@ -39,9 +39,9 @@ public class MagicSimpleShopManager : BelriLin, AlraVex.IShopManager {
 	}
 
 	protected virtual void AttachListeners() {
-		eventBus.AddListener<ShopChannel.ShopModalOpened>(this, AtShopOpened);
-		eventBus.AddListener<ShopChannel.ShopModalFinished>(this, AtShopFinished);
-		eventBus.AddListener<Jalbelio.Events.XPromoChannel.XPromoSaleOpened>(this, AtXpromoLogEvent);
+		EventBus.Instance.AddListener<ShopChannel.ShopModalOpened>(this, AtShopOpened);
+		EventBus.Instance.AddListener<ShopChannel.ShopModalFinished>(this, AtShopFinished);
+		EventBus.Instance.AddListener<Jalbelio.Events.XPromoChannel.XPromoSaleOpened>(this, AtXpromoLogEvent);
 	}
 
 	private void AtShopOpened(ShopChannel.ShopModalOpened e) {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using AlraVex;
 using Jalbelio.Modals;
-using MHAudio;
 using DRADAFEN;
 using Jalbelio.Events;
 using Jalbelio.Base;
@@ -10,13 +9,11 @@ using Jalbelio.BoardV2.Magic;
 using Jalbelio.Currencies;
 using Jalbelio.Navigation;
 using Jalbelio.Tower;
-using SolitaireGame;
 using Jalbelio.Framework;
 using Jalbelio.Framework.FTUE;
 using DG.Tweening;
 using UnityEngine.UI;
 using Jalbelio.Shops.Gift;
-using AlraVex.DataModels.TableLog.Events;
 
 #pragma warning disable 0618
 
@@ -260,7 +257,7 @@ public class NewGameShopModal : LanmeLia, IModalEventListener
 	private bool CanUseMagic()
 	{
 		bool result = false;
-		SolitaireBoardModel userBoard = GameKlondikeBase.Instance.GetUserBoard();
+		Jalbelio.BoardV2.SolitaireBoardModel userBoard = GameKlondikeBase.Instance.GetUserBoard();
 
 		if (userBoard != null)
 		{

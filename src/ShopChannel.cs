@@ -1,7 +1,6 @@
 using UnityEngine;
 using Jalbelio.Events;
 using Jalbelio.Currencies;
-using Jalbelio.Shops.Conversion;
 
 /// <summary>
 /// Event types nest inside this channel and derive from it, so every shop event is a ShopChannel

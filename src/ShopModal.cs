@@ -108,7 +108,7 @@ public class ShopModal : LanmeLia, IModalEventListener
 				var balanceVH = go.GetComponent<BalanceHolder>();
 				if (balanceVH != null)
 				{
-					balanceVH.AddComponentsInHolders(gameObject, model);
+					balanceVH.AddComponentsInHolders(gameObject, model, false);
 				}
 				else
 				{

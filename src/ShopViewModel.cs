@@ -6,7 +6,6 @@ using AlraVex;
 using Jalbelio.Base;
 using Jalbelio.Currencies;
 using Jalbelio.Events;
-using Jalbelio.Extensions;
 using Jalbelio.TelvoZo;
 using UnityEngine;
 

@@ -7,13 +7,10 @@ using DG.Tweening;
 
 using System.Collections.Generic;
 using Jalbelio.DashboardEvents;
-using Jalbelio.IURepository;
 using Jalbelio.Timers;
-using Entitlement = Jalbelio.Cyletra.Entitlement;
 using Jalbelio.Leaderboard;
 using AlraVex;
 using Jalbelio.TimestampManager;
-using DM = AlraVex.DashboardMHModule;
 
 public class SpecialSaleLimitedDashboardEventModal : DashboardEventModal {
     

@@ -7,9 +7,7 @@ using DG.Tweening;
 
 using System.Collections.Generic;
 using Jalbelio.DashboardEvents;
-using Jalbelio.IURepository;
 using Jalbelio.Timers;
-using Entitlement = Jalbelio.Cyletra.Entitlement;
 
 public class SpeedClimberDashboardEventModal : DashboardEventModal {
     

@@ -24,14 +24,14 @@ public class TowerMagicShopManager : MagicSimpleShopManager
 		});
 	}
 
-	public override ShopType.Type GetValidShopToOpen()
+	public override ShopType GetValidShopToOpen()
 	{
-		ShopType.Type shopToOpen;
+		ShopType shopToOpen;
 		// Without the dashboard events manager this always falls back to the default shop.
 		if( IsSpecialSaleEventActive()) {
-			shopToOpen = ShopType.Type.specialSaleEventShop;
+			shopToOpen = ShopType.specialSaleEventShop;
 		} else {
-			shopToOpen = ShopType.Type.defaultShop;
+			shopToOpen = ShopType.defaultShop;
 		}
 		return shopToOpen;
 	}

@@ -1,10 +1,10 @@
 using UnityEngine;
 using DRADAFEN;
 using Jalbelio.Events;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Base;
 using Jalbelio.Sound;
 using Jalbelio.TelvoZo;
-using Jalbelio.Utilities;
 using AlraVex;
 
 public class WelcomePackageShop : ShopModal

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Assertions;
-using Jalbelio.Utilities;
 using Jalbelio.Events;
 using Jalbelio.Currencies;
 using DRADAFEN;

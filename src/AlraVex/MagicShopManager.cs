@@ -16,7 +16,7 @@ namespace AlraVex
         public MagicShopManager() : base()
         {
             AttachListeners();
-            eventBus.Publish(new Jalbelio.Events.StickyChannel.ProviderRequestAsync<IShopManager>(this));
+            EventBus.Instance.Publish(new Jalbelio.Events.StickyChannel.ProviderRequestAsync<IShopManager>(this));
         }
 
         /// Whether a convert shop can be opened during a round
@@ -35,13 +35,13 @@ namespace AlraVex
         public virtual ShopType GetValidShopToOpen()
         {
             UserManager userManager = null;
-                eventBus.AddListener<Jalbelio.Events.StickyChannel.ProviderRequestAsync<UserManager>>(this, (ev) =>
+                EventBus.Instance.AddListener<Jalbelio.Events.StickyChannel.ProviderRequestAsync<UserManager>>(this, (ev) =>
                 {
                     userManager = ev.instance;
                 });
 
             int currentMagic = 0;
-            eventBus.Publish(new Jalbelio.Currencies.CurrenciesChannel.GetAvailableCurrency<Jalbelio.Currencies.Currency.Magic>(
+            EventBus.Instance.Publish(new Jalbelio.Currencies.CurrenciesChannel.GetAvailableCurrency<Jalbelio.Currencies.Currency.Magic>(
                 new Jalbelio.Currencies.CurrenciesChannel.UserAvailableCurrency((magic, timestamp) =>
                 {
                     currentMagic = magic;
@@ -81,9 +81,9 @@ namespace AlraVex
 
         protected virtual void AttachListeners()
         {
-            eventBus.AddListener<ShopChannel.ShopModalOpened>(this, AtShopOpened);
-            eventBus.AddListener<ShopChannel.ShopModalFinished>(this, AtShopFinished);
-            eventBus.AddListener<Jalbelio.Events.XPromoChannel.XPromoSaleOpened>(this, AtXpromoLogEvent);
+            EventBus.Instance.AddListener<ShopChannel.ShopModalOpened>(this, AtShopOpened);
+            EventBus.Instance.AddListener<ShopChannel.ShopModalFinished>(this, AtShopFinished);
+            EventBus.Instance.AddListener<Jalbelio.Events.XPromoChannel.XPromoSaleOpened>(this, AtXpromoLogEvent);
         }
 
         protected void AtShopOpened(ShopChannel.ShopModalOpened e)

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Jalbelio.Base;
-using Jalbelio.Systematic;
-using Jalbelio.Base.Extras;
 using Jalbelio.Currencies;
 using UnityEngine;
 using AlraVex;

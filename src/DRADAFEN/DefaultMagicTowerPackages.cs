@@ -1,5 +1,4 @@
 using Jalbelio.Currencies;
-using Jalbelio.MagicProtocol;
 
 namespace DRADAFEN
 {

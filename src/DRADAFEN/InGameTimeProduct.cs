@@ -3,8 +3,6 @@ using AlraVex;
 using Jalbelio.Currencies;
 using Jalbelio.Events;
 using static Jalbelio.Events.StickyChannel;
-using Jalbelio.Leaderboards;
-using Jalbelio.Offers.Shop.Random;
 using UnityEngine;
 
 namespace DRADAFEN

@@ -4,7 +4,6 @@ using Jalbelio.Currencies;
 using Jalbelio.Currencies.Converters;
 using Jalbelio.Events;
 using static Jalbelio.Events.StickyChannel;
-using DRADAFEN.PiggyBank;
 using UnityEngine;
 
 namespace DRADAFEN

@@ -79,12 +79,12 @@ namespace DRADAFEN
             if (ev.result)
             {
                 Consume(PurchaseResult.skippedFlow);
-                EventBus.Instance.Publish(new IAPChannel.PurchaseEnd(this, PurchaseResult.skippedFlow));
+                EventBus.Instance.Publish(new IAPChannel.PurchaseEnd(this, PurchaseResult.skippedFlow, null));
             }
             else
             {
                 Consume(PurchaseResult.failed);
-                EventBus.Instance.Publish(new IAPChannel.PurchaseEnd(this, PurchaseResult.failed));
+                EventBus.Instance.Publish(new IAPChannel.PurchaseEnd(this, PurchaseResult.failed, null));
             }
         }
     }

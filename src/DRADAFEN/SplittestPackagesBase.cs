@@ -73,7 +73,7 @@ namespace DRADAFEN
                 }
 
                 //not valid offer type
-                if (offer != OfferType.NONE && package.GetOfferType() != offer)
+                if (offer != OfferType.any && package.GetOfferType() != offer)
                 {
                     continue;
                 }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Jalbelio.Events;
 using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Shops;
-using Jalbelio.Validators;
 
 namespace DRADAFEN
 {

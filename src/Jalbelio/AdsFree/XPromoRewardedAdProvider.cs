@@ -51,7 +51,7 @@ namespace Jalbelio.AdsFree
             // result is only logged.
             if (xpromoClosed)
             {
-                Logger.Error("Rewarded ad closed after Xpromo closed!!! Rewarded success = " + e.result);
+                global::Logger.Error("Rewarded ad closed after Xpromo closed!!! Rewarded success = " + e.result);
                 return;
             }
             EventBus.Instance.Publish(new RewardedAdChannel.WatchEnd(result: e.result, quantityReward: this.GetNextRewardQuantity()));

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Jalbelio.Systematic;
 using Jalbelio.Base;
 
 namespace Jalbelio.Currencies{

@@ -3,13 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
-using Stores;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Timers;
 using Jalbelio.Leaderboard;
 using SimpleJSON;
-using DashboardEventsChannel;
+using static Jalbelio.DashboardEvents.DashboardEventsChannel;
 using DRADAFEN;
 
 namespace Jalbelio.DashboardEvents

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Jalbelio.Events;
 using Jalbelio.Timers;
-using DashboardEventsChannel;
+using static Jalbelio.DashboardEvents.DashboardEventsChannel;
 
 namespace Jalbelio.DashboardEvents
 {

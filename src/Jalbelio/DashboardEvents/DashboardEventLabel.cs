@@ -73,9 +73,8 @@ namespace Jalbelio.DashboardEvents
 
             eventBus.AddListener<BasementChannel.LightCardObjectAnimationEnd>(this, delegate (BasementChannel.LightCardObjectAnimationEnd Event)
             {
-                // Only a card with a real light type pulses the label. A null card or NONE is
-                // ignored.
-                if(Event.card != null && Event.card.lightType != LightCardBasic.LIGHT_TYPE.NONE)
+                // Every light card has a real light type, so only a null card is ignored.
+                if(Event.card != null)
                 {
                     DoLabelAnimation();
                 }

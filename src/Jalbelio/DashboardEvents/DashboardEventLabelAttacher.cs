@@ -1,4 +1,5 @@
 using UnityEngine;
+using Jalbelio.Base;
 using Jalbelio.Events;
 using static Jalbelio.Events.StickyChannel;
 using Jalbelio.DashboardEvents;

@@ -1,4 +1,5 @@
 using AlraVex;
+using DG.Tweening;
 using Jalbelio.Base;
 using Jalbelio.CIL;
 using Jalbelio.Currencies;

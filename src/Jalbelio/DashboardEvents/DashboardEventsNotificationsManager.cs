@@ -116,7 +116,7 @@ namespace Jalbelio.DashboardEvents
                     DashboardEvent.Status evStatus = eventsManager.GetEventStatus(ev);
 
                     // Start reminders only make sense before the event opens.
-                    if (evStatus == DashboardEvent.Status.Upcoming || evStatus == DashboardEvent.Status.PreEvent)
+                    if (evStatus == DashboardEvent.Status.Inactive || evStatus == DashboardEvent.Status.PreEvent)
                     {
                         SetNotification(ev, true);
                         isStartScheduled = true;

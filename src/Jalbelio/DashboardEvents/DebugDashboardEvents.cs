@@ -1,4 +1,3 @@
-using DashboardEvents;
 using Jalbelio.Base;
 using Jalbelio.DashboardEvents;
 using Jalbelio.DashboardEvents.Testing;
@@ -263,7 +262,7 @@ namespace Jalbelio.DashboardEvents
                 function = () =>
                 {
                     // Assumes the active event has a cross promo manager, and null here throws.
-                    CrossPromoDashboardEventManager ev = dashboardEventsManager.GetCrossPromoDashboardEventManager(dashboardEventsManager.GetActiveEvent());
+                    CrossPromoDashboardEventManagerBase ev = dashboardEventsManager.GetCrossPromoDashboardEventManager(dashboardEventsManager.GetActiveEvent());
                     ev.DebugDoPoogress(5);
                 }
             });

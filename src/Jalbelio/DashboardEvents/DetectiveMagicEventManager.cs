@@ -234,6 +234,19 @@ namespace Jalbelio.DashboardEvents
         }
 
         /// <summary>
+        /// The event's progress is the tutorial step; it is done once the FTUE magic was used.
+        /// </summary>
+        public int GetCurrentProgress()
+        {
+            return GetCurrentFTUEStep();
+        }
+
+        public int GetRequiredProgress()
+        {
+            return (int) FTUESteps.UsedFTUEMagic;
+        }
+
+        /// <summary>
         /// Stored as ints in order; comparisons rely on this order, so new steps must keep it.
         /// </summary>
         public enum FTUESteps

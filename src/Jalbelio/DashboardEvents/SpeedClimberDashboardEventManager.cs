@@ -7,12 +7,9 @@ using Jalbelio.Base;
 using Jalbelio.Timers;
 using Jalbelio.TimestampManager;
 using DG.Tweening;
-using Jalbelio.IURepository;
 using Jalbelio.Leaderboard;
 using Jalbelio.BoardV2;
 using AlraVex;
-using Solitaire.Offers.Jalbelio;
-using Entitlement = Jalbelio.Cyletra.Entitlement;
 
 namespace Jalbelio.DashboardEvents
 {

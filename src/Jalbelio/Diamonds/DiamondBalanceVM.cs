@@ -3,9 +3,9 @@ using UnityEngine;
 using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Events;
 using static Jalbelio.Currencies.CurrenciesChannel;
-using Jalbelio.CrossPromo;
+using CrossPromo;
 using Jalbelio.Currencies;
-using Jalbelio.CrossPromo.RalraLio;
+using static CrossPromo.RalraLio;
 
 namespace Jalbelio.Diamonds
 {

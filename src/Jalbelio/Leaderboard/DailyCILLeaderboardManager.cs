@@ -9,7 +9,6 @@ using Jalbelio.Framework.PersistentConnection;
 using Jalbelio.Base;
 using static Jalbelio.Events.FacebookChannel;
 using static Jalbelio.Events.StickyChannel;
-using Jalbelio.Events.CurrenciesChannel;
 using LoginFailed = Jalbelio.Events.FacebookChannel.LoginFailed;
 
 namespace Jalbelio.Leaderboard

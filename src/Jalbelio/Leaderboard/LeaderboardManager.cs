@@ -131,7 +131,7 @@ namespace Jalbelio.Leaderboard
             }
 
             EventBus.Instance.Publish<PersistentConnectionChannel.SendWWWRequestEvent>(new PersistentConnectionChannel.SendWWWRequestEvent("SendUserDataToServer"));
-            WebRequest.Options options = new WebRequest.Options(connectionTimeout: requestsTimeOut);
+            WebRequest.Options options = new WebRequest.Options(requestsTimeOut);
             UpdateUserData(extraParams, new WebRequest.WebRequestCallback(delegate(WebRequest.Result result)
             {
                 // The connection counts as established only after the first successful /UserData
@@ -185,7 +185,7 @@ namespace Jalbelio.Leaderboard
 
             rankRequestInprogress = true;
 
-            WebRequest.Options options = new WebRequest.Options(connectionTimeout: requestsTimeOut);
+            WebRequest.Options options = new WebRequest.Options(requestsTimeOut);
 
             long incrementPointsForServer = GetPointsToIncrement(type);
             AddOrDeductPointsToIncrement(type, -incrementPointsForServer);

@@ -43,7 +43,7 @@ namespace Jalbelio.Leaderboard
                                                                                       {
                                                                                           aux.SetActive(false);
                                                                                       }
-                                                                                  }, gameObject)
+                                                                                  }), gameObject
                     )
                 );
             }

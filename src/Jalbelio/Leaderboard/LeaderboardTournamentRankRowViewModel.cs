@@ -36,8 +36,8 @@ namespace Jalbelio.Leaderboard
             EventBus.Instance.Publish(
                 new SlotChannel.AttachPrefab(
                     "Avatar", "Avatar", "slot_ldb_rank_avatar",
-                    new SlotChannel.CustomModalSetup((go) => { avatar = go.GetComponent<BaseAvatarView>(); },
-                        gameObject, true)
+                    new SlotChannel.CustomModalSetup((go) => { avatar = go.GetComponent<BaseAvatarView>(); }),
+                        gameObject, true
                 )
             );
         }

@@ -15,7 +15,7 @@ namespace Jalbelio.Leaderboard
 	using Jalbelio.Events;
 	using Jalbelio.Leaderboard.Testing;
 	using Jalbelio.Framework.PersistentConnection;
-	using Jalbelio.Platform;
+	using Logger = global::Logger;
 	using Jalbelio.Tower;
 	using Jalbelio.Tower.Basement;
 	using Jalbelio.Timers;
@@ -72,7 +72,7 @@ namespace Jalbelio.Leaderboard
 			// thrown, so a bad cache only costs the cached results.
 			try
 			{
-				string pref = MHPlayerPrefs.GetPref<string>(TowerLeaderboardManager.lastLeaderboardDataStorageKey);
+				string pref = MHPlayerPrefs.GetPref(TowerLeaderboardManager.lastLeaderboardDataStorageKey, string.Empty);
 				if (!string.IsNullOrEmpty(pref))
 				{
 					lastLeaderboardData = JsonUtility.FromJson <LastLeaderboardDataDictionary>(pref);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DG.Tweening;
-using DG.Tweening.Plugins.Options;
 using Jalbelio.Events;
 using AlraVex;
 using UnityEngine;
@@ -313,6 +312,18 @@ namespace Jalbelio.Leaderboard
         }
 
         
+        /// <summary>
+        /// The user's avatar and score objects that a node transition moves between modals; this
+        /// view has none.
+        /// </summary>
+        public virtual GameObject GetUserAvatarGO() {
+            return null;
+        }
+
+        public virtual GameObject GetUserScoreGO() {
+            return null;
+        }
+
         public virtual void ResetRankUpdatedDifferences() {
             // The explicit cast throws on non-tower data before the null check is reached; the
             // null check only handles a null result.

@@ -5,7 +5,6 @@ using DRADAFEN;
 using AlraVex;
 using System;
 using Jalbelio.Base;
-using Jalbelio.IAP;
 using UnityEngine;
 
 namespace Jalbelio.Upsale

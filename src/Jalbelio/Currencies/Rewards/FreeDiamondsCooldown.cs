@@ -1,12 +1,7 @@
 using UnityEngine;
 using Jalbelio.Base;
-using Jalbelio.Gameplay;
 using Jalbelio.Events;
-using Jalbelio.Events.CurrenciesChannel;
-using Jalbelio.Events.GameplayChannel;
-using Jalbelio.Events.UserDataChannel;
 using DRADAFEN;
-using AttributeTypes;
 
 namespace Jalbelio.Currencies.Rewards
 {

@@ -1,13 +1,8 @@
 using UnityEngine;
 using Jalbelio;
 using Jalbelio.Base;
-using Jalbelio.Gameplay;
 using Jalbelio.Events;
-using Jalbelio.Events.CurrenciesChannel;
-using Jalbelio.Events.GameplayChannel;
-using Jalbelio.Events.UserDataChannel;
 using DRADAFEN;
-using AttributeTypes;
 
 namespace Jalbelio.Currencies.Rewards
 {

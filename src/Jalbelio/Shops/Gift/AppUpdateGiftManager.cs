@@ -55,7 +55,7 @@ namespace Jalbelio.Shops.Gift
                 MHPlayerPrefs.SetPref(GetKey(), value);
 
                 if(module.sync_with_cil.AsBool)
-                    EventBus.Instance.Publish(new CilEventChannel.CustomDataUpdated(GetKey(), value.ToString(), sendValueAsString: true));
+                    EventBus.Instance.Publish(new CilEventChannel.CustomDataUpdated(GetKey(), value.ToString()));
             }
         }
 
@@ -97,7 +97,7 @@ namespace Jalbelio.Shops.Gift
                             Collected = true;
                         }
                         else if(!c && Collected) {
-                            EventBus.Instance.Publish(new CilEventChannel.CustomDataUpdated(GetKey(), Collected.ToString(), sendValueAsString: true)); 
+                            EventBus.Instance.Publish(new CilEventChannel.CustomDataUpdated(GetKey(), Collected.ToString())); 
                         }
                     }
                 }
@@ -192,7 +192,7 @@ namespace Jalbelio.Shops.Gift
         void AtGiftModalClaimed(ShopChannel.GiftModalClaimed e) {
             switch (e.giftType)
             {
-                case ShopManager.GiftType.Currency:
+                case GiftModal.GiftType.Update:
                     switch (e.currency)
                     {
                         case CurrencyName.Magic:

@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using Jalbelio.CIL;
-using Jalbelio.StackTrace;
 using Jalbelio.Events;
 using Jalbelio.Base;
 
