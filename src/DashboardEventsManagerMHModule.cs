@@ -100,8 +100,8 @@ public class DashboardEventsManagerMHModule : MHModule {
     }
 
     /// <summary>
-    /// Returns -1 for any event without a configured reward. Both xpromo directions read the
-    /// bis_to_tow reward; xpromo_reward_tow_to_bis is not used here.
+    /// Returns -1 for any event without a configured reward. Each xpromo direction pays the
+    /// reward its challenge manager shows.
     /// </summary>
     public int GetRewardForEvent(string functionalityBundle) {
 	    if (functionalityBundle == "babylon_tower") {
@@ -113,8 +113,11 @@ public class DashboardEventsManagerMHModule : MHModule {
 	    if (functionalityBundle == "win_streak") {
 		    return win_streak_reward.AsInt;
 	    }
-	    if (functionalityBundle == "xpromo_challenge_bis_tow" || functionalityBundle == "xpromo_challenge_tow_bis") {
+	    if (functionalityBundle == "xpromo_challenge_bis_tow") {
 		    return xpromo_reward_bis_to_tow.AsInt;
+	    }
+	    if (functionalityBundle == "xpromo_challenge_tow_bis") {
+		    return xpromo_reward_tow_to_bis.AsInt;
 	    }
 
 	    return -1;

@@ -102,14 +102,13 @@ namespace DRADAFEN
         }
 
         /// <summary>
-        /// The receipt's server-side validation has no endpoint here, so the validated answer
-        /// carries the store's own result.
+        /// The validated answer carries the store's own result as UnityIAPValidator passes it.
         /// </summary>
         private void Finish(string sku, PurchaseResult result, string orderId)
         {
             PurchaseResponse response = new PurchaseResponse(orderId);
             GetLayer().onPurchaseFinished(sku, result, response);
-            GetLayer().onPurchaseFinishedAndValidated(sku, result, response);
+            GetLayer().onPurchaseFinishedAndValidated(sku, UnityIAP.UnityIAPValidator.Validate(result), response);
         }
 
         private IAPLayer GetLayer()

@@ -89,10 +89,6 @@ namespace Jalbelio.Navigation
                     myParentManager.DeattachNode(lastScreen, args);
                     Log("Deattached Marked: " + (string) navStack[navStack.Count - 1].navScreen);
                     navStack.RemoveAt(navStack.Count - 1);
-
-                    // Listeners are removed through the nodeList entry keyed by the screen's
-                    // string form; that key must be present or this lookup throws.
-                    EventBus.Instance.RemoveAllListeners(nodeList[(string) lastScreen]);
                 }
                 else
                     break;
