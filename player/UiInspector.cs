@@ -71,51 +71,34 @@ namespace Player
             var corners = new Vector3[4];
             ((RectTransform)at.transform).GetWorldCorners(corners);
             var center = (corners[0] + corners[2]) * 0.5f;
-            var data = new PointerEventData(EventSystem.current) { position = center, pressPosition = center };
-            data.pointerCurrentRaycast = new RaycastResult { gameObject = at, screenPosition = center };
-            return data;
+            return new PointerEventData(EventSystem.current) { position = center, pressPosition = center };
         }
 
-        /// <summary>Pointer enter, down, up, click and exit on the object, each to its handler in the hierarchy.</summary>
+        /// <summary>Pointer enter, down, up, click and exit on the object, each to its handler in the hierarchy;
+        /// the click goes where the press went, as the input module does.</summary>
         public static void Tap(GameObject go)
         {
             var data = Pointer(go);
             data.pointerEnter = ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerEnterHandler);
-            data.pointerPressRaycast = data.pointerCurrentRaycast;
-            data.eligibleForClick = true;
-            data.rawPointerPress = go;
             var clickHandler = ExecuteEvents.GetEventHandler<IPointerClickHandler>(go);
-            data.pointerPress = ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler) ?? clickHandler;
-            ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
-            if (data.pointerPress != null && data.pointerPress == clickHandler)
-            {
-                data.clickCount = 1;
-                data.clickTime = Time.unscaledTime;
-                ExecuteEvents.Execute(clickHandler, data, ExecuteEvents.pointerClickHandler);
-            }
-            data.eligibleForClick = false;
-            data.pointerPress = null;
+            var pressed = ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler) ?? clickHandler;
+            ExecuteEvents.Execute(pressed, data, ExecuteEvents.pointerUpHandler);
+            if (pressed != null && pressed == clickHandler) ExecuteEvents.Execute(clickHandler, data, ExecuteEvents.pointerClickHandler);
             ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerExitHandler);
         }
 
-        /// <summary>Begin-drag and drag on the first object, then drop onto the second and end-drag.</summary>
+        /// <summary>Begin-drag and drag on the first object's drag handler, then drop onto the second and end-drag.</summary>
         public static void Drag(GameObject from, GameObject to)
         {
             var data = Pointer(from);
-            data.pointerPressRaycast = data.pointerCurrentRaycast;
-            data.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(from);
-            ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.initializePotentialDrag);
-            ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.beginDragHandler);
-            data.dragging = true;
-            var target = Pointer(to);
-            data.delta = target.position - data.position;
-            data.position = target.position;
-            data.pointerCurrentRaycast = target.pointerCurrentRaycast;
-            ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.dragHandler);
+            var dragged = ExecuteEvents.GetEventHandler<IDragHandler>(from);
+            ExecuteEvents.Execute(dragged, data, ExecuteEvents.beginDragHandler);
+            var target = Pointer(to).position;
+            data.delta = target - data.position;
+            data.position = target;
+            ExecuteEvents.Execute(dragged, data, ExecuteEvents.dragHandler);
             ExecuteEvents.ExecuteHierarchy(to, data, ExecuteEvents.dropHandler);
-            ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.endDragHandler);
-            data.dragging = false;
-            data.pointerDrag = null;
+            ExecuteEvents.Execute(dragged, data, ExecuteEvents.endDragHandler);
         }
     }
 }

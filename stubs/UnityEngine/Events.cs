@@ -60,9 +60,6 @@ namespace UnityEngine.Events
         protected void AddCall(Delegate call) { if (call != null) calls.Add(call); }
         protected void RemoveCall(Delegate call) { int i = calls.LastIndexOf(call); if (i >= 0) calls.RemoveAt(i); }
         public void RemoveAllListeners() => calls.Clear();
-        public int GetPersistentEventCount() => m_PersistentCalls.Count;
-        public string GetPersistentMethodName(int index) => m_PersistentCalls[index].m_MethodName;
-        public Object GetPersistentTarget(int index) => m_PersistentCalls[index].m_Target;
 
         /// <summary>Runs the persistent calls, then hands back the runtime listeners to call in order.</summary>
         protected IEnumerable<T> Calls<T>(params object[] args) where T : Delegate

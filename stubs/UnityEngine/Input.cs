@@ -23,7 +23,6 @@ namespace UnityEngine
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
     }
 
     public static class Input
@@ -34,7 +33,6 @@ namespace UnityEngine
         public static Vector3 mousePosition { get; set; }
         public static bool multiTouchEnabled { get; set; } = true;
         public static Touch[] touches => touchList.ToArray();
-        public static int touchCount => touchList.Count;
         public static Touch GetTouch(int index) => touchList[index];
 
         /// <summary>Presses the key for the next frame (down and held), released the frame after (up).</summary>
@@ -43,7 +41,6 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => GetKeyDown(key);
         public static bool GetKeyUp(KeyCode key) => pressed.TryGetValue(key, out var f) && f + 1 == Time.frameCount;
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
     }
 
@@ -58,11 +55,8 @@ namespace UnityEngine
     public class Display
     {
         public static Display[] displays { get; } = { new Display() };
-        public static Display main => displays[0];
         public int renderingWidth => Screen.width;
         public int renderingHeight => Screen.height;
-        public int systemWidth => Screen.width;
-        public int systemHeight => Screen.height;
     }
 
     public static class QualitySettings

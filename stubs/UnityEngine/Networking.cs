@@ -73,9 +73,11 @@ namespace UnityEngine
             return ((int)response.StatusCode, response.ReasonPhrase, body, headers);
         }
 
-        /// <summary>Each frame: the requests whose answer arrived complete on the main thread.</summary>
+        /// <summary>Each frame: the requests whose answer arrived complete on the main thread. While one is
+        /// in flight a frame lasts at least its real 1/60 s, so simulated time does not outrun the network.</summary>
         private static void Poll()
         {
+            if (pending.Count > 0) Task.WaitAny(pending.Select(w => (Task)w.task).ToArray(), TimeSpan.FromSeconds(Engine.FrameTime));
             foreach (var www in pending.Where(w => w.task.IsCompleted).ToList())
             {
                 pending.Remove(www);
