@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.StandIn;
 
@@ -40,7 +41,9 @@ namespace Player
                         Console.WriteLine("[player] t=" + Time.time.ToString("F2"));
                         break;
                     case "screen":
-                        foreach (var row in UiInspector.Describe()) Console.WriteLine(row);
+                        var rows = UiInspector.Describe().ToList();
+                        if (rows.Count == 0) Console.WriteLine("[player] no active objects");
+                        foreach (var row in rows) Console.WriteLine(row);
                         break;
                     case "tap":
                         var tapped = UiInspector.Find(arg);
