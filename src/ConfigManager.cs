@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
 using InterfaceManager;
-using SRDebugger;
 using Jalbelio.Base;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Events;
-using SRDebugger;
 
 /// <summary>
 /// Build-time store settings. Every setter calls RejectChange first, so changes go through that

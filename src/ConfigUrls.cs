@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Events;
-using SRDebugger;
 using System;
 
 public class ConfigUrls : ConfigBase {

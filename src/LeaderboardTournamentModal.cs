@@ -14,7 +14,6 @@ using Jalbelio.Navigation.NavigationChannel;
 using Jalbelio.ProtocolModifiers;
 using Jalbelio.QuestsV2;
 using Jalbelio.Utils;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using QuestChannel = Jalbelio.QuestsV2.QuestChannel;

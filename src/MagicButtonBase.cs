@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using Jalbelio.Base;
 using Jalbelio.Currencies;
 using Jalbelio.Events;
-using MiniJSON;
 using AlraVex;
 
 /// <summary>

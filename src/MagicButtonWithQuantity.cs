@@ -6,7 +6,6 @@ using DG.Tweening;
 using Jalbelio.Base;
 using Jalbelio.Currencies;
 using Jalbelio.Events;
-using MiniJSON;
 using Jalbelio.Navigation;
 
 /// <summary>

@@ -8,7 +8,6 @@ using Solitaire;
 using DG.Tweening;
 using Firebase.Analytics;
 using System.Linq;
-using MoreMountains.NiceVibrations;
 
 namespace AlraVex
 {

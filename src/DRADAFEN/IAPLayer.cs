@@ -1,7 +1,6 @@
 using System;
 using Jalbelio.Base;
 using UnityEngine;
-using Hellmade.Net;
 using DRADAFEN;
 using DRADAFEN.UnityIAP;
 using UnityEngine.Networking;

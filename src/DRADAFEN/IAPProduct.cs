@@ -3,7 +3,6 @@ using Jalbelio.Currencies;
 
 using UnityEngine;
 
-using XDot.Core;
 using static Jalbelio.Events.StickyChannel;
 
 namespace DRADAFEN

@@ -1,4 +1,3 @@
-using MiniJSON;
 using UnityEngine;
 using UnityEngine.UI;
 using AlraVex;

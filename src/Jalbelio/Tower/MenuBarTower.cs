@@ -12,8 +12,6 @@ using Jalbelio.Tower;
 using Jalbelio.Tower.Basement;
 using Jalbelio.ToastNotifications;
 using AlraVex;
-using Spine.Unity;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using TowerNavigationChannel = Jalbelio.Tower.TowerNavigationChannel;

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
 using DG.Tweening.Core;
-using DG.Tweening.Plugins.Options;
 using Jalbelio.Animations;
 using Jalbelio.Events;
 using Jalbelio.Navigation;
