@@ -75,7 +75,6 @@ namespace DG.Tweening
     public static class ShortcutExtensions
     {
         private static float Snap(float v) => (float)Math.Round(v);
-        private static Vector2 Snap(Vector2 v) => new Vector2(Snap(v.x), Snap(v.y));
         private static Vector3 Snap(Vector3 v) => new Vector3(Snap(v.x), Snap(v.y), Snap(v.z));
 
         private static Tweener Vector(object target, Core.DOGetter<Vector3> getter, Core.DOSetter<Vector3> setter, Vector3 endValue, float duration, bool snapping)
@@ -153,13 +152,13 @@ namespace DG.Tweening
             DOTween.ToPath(() => target.localPosition, v => target.localPosition = v, path, duration, pathType, resolution).SetTarget(target);
 
         public static Tweener DOAnchorPos(this RectTransform target, Vector2 endValue, float duration, bool snapping = false) =>
-            DOTween.To(() => target.anchoredPosition, v => target.anchoredPosition = snapping ? Snap(v) : v, endValue, duration).SetTarget(target);
+            Vector(target, () => target.anchoredPosition, v => target.anchoredPosition = v, endValue, duration, snapping);
         public static Tweener DOAnchorPosX(this RectTransform target, float endValue, float duration, bool snapping = false) =>
             Axis(target, () => target.anchoredPosition.x, x => target.anchoredPosition = new Vector2(x, target.anchoredPosition.y), endValue, duration, snapping);
         public static Tweener DOAnchorPosY(this RectTransform target, float endValue, float duration, bool snapping = false) =>
             Axis(target, () => target.anchoredPosition.y, y => target.anchoredPosition = new Vector2(target.anchoredPosition.x, y), endValue, duration, snapping);
         public static Tweener DOSizeDelta(this RectTransform target, Vector2 endValue, float duration, bool snapping = false) =>
-            DOTween.To(() => target.sizeDelta, v => target.sizeDelta = snapping ? Snap(v) : v, endValue, duration).SetTarget(target);
+            Vector(target, () => target.sizeDelta, v => target.sizeDelta = v, endValue, duration, snapping);
 
         /// <summary>Kills the tweens that run on this component; with complete, they jump to their end first.</summary>
         public static int DOKill(this Component target, bool complete = false) => DOTween.Kill(target, complete);
