@@ -1,6 +1,7 @@
 using System;
 using Jalbelio.Base;
 using UnityEngine;
+using DG.Tweening;
 
 /// <summary>
 /// Holds the splash screen until an interstitial loads or fails, or until the start-up wait ends,

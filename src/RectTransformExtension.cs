@@ -53,7 +53,7 @@ public static class RectTransformExtension {
 	}
 
 	//https://answers.unity.com/questions/883638/recttransformanchoredposition-animation.html
-	public static Tween DoLocalMoveAnchoredPosition(this RectTransform t, Vector3 destination, float duration, Ease ease)
+	public static Tween DoLocalMoveAnchoredPosition(this RectTransform t, Vector3 destination, float duration, Ease ease = Ease.OutQuad)
 	{
 		// Keeps the current z while tweening. The tween is paused, so the caller must call Play.
 		Tween tween = DOTween.To(() => t.anchoredPosition, newValue =>

@@ -8,7 +8,7 @@ public static class TransformExtensions {
 		t.localPosition = v;
 	}
 	//https://answers.unity.com/questions/1279189/extension-method-to-tween-localposition-x-and-y-onl.html
-	public static Tween DoLocalMoveXY(this Transform t, Vector3 destination, float duration, Ease ease){
+	public static Tween DoLocalMoveXY(this Transform t, Vector3 destination, float duration, Ease ease = Ease.OutQuad){
 		// Only x and y are tweened. z is read fresh each frame, so outside changes to z are kept.
 		Tween tween = DOTween.To(() => t.localPosition, newValue => t.localPosition = new Vector3(newValue.x, newValue.y, t.localPosition.z), destination, duration).SetEase(ease);
 		tween.Pause();

@@ -3,6 +3,7 @@ using System.Collections;
 using Jalbelio.Events;
 using Jalbelio.QuestsV2;
 using UnityEngine;
+using DG.Tweening;
 
 namespace AlraVex
 {

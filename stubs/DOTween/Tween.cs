@@ -253,6 +253,17 @@ namespace DG.Tweening
     public abstract class Tweener : Tween
     {
         internal bool isFrom;
+
+        /// <summary>Gives the tween new start and end values (and duration, when not negative) and rewinds it without pausing.</summary>
+        public Tweener ChangeValues(object newStartValue, object newEndValue, float newDuration = -1)
+        {
+            SetValues(newStartValue, newEndValue);
+            if (newDuration >= 0f) duration = newDuration;
+            position = 0f;
+            isComplete = false;
+            return this;
+        }
+        internal virtual void SetValues(object start, object end) { }
     }
 
     /// <summary>A tweener of one value reached through a getter and a setter.</summary>
@@ -285,6 +296,13 @@ namespace DG.Tweening
             else { startValue = current; endValue = end; }
             if (adjustEnd != null) endValue = adjustEnd(startValue, endValue);
             if (isSpeedBased) duration = duration > 0f ? distance(startValue, endValue) / duration : 0f;
+        }
+
+        internal override void SetValues(object start, object end)
+        {
+            startupDone = true;
+            startValue = (T)start;
+            endValue = (T)end;
         }
 
         internal override void Render(int loopIndex, float from, float to, bool withCallbacks)

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using GoogleMobileAds.Api;
 using CrossPromo;
+using Frankfort.Threading;
 
 namespace Jalbelio.AdMob
 {

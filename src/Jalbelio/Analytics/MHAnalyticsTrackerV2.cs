@@ -13,6 +13,7 @@ using System.Collections.Generic;
 using System.Threading;
 using UnityEngine;
 using BestHTTP;
+using Frankfort.Threading;
 
 namespace Jalbelio.Analytics
 {

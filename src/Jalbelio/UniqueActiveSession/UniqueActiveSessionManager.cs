@@ -4,6 +4,7 @@ using Jalbelio.Events;
 using Jalbelio.CIL;
 using Jalbelio.Navigation;
 using Jalbelio.Framework.PersistentConnection;
+using DG.Tweening;
 
 namespace Jalbelio.UniqueActiveSession
 {

@@ -8,6 +8,7 @@ using AlraVex;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
+using DG.Tweening;
 
 namespace Jalbelio.Upsale
 {

@@ -6,6 +6,7 @@ using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Logger;
 using UnityEngine;
+using Frankfort.Threading;
 
 namespace Jalbelio.AdMob.Rewarded
 {

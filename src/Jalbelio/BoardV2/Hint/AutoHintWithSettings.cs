@@ -1,5 +1,6 @@
 using AlraVex;
 using UnityEngine;
+using DG.Tweening;
 
 namespace Jalbelio.BoardV2.Hint
 {

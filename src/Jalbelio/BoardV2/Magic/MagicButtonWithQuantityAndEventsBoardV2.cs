@@ -3,6 +3,7 @@ using Jalbelio.DashboardEvents;
 using Jalbelio.Events;
 using System;
 using UnityEngine;
+using DG.Tweening;
 
 namespace Jalbelio.BoardV2.Magic
 {
