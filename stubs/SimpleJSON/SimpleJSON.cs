@@ -25,15 +25,10 @@ namespace SimpleJSON
         public virtual JSONNode Remove(JSONNode aNode) { return aNode; }
 
         public virtual IEnumerable<JSONNode> Childs { get { yield break; } }
-        public IEnumerable<JSONNode> DeepChilds
-        {
-            get { foreach (var child in Childs) { yield return child; foreach (var deep in child.DeepChilds) yield return deep; } }
-        }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
         public IEnumerator GetEnumerator() { return GetItems().GetEnumerator(); }
         protected virtual IEnumerable GetItems() { return Childs; }
 
-        public virtual bool HasKey(string aKey) { return false; }
 
         public virtual int AsInt
         {
@@ -303,7 +298,6 @@ namespace SimpleJSON
             set { if (aIndex >= 0 && aIndex < m_Dict.Count) m_Dict.SetAt(aIndex, value); }
         }
         public override int Count { get { return m_Dict.Count; } }
-        public IEnumerable<string> Keys { get { return m_Dict.Keys.ToList(); } }
 
         /// <summary>Adds the key, or replaces its value when it is there; a null key gets a generated one.</summary>
         public override void Add(string aKey, JSONNode aItem)
@@ -328,7 +322,6 @@ namespace SimpleJSON
                 if (ReferenceEquals(pair.Value, aNode)) { m_Dict.Remove(pair.Key); break; }
             return aNode;
         }
-        public override bool HasKey(string aKey) { return m_Dict.ContainsKey(aKey); }
         public override IEnumerable<JSONNode> Childs { get { return m_Dict.Values.ToList(); } }
         public new IEnumerator<KeyValuePair<string, JSONNode>> GetEnumerator() { return m_Dict.ToList().GetEnumerator(); }
         protected override IEnumerable GetItems() { return m_Dict.ToList(); }
