@@ -3,7 +3,6 @@
 // object wakes. Written from their callers in src/; only the members they read. The UnityEvent
 // onComplete and the fade of UI components are in ShortcutsUI.cs.
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
 
 namespace DG.Tweening

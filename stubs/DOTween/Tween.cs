@@ -278,7 +278,6 @@ namespace DG.Tweening
         private T startValue, endValue;
         /// <summary>Changes the end value once the start is known (shortest rotation).</summary>
         internal Func<T, T, T> adjustEnd;
-        internal Func<T, T> snap;
 
         public ValueTweener(DOGetter<T> getter, DOSetter<T> setter, T endValue, float duration,
             Func<T, T, float, T> lerp, Func<T, T, T> add, Func<T, T, float> distance)
@@ -315,7 +314,7 @@ namespace DG.Tweening
                 end = lerp(startValue, endValue, loopIndex + 1);
             }
             T value = share >= 1f ? end : share <= 0f ? start : lerp(start, end, share);
-            setter(snap != null ? snap(value) : value);
+            setter(value);
         }
     }
 
