@@ -5,6 +5,7 @@ using Jalbelio.AdsFree;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using UnityEngine;
+using Frankfort.Threading;
 
 namespace Jalbelio.AdMob.Rewarded
 {
