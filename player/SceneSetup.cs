@@ -59,6 +59,10 @@ namespace Player
 
         private static void BuildRoots(string game)
         {
+            // The module manager starts every feature from the game's MHModuleBundle asset.
+            Add(new GameObject("MHModuleManager"), "Jalbelio.Framework.Modules.MHModuleManagerAsync");
+            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
             BuildNavigationRoots();
             AddStarter(game);
         }
