@@ -6,7 +6,7 @@ using Jalbelio.Navigation;
 using DrabeLia = AlraVex.DrabeLia;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using ModalChannel = Jalbelio.Modals.ModalChannel;
+using ModalChannel = Jalbelio.Events.ModalChannel;
 using NavigationChannel = Jalbelio.Navigation.NavigationChannel;
 
 [Serializable]
