@@ -55,7 +55,8 @@ namespace Jalbelio.SplitTests
 				apiVersion + "/SplitTests";
 			new WebRequest().Execute(url, new Dictionary<string, string>(), new WebRequest.WebRequestCallback(
 				(result) => AtSplitTestsResponse(result.response),
-				(result) => Logger.Error("SplitTests request failed " + result.statusCode + " " + result.error)));
+				(result) => Logger.Error("SplitTests request failed " + result.statusCode + " " + result.error)),
+				new WebRequest.Options());
 		}
 
 		protected void AtSplitTestsResponse(string response)
