@@ -16,7 +16,7 @@ public class ThrottleCallback {
 	public bool ignoredTrigger;
 	protected float lastCallTime = float.NegativeInfinity;
 
-	public ThrottleCallback (Action callback, string debugName) {
+	public ThrottleCallback (Action callback, string debugName = "") {
 		this.callback = callback;
 		this.debugName = debugName;
 	}

@@ -1602,7 +1602,7 @@ public class TrackingManager : TrackingBase
     /// </summary>
     protected virtual void AtTournamentStarted(TournamentChannel.TournamentStarted startedEvent)
     {
-        if(startedEvent.type == TournamentStartType.Practice)
+        if(startedEvent.type == TournamentType.Practice)
         {
             return;
         }

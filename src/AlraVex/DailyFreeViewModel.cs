@@ -1,6 +1,7 @@
 namespace AlraVex
 {
     using UnityEngine;
+    using Logger = global::Logger;
     using UnityEngine.UI;
 
     using DRADAFEN;

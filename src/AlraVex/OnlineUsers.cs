@@ -22,6 +22,7 @@ public class OnlineUsersMHModule : MHModule
 namespace AlraVex
 {
     using UnityEngine;
+    using Logger = global::Logger;
     using Jalbelio.Base;
     public class OnlineUsersManager : LanmeLia
     {

@@ -6,6 +6,7 @@ namespace Jalbelio.AdsFree
     using static Jalbelio.Events.XPromoChannel;
     using Jalbelio.Framework;
     using UnityEngine;
+    using Logger = global::Logger;
 
     /// <summary>
     /// Provider that shows a cross-promo interstitial in the rewarded shop zone and turns its close

@@ -5,6 +5,7 @@ namespace Jalbelio.Leaderboard
 	using System;
 	using System.Collections.Generic;
 	using UnityEngine;
+	using Logger = global::Logger;
 	using UnityEngine.Events;
 	using static WebRequest;
 	using Jalbelio.Base;

@@ -17,6 +17,7 @@ namespace Jalbelio.BoardV2.Magic
 	using Jalbelio.Tower.ThemeScreen.Channel;
 	using static Jalbelio.Tower.TowerNavigationChannel;
 	using UnityEngine;
+	using Logger = global::Logger;
 
 	using Object = System.Object;
 

@@ -11,6 +11,7 @@ namespace Jalbelio.BoardV2.Opponent
     using System.Collections;
     using System.Collections.Generic;
     using UnityEngine;
+    using Logger = global::Logger;
     using BoardChannel = Jalbelio.Events.BoardChannel;
 
     /// <summary>
