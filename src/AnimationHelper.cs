@@ -5,6 +5,14 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 
 public static class AnimationHelper {
+    /// <summary>
+    /// Ids of the animations the code starts by name.
+    /// </summary>
+    public static class AnimationMarkers {
+        public const string BasementBatteryFullPower = "BASEMENT_BATTERY_FULL_POWER";
+        public const string BasementBatteryLowPower = "BASEMENT_BATTERY_LOW_POWER";
+    }
+
     public static Vector3 GetWorldPositionOfCenterScreen () {
         return Camera.main.ViewportToWorldPoint (new Vector3(0.5f, 0.5f));
     }

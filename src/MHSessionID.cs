@@ -5,7 +5,7 @@ using UnityEngine;
 /// The user's id on this install: made at the first start and kept in PlayerPrefs, so the
 /// per-user keys and the server requests carry the same id on every start.
 /// </summary>
-public static class MHSessionID
+public class MHSessionID
 {
 	private const string idKey = "mh_session_id";
 	private const string createdKey = "mh_session_created";

@@ -134,9 +134,24 @@ namespace Game.Tests.Types
         [Serializable]
         public class NamesDictionary : SerializableDictionary<string, int> { }
 
-        [Fact]
-        public void SerializableDictionarySurvivesJsonUtility()
+        [Serializable]
+        public sealed class Suit : SerializableEnumBase<Suit, int>
         {
+            public Suit() { }
+            private Suit(int value, string name) : base(value, name) { }
+            public static readonly Suit Hearts = new Suit(1, "hearts");
+        }
+
+        [Serializable]
+        public class Holder { public Suit suit; }
+
+        [Fact]
+        public void SerializedCopiesKeepTheirNameAndPairs()
+        {
+            var holder = JsonUtility.FromJson<Holder>(JsonUtility.ToJson(new Holder { suit = Suit.Hearts }));
+            Assert.NotSame(Suit.Hearts, holder.suit);
+            Assert.Equal("hearts", holder.suit.SerializedValue);
+
             var dictionary = new NamesDictionary();
             dictionary.Add("a", 1);
             dictionary.Add("b", 2);
