@@ -61,6 +61,7 @@ namespace Player
         {
             // The module manager starts every feature from the game's MHModuleBundle asset.
             Add(new GameObject("MHModuleManager"), "Jalbelio.Framework.Modules.MHModuleManagerAsync");
+            Add(new GameObject("SplitTestsManager"), "Jalbelio.SplitTests.SplitTestsManager");
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
             BuildNavigationRoots();
