@@ -52,7 +52,7 @@ namespace Jalbelio.AdsFree
             // result is only logged.
             if (xpromoClosed)
             {
-                global::Logger.Error("Rewarded ad closed after Xpromo closed!!! Rewarded success = " + e.result);
+                Logger.Error("Rewarded ad closed after Xpromo closed!!! Rewarded success = " + e.result);
                 return;
             }
             EventBus.Instance.Publish(new RewardedAdChannel.WatchEnd(result: e.result, quantityReward: this.GetNextRewardQuantity()));

@@ -16,7 +16,6 @@ namespace Jalbelio.Leaderboard
 	using Jalbelio.Events;
 	using Jalbelio.Leaderboard.Testing;
 	using Jalbelio.Framework.PersistentConnection;
-	using Logger = global::Logger;
 	using Jalbelio.Tower;
 	using Jalbelio.Tower.Basement;
 	using Jalbelio.Timers;
