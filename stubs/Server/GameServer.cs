@@ -273,7 +273,7 @@ namespace GameServer
                     case "UserData":
                     case "DeleteUser":
                     case "MoveToLdb":
-                        return (200, Leaderboard(last, fields));
+                        return (200, Leaderboard(last, segments.Length >= 2 ? segments[segments.Length - 2] : "v1", fields));
                     case "SplitTests": return (200, SplitTests(fields));
                     case "Get": return Xpromo(fields);
                 }
@@ -459,11 +459,15 @@ namespace GameServer
         }
 
         // ---------- leaderboards: scores submitted and ranked, weekly versions ----------
-        private string Leaderboard(string endpoint, Dictionary<string, string> fields)
+        /// <summary>
+        /// One board per game and type; ldb_id names the player. API v1 sends the points won since
+        /// the last request (they add up); later versions send the player's total.
+        /// </summary>
+        private string Leaderboard(string endpoint, string apiVersion, Dictionary<string, string> fields)
         {
             var type = Get(fields, "type") ?? Get(fields, "ldb") ?? "global_weekly";
-            var key = (Get(fields, "game") ?? "") + "/" + type + "/" + (Get(fields, "ldb_id") ?? "");
-            var me = Get(fields, "fbid") ?? Get(fields, "client_device") ?? Get(fields, "client_session") ?? "";
+            var key = (Get(fields, "game") ?? "") + "/" + type;
+            var me = Get(fields, "ldb_id") ?? Get(fields, "fbid") ?? Get(fields, "client_device") ?? Get(fields, "client_session") ?? "";
             var week = (int)(Now() / 604800);
             var board = GetBoard(key, week);
             switch (endpoint)
@@ -474,7 +478,7 @@ namespace GameServer
                     board.Scores.Remove(me);
                     return Data(new JsonObject { ["deleted"] = me });
                 case "MoveToLdb":
-                    foreach (var other in boards.Where(b => b.Key.StartsWith((Get(fields, "game") ?? "") + "/" + type + "/") && b.Value != board))
+                    foreach (var other in boards.Where(b => b.Key.StartsWith((Get(fields, "game") ?? "") + "/") && b.Value != board))
                     {
                         if (other.Value.Scores.TryGetValue(me, out var moved))
                         {
@@ -488,7 +492,7 @@ namespace GameServer
             if (points != null)
             {
                 if (!board.Scores.TryGetValue(me, out var score)) board.Scores[me] = score = new Score { Id = me };
-                score.Points = long.Parse(points);
+                score.Points = apiVersion == "v1" ? score.Points + long.Parse(points) : long.Parse(points);
                 score.Name = Get(fields, "name") ?? score.Name ?? "";
                 score.Country = int.TryParse(Get(fields, "country"), out var country) ? country : score.Country;
             }
