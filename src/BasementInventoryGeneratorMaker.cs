@@ -6,9 +6,7 @@ using Jalbelio.BoardV2;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Framework.FTUE;
-using Jalbelio.Inventory;
 using Jalbelio.Navigation;
-using AnimatedButton = Jalbelio.Base.AnimatedButton;
 
 public class BasementInventoryGeneratorMaker : LanmeLia
 {

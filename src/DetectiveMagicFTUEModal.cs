@@ -10,6 +10,7 @@ using Jalbelio.Tower;
 using AlraVex;
 using UnityEngine;
 using static Jalbelio.BoardV2.BoardV2Channel;
+using SolitaireBoardModel = Jalbelio.BoardV2.SolitaireBoardModel;
 
 public class DetectiveMagicFTUEModal : LanmeLia, IModalEventListener
 {

@@ -1,7 +1,5 @@
 using UnityEngine;
 using Jalbelio.Framework.Modules;
-using Jalbelio.Framework.Providers;
-using Jalbelio.Animation;
 using System;
 
 /// <summary>

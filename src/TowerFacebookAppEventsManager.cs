@@ -1,5 +1,4 @@
 using Jalbelio.Events;
-using Jalbelio.Framework.ProfileManager;
 using Jalbelio.Leaderboard;
 using AlraVex;
 

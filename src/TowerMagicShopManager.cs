@@ -24,7 +24,7 @@ public class TowerMagicShopManager : MagicSimpleShopManager
 		});
 	}
 
-	public override ShopType.Type GetValidShopToOpen()
+	public override ShopType GetValidShopToOpen()
 	{
 		ShopType.Type shopToOpen;
 		// Without the dashboard events manager this always falls back to the default shop.
@@ -33,7 +33,7 @@ public class TowerMagicShopManager : MagicSimpleShopManager
 		} else {
 			shopToOpen = ShopType.Type.defaultShop;
 		}
-		return shopToOpen;
+		return shopToOpen == ShopType.Type.specialSaleEventShop ? ShopType.specialSaleEventShop : ShopType.defaultShop;
 	}
 
 	bool IsSpecialSaleEventActive()

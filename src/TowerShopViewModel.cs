@@ -6,7 +6,6 @@ using Jalbelio.Sound;
 using Jalbelio.Events;
 using Jalbelio.TelvoZo;
 using Jalbelio.Currencies;
-using Jalbelio.Utilities;
  
 using DRADAFEN;
 using AlraVex;

@@ -1,4 +1,3 @@
-using Jalbelio.Framework.PopupSystem;
 using UnityEngine;
 using Jalbelio.Events;
 using AlraVex;

@@ -16,13 +16,10 @@ using Jalbelio.Events;
 using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Modals;
 using Jalbelio.ToastNotifications;
-using Jalbelio.BoardV2.Bus;
-using Jalbelio.Events.SceneChannel;
 using Jalbelio.Tower.Basement;
-using Jalbelio.SeasonOfGiving;
 using Jalbelio.Framework.FTUE;
 using static Jalbelio.Events.DebugChannel;
-using Jalbelio.Utilities;
+using SolitaireBoardModel = Jalbelio.BoardV2.SolitaireBoardModel;
 
 namespace Jalbelio.Tower
 {

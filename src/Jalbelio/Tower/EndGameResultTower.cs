@@ -1,6 +1,4 @@
 using System;
-using Jalbelio.StartManager.LowMemoryHandler;
-using MW3;
 using UnityEngine;
 using Jalbelio.Base;
 using Jalbelio.BoardV2;

@@ -1,9 +1,7 @@
 using DG.Tweening;
 using Jalbelio.Framework.FTUE;
-using MW3;
 using Jalbelio.Events;
 using System.Collections.Generic;
-using DragonDollars;
 using UnityEngine;
 using System;
 

@@ -10,8 +10,6 @@ using UnityEngine.UI;
 using AlraVex;
 using Jalbelio.Events;
 using Jalbelio.Base;
-using Jalbelio.ArtifactStorage;
-using Jalbelio.Framework.Audio;
 using Jalbelio.Navigation;
 using static Jalbelio.Navigation.Manager;
 using Jalbelio.Modals;
@@ -26,10 +24,9 @@ using Jalbelio.Framework.PersistentConnection;
 using Jalbelio.Tower;
 using Jalbelio.Tower.Basement;
 using Jalbelio.Reshuffle;
-using MHAudio;
-using SinglePlayerHelperV2;
 using Jalbelio.ToastNotifications;
-using Jalbelio.Ads;
+using SolitaireBoardModel = Jalbelio.BoardV2.SolitaireBoardModel;
+using DeckDealer = Jalbelio.BoardV2.DeckDealer;
 
 namespace Jalbelio.Tower {
 	public class GameTowerBoardV2 : GameKlondikeBase, IModalEventListener, IGameRecycler {
@@ -256,7 +253,7 @@ namespace Jalbelio.Tower {
 			boardModel.managers.inputBlocker = new InputBlocker(boardModel);
 
 			boardModel.managers.scoreBonusCards = new PlayerScoreBonusCardsBoardV2(boardModel);
-			boardModel.managers.playerScoreTower = new PlayerScoreTower(boardModel);
+			boardModel.managers.playerScoreTower = new BoardV2.Score.PlayerScoreTower(boardModel);
 			boardModel.managers.moveHistory = new KlondikeMoveHistory(boardModel);
 			boardModel.managers.endGameManger = new TowerEndGameManagerBoardV2(boardModel);
 			boardModel.managers.undoManager = new UndoManager(boardModel);
@@ -399,7 +396,7 @@ namespace Jalbelio.Tower {
 
 			boardModel.managers.hintManager = new BoardV2.Hint.HintManager(boardModel);
 			boardModel.managers.hintManager.strategy = new Hint.HintStrategyTower(boardModel);
-			boardModel.managers.hintManager.autoHint = new AutoHintWithSettings(boardModel);
+			boardModel.managers.hintManager.autoHint = new BoardV2.Hint.AutoHintWithSettings(boardModel);
 
 			yield return null;
 			eventBus.Publish(new SlotChannel.AttachPrefab("AutoWinButton", "AutoWinButton", "slot_auto_win_button", (GameObject go) => {
@@ -887,6 +884,13 @@ namespace Jalbelio.Tower {
 
 		public override SolitaireBoardModel GetUserBoard() {
 			return boardModel;
+		}
+
+		/// <summary>
+		/// The tower round has one board, the user's: any other player has none.
+		/// </summary>
+		public override SolitaireBoardModel GetPlayerBoard(Player player) {
+			return (boardModel != null && boardModel.player == player) ? boardModel : null;
 		}
 	}
 }

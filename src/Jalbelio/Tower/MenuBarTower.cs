@@ -12,11 +12,11 @@ using Jalbelio.Tower;
 using Jalbelio.Tower.Basement;
 using Jalbelio.ToastNotifications;
 using AlraVex;
-using Spine.Unity;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using TowerNavigationChannel = Jalbelio.Tower.TowerNavigationChannel;
+using SolitaireBoardModel = Jalbelio.BoardV2.SolitaireBoardModel;
+using ScoreView = Jalbelio.BoardV2.Score.ScoreView;
 
 namespace Jalbelio.Tower
 {
@@ -89,9 +89,6 @@ namespace Jalbelio.Tower
             });
             this.eventBus.AddListener<DashboardEventsChannel.SetTowerOverlayForEvent>(this, this.SetEventTowerOverlay);
 
-            this.eventBus.AddListener<GameChannel.BoardReadyAfterInitPlayer>(this, (e) => {
-                Init(e.boardViewModel);
-            });
             
             this.eventBus.AddListener<BoardV2Channel.BoardReadyAfterInitPlayer>(this, (e) => {
                 Init(e.boardModel);
@@ -227,12 +224,12 @@ namespace Jalbelio.Tower
         private void AddBasementScore() {
             if (boardScore == null) {
                 EventBus.Instance.Publish<SlotChannel.AttachPrefab>(new SlotChannel.AttachPrefab("ScoreText", "BasementOldScoreTextContainer", "slot_text_score_area",
-                    go => boardScore = go, gameObject: gameObject));
+                    go => boardScore = go, searchInParent: gameObject));
             }
 
             if(multiplierView == null) {
                 EventBus.Instance.Publish<SlotChannel.AttachPrefab>(new SlotChannel.AttachPrefab("ScoreText", "BasementScoreTextContainer", "slot_multiplier_area",
-                    go => multiplierView = go, gameObject: gameObject));
+                    go => multiplierView = go, searchInParent: gameObject));
             }
         }
         
@@ -241,12 +238,12 @@ namespace Jalbelio.Tower
             if (boardScore == null)
             {
                 EventBus.Instance.Publish<SlotChannel.AttachPrefab>(new SlotChannel.AttachPrefab("ScoreText", "ScoreTextContainer", "slot_text_score_area",
-                    go => boardScore = go, gameObject: gameObject));
+                    go => boardScore = go, searchInParent: gameObject));
             }
 
             if(multiplierView == null) {
                 EventBus.Instance.Publish<SlotChannel.AttachPrefab>(new SlotChannel.AttachPrefab("TowerMultiplierView", "MultiplierContainer", "slot_multiplier_area",
-                    go => multiplierView = go, gameObject: gameObject));
+                    go => multiplierView = go, searchInParent: gameObject));
             }
         }
         
@@ -281,13 +278,13 @@ namespace Jalbelio.Tower
            if (undoButton == null)
            {
                eventBus.Publish<SlotChannel.AttachPrefab>(new SlotChannel.AttachPrefab("UndoButton", "UndoButton", "board_powerup_undo",
-                    go => undoButton = go, gameObject: gameObject));
+                    go => undoButton = go, searchInParent: gameObject));
            }
 
             if (magicButton == null)
             {
                 eventBus.Publish<SlotChannel.AttachPrefab>(new SlotChannel.AttachPrefab("MagicButton", "MagicButton", "board_magic_button",
-                    go => magicButton = go, gameObject: gameObject));
+                    go => magicButton = go, searchInParent: gameObject));
             }
             
             if (reshuffleButton == null)
@@ -296,7 +293,7 @@ namespace Jalbelio.Tower
                     go => {
                         reshuffleButton = go;
                         reshuffleButton.GetComponent<ReshuffleButton>().Init();
-                    }, gameObject: gameObject));
+                    }, searchInParent: gameObject));
             }
         }
         
@@ -315,7 +312,7 @@ namespace Jalbelio.Tower
                     {
                         extendedMenuButton = go.GetComponentInChildren<ExtendedMenuButton>();
                         extendedMenuButton.Init();
-                    }, gameObject: gameObject));
+                    }, searchInParent: gameObject));
             }
         }
         
@@ -525,7 +522,7 @@ namespace Jalbelio.Tower
                             // attached, and the prefab destroys itself when its animation ends.
                             BasementPowerManager.Instance.RegeneratePowerAfterWinOrReshuffle();
                             batteryCharge.Animate(() => { Destroy(go); });
-                        }, gameObject: gameObject));
+                        }, searchInParent: gameObject));
                 });
                 sequence.Play();
             }

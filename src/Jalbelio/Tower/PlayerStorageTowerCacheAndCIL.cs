@@ -532,7 +532,7 @@ namespace Jalbelio.Tower
             }
             set
             {
-                if (value != localDocument["tower_storage_version"].AsInt && value > localDocument["storage_version"].AsInt)
+                if (value != localDocument["tower_storage_version"].AsInt && value > localDocument["tower_storage_version"].AsInt)
                     localDocument["tower_storage_version"].AsInt = value;
             }
         }

@@ -5,19 +5,13 @@ using Jalbelio.Events;
 using Jalbelio.Framework;
 using Jalbelio.Modals;
 using Jalbelio.Navigation;
-using Jalbelio.Profile;
-using Jalbelio.Services;
-using Jalbelio.SQLite;
 using AlraVex;
-using AlraVex.Purchasing;
-using Protocol2;
-using Tracker2;
 using UnityEngine;
-using Jalbelio.Scenes;
 using static Jalbelio.Framework.Modules.MHModuleChannel;
 using static Jalbelio.Tower.TowerNavigationChannel;
 using static Jalbelio.Events.StickyChannel;
 using static Jalbelio.BoardV2.BoardV2Channel;
+using SolitaireBoardModel = Jalbelio.BoardV2.SolitaireBoardModel;
 
 namespace Jalbelio.Tower {
     /// <summary>

@@ -363,7 +363,7 @@ namespace Jalbelio.Tower {
 			if (slotsInLayout == null || slotsInLayout.Length == 0 || this.blueprintCollection == null || this.boxesCollection == null)
 				return;
 
-			this.blueprintArchitectureCollection = towerManagerOffice.GetRandomArchitectureCollectionBasedOnWeight(this.towerSeed + this.floorNumber, this.floorNumber);
+			this.blueprintArchitectureCollection = towerManagerOffice.GetRandomArchitectureCollectionBasedOnWeight(this.floorNumber, this.towerSeed);
 			
 			for (var i = 0; i < slotsInLayout.Length; ++i)
 			{
@@ -1211,7 +1211,7 @@ namespace Jalbelio.Tower {
 				}
 				else
 				{
-					itemContainer.DoReplace(newItemPrefab, blueprintPalette, towerManagerOffice);
+					itemContainer.DoReplace(newItemPrefab, blueprintPalette, towerManagerOffice, null);
 				}
 			}
 
@@ -1248,7 +1248,7 @@ namespace Jalbelio.Tower {
 					itemContainer.DoUnlockAnimation(slot, newItemPrefab, blueprintPalette, towerManagerOffice, () =>
 					{
 						unlockAnimationRunning = false;
-					}
+					}, null
 					);
 				}
 			}

@@ -172,7 +172,7 @@ namespace Jalbelio.Tower
             // are never visible together.
             copy.SetActive(false);
 
-            bool hasAnimation = towerManagerOffice.unlockingAnimationsManager.AddAnimation(slot.transform, slot._slot);
+            bool hasAnimation = towerManagerOffice.unlockingAnimationsManager.AddAnimation(slot.transform, slot._slot, null);
 
             // Without an animation the swap and completion callback run immediately, in the same
             // order as the animated path.

@@ -1,7 +1,6 @@
 using DG.Tweening;
 using Jalbelio.Achievements;
 using Jalbelio.Base;
-using Jalbelio.Tower.Achievements;
 using Jalbelio.UI;
 using Jalbelio.Utils;
 using System.Collections.Generic;

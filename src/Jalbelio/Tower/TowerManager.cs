@@ -7,7 +7,6 @@ using Jalbelio.Events;
 using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Framework.FTUE;
 using Jalbelio.Leaderboard;
-using Jalbelio.Minigames;
 using Jalbelio.SplitTests;
 using Jalbelio.Tower;
 using Jalbelio.Tower.Basement;

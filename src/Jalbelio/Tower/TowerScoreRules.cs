@@ -1,24 +1,11 @@
 using System.Collections.Generic;
-using Jalbelio.BoardV2.Managers;
 using UnityEngine;
 using UnityEngine.UI;
 
 using System;
-using Jalbelio.Social;
-using Jalbelio.Support;
-using Jalbelio.StartManager;
-using Jalbelio.Rewards;
-using Jalbelio.TimeKeeper;
-using Jalbelio.StartManager.LowMemoryHandler;
-using Jalbelio.Framework.ProfileManager;
-using MW3;
-using Jalbelio.Framework.Scenes;
 using Jalbelio.Navigation;
-using Jalbelio.Framework.AppFlow;
 using Jalbelio.Analytics;
 using Jalbelio.Events;
-using Jalbelio.Events.TouchChannel;
-using Jalbelio.Events.ScreensChannel;
 using Jalbelio.Base;
 using Jalbelio.Tower.Basement;
 

@@ -7,7 +7,6 @@ using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Framework.FTUE;
 using Jalbelio.Navigation;
-using AnimatedButton = Jalbelio.Base.AnimatedButton;
 
 namespace Jalbelio.Tower.Basement
 {

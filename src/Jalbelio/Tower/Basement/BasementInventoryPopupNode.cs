@@ -1,4 +1,3 @@
-using Jalbelio.Extensions;
 using Jalbelio.Navigation;
 using UnityEngine;
 

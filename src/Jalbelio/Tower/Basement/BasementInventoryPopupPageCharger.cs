@@ -1,4 +1,3 @@
-using Jalbelio.Utilities;
 using System.Collections.Generic;
 
 namespace Jalbelio.Tower.Basement {

@@ -69,9 +69,9 @@ namespace Jalbelio.Tower.Basement
 					throw new UnityException("Cannot move more than 1 LightCards at once!");
 				}
 
-				// Reserve to light deck, then light deck to tableau; every other route for a light
-				// card is refused.
-				if (fromPile.type == Pile.Type.DeckReserve)
+				// Initial pile to light deck, then light deck to tableau; every other route for a
+				// light card is refused.
+				if (fromPile.type == Pile.Type.Initial)
 				{
 					return toPile.type == Pile.Type.LightDeck;
 				}

@@ -67,7 +67,7 @@ namespace Jalbelio.Tower.Basement
 
             if (numberOfLightCards > 0)
             {
-                BoardState boardState = myBoard.boardController.boardState;
+                Jalbelio.BoardV2.BoardState boardState = myBoard.boardController.boardState;
                 List<Pile> tableauPiles = boardState.GetTableauPiles();
                 List<Pile> validTableauPiles = new List<Pile>();
                 foreach (Pile tableauPile in tableauPiles)

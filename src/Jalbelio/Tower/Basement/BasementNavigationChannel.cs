@@ -1,7 +1,6 @@
 using Jalbelio.Events;
 using Jalbelio.Navigation;
 using static Jalbelio.Navigation.Manager;
-using static Jalbelio.Events.IEvent;
 
 namespace Jalbelio.Tower.Basement
 {

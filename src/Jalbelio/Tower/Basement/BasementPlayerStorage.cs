@@ -61,9 +61,6 @@ namespace Jalbelio.Tower.Basement {
         private static BasementPlayerStorage instance;
         public static BasementPlayerStorage Instance {
             get {
-                if(instance == null) {
-                    throw new UnityException("Wait for instance init!");
-                }
                 return instance;
             }
         }

@@ -6,9 +6,9 @@ using Jalbelio.Framework.FTUE;
 using Jalbelio.BoardV2;
 using Jalbelio.Navigation;
 using Jalbelio.Base;
-using RPBasement;
 using AlraVex;
 using Jalbelio.ShuffleIDUsage;
+using SolitaireBoardModel = Jalbelio.BoardV2.SolitaireBoardModel;
 
 namespace Jalbelio.Tower.Basement
 {
@@ -29,17 +29,12 @@ namespace Jalbelio.Tower.Basement
 
         private static BasementPowerManager instance;
         /// <summary>
-        /// Throws until the constructor has run, so callers need a constructed manager before
-        /// reading Instance; a second construction replaces the first.
+        /// Null until the constructor has run; a second construction replaces the first.
         /// </summary>
         public static BasementPowerManager Instance
         {
             get
             {
-                if (instance == null)
-                {
-                    throw new UnityException("Wait for instance init!");
-                }
                 return instance;
             }
         }
@@ -239,8 +234,8 @@ namespace Jalbelio.Tower.Basement
             }
 
             // The type checks are separate ifs but test one value, so at most one branch runs. A
-            // light bulb adds healthPointsFromItem without being recorded for rollback.
-            if(card.lightType == LightCard.LightType.LightBulb)
+            // battery adds healthPointsFromItem without being recorded for rollback.
+            if(card.lightType == LightCard.LightType.Battery)
             {
                 storage.healthPoints += storage.healthPointsFromItem;
             }
@@ -345,7 +340,7 @@ namespace Jalbelio.Tower.Basement
 
         /// <summary>
         /// Maps card types to inventory items: Lamp to Battery, Generator to Generator, Charger to
-        /// Charger. LightBulb is never recorded, so it never matches.
+        /// Charger. Battery is never recorded, so it never matches.
         /// </summary>
         public bool HasFoundItemThisRound(BasementPlayerStorage.InventoryItem item)
         {

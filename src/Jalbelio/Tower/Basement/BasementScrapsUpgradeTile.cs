@@ -161,7 +161,7 @@ namespace Jalbelio.Tower.Basement
             {
                 // Resize the current gfx sprites and text
                 cloneUpgradedValueText.color = new Color(currentValueText.color.r, currentValueText.color.g, currentValueText.color.b, 1.0f);
-                UpdateValues();
+                UpdateValues(false);
             });
             seq.Append(seqFour);
 

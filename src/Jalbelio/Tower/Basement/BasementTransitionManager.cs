@@ -6,7 +6,6 @@ using Jalbelio.CIL;
 using Jalbelio.Navigation;
 using Jalbelio.Base;
 using Jalbelio.BoardV2;
-using RPBasement;
 using Jalbelio.ShuffleIDUsage;
 using AlraVex;
 
@@ -29,10 +28,6 @@ namespace Jalbelio.Tower.Basement
         {
             get
             {
-                if (instance == null)
-                {
-                    throw new UnityException("Wait for instance init!");
-                }
                 return instance;
             }
         }

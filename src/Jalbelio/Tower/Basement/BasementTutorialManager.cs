@@ -165,7 +165,7 @@ namespace Jalbelio.Tower.Basement {
                     else {
                         SolitaireBoardModel userBoard = GameKlondikeBase.Instance.GetUserBoard();
                         userBoard.myBus.Publish(new BoardChannel.UserFinishedGame(userBoard.player, false, true,
-                            resultType: ResultType.LosePower));
+                            customResultType: ResultType.LosePower));
                     }
                 }
             );

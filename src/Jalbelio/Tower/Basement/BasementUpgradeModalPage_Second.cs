@@ -3,11 +3,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
 using DG.Tweening.Core;
-using DG.Tweening.Plugins.Options;
 using Jalbelio.Animations;
 using Jalbelio.Events;
 using Jalbelio.Navigation;
-using Jalbelio.LifetimeLog;
 
 namespace Jalbelio.Tower.Basement
 {

@@ -42,6 +42,7 @@ namespace Jalbelio.Tower.Basement
             Active = 2,
             Selected = 3,
             UpgradeCapped = 4,
+            None = 5,
         }
 
         public GameObject backgroundHighlight;

@@ -1,11 +1,8 @@
 using Jalbelio.Events;
-using Jalbelio.Localization;
 using UnityEngine;
-using Jalbelio.Fabgo;
 using Jalbelio.Navigation;
 using Jalbelio.Tower.Basement;
 using Jalbelio.Base;
-using RPBasement;
 using DG.Tweening;
 using AlraVex;
 using Jalbelio.BoardV2;

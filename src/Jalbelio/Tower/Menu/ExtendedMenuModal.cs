@@ -1,13 +1,12 @@
 using UnityEngine;
 using Jalbelio.Events;
+using static Jalbelio.Events.ModalChannel;
 using Jalbelio.Modals;
 using static Jalbelio.Navigation.Manager;
 using Jalbelio.Base;
 using Jalbelio.Tower;
-using Jalbelio.StorageMHModule;
 using Jalbelio.CIL;
 using Jalbelio.DashboardEvents;
-using Jalbelio.Tower.Shop;
 using Jalbelio;
 using Jalbelio.Analytics;
 using Jalbelio.Navigation;

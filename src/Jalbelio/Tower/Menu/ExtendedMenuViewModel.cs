@@ -5,7 +5,6 @@ using Jalbelio.Base;
 using static Jalbelio.Events.FacebookChannel;
 using Jalbelio.Events;
 using static Jalbelio.Events.MenuChannel;
-using Jalbelio.Menu;
 using Jalbelio.Navigation;
 using static Jalbelio.Navigation.Manager;
 using AlraVex;

@@ -1,8 +1,6 @@
 using Jalbelio.Base;
-using Jalbelio.Framework.Loader;
 using Jalbelio.TelvoZo;
 using Jalbelio.Navigation;
-using Jalbelio.Stickies;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Jalbelio.Currencies;
-using RectToolkit;
 
 namespace Jalbelio.Tower.Basement.IAP {
   public class DefaultPowerPackages : DRADAFEN.DefaultCurrencyPackagesBase {

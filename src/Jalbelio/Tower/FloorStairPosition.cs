@@ -1,0 +1,9 @@
+namespace Jalbelio.Tower
+{
+	public enum FloorStairPosition
+	{
+		A,
+		B,
+		C
+	}
+}
