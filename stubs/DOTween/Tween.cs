@@ -253,6 +253,17 @@ namespace DG.Tweening
     public abstract class Tweener : Tween
     {
         internal bool isFrom;
+
+        /// <summary>Gives the tween new start and end values (and duration, when not negative) and rewinds it without pausing.</summary>
+        public Tweener ChangeValues(object newStartValue, object newEndValue, float newDuration = -1)
+        {
+            SetValues(newStartValue, newEndValue);
+            if (newDuration >= 0f) duration = newDuration;
+            position = 0f;
+            isComplete = false;
+            return this;
+        }
+        internal virtual void SetValues(object start, object end) { }
     }
 
     /// <summary>A tweener of one value reached through a getter and a setter.</summary>
@@ -267,7 +278,6 @@ namespace DG.Tweening
         private T startValue, endValue;
         /// <summary>Changes the end value once the start is known (shortest rotation).</summary>
         internal Func<T, T, T> adjustEnd;
-        internal Func<T, T> snap;
 
         public ValueTweener(DOGetter<T> getter, DOSetter<T> setter, T endValue, float duration,
             Func<T, T, float, T> lerp, Func<T, T, T> add, Func<T, T, float> distance)
@@ -287,6 +297,13 @@ namespace DG.Tweening
             if (isSpeedBased) duration = duration > 0f ? distance(startValue, endValue) / duration : 0f;
         }
 
+        internal override void SetValues(object start, object end)
+        {
+            startupDone = true;
+            startValue = (T)start;
+            endValue = (T)end;
+        }
+
         internal override void Render(int loopIndex, float from, float to, bool withCallbacks)
         {
             float share = Eased(to);
@@ -297,7 +314,7 @@ namespace DG.Tweening
                 end = lerp(startValue, endValue, loopIndex + 1);
             }
             T value = share >= 1f ? end : share <= 0f ? start : lerp(start, end, share);
-            setter(snap != null ? snap(value) : value);
+            setter(value);
         }
     }
 
@@ -468,8 +485,6 @@ namespace DG.Tweening
             Add(new ValueTweener<float>(getter, setter, endValue, duration, (a, b, t) => a + (b - a) * t, (a, b) => a + b, (a, b) => Math.Abs(b - a)));
         public static Tweener To(DOGetter<int> getter, DOSetter<int> setter, int endValue, float duration) =>
             Add(new ValueTweener<int>(getter, setter, endValue, duration, (a, b, t) => (int)Math.Round(a + (b - a) * (double)t), (a, b) => a + b, (a, b) => Math.Abs(b - a)));
-        public static Tweener To(DOGetter<Vector2> getter, DOSetter<Vector2> setter, Vector2 endValue, float duration) =>
-            Add(new ValueTweener<Vector2>(getter, setter, endValue, duration, Vector2.LerpUnclamped, (a, b) => a + b, Vector2.Distance));
         public static Tweener To(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration) =>
             Add(new ValueTweener<Vector3>(getter, setter, endValue, duration, Vector3.LerpUnclamped, (a, b) => a + b, Vector3.Distance));
 
