@@ -4,4 +4,5 @@
 public interface IWeight
 {
 	int GetWeight();
+	void SetWeight(int weight);
 }

@@ -19,6 +19,7 @@ using Jalbelio.ToastNotifications;
 using Jalbelio.Tower.Basement;
 using Jalbelio.Framework.FTUE;
 using static Jalbelio.Events.DebugChannel;
+using static Jalbelio.Navigation.Manager;
 using SolitaireBoardModel = Jalbelio.BoardV2.SolitaireBoardModel;
 
 namespace Jalbelio.Tower
@@ -606,7 +607,7 @@ namespace Jalbelio.Tower
 			long previouScore = storage.ScoreCurrentMemory;
 			storage.ScoreThisRound += amount;
 			storage.ScoreCurrentMemory += amount;
-			boardModel.myBus.Publish(new BoardV2Channel.ScoreUpdateEvent(storage.ScoreCurrentMemory, previouScore, boardModel.player));
+			boardModel.myBus.Publish(new BoardV2Channel.ScoreUpdateEvent(storage.ScoreCurrentMemory, previouScore, boardModel.player, null));
 		}
 
 		public void ToggleAutoEnd()

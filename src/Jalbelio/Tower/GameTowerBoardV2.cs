@@ -631,7 +631,7 @@ namespace Jalbelio.Tower {
 			// Removes every listener this board added and its sticky provider events, so later
 			// events and requests do not reach a stopped game.
 			eventBus.RemoveAllListeners(this);
-			eventBus.RemoveStickyEvents(typeof(StickyChannel.ProviderRequestAsync<Game>));
+			eventBus.RemoveStickyEvents(typeof(StickyChannel.ProviderRequestAsync<Jalbelio.BoardV2.Test.Game>));
 			eventBus.RemoveStickyEvents(typeof(StickyChannel.ProviderRequestAsync<GameKlondikeBase>));
 
 			// Cleanup 
@@ -717,7 +717,7 @@ namespace Jalbelio.Tower {
 		}
 
 		private void InputBlockerComponentStatusChanged(InputBlocker.BlockedComponent component, InputBlocker.State newState) {
-			if (component == InputBlocker.BlockedComponent.Input) {
+			if (component == InputBlocker.BlockedComponent.Cards) {
 				SetTouchInputLocked(newState == InputBlocker.State.Locked);
 			}
 		}

@@ -22,6 +22,11 @@ namespace Jalbelio.Tower
         /// </summary>
         public const int currentStorageVersion = 1;
 
+        /// <summary>
+        /// The stored shuffle type while no shuffle is stored: a value of no ShuffleType.
+        /// </summary>
+        private const ShuffleModel.ShuffleType NoShuffleType = (ShuffleModel.ShuffleType)(-1);
+
         protected CILManager cil;
         /// <summary>
         /// The local mirror of the "custom_data" cloud field. Every property below reads and writes
@@ -344,7 +349,7 @@ namespace Jalbelio.Tower
             get
             {
                 if (localDocument["shuffle_id_type"] == null)
-                    localDocument["shuffle_id_type"].AsInt = (int)ShuffleModel.ShuffleType.NullValue;
+                    localDocument["shuffle_id_type"].AsInt = (int)NoShuffleType;
 
                 return (ShuffleModel.ShuffleType)localDocument["shuffle_id_type"].AsInt;
             }
@@ -743,7 +748,7 @@ namespace Jalbelio.Tower
             localDocument["total_gave_up"].AsInt = JSONHelper.HelperGetIntValue(newCilDocWithDefaults, "total_gave_up", 0);
             localDocument["total_unlocked_items"].AsInt = JSONHelper.HelperGetIntValue(newCilDocWithDefaults, "total_unlocked_items", 0);
             localDocument["shuffle_id"].AsInt = JSONHelper.HelperGetIntValue(newCilDocWithDefaults, "shuffle_id", -1);
-            localDocument["shuffle_id_type"].AsInt = JSONHelper.HelperGetIntValue(newCilDocWithDefaults, "shuffle_id_type", (int)ShuffleModel.ShuffleType.NullValue);
+            localDocument["shuffle_id_type"].AsInt = JSONHelper.HelperGetIntValue(newCilDocWithDefaults, "shuffle_id_type", (int)NoShuffleType);
             localDocument["rate_us_seen"].AsBool = JSONHelper.HelperGetBoolValue(newCilDocWithDefaults, "rate_us_seen", false);
             localDocument["tower_seed"].AsInt = JSONHelper.HelperGetIntValue(newCilDocWithDefaults, "tower_seed", GetNewTowerSeed());
             // A stored seed of -1 is treated like a missing one and replaced with a fresh seed.

@@ -611,7 +611,7 @@ namespace Jalbelio.Tower {
                 return ConvertFromCache<T>(cache[magicSkinFeatureName]);
             }
 
-            var featureInventory = ResourceLoader.GetFeatureInBuild(new FeatureSkinElementSlugs(magicSkinFeatureName));
+            var featureInventory = ResourceLoader.GetFeatureInBuild(new FeatureSkinElementSlugs(magicSkinFeatureName, null));
 
             List<T> resources = new List<T>();
 
