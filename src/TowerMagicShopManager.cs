@@ -24,7 +24,7 @@ public class TowerMagicShopManager : MagicSimpleShopManager
 		});
 	}
 
-	public override ShopType GetValidShopToOpen()
+	public override ShopType.Type GetValidShopToOpen()
 	{
 		ShopType.Type shopToOpen;
 		// Without the dashboard events manager this always falls back to the default shop.
@@ -33,7 +33,7 @@ public class TowerMagicShopManager : MagicSimpleShopManager
 		} else {
 			shopToOpen = ShopType.Type.defaultShop;
 		}
-		return shopToOpen == ShopType.Type.specialSaleEventShop ? ShopType.specialSaleEventShop : ShopType.defaultShop;
+		return shopToOpen;
 	}
 
 	bool IsSpecialSaleEventActive()

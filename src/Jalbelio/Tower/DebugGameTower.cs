@@ -21,6 +21,7 @@ using Jalbelio.Framework.FTUE;
 using static Jalbelio.Events.DebugChannel;
 using static Jalbelio.Navigation.Manager;
 using SolitaireBoardModel = Jalbelio.BoardV2.SolitaireBoardModel;
+using Card = Jalbelio.BoardV2.Card;
 
 namespace Jalbelio.Tower
 {

@@ -26,6 +26,7 @@ using Jalbelio.Tower.Basement;
 using Jalbelio.Reshuffle;
 using Jalbelio.ToastNotifications;
 using SolitaireBoardModel = Jalbelio.BoardV2.SolitaireBoardModel;
+using Card = Jalbelio.BoardV2.Card;
 using DeckDealer = Jalbelio.BoardV2.DeckDealer;
 
 namespace Jalbelio.Tower {

@@ -17,6 +17,8 @@ namespace Jalbelio.Tower
 
 		public TowerTournamentManager()
 		{
+			// The tower screen reads the round and seed before the first round is dealt.
+			InitTournamentModels();
 			EventBus.Instance.AddListener<GameChannel.TheGameHasFinished>(this, AtGameFinished);
 			EventBus.Instance.Publish(new StickyChannel.ProviderRequestAsync<BaseTournamentManager>(this));
 		}
@@ -49,11 +51,6 @@ namespace Jalbelio.Tower
 		/// </summary>
 		public void StartTournamentOrNextRound(ShuffleManager shuffleManager)
 		{
-			if (modelAsTower == null)
-			{
-				InitTournamentModels();
-			}
-
 			bool isReshuffle = gameResult != null && gameResult.GetResult() == ResultType.PreReshuffle;
 			modelAsTower.Init(shuffleManager, isReshuffle);
 			modelAsTower.RoundStarting();
