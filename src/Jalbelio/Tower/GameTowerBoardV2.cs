@@ -372,7 +372,7 @@ namespace Jalbelio.Tower {
 					goToRelease.Add(go);
 					PlayerLightCardPileView lightCardPileView = go.GetComponent<PlayerLightCardPileView>();
 					if (lightCardPileView == null) {
-						throw new UnityException("PlayerDraw missing PlayerDrawView component!");
+						throw new UnityException("LightDeckPile missing PlayerLightCardPileView component!");
 					}
 					lightCardPileView.Init(boardModel);
 					boardView.AttachLightDeck(lightCardPileView);
