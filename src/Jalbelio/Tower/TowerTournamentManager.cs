@@ -20,6 +20,8 @@ namespace Jalbelio.Tower
 			// The tower screen reads the round and seed before the first round is dealt.
 			InitTournamentModels();
 			EventBus.Instance.AddListener<GameChannel.TheGameHasFinished>(this, AtGameFinished);
+			// A result belongs to the round it ended: the next round's start clears it.
+			EventBus.Instance.AddListener<GameChannel.StartGame>(this, e => gameResult = null);
 			EventBus.Instance.Publish(new StickyChannel.ProviderRequestAsync<BaseTournamentManager>(this));
 		}
 
@@ -53,7 +55,7 @@ namespace Jalbelio.Tower
 		{
 			bool isReshuffle = gameResult != null && gameResult.GetResult() == ResultType.PreReshuffle;
 			modelAsTower.Init(shuffleManager, isReshuffle);
-			modelAsTower.RoundStarting();
+			modelAsTower.RoundStarting(isReshuffle);
 
 			if (!tournamentStarted)
 			{

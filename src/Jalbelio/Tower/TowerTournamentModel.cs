@@ -43,9 +43,10 @@ namespace Jalbelio.Tower
 			}
 
 			int seed = GetTowerSeed() + GetRoundNumber();
-			if (isReshuffle && shufflesModule != null)
+			if (isReshuffle)
 			{
-				shuffleModel = shuffleManager.GetRandomShuffleIdOfType(shufflesModule.GetTypeForReshuffle(storage.ShuffleType), seed + GetReshufflesUsed());
+				ShuffleModel.ShuffleType easierType = shufflesModule != null ? shufflesModule.GetTypeForReshuffle(storage.ShuffleType) : ShuffleModel.ShuffleType.Solvable_Easy;
+				shuffleModel = shuffleManager.GetRandomShuffleIdOfType(easierType, seed + GetReshufflesUsed());
 			}
 			else
 			{
@@ -62,17 +63,26 @@ namespace Jalbelio.Tower
 		public void RoundFinished(EndGameResultTower result)
 		{
 			UpdateValuesForUser(result);
-			// Each reshuffle of the same round is seeded differently.
-			reshufflesUsed = result.GetResult() == ResultType.PreReshuffle ? reshufflesUsed + 1 : 0;
+			// Each reshuffle of the same round is seeded differently. A round played out is no
+			// longer the started one.
+			if (result.GetResult() == ResultType.PreReshuffle)
+			{
+				reshufflesUsed++;
+			}
+			else
+			{
+				reshufflesUsed = 0;
+				SetRoundStarted(0);
+			}
 		}
 
 		/// <summary>
-		/// Called by TowerTournamentManager when a round is dealt; a round that was already started
-		/// before is a continued game.
+		/// Called by TowerTournamentManager when a round is dealt: a round that was started and not
+		/// finished (the app was closed during it) is a continued game; a reshuffle deals a new one.
 		/// </summary>
-		public void RoundStarting()
+		public void RoundStarting(bool isReshuffle)
 		{
-			roundIsContinue = GetRoundStarted() == GetRoundNumber();
+			roundIsContinue = !isReshuffle && GetRoundStarted() == GetRoundNumber();
 			SetRoundStarted(GetRoundNumber());
 		}
 
@@ -92,10 +102,18 @@ namespace Jalbelio.Tower
 			}
 			else if (lastResult.IsAnyWin())
 			{
+				// A win climbs one floor, two while "the_elevator" event is on; the multiplier
+				// steps once for every floor climbed.
 				int oldMultiplier = storage.ScoreMultiplier;
-				storage.RoundCurrent++;
-				bool multiplierEventActive = dashboardEventsManager != null && dashboardEventsManager.IsEventActive("mighty_multiplier");
-				storage.ScoreMultiplier = scoreModule.GetMultiplierAfterWin(storage.RoundCurrent, oldMultiplier, multiplierEventActive);
+				int floors = (dashboardEventsManager != null && dashboardEventsManager.IsEventActive(DashboardEventsBundles.THE_ELEVATOR)) ? 2 : 1;
+				bool multiplierEventActive = dashboardEventsManager != null && dashboardEventsManager.IsEventActive(DashboardEventsBundles.MIGHTY_MULTIPLIER);
+				int multiplier = oldMultiplier;
+				for (int i = 1; i <= floors; i++)
+				{
+					multiplier = scoreModule.GetMultiplierAfterWin(storage.RoundCurrent + i, multiplier, multiplierEventActive);
+				}
+				storage.RoundCurrent += floors;
+				storage.ScoreMultiplier = multiplier;
 				this.Log("Updating tower, new round = " + storage.RoundCurrent + " multiplier = " + storage.ScoreMultiplier);
 
 				EventBus.Instance.Publish(new TowerChannel.MultiplierUpdated(oldMultiplier, storage.ScoreMultiplier, false));
