@@ -24,7 +24,11 @@ namespace Jalbelio.Tower
 
         public TowerItemStorage()
         {
-            newItems = new List<TowerCollectibleItem>();
+            // The base constructor has already loaded the stored new items through LoadItems.
+            if (newItems == null)
+            {
+                newItems = new List<TowerCollectibleItem>();
+            }
 
             idStringsToReplace = new Dictionary<string, string>(){
             { TowerCollectionCategories.FLOOR_NUMBER_KEY, TowerCollectionCategories.FLOOR_NUMBER },
