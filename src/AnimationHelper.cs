@@ -301,12 +301,4 @@ public static class AnimationHelper {
         Jalbelio.Animations.ButtonAnimator ba = button.GetComponent<Jalbelio.Animations.ButtonAnimator>();
         if (ba != null) ba.FadeOut(duration, callback);
     }
-
-    /// <summary>
-    /// DOTweenAnimation ids that StartAllAnimationsInChildren plays for named moments.
-    /// </summary>
-    public static class AnimationMarkers {
-        public const string BasementBatteryFullPower = "BasementBatteryFullPower";
-        public const string BasementBatteryLowPower = "BasementBatteryLowPower";
-    }
 }
