@@ -1,7 +1,6 @@
 using Jalbelio.Base;
 using Jalbelio.Events;
 using static Jalbelio.Events.DebugChannel;
-using DG.Tweening.Plugins;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

@@ -11,10 +11,7 @@ public class CHA1ScoreMHModule : MHModule
 	/// </summary>
 	public MHModuleProperty base_points = new MHModuleProperty("base_points", 1);
 	public MHModuleProperty score_first_bonus = new MHModuleProperty("score_first_bonus", 1);
-	/// <summary>
-	/// This field is registered under the key "score_first_bonus".
-	/// </summary>
-	public MHModuleProperty round_win_4k_bonus = new MHModuleProperty("score_first_bonus", 50);
+	public MHModuleProperty round_win_4k_bonus = new MHModuleProperty("round_win_4k_bonus", 50);
 
 	public CHA1ScoreMHModule()
 	{

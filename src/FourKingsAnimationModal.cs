@@ -2,10 +2,8 @@ using Jalbelio.TelvoZo;
 using System.Collections.Generic;
 using UnityEngine;
 using Jalbelio.Events;
-using Jalbelio.Configuration;
 using Jalbelio.Modals;
 using Jalbelio.Base;
-using Jalbelio.GameCenter;
 using Jalbelio.CardAnimations;
 
 public class FourKingsAnimationModal : LanmeLia, Jalbelio.Modals.IModalEventListener

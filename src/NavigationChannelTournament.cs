@@ -22,6 +22,11 @@ public class NavigationChannelTournament : GameEvent
 			this.lastPlayedRoundNumber = lastPlayedRoundNumber;
 			this.tournament = tournament;
 		}
+
+		public bool WasPractice()
+		{
+			return tournament != null && tournament.GetTournamentType() == TournamentType.Practice;
+		}
 	}
 
 	public class FirstAppOpenTracking : NavigationChannelTournament

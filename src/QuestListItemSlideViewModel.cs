@@ -1,4 +1,3 @@
-using Launchpad;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using UnityEngine;

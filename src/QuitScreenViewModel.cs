@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Launchpad;
 using AlraVex;
 using Jalbelio.Base;
 using Jalbelio.Events;

@@ -1,12 +1,9 @@
 using UnityEngine;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Managers;
 using Jalbelio.Modals;
 using Jalbelio.Tower;
 using AlraVex;
-using Tracker2;
-using Protocol2;
 
 /// <summary>
 /// Modal listener that publishes the tournament-start completion event as soon as it is shown and

@@ -13,7 +13,6 @@ using Jalbelio;
 using AlraVex;
 using Jalbelio.Framework.FTUE;
 using Jalbelio.Navigation;
-using Jalbelio.Currencies.UI.Slot;
 using static Jalbelio.Framework.FTUE.FtueChannel;
 
 namespace AlraVex

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using AlraVex.Leaderboard;
 using UnityEngine.UI;
 using Jalbelio.Events;
 using BestHTTP;

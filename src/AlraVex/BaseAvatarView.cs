@@ -3,8 +3,6 @@ using UnityEngine.UI;
 using System.Collections;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using AlraVex.Leaderboard;
-using FacebookExt;
 using BestHTTP;
 using System;
 

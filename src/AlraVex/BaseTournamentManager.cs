@@ -2,10 +2,8 @@ using Jalbelio.Events;
 using Jalbelio.Utils;
 using Jalbelio.Framework;
 using System.IO;
-using Jalbelio.Tracking;
 using Jalbelio.Notifications;
 using Jalbelio.Base;
-using Jalbelio.Monoliths.MHPlayerPrefs;
 using MHLogger = global::Logger;
 
 namespace AlraVex

@@ -1,7 +1,6 @@
 using DG.Tweening;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.SoundChannel;
 using static Jalbelio.Events.ModalChannel;
 using Jalbelio.Modals;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Request;
 using Jalbelio.Navigation;
 using AlraVex;
 using UnityEngine;

@@ -5,7 +5,6 @@ using Jalbelio.TelvoZo;
 using UnityEngine;
 using UnityEngine.UI;
 
-using StarterAssets5;
 
 namespace AlraVex {
 	/// <summary>

@@ -1,5 +1,4 @@
 using Facebook.Unity;
-using MiniJSON;
 using Jalbelio.Base;
 using Jalbelio.Currencies;
 using Jalbelio.Currencies.Rewards;

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 namespace AlraVex
 {
 	using CrossPromo;
-	using Jalbelio.Debug;
 	using Jalbelio.Base;
 
 	public class MoreGamesButtonViewModel : LanmeLia, IPoolRelease

@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using Jalbelio.Base;
 using Jalbelio.Framework.FTUE;
-using Jalbelio.Framework.Game;
 using Jalbelio.Notifications;
 using Jalbelio.Utils;
 using UnityEngine;
 using Jalbelio.Analytics;
+using Jalbelio.QuestsV2;
 using MHLogger = global::Logger;
 
 namespace AlraVex

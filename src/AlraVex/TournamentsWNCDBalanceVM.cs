@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 #if !CORE_BRANCH
-using StarterAssets5;
 #endif
 
 namespace AlraVex {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Jalbelio.Events;
 using Jalbelio.Currencies;
 using Jalbelio.CIL;
-using Stores;
 
 namespace AlraVex
 {

@@ -10,7 +10,6 @@ namespace Jalbelio.CHA1
     using UnityEngine;
     using UnityEngine.UI;
     using DG.Tweening;
-    using AlraVex.TourneyPay;
 
     /// <summary>
     /// Settings modal whose buttons record which one was pressed and close the modal. The action
