@@ -1,5 +1,4 @@
 using Jalbelio.Base;
-using MH_API;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -18,6 +17,6 @@ public class SceneStarter : MonoBehaviour
     private void Start() {
         DBHelper dBHelper = MHDBManager.GetHelper();
         dBHelper.Register<OpponentsTable.OpponentsSchema>(new OpponentsTable(dBHelper));
-        MHSessionID mHSessionID = new MHSessionID();
+        MHSessionID.Get();
     }
 }

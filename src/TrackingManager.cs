@@ -1474,7 +1474,7 @@ public class TrackingManager : TrackingBase
         {
             shopCategory = GetShopCategory(e.shopModel);
         }
-        else if (e.otherModal is AlraVex.ConvertDuringRoundModal)
+        else if (e.otherModal is ConvertDuringRoundModal)
         {
             shopCategory = "Convert diamonds during round";
         }
@@ -1584,7 +1584,7 @@ public class TrackingManager : TrackingBase
 
     protected void AtSoundButtonPressed(VolumeEventChannel.SoundButtonPressed ev)
     {
-        if (ev.soundActionType == VolumeEventChannel.SoundActionType.ON)
+        if (ev.soundActionType == VolumeEventChannel.SoundButtonAction.soundOn)
         {
             LogEvent("Settings", "Sound", "On");
         }
@@ -1601,7 +1601,7 @@ public class TrackingManager : TrackingBase
     /// </summary>
     protected virtual void AtTournamentStarted(TournamentChannel.TournamentStarted startedEvent)
     {
-        if(startedEvent.type == TournamentStartType.Practice)
+        if(startedEvent.type == TournamentType.Practice)
         {
             return;
         }

@@ -1,4 +1,5 @@
 using Jalbelio.Base;
+using Jalbelio.Events;
 using Jalbelio.TelvoZo;
 using UnityEngine;
 

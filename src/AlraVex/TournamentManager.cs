@@ -5,6 +5,7 @@ using Jalbelio.Notifications;
 using Jalbelio.Utils;
 using UnityEngine;
 using Jalbelio.Analytics;
+using Jalbelio.Events;
 using Jalbelio.QuestsV2;
 using MHLogger = global::Logger;
 

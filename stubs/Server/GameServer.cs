@@ -22,7 +22,7 @@ using System.Threading.Tasks;
 
 namespace GameServer
 {
-    public class GameServer
+    public partial class GameServer
     {
         private HttpListener listener;
         private readonly object gate = new object();
@@ -276,6 +276,10 @@ namespace GameServer
                         return (200, Leaderboard(last, fields));
                     case "SplitTests": return (200, SplitTests(fields));
                     case "Get": return Xpromo(fields);
+                    case "Quests":
+                    case "UpdateQuests":
+                    case "ClaimQuest":
+                        return Quests(last, fields);
                 }
             }
             return (404, Error("unknown endpoint " + path));
@@ -287,6 +291,7 @@ namespace GameServer
             return new JsonObject
             {
                 ["latest_app_version"] = latestAppVersion,
+                ["quests"] = SaveQuests(),
                 ["users"] = new JsonArray(users.Select(u => (JsonNode)new JsonObject
                 {
                     ["cilId"] = u.CilId, ["btoken"] = u.Btoken, ["created_at"] = u.CreatedAt,
@@ -313,6 +318,7 @@ namespace GameServer
         private void Load(JsonObject state)
         {
             latestAppVersion = (string)state["latest_app_version"] ?? "";
+            if (state["quests"] != null) LoadQuests(state["quests"].AsObject());
             foreach (var u in state["users"].AsArray())
             {
                 var user = new User { CilId = (string)u["cilId"], Btoken = (string)u["btoken"], CreatedAt = (long)u["created_at"] };
