@@ -1,7 +1,5 @@
 using Jalbelio.Base;
-using Jalbelio.Configs;
 using Jalbelio.Events;
-using Jalbelio.Framework.Data;
 using Jalbelio.Framework.FTUE;
 using Jalbelio.TelvoZo;
 using Jalbelio.Navigation;

@@ -1,4 +1,3 @@
-using Jalbelio.AssetResource;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,7 +2,6 @@ using Jalbelio.Framework.Modules;
 using Jalbelio.Events;
 using UnityEngine;
 using UnityEngine.UI;
-using Jalbelio.Private;
 
 /// <summary>
 /// Module intended to simplify the loader modal of the 2D and 3D version by centralizing these methods in one place
