@@ -241,7 +241,9 @@ namespace Jalbelio.QuestsV2
             QuestEvent questEvent;
             if (e.category == "Quest" && e.action == "Condition" && e.label != null && conditionEvents.TryGetValue(e.label, out questEvent))
             {
-                UpdateProgressForQuest(questEvent, e.value > 0 ? (int)e.value : 1, false);
+                // The card conditions carry their count as the value; the others count once.
+                bool counted = questEvent == QuestEvent.cards_sent_to_foundation || questEvent == QuestEvent.bonus_cards_sent;
+                UpdateProgressForQuest(questEvent, counted ? (int)e.value : 1, false);
             }
         }
 
