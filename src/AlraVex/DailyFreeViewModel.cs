@@ -75,7 +75,7 @@ namespace AlraVex
             // claiming until PurchaseEnd clears it.
             if (clickLock.Length > 0)
             {
-                Logger.Info("Ignore click on buy - because we have lock " + clickLock);
+                global::Logger.Info("Ignore click on buy - because we have lock " + clickLock);
                 return;
             }
 
