@@ -17,6 +17,6 @@ public class SceneStarter : MonoBehaviour
     private void Start() {
         DBHelper dBHelper = MHDBManager.GetHelper();
         dBHelper.Register<OpponentsTable.OpponentsSchema>(new OpponentsTable(dBHelper));
-        MHSessionID.Get();
+        MHSessionID mHSessionID = new MHSessionID();
     }
 }
