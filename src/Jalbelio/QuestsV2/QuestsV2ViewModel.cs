@@ -60,7 +60,7 @@ namespace Jalbelio.QuestsV2
         private void Fill(QuestListItemSlideViewModel row, QuestModel quest)
         {
             bool claimable = canClaim && quest.finished && !quest.claimed;
-            string buttonText = claimable ? Language.Get("QUEST_CLAIM") : quest.progress + "/" + quest.target;
+            string buttonText = claimable ? Language.Get("CLAIM_REWARD") : quest.progress + "/" + quest.target;
 
             row.UpdateUI(quest.finished ? finishedQuestColor : questColor, quest.name, quest.description, null, buttonText,
                 () =>
