@@ -1,5 +1,4 @@
 using Jalbelio.Base;
-using MH_API;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
