@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-using AlraVex.Leaderboard;
-using AlraVex.RaceMode;
 using Jalbelio.Events;
 using Jalbelio.Base;
 

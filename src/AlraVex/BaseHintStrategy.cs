@@ -1,10 +1,7 @@
 using Jalbelio.Events;
-using Jalbelio.Framework.Models;
 using UnityEngine;
 using System.Collections.Generic;
-using Jalbelio.Dependency;
 using Jalbelio.Base;
-using Jalbelio.Happening;
 
 namespace AlraVex
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Jalbelio.Base;
-using Jalbelio.Util;
 using Jalbelio.Events;
 using DG.Tweening;
 using Jalbelio.Tower;

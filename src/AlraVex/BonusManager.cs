@@ -2,15 +2,8 @@ using UnityEngine;
 using System.Collections.Generic;
 using AlraVex;
 using Jalbelio.Base;
-using Jalbelio.CloudScript;
-using Jalbelio.CloudScript.Models;
-using Jalbelio.Common;
 using Jalbelio.Events;
 using Jalbelio.Framework;
-using Jalbelio.MiniTournament;
-using Jalbelio.Platform;
-using SkillPlay.Util;
-using Tayr;
 
 namespace AlraVex
 {

@@ -1,15 +1,12 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Jalbelio.ArcaneSpirit.Data.Api;
 using Jalbelio.Events;
 using DG.Tweening;
 using Jalbelio.Base;
-using Jalbelio.Framework.Uiview;
 using Jalbelio.Navigation;
 using System.Linq;
 using System;
 using static AlraVex.DrabeLia;
-using Jalbelio.Api;
 
 namespace AlraVex
 {

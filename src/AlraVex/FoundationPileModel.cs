@@ -1,6 +1,4 @@
 using Jalbelio.Events;
-using Jalbelio.Events.BusQueued;
-using Jalbelio.Events.Forwarding;
 using Jalbelio.Base;
 using UnityEngine;
 namespace AlraVex

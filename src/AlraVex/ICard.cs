@@ -1,5 +1,4 @@
 using Jalbelio.Events;
-using Jalbelio.Helpers;
 using UnityEngine;
 
 

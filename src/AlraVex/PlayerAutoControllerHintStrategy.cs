@@ -5,7 +5,6 @@ using HintPowerUp;
 using UnityEngine;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Helpers;
 
 namespace AlraVex {
     /// <summary>

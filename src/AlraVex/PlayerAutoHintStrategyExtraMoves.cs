@@ -3,12 +3,9 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
-using PlayerModel;
-using Solitaire;
 using DG.Tweening;
 using Firebase.Analytics;
 using System.Linq;
-using MoreMountains.NiceVibrations;
 
 namespace AlraVex
 {

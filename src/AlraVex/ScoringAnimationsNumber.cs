@@ -1,9 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using Jalbelio.Api;
 using Jalbelio.Base;
-using Jalbelio.Framework.Uiview;
 using Jalbelio.Events;
 
 

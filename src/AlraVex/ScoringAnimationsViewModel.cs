@@ -7,10 +7,6 @@ using DG.Tweening;
 using Jalbelio.Events;
 using Jalbelio.Navigation;
 using Jalbelio.TelvoZo;
-using Jalbelio.Api;
-using Jalbelio.Framework.Uiview;
-using Jalbelio.Base.Databinding;
-using Jalbelio.ArcaneSpirit.Databinding.Databindings;
 
 namespace AlraVex
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Battles;
 using DG.Tweening;
 using UnityEngine;
 using System.Linq;
@@ -9,7 +8,6 @@ using RenriTo;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using static Jalbelio.Events.PrivateChannel;
-using Jalbelio.Patterns;
 
 namespace AlraVex
 {

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using AlraVex;
-using Jalbelio.Framework.Services;
 
 namespace HintPowerUp
 {

@@ -3,11 +3,7 @@ using RenriTo;
 using AlraVex;
 using System;
 using System.Collections.Generic;
-using Jalbelio.App;
 using Jalbelio.Base;
-using Jalbelio.Framework.Analytics;
-using Jalbelio.MoveToDestinationAnimation;
-using Jalbelio.Shortcut;
 using UnityEngine;
 
 namespace RenriTo

@@ -1,7 +1,6 @@
 using UnityEngine;
 using DG.Tweening;
 using Jalbelio.Base;
-using Jalbelio.Ads;
 using Jalbelio.Events;
 
 namespace Jalbelio.BoardV2

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.Basement;
 
 namespace Jalbelio.BoardV2
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using AlraVex;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.UI.ViewModels;
 using UnityEngine;
 
 namespace Jalbelio.BoardV2

@@ -6,8 +6,6 @@ using UnityEngine;
 using DG.Tweening;
 using AlraVex;
 using Jalbelio.BoardV2;
-using DaldeVia.Store;
-using DaldeVia.Store.MonetizationUIElements;
 using Jalbelio.Events;
 using Jalbelio.Navigation;
 

@@ -6,7 +6,6 @@ using DG.Tweening;
 using Jalbelio.Base;
 using Jalbelio.BoardV2.Animations;
 using Jalbelio.BoardV2.Utils;
-using Jalbelio.Ft.Powerups;
 using Jalbelio.TelvoZo;
 using Jalbelio.Tower.Basement;
 

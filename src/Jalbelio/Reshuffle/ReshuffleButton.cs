@@ -3,7 +3,6 @@ using Jalbelio.Base;
 using Jalbelio.BoardV2;
 using Jalbelio.Currencies;
 using Jalbelio.Events;
-using Jalbelio.MHAnimation;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -4,7 +4,6 @@ using DG.Tweening;
 using Jalbelio;
 using Jalbelio.BoardV2;
 using Jalbelio.BoardV2.Animations;
-using Jalbelio.BoardV2.Audio;
 using Jalbelio.TelvoZo;
 using Jalbelio.BoardV2.Utils;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Jalbelio.BoardV2.Strategies;
 using UnityEngine;
 using Jalbelio.Events;
 

@@ -12,9 +12,6 @@ namespace Jalbelio.BoardV2.Magic
 	using static Jalbelio.Events.StickyChannel;
 	using Jalbelio.Navigation;
 	using static Jalbelio.Navigation.Manager;
-	using Jalbelio.Store;
-	using Jalbelio.Store.Channel;
-	using Jalbelio.Tower.ThemeScreen.Channel;
 	using static Jalbelio.Tower.TowerNavigationChannel;
 	using UnityEngine;
 

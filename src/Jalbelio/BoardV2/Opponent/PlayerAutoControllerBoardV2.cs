@@ -11,7 +11,6 @@ namespace Jalbelio.BoardV2.Opponent
     using System.Collections;
     using System.Collections.Generic;
     using UnityEngine;
-    using BoardChannel = Jalbelio.Events.BoardChannel;
 
     /// <summary>
     /// Plays the AI board by taking one hint at a time from the hint strategy and replaying it

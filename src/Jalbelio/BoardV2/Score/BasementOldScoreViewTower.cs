@@ -3,7 +3,6 @@ using Jalbelio.Events;
 using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Navigation;
 using static Jalbelio.Navigation.Manager;
-using Jalbelio.Navigation.TransitionPopup;
 using Jalbelio.Tower;
 using Jalbelio.Tower.Basement;
 using Jalbelio.Utils;

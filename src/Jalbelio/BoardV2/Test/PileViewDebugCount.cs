@@ -3,7 +3,6 @@ using UnityEngine.UI;
 //DOTween API
 using DG.Tweening;
 using Jalbelio.Base;
-using Jalbelio.Base.MVC;
 
 namespace Jalbelio.BoardV2.Test
 {

@@ -4,7 +4,6 @@ using AlraVex;
 using System;
 using UnityEngine;
 using DG.Tweening;
-using AlraVex.CHA1;
 
 namespace Jalbelio.Solitaire.Championships
 {
