@@ -19,7 +19,7 @@ namespace Jalbelio.BoardState
 		private IEventBus solitaireBoardBus = null;
 
 		private BoardStateMHModule boardStateModule;
-		private SolitaireBoardModel boardV2 = null;
+		private Jalbelio.BoardV2.SolitaireBoardModel boardV2 = null;
 
 		public BoardStateManager(BoardStateMHModule boardStateModule)
 		{

@@ -273,7 +273,7 @@ namespace Jalbelio.BoardV2
         {
             // Hint payloads are cast to Hint; only regular hints get their indices set here.
             Jalbelio.BoardV2.Hint.Hint hint = (Jalbelio.BoardV2.Hint.Hint)movePayload;
-            if (hint.type == Hint.Hint.Type.Regular)
+            if (hint.type == HintPowerUp.HintType.CardMove)
             {
                 movePayload.sourceCardIndex = movePayload.source.GetCardIndex(movePayload.cards[0]);
                 movePayload.destinationCardIndex = movePayload.destination.cards.Count;

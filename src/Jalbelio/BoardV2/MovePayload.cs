@@ -550,6 +550,12 @@ namespace Jalbelio.BoardV2 {
             Controller,
             PlayerHelper,
             MoveHistoryDealer,
+            // Sources that no move of this game carries; the listeners that test them let such
+            // moves through.
+            None,
+            Initialize,
+            NetworkPlayer,
+            PlayerInitiated,
         }
 
         public enum Status {

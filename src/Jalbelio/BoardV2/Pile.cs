@@ -539,6 +539,7 @@ namespace Jalbelio.BoardV2 {
             DeckDraw,
             Initial,
             LightDeck,
+            Temp,
         }
 
         #endregion

@@ -279,7 +279,7 @@ namespace Jalbelio.BoardV2 {
             // Cards returning to the draw pile, by reset or discard-to-draw move, are all turned
             // face down.
             if ( movePayload.moveCardType == MovePayload.Type.DrawDeckReset || 
-                 (movePayload.moveCardType == MovePayload.Type.Move && movePayload.source.type == Pile.Type.DeckDiscard && movePayload.destination.type == Pile.Type.DeckDraw ) ) {
+                 (movePayload.moveCardType == MovePayload.Type.PileToPile && movePayload.source.type == Pile.Type.DeckDiscard && movePayload.destination.type == Pile.Type.DeckDraw ) ) {
 
                 foreach ( Card card in movePayload.cards ) {
                     MovePayload turnOver = MovePayload.TurnFaceDown( card, movePayload.destination );

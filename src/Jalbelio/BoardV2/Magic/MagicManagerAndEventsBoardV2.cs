@@ -909,7 +909,7 @@ namespace Jalbelio.BoardV2.Magic
 			{
 				Pile pile = boardState.GetPileForCard(card);
 
-				if (pile != null && pile.type == Pile.Type.COLUMN)
+				if (pile != null && pile.type == Pile.Type.Tableau)
 				{
 					Card cardAbove = pile.GetCardAbove(card);
 

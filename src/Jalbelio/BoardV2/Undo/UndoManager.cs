@@ -116,7 +116,7 @@ namespace Jalbelio.BoardV2.Undo
             }
             
             // A move type not listed here is never added to the history, so it cannot be undone.
-            return movePayload.moveCardType == MovePayload.Type.Deal                   ||
+            return movePayload.moveCardType == MovePayload.Type.PileToPile                   ||
                    movePayload.moveCardType == MovePayload.Type.FaceUp                 ||
                    movePayload.moveCardType == MovePayload.Type.FaceDown               ||
                    movePayload.moveCardType == MovePayload.Type.DrawDeckReset          ||
