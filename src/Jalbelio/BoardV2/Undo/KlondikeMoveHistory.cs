@@ -6,8 +6,9 @@ namespace Jalbelio.BoardV2.Undo
 {
     /// <summary>
     /// Move history of a Klondike board. An undo replays each taken-back move reversed, as an Undo
-    /// move. When a game starts, the saved record takes the round's shuffle, its modifiers (kept
-    /// from the record when it already holds moves) and the player's starting level, and is saved.
+    /// move. When a game starts on the user's board, the saved record takes the round's shuffle,
+    /// its modifiers (kept from the record when it already holds moves) and the player's starting
+    /// level, and is saved.
     /// </summary>
     public class KlondikeMoveHistory : MoveHistory
     {
@@ -19,8 +20,15 @@ namespace Jalbelio.BoardV2.Undo
             EventBus.Instance.AddListener<GameChannel.StartGame>(this, AtStartGame);
         }
 
+        /// <summary>
+        /// Only the user's board keeps the saved record; an opponent's history serves its undo.
+        /// </summary>
         private void AtStartGame(GameChannel.StartGame e)
         {
+            if (myBoard == null || myBoard.player == null || !myBoard.player.isLocalPlayer)
+            {
+                return;
+            }
             if (tournamentManager != null && tournamentManager.GetCurrentTournamentModel() != null)
             {
                 ShuffleModel shuffle = tournamentManager.GetCurrentTournamentModel().GetCurrentShuffle();
@@ -33,7 +41,7 @@ namespace Jalbelio.BoardV2.Undo
                 moveHistoryForStorage.modifiers = GameKlondikeBase.Instance.GetModifiers();
             }
 
-            if (moveHistoryForStorage.startingPlayerLevel == -1 && myBoard != null && myBoard.player != null)
+            if (moveHistoryForStorage.startingPlayerLevel == -1)
             {
                 moveHistoryForStorage.startingPlayerLevel = myBoard.player.GetLevel(false);
             }
