@@ -1,5 +1,4 @@
 using UnityEngine;
-using Jalbelio.Framework.Extensions;
 
 /// <summary>
 /// Hint button that follows the hint state, and can stay lit even when there is nothing to hint.

@@ -3,8 +3,6 @@ using UnityEngine;
 using AlraVex;
 using Jalbelio.Events;
 using Jalbelio.Base;
-using Jalbelio.Framework.Services;
-using Jalbelio.Framework.Extensions;
 using Jalbelio.SplitTests;
 
 /// <summary>

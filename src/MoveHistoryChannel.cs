@@ -1,5 +1,4 @@
 using RenriTo;
-using Jalbelio.App;
 using Jalbelio.Events;
 
 /// <summary>

@@ -288,7 +288,7 @@ namespace AlraVex
             }
             else
             {
-                board.myBus.Publish(new BoardChannel.MoveCardsFromPileToPile(move.card, move.fromPile, move.toPile, BoardChannel.MoveCardSource.AUTO_END, showVisuals: false, sendToServer: false, addPendingAnim: false));
+                board.myBus.Publish(new BoardChannel.MoveCardsFromPileToPile(move.card, move.fromPile, move.toPile, BoardChannel.MoveCardSource.AUTO_END));
             }
 
             // Removal follows Publish, so a handler that calls back in during the publish still

@@ -70,7 +70,7 @@ namespace AlraVex
 
 		protected void Trigger()
 		{
-			boardBus.Publish<BoardChannel.AutoWin>(new BoardChannel.AutoWin(autoWinNotAllowed: false));
+			boardBus.Publish<BoardChannel.AutoWin>(new BoardChannel.AutoWin(searchFaceDownCards: false));
 			RemoveListeners();
 			this.gameObject.SetActive(false);
 		}
@@ -160,7 +160,7 @@ namespace AlraVex
 			}
 
 			autoWinRunning = true;
-			boardBus.Publish<BoardChannel.AutoWin>(new BoardChannel.AutoWin(autoWinNotAllowed: false));
+			boardBus.Publish<BoardChannel.AutoWin>(new BoardChannel.AutoWin(searchFaceDownCards: false));
 			// Board listeners are removed so no further checks restart or hide the button.
 			boardBus.RemoveAllListeners (this);
 

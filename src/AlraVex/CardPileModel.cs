@@ -136,7 +136,7 @@ namespace AlraVex
 		/// </summary>
 		public virtual void AddCard(Card newCard)
 		{
-			if((pileType == CardPileType.Foundation) || (pileType == CardPileType.Tableau))
+			if((pileType == CardPileType.Foundation) || (pileType == CardPileType.Pile))
 			{
 				if(cards.Count > 0)
 				{

@@ -479,7 +479,7 @@ namespace AlraVex
                     Card currentCardInFromPile = e.fromPile.GetLastCard();                    
                     if (e.moveCardSource != BoardChannel.MoveCardSource.MAGIC && e.moveCardSource != BoardChannel.MoveCardSource.FREE_MAGIC && currentCardInFromPile == fromPileLastCardBefore)
                     {
-                        e.fromPile.TurnFaceUpLastCard(fromAnimation: true);
+                        e.fromPile.TurnFaceUpLastCard(withAnimation: true);
                     }
                     if (dealWasDone)
                     {
@@ -618,7 +618,7 @@ namespace AlraVex
         void AtPlayerSentAllCards(BoardChannel.PlayerSentAllCards e)
         {
             Logger.Info("UserFinishedGame with 4k - isLocal: " + this.player.isLocalPlayer);
-            endGameManagerBus.Publish(new BoardChannel.UserFinishedGame(this.player));
+            endGameManagerBus.Publish(new BoardChannel.UserFinishedGame(this.player, true, false));
         }
         
         public void AtPauseGame(GameChannel.PauseGame e)

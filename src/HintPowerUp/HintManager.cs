@@ -147,7 +147,7 @@ namespace HintPowerUp
             Hint availableHint = hintStrategy.getAvailableHint();
 
             bool shouldEnableHint = (availableHint == null ? false : availableHint.GetHintType() != HintType.DrawCard && availableHint.GetHintType() != HintType.ResetDeck);
-            HintState state = (shouldEnableHint ? HintState.Enabled : HintState.Disabled);
+            HintState state = (shouldEnableHint ? HintState.Lighted : HintState.Disabled);
 
             // Exception for AI bots, which might still publish the hint state after losing the game
             if (availableHint == null)

@@ -6,6 +6,8 @@ using UnityEngine;
 using DG.Tweening;
 using DG.Tweening.Core;
 using AlraVex;
+using SolitaireBoardModel = Jalbelio.BoardV2.SolitaireBoardModel;
+using Card = Jalbelio.BoardV2.Card;
 
 namespace Jalbelio.CardAnimations
 {
@@ -214,7 +216,7 @@ namespace Jalbelio.CardAnimations
 
             // Separate order: suits follow one after another, then the list is reversed so the
             // last card collected flies first.
-            if (animationOptions.cardOrder == CardAnimationOptions.CardOrder.Separate)
+            if (animationOptions.cardOrder == CardAnimationOptions.CardOrder.Suite)
             {
                 for (int p = 0; p < suitOrder.Length; p ++)
                 {
@@ -301,7 +303,7 @@ namespace Jalbelio.CardAnimations
             // Builds a fresh list, replacing the one made by GetCards.
             cards = new System.Collections.Generic.List<Transform>(52);
 
-            if (animationOptions.cardOrder == CardAnimationOptions.CardOrder.Separate)
+            if (animationOptions.cardOrder == CardAnimationOptions.CardOrder.Suite)
             {
                 foreach (Pile pile in allFoundations)
                 {

@@ -10,6 +10,8 @@ using Jalbelio.UI;
 using UnityEngine;
 using Random = UnityEngine.Random;
 using AlraVex;
+using SolitaireBoardModel = Jalbelio.BoardV2.SolitaireBoardModel;
+using Card = Jalbelio.BoardV2.Card;
 using Jalbelio.BoardV2;
 
 namespace Jalbelio.CardAnimations
@@ -229,7 +231,7 @@ namespace Jalbelio.CardAnimations
         {
             SolitaireBoardViewModel boardView = null;
             
-            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<GameKlondikeBase>>(this, ev => boardView = ev.instance.userSolitaireBoardViewModel);
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<GameKlondikeBase>>(this, ev => boardView = ev.instance.userSolitaireBoardViewModel as SolitaireBoardViewModel);
             
             if (boardView == null)
             {

@@ -339,7 +339,7 @@ namespace Jalbelio.ShuffleIDUsage {
 
             if(e.game != null)
             {
-                SolitaireBoardModel model = e.game.GetUserBoard();
+                Jalbelio.BoardV2.SolitaireBoardModel model = e.game.GetUserBoard();
                 if(model.managers.playerHelper != null) {
                     aiHelperMagicUsed = model.managers.playerHelper.GetMagicUsed();
                     aiHelperMoveMagicUsage = model.managers.playerHelper.GetMoveMagicUsage();

@@ -210,7 +210,7 @@ namespace Jalbelio.BoardV2.Animations
 				return vector;
 			}
 
-			GameTowerBoardV2 tower = (GameTowerBoardV2)GameKlondikeBase.Instance;
+			Jalbelio.Tower.GameTowerBoardV2 tower = (Jalbelio.Tower.GameTowerBoardV2)GameKlondikeBase.Instance;
 
 			switch (cv.myCard.AsLightCard.lightType)
 			{

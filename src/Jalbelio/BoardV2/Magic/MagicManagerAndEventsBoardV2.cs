@@ -14,6 +14,7 @@ namespace Jalbelio.BoardV2.Magic
 	using static Jalbelio.Navigation.Manager;
 	using static Jalbelio.Tower.TowerNavigationChannel;
 	using UnityEngine;
+	using Logger = global::Logger;
 
 	using Object = System.Object;
 

@@ -11,6 +11,9 @@ namespace Jalbelio.BoardV2.Opponent
     using System.Collections;
     using System.Collections.Generic;
     using UnityEngine;
+    using Logger = global::Logger;
+    using SolitaireBoardModel = Jalbelio.BoardV2.SolitaireBoardModel;
+    using Card = Jalbelio.BoardV2.Card;
 
     /// <summary>
     /// Plays the AI board by taking one hint at a time from the hint strategy and replaying it

@@ -31,13 +31,13 @@ namespace Jalbelio.BoardV2.Score
         protected override void AtStartGame(GameChannel.StartGame e)
         {
             if (towerStorage != null)
-                scoreText.text = towerStorage.ScoreCurrentCache.GetFormattedNumberLocalized(Utils.FormattingUtils.EN_US);
+                scoreText.text = towerStorage.ScoreCurrentCache.GetFormattedNumberLocalized(Jalbelio.Utils.FormattingUtils.EN_US);
         }
 
         protected override void AtScoreUpdateEvent(BoardV2Channel.ScoreUpdateEvent e)
         {
             if(towerStorage != null)
-                scoreText.text = towerStorage.ScoreCurrentCache.GetFormattedNumberLocalized(Utils.FormattingUtils.EN_US);
+                scoreText.text = towerStorage.ScoreCurrentCache.GetFormattedNumberLocalized(Jalbelio.Utils.FormattingUtils.EN_US);
         }
 
         public void OnScoreClick()

@@ -1,3 +1,4 @@
+using Jalbelio.Base;
 using Jalbelio.Events;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,3 +1,4 @@
+using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Tower.Basement;
 using System.Collections.Generic;

@@ -20,6 +20,8 @@ using Jalbelio.BoardV2.Sound;
 using Jalbelio.BoardV2.TrackingEvents;
 using Jalbelio.BoardV2.Undo;
 using SolitaireBoardModel = Jalbelio.BoardV2.SolitaireBoardModel;
+using Card = Jalbelio.BoardV2.Card;
+using DeckDealer = Jalbelio.BoardV2.DeckDealer;
 
 namespace Jalbelio.Solitaire.Championships {
 	/// <summary>
