@@ -25,7 +25,9 @@ namespace Jalbelio.BoardV2.NewGameButton {
 
 		public void ReleaseObject() {
 			throttleClick = null;
-			EventBus.Instance.RemoveAllListeners(this);
+			if (myBoard != null) {
+				myBoard.myBus.RemoveAllListeners(this);
+			}
 		}
 
 		private void AddListeners () {

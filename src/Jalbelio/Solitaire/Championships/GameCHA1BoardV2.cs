@@ -47,6 +47,8 @@ namespace Jalbelio.Solitaire.Championships {
 		/// </summary>
 		public List<GameObject> userBoardComponents = new List<GameObject>();
 		public List<GameObject> opponentBoardComponents = new List<GameObject>();
+		public ScoreView userScoreView;
+		public ScoreView opponentScoreView;
 
 		[HideInInspector]
 		public List<GameObject> goToRelease = new List<GameObject>();
@@ -331,6 +333,12 @@ namespace Jalbelio.Solitaire.Championships {
 				yield return StartCoroutine(view.Init());
 			}
 
+			if (userScoreView != null) {
+				userScoreView.AttachToBoardBus(userBoard);
+			}
+			if (opponentScoreView != null && GetFirstOpponentBoard() != null) {
+				opponentScoreView.AttachToBoardBus(GetFirstOpponentBoard());
+			}
 			foreach (GameObject go in userBoardComponents) {
 				if (go != null) {
 					InitComponents(go, userBoard);
