@@ -22,6 +22,7 @@ using Jalbelio.BoardV2.Undo;
 using SolitaireBoardModel = Jalbelio.BoardV2.SolitaireBoardModel;
 using Card = Jalbelio.BoardV2.Card;
 using DeckDealer = Jalbelio.BoardV2.DeckDealer;
+using ScoreView = Jalbelio.BoardV2.Score.ScoreView;
 
 namespace Jalbelio.Solitaire.Championships {
 	/// <summary>
