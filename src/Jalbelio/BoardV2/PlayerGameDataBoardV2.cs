@@ -83,7 +83,14 @@ namespace Jalbelio.BoardV2
         {
             if (movePayload.moveCardType == MovePayload.Type.DrawDeckReset)
             {
-                deckResetCountSinceLastFoundationMove++;
+                if (movePayload.moveCardSource != MovePayload.Source.Undo)
+                {
+                    deckResetCountSinceLastFoundationMove++;
+                }
+                else if (deckResetCountSinceLastFoundationMove > 0)
+                {
+                    deckResetCountSinceLastFoundationMove--;
+                }
                 return;
             }
             if (movePayload.IsCardFaceChange() || movePayload.cards == null || movePayload.source == null || movePayload.destination == null)
