@@ -962,7 +962,7 @@ using TorleMex = MHPointerEventData;
 											/// <summary>
 											/// cards is stored as given, not copied.
 											/// </summary>
-											public ScoreUpdateEvent(long newScore, long oldScore, Player user, List<Card> cards, bool isBonus = false) {
+											public ScoreUpdateEvent(long newScore, long oldScore, Player user, List<Card> cards = null, bool isBonus = false) {
 												this.score = newScore;
 												this.oldScore = oldScore;
 												this.player = user;

@@ -79,6 +79,7 @@ namespace AlraVex
         void AddListeners()
         {
             boardBus.AddListener<BoardChannel.MoveCardWithMagic>(this, AtMoveCardWithMagic);            
+            EventBus.Instance.AddListener<GameChannel.BeforeStopGame>(this, AtBeforeStopGame);
         }
 
         /// <summary>
@@ -248,7 +249,7 @@ namespace AlraVex
             // animation; the direct move runs from the delegate once that animation calls back.
             CardViewModel card = boardViewModel.cardModelToViewModel[e.cardToMoveWithMagic];
             Vector3 originalMagicButtonPosition = card.transform.position;
-            Jalbelio.Events.EventBus.Instance.Publish(new BoardChannel.StartMagicButtonUseMagicAnimation(originalMagicButtonPosition,delegate
+            Jalbelio.Events.EventBus.Instance.Publish(new Jalbelio.BoardV2.BoardV2Channel.StartMagicButtonUseMagicAnimation(originalMagicButtonPosition,delegate
                 {
                     DoDirectAnimation(e, reservedPile);
                 }

@@ -69,7 +69,6 @@ namespace AlraVex
 			CardSuit suit = e.sentCards[0].Suit;
 			CardViewModel cardView = suitFoundations[suit].GetFirstCardView();
 			Card card = cardView.GetCard();
-			CardValue topCardValue = boardModel.pileFoundations[suit].GetLastCard().Value;
 
 			// An emptied foundation hides its placeholder instead of showing a stale value.
 			if (boardModel.pileFoundations[suit].cards.Count == 0)
@@ -77,6 +76,7 @@ namespace AlraVex
 				cardView.gameObject.SetActive(false);
 				return;
 			}
+			CardValue topCardValue = boardModel.pileFoundations[suit].GetLastCard().Value;
 
 			cardView.gameObject.SetActive(true);
 			card.Value = topCardValue;

@@ -117,7 +117,7 @@ namespace Jalbelio.BoardV2
 
             public bool isBonus { get; private set; }
 
-            public ScoreUpdateEvent(long newScore, long oldScore, AlraVex.Player user, MovePayload movePayload, bool isBonus = false)
+            public ScoreUpdateEvent(long newScore, long oldScore, AlraVex.Player user, MovePayload movePayload = null, bool isBonus = false)
             {
                 score = newScore;
                 this.oldScore = oldScore;
