@@ -540,6 +540,7 @@ namespace Jalbelio.BoardV2 {
             Initial,
             LightDeck,
             Temp,
+            DeckReserve,
         }
 
         #endregion
