@@ -20,7 +20,9 @@ namespace Jalbelio.BoardV2
             NewGame,
             Menu,
             Hint,
-            Shop
+            Shop,
+            // The whole board's touch input; locked with LockAllItems.
+            Input
         }
 
         public enum State
