@@ -269,7 +269,8 @@ namespace Jalbelio.Solitaire.Championships {
 		}
 
 		/// <summary>
-		/// The user's piles go into the user slots; an AI board only shows its foundations.
+		/// The user's piles go into the user slots (foundations, tableau, and the deck container
+		/// with the draw and discard piles); an AI board only shows its foundations.
 		/// </summary>
 		private IEnumerator InitBoardPrefabs() {
 			foreach (SolitaireBoardModel board in boards) {
@@ -304,24 +305,17 @@ namespace Jalbelio.Solitaire.Championships {
 
 					yield return true;
 
-					eventBus.Publish(new SlotChannel.AttachPrefab("PlayerBoard", "PlayerDiscard", "slot_discard_user", (GameObject go) => {
-						go.name = "DiscardPile";
+					// The draw and discard piles come in one container.
+					eventBus.Publish(new SlotChannel.AttachPrefab("DeckContainer", "DeckContainer", "slot_deck_user", (GameObject go) => {
+						go.name = "DeckContainer";
 						goToRelease.Add(go);
 						PlayerDiscardView discardView = go.GetComponent<PlayerDiscardView>();
-						if (discardView == null) {
-							throw new UnityException("PlayerDiscard missing PlayerDiscardView component!");
+						PlayerDrawView drawView = go.GetComponent<PlayerDrawView>();
+						if (discardView == null || drawView == null) {
+							throw new UnityException("DeckContainer missing PlayerDiscardView or PlayerDrawView component!");
 						}
 						discardView.Init(b);
 						view.AttachDiscard(discardView);
-					}, this.gameObject));
-
-					eventBus.Publish(new SlotChannel.AttachPrefab("PlayerBoard", "PlayerDraw", "slot_draw_user", (GameObject go) => {
-						go.name = "DrawPile";
-						goToRelease.Add(go);
-						PlayerDrawView drawView = go.GetComponent<PlayerDrawView>();
-						if (drawView == null) {
-							throw new UnityException("PlayerDraw missing PlayerDrawView component!");
-						}
 						drawView.Init(b);
 						view.AttachDraw(drawView);
 					}, this.gameObject));
