@@ -3,8 +3,6 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
-using PlayerModel;
-using Solitaire;
 using DG.Tweening;
 using Firebase.Analytics;
 using System.Linq;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Battles;
 using DG.Tweening;
 using UnityEngine;
 using System.Linq;
@@ -9,7 +8,6 @@ using RenriTo;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using static Jalbelio.Events.PrivateChannel;
-using Jalbelio.Patterns;
 
 namespace AlraVex
 {
@@ -481,7 +479,7 @@ namespace AlraVex
                     Card currentCardInFromPile = e.fromPile.GetLastCard();                    
                     if (e.moveCardSource != BoardChannel.MoveCardSource.MAGIC && e.moveCardSource != BoardChannel.MoveCardSource.FREE_MAGIC && currentCardInFromPile == fromPileLastCardBefore)
                     {
-                        e.fromPile.TurnFaceUpLastCard(fromAnimation: true);
+                        e.fromPile.TurnFaceUpLastCard(withAnimation: true);
                     }
                     if (dealWasDone)
                     {
@@ -620,7 +618,7 @@ namespace AlraVex
         void AtPlayerSentAllCards(BoardChannel.PlayerSentAllCards e)
         {
             Logger.Info("UserFinishedGame with 4k - isLocal: " + this.player.isLocalPlayer);
-            endGameManagerBus.Publish(new BoardChannel.UserFinishedGame(this.player));
+            endGameManagerBus.Publish(new BoardChannel.UserFinishedGame(this.player, true, false));
         }
         
         public void AtPauseGame(GameChannel.PauseGame e)
