@@ -58,3 +58,19 @@ namespace UnityEngine
         public virtual void OnStateMachineExit(Animator animator, int stateMachinePathHash) { }
     }
 }
+
+namespace UnityEngine
+{
+    /// <summary>
+    /// The legacy Animation component: plays nothing; it keeps whether it is playing, as the
+    /// game reads back.
+    /// </summary>
+    public class Animation : Behaviour
+    {
+        public bool isPlaying { get; private set; }
+        public bool Play() { isPlaying = true; return true; }
+        public void Rewind() { }
+        public void Sample() { }
+        public void Stop() { isPlaying = false; }
+    }
+}
