@@ -55,7 +55,7 @@ namespace Player
         /// type, the resource loader, SlotManager, NodeTransitionsViewModel and BackButtonManager.
         /// Components are found by name, so a part that is not in the build yet is left out.
         /// </summary>
-        private static void BuildNavigationRoots()
+        public static void BuildNavigationRoots()
         {
             System.Reflection.Assembly.Load("Game");
             Add(new GameObject("AnimationManager"), "ModelAnimator");

@@ -32,7 +32,6 @@ namespace Jalbelio.Navigation
         private Dictionary<string, Node> nodes = new Dictionary<string, Node>();
         private NavStack navStack;
         private IEventBus eventBus = EventBus.Instance;
-        private NodeTransitionsViewModel transitions;
 
         public Manager(IScreenFlow flow)
         {
@@ -46,7 +45,6 @@ namespace Jalbelio.Navigation
             // Subscribed before the flow publishes, so no registration is lost to the sticky
             // buffer's length.
             eventBus.AddListener<StickyChannel.RegisterNode>(this, AtRegisterNode);
-            eventBus.AddListener<StickyChannel.ProviderRequestAsync<NodeTransitionsViewModel>>(this, ev => transitions = ev.instance);
             eventBus.AddListener<NavigationChannel.Open>(this, AtOpen);
             eventBus.AddListener<NavigationChannel.Close>(this, AtClose);
             eventBus.AddListener<NavigationChannel.Continue>(this, AtContinue);
@@ -147,7 +145,7 @@ namespace Jalbelio.Navigation
             }
 
             eventBus.Publish(new NavigationChannel.AutoOpen(screen, args));
-            if (transitions == null)
+            if (!HasTransitions())
             {
                 node.ShowModal();
                 node.AfterEnterAnimationFinished();
@@ -297,10 +295,20 @@ namespace Jalbelio.Navigation
             }
 
             eventBus.Publish(new NavigationChannel.AutoClose(screen, args));
-            if (node != null && transitions == null)
+            if (node != null && !HasTransitions())
             {
                 node.AfterExitAnimationFinished();
             }
+        }
+
+        /// <summary>
+        /// Whether NodeTransitionsViewModel is in the scene (the only listener of
+        /// CloseTransitionsAndResetStack): it shows and detaches the modals of opened and closed
+        /// nodes, else the Manager does it at once.
+        /// </summary>
+        private bool HasTransitions()
+        {
+            return eventBus.GetNumberOfListeners<NavigationChannel.CloseTransitionsAndResetStack>() > 0;
         }
 
         private void RemoveEntry(NavObject entry)
