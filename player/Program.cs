@@ -6,7 +6,8 @@ namespace Player
 {
     /// <summary>
     /// dotnet run --project player -- cha1|tower|bistro|detective
-    /// Then type commands: wait &lt;seconds&gt;, quit.
+    /// Then type commands: screen, tap &lt;path&gt;, drag &lt;path&gt; &lt;path&gt;, key &lt;name&gt;,
+    /// wait &lt;seconds&gt;, quit.
     /// </summary>
     public static class Program
     {
@@ -18,9 +19,18 @@ namespace Player
                 Console.Error.WriteLine("usage: Player cha1|tower|bistro|detective");
                 return 2;
             }
+            // The game-server stand-in, keeping what it was sent beside the players' data (a new
+            // install of the game finds its cloud save there); its address goes to the game
+            // through GAME_SERVER_URL (an address already set there is used instead).
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable(GameServer.ServerHost.Setting)))
+            {
+                GameServer.ServerHost.Start(System.IO.Path.Combine(
+                    Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".cardgames", "server"));
+            }
+            Console.WriteLine("[player] game server at " + Environment.GetEnvironmentVariable(GameServer.ServerHost.Setting));
             SceneSetup.Boot(game);
             Engine.Run(1f);
-            Console.WriteLine("[player] " + game + " started; commands: wait <seconds>, quit");
+            Console.WriteLine("[player] " + game + " started; commands: screen, tap <path>, drag <path> <path>, key <name>, wait <seconds>, quit");
             string line;
             while ((line = Console.ReadLine()) != null)
             {
@@ -37,6 +47,32 @@ namespace Player
                     case "wait":
                         Engine.Run(float.TryParse(arg, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var s) ? s : 1f);
                         Console.WriteLine("[player] t=" + Time.time.ToString("F2"));
+                        break;
+                    case "screen":
+                        foreach (var row in UiInspector.Describe()) Console.WriteLine(row);
+                        break;
+                    case "tap":
+                        var tapped = UiInspector.Find(arg);
+                        if (tapped == null) { Console.WriteLine("[player] no active object at '" + arg + "'"); break; }
+                        UiInspector.Tap(tapped);
+                        Engine.Step();
+                        break;
+                    case "drag":
+                        GameObject from = null, onto = null;
+                        for (int i = arg.IndexOf(' '); i > 0 && (from == null || onto == null); i = arg.IndexOf(' ', i + 1))
+                        {
+                            from = UiInspector.Find(arg.Substring(0, i));
+                            onto = UiInspector.Find(arg.Substring(i + 1).Trim());
+                        }
+                        if (from == null || onto == null) { Console.WriteLine("[player] drag needs two active object paths: '" + arg + "'"); break; }
+                        UiInspector.Drag(from, onto);
+                        Engine.Step();
+                        break;
+                    case "key":
+                        if (!Enum.TryParse<KeyCode>(arg, true, out var key) || !Enum.IsDefined(key)) { Console.WriteLine("[player] unknown key '" + arg + "'"); break; }
+                        Input.PressKey(key);
+                        Engine.Step();
+                        Engine.Step();
                         break;
                     default:
                         Console.WriteLine("[player] unknown command '" + parts[0] + "'");
