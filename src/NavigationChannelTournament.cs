@@ -4,7 +4,7 @@ using Jalbelio.Events;
 /// <summary>
 /// Tournament round and tracking events published around the navigation flow.
 /// </summary>
-public class NavigationChannelTournament : GameEvent
+public partial class NavigationChannelTournament : GameEvent
 {
 	public class TournamentRoundStart : NavigationChannelTournament
 	{
@@ -37,18 +37,6 @@ public class NavigationChannelTournament : GameEvent
 		{
 			this.screenShown = screenShown;
 			this.fromGame = fromGame;
-		}
-	}
-
-	public class RateUsTracking : NavigationChannelTournament
-	{
-		public RateHelper.RateModalType modalType;
-		public bool pressedYes;
-
-		public RateUsTracking(RateHelper.RateModalType modalType, bool pressedYes)
-		{
-			this.modalType = modalType;
-			this.pressedYes = pressedYes;
 		}
 	}
 }

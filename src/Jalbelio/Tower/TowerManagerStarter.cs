@@ -1,9 +1,7 @@
 using Jalbelio.Events;
-using Jalbelio.Managers;
 using Jalbelio.Navigation;
 using Jalbelio.Base;
 using Jalbelio.Framework.Modules;
-using Jalbelio.Services;
 using AlraVex;
 using UnityEngine;
 using static Jalbelio.Framework.Modules.MHModuleChannel;

@@ -1,0 +1,17 @@
+/// <summary>
+/// The rate-us modal's answer, apart so that the round events build without the rate helper.
+/// </summary>
+public partial class NavigationChannelTournament
+{
+	public class RateUsTracking : NavigationChannelTournament
+	{
+		public RateHelper.RateModalType modalType;
+		public bool pressedYes;
+
+		public RateUsTracking(RateHelper.RateModalType modalType, bool pressedYes)
+		{
+			this.modalType = modalType;
+			this.pressedYes = pressedYes;
+		}
+	}
+}
