@@ -5,7 +5,7 @@ using Jalbelio.Events;
 using Jalbelio.Navigation;
 using static AlraVex.DrabeLia;
 using static Jalbelio.Tower.Basement.BasementNavigationChannel;
-using TowerNavigationChannel;
+using static Jalbelio.Tower.TowerNavigationChannel;
 using CrossPromo;
 
 namespace Jalbelio.Tower
