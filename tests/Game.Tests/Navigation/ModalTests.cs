@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Jalbelio.Events;
+using Jalbelio.Modals;
+using Jalbelio.Navigation;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Game.Tests.Navigation
+{
+    /// <summary>
+    /// A modal opened by a node through the player's navigation roots (MHNavManager, SlotManager,
+    /// the modal prefabs of src/Resources/MHModal).
+    /// </summary>
+    public class ModalTests
+    {
+        public class Root : RootScreen { public Root() : base(false) { } }
+        public class Popup : MHScreen { public Popup() : base(false, Manager.ScreenType.Popup) { } }
+
+        public static List<string> events = new List<string>();
+
+        /// <summary>The content's listener: closes the modal when asked to.</summary>
+        public class Listener : MonoBehaviour, IModalEventListener
+        {
+            ModalViewModel view;
+            public void AtModalAttach(ModalChannel.AtModalAttach e) { view = e.modalViewModel; events.Add("Attach"); }
+            public void AtModalShow(ModalChannel.AtModalShow e) { events.Add("Show"); }
+            public void AtModalClickOverlay(ModalChannel.AtModalClickOverlay e) { events.Add("Overlay"); }
+            public void AtModalClickClose(ModalChannel.AtModalTouchClose e) { events.Add("TouchClose"); view.Finish(); }
+            public void AtModalHide(ModalChannel.AtModalHide e) { events.Add("Hide"); }
+            public void AtModalDetach(ModalChannel.AtModalDetach e) { events.Add("Detach"); }
+            public void AtModalEnter(ModalChannel.AtModalEnter e) { events.Add("Enter"); }
+            public void AtModalExit(ModalChannel.AtModalExit e) { events.Add("Exit"); }
+            public void AtModalInAnimationFinished(ModalChannel.AtModalInAnimationFinished e) { events.Add("InFinished"); }
+            public void AtModalOutAnimationFinished(ModalChannel.AtModalOutAnimationFinished e) { events.Add("OutFinished"); }
+        }
+
+        public class PopupNode : Node
+        {
+            public override bool IsValid(object args) { return true; }
+            public override void Attach(MHScreen screen, object args) { AttachModalWithCallback(GetResourceSlug("Content"), screen); }
+            public override void Deattach(MHScreen screen, object args) { events.Add("Deattach"); }
+            public override string GetFeatureSlug() { return "TestPopup"; }
+        }
+
+        public class RootNode : Node
+        {
+            public override bool IsValid(object args) { return true; }
+            public override void Attach(MHScreen screen, object args) { }
+            public override void Deattach(MHScreen screen, object args) { }
+            public override string GetFeatureSlug() { return "root"; }
+        }
+
+        public class Flow : IScreenFlow
+        {
+            public void Setup(Manager nav, IEventBus bus)
+            {
+                bus.Publish(new StickyChannel.RegisterNode(nameof(Root), new RootNode()));
+                bus.Publish(new StickyChannel.RegisterNode(nameof(Popup), new PopupNode()));
+            }
+
+            public Dictionary<string, MHScreen[]> GetScreens() { return new Dictionary<string, MHScreen[]>(); }
+        }
+
+        private static void Boot()
+        {
+            Engine.Reset();
+            EventBus.Instance.ClearAllEventListeners();
+            events.Clear();
+            ResourceFolders.Use(null);
+            string folder = Path.Combine(Path.GetTempPath(), "nav-tests-" + Guid.NewGuid().ToString("N"), "TestPopup");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "Content.prefab"),
+                "{\"name\":\"Content\",\"components\":[{\"type\":\"Jalbelio.Modals.ModalInsertable\",\"fields\":{\"labels\":[\"test_popup\"]}}," +
+                "{\"type\":\"" + typeof(Listener).FullName + "\"}]}");
+            ResourceFolders.Roots.Add(Path.GetDirectoryName(folder));
+            Player.SceneSetup.BuildNavigationRoots();
+            Engine.Step();
+            new Manager(new Flow()).Setup();
+            EventBus.Instance.Publish(new NavigationChannel.Open(new Root()));
+        }
+
+        [Fact]
+        public void A_node_modal_is_attached_shown_and_closed_by_its_close_button_through_navigation()
+        {
+            Boot();
+            EventBus.Instance.Publish(new NavigationChannel.Open(new Popup()));
+
+            Transform slot = GameObject.Find("MHNavManager").transform.Find("CanvasPopup/test_popup");
+            Assert.NotNull(slot);
+            Assert.Equal(new[] { "Attach", "Show", "InFinished" }, events);
+
+            events.Clear();
+            slot.GetComponentInChildren<ModalCloseButton>().OnPointerClick(null);
+            Engine.Step();
+
+            Assert.Equal(new[] { "TouchClose", "Exit", "Deattach", "OutFinished", "Detach" }, events);
+            Assert.Null(slot.GetComponentInChildren<ModalViewModel>());
+        }
+    }
+}

@@ -1,0 +1,130 @@
+using System.Collections.Generic;
+using Jalbelio.Events;
+using Jalbelio.Navigation;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Game.Tests.Navigation
+{
+    /// <summary>
+    /// A flow shaped like the games' own: the root opens StartMeta = [A, BeforeMeta = [B, C], D];
+    /// B says it is not valid.
+    /// </summary>
+    public class NavigationFlowTests
+    {
+        public class TestRoot : RootScreen { public TestRoot() : base(false) { } }
+        public class StartMeta : MHScreen { public StartMeta() : base(true) { } }
+        public class BeforeMeta : MHScreen { public BeforeMeta() : base(true) { } }
+        public class A : MHScreen { public A() : base(false) { } }
+        public class B : MHScreen { public B() : base(false) { } }
+        public class C : MHScreen { public C() : base(false) { } }
+        public class D : MHScreen { public D() : base(false) { } }
+        public class X : MHScreen { public X() : base(false) { } }
+
+        public class RecordingNode : Node
+        {
+            public List<string> log;
+            public string name;
+            public bool valid = true;
+
+            public override bool IsValid(object args) { return valid; }
+            public override void Attach(MHScreen screen, object args) { log.Add("open " + name); }
+            public override void Deattach(MHScreen screen, object args) { log.Add("close " + name); }
+            public override void Resume(object args) { log.Add("resume " + name); }
+            public override string GetFeatureSlug() { return name; }
+        }
+
+        /// <summary>Like ApplicationRootNode: opens the start flow, again on Resume unless given a screen.</summary>
+        public class RootNode : RecordingNode
+        {
+            public override void Attach(MHScreen screen, object args)
+            {
+                base.Attach(screen, args);
+                eventBus.Publish(new NavigationChannel.Open(new StartMeta()));
+            }
+
+            public override void Resume(object args)
+            {
+                base.Resume(args);
+                eventBus.Publish(new NavigationChannel.Open(args as MHScreen ?? new StartMeta()));
+            }
+        }
+
+        public class TestFlow : IScreenFlow
+        {
+            public List<string> log = new List<string>();
+
+            public void Setup(Manager nav, IEventBus bus)
+            {
+                bus.Publish(new StickyChannel.RegisterNode(nameof(TestRoot), new RootNode { log = log, name = "Root" }));
+                bus.Publish(new StickyChannel.RegisterNode(nameof(StartMeta), null));
+                bus.Publish(new StickyChannel.RegisterNode(nameof(BeforeMeta), null));
+                foreach (string name in new[] { "A", "B", "C", "D", "X" })
+                {
+                    bus.Publish(new StickyChannel.RegisterNode(name, new RecordingNode { log = log, name = name, valid = name != "B" }));
+                }
+            }
+
+            public Dictionary<string, MHScreen[]> GetScreens()
+            {
+                return new Dictionary<string, MHScreen[]>
+                {
+                    [nameof(StartMeta)] = new MHScreen[] { new A(), new BeforeMeta(), new D() },
+                    [nameof(BeforeMeta)] = new MHScreen[] { new B(), new C() },
+                };
+            }
+        }
+
+        private static TestFlow Start()
+        {
+            Engine.Reset();
+            EventBus.Instance.ClearAllEventListeners();
+            var flow = new TestFlow();
+            new Manager(flow).Setup();
+            EventBus.Instance.Publish(new NavigationChannel.Open(new TestRoot()));
+            return flow;
+        }
+
+        private static void Close(MHScreen screen)
+        {
+            EventBus.Instance.Publish(new NavigationChannel.Close(screen));
+        }
+
+        [Fact]
+        public void Flow_opens_its_screens_in_order_skipping_invalid_ones_and_resumes_on_close()
+        {
+            var flow = Start();
+            Assert.Equal(new[] { "open Root", "open A" }, flow.log);
+
+            Close(new A());
+            Close(new C());
+            Close(new D());
+
+            Assert.Equal(new[] { "open Root", "open A", "close A", "open C", "close C", "open D", "close D", "resume Root", "open A" }, flow.log);
+        }
+
+        [Fact]
+        public void Continue_inserts_the_next_screen_and_ResetStack_returns_to_the_root()
+        {
+            var flow = Start();
+            EventBus.Instance.Publish(new NavigationChannel.Continue(new X()));
+            Close(new A());
+            Assert.Equal("open X", flow.log[flow.log.Count - 1]);
+
+            flow.log.Clear();
+            EventBus.Instance.Publish(new NavigationChannel.ResetStack(new D()));
+            Assert.Equal(new[] { "close X", "resume Root", "open D" }, flow.log);
+        }
+
+        [Fact]
+        public void Open_answers_inside_Publish_and_refuses_an_invalid_or_already_open_screen()
+        {
+            Start();
+            var answers = new List<bool>();
+            EventBus.Instance.Publish(new NavigationChannel.Open(new B(), null, opened => answers.Add(opened)));
+            EventBus.Instance.Publish(new NavigationChannel.Open(new A(), null, opened => answers.Add(opened)));
+            EventBus.Instance.Publish(new NavigationChannel.Open(new X(), null, opened => answers.Add(opened)));
+            Assert.Equal(new[] { false, false, true }, answers);
+        }
+    }
+}
