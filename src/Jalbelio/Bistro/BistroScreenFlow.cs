@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Jalbelio.Admob;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Navigation;

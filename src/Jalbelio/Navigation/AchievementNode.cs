@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Jalbelio.Modals;
-using Jalbelio.FlowChart;
-using Jalbelio.Framework.Navigation;
 using System;
 using Jalbelio.TelvoZo;
 

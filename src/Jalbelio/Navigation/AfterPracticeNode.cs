@@ -1,12 +1,7 @@
 using Jalbelio.Base;
 using Jalbelio.Events;
 using static Jalbelio.Events.StickyChannel;
-using Jalbelio.Events.TournamentChannelTables;
-using Jalbelio.Framework.BalanceHolder;
 using Jalbelio.Framework.FTUE;
-using Jalbelio.Framework.PremiumTile;
-using Jalbelio.Framework.ProgressBarV2;
-using Jalbelio.Framework.RebuyOffers.Utils.Models;
 using AlraVex;
 using UnityEngine;
 

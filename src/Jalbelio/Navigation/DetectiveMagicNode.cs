@@ -1,5 +1,3 @@
-using Jalbelio.Quest;
-using Jalbelio.LoginReward;
 
 namespace Jalbelio.Navigation
 {

@@ -1,6 +1,5 @@
 using AlraVex;
 using Jalbelio.Base;
-using Jalbelio.Configuration;
 using Jalbelio.Events;
 using Jalbelio.TelvoZo;
 using Jalbelio.Modals;

@@ -6,7 +6,6 @@ using Jalbelio.Leaderboard.IAP;
 using Jalbelio.Modals;
 using DRADAFEN;
 using static DRADAFEN.IAPChannel;
-using MHUI;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Jalbelio.Base;
 using Jalbelio.TelvoZo;
-using Jalbelio.MHTime;
 using static Jalbelio.Navigation.NavigationChannel;
 
 namespace Jalbelio.Navigation

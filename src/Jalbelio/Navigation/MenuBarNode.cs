@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using static Jalbelio.Events.ModalChannel;
-using Jalbelio.Events.DisplayChannel;
 using Jalbelio.Tower;
 using Jalbelio.TelvoZo;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Jalbelio.Navigation;
 using Jalbelio.TelvoZo;
-using TowerNavigationChannel;
 using static AlraVex.DrabeLia;
 
 namespace Jalbelio.Navigation

@@ -5,16 +5,10 @@ using Jalbelio.Events;
 using Jalbelio.Framework;
 using Jalbelio.Framework.FTUE;
 using Jalbelio.Leaderboard;
-using Jalbelio.MiniTournament;
 using AlraVex;
-using AlraVex.DrabeLiaTournament;
 using static AlraVex.DrabeLia;
-using SkillPlay.Util.Helpers;
 using Jalbelio.Currencies;
 using Jalbelio.Solitaire.Championships;
-using Jalbelio.NotificationScoreChannel;
-using Jalbelio.Common;
-using SkillPlay.Util;
 
 namespace Jalbelio.Navigation
 {

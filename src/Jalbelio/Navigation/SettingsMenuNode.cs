@@ -1,13 +1,7 @@
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Framework.Loader;
 using Jalbelio.TelvoZo;
 using Jalbelio.Navigation;
-using Jalbelio.Stickies;
-using Jalbelio.Tower.Chains;
-using Jalbelio.Tower.Engine;
-using Jalbelio.Tower.UI;
-using MHTower.Hud;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Jalbelio.Config;
 using Jalbelio.Events;
 using Jalbelio.Leaderboard;
 using Jalbelio.TelvoZo;

@@ -2,21 +2,12 @@ using System.Collections.Generic;
 using UnityEngine;
 using Jalbelio.Analytics;
 using Jalbelio.Events;
-using Jalbelio.Events.AnalyticsChannels;
-using Jalbelio.Events.NotifyChannel;
-using Jalbelio.Events.OfferChannel;
-using Jalbelio.MHC;
 using Jalbelio.Navigation;
 using static Jalbelio.Navigation.Manager;
 using NavigationChannel = Jalbelio.Navigation.NavigationChannel;
-using Offer.Handler;
-using Jalbelio.Frame;
 using Jalbelio.BoardV2;
-using Jalbelio.BoardV2.LuxuryStore;
-using MH.Store;
 using AlraVex;
 using Jalbelio.Tower;
-using Jalbelio.Framework.Providers;
 using Jalbelio.TelvoZo;
 
 namespace Jalbelio.Navigation
