@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Jalbelio.Base;
 using Jalbelio.Events;
+using Jalbelio.Modals;
 using UnityEngine;
 
 namespace Jalbelio.Navigation
@@ -292,6 +293,12 @@ namespace Jalbelio.Navigation
             if (node != null)
             {
                 node.Deattach(screen, args);
+                // A modal closed by navigation rather than by its own Finish is done too, so
+                // NodeTransitionsViewModel lets it exit.
+                if (node.modal != null && !node.modal.CurrentStatus.HasValue)
+                {
+                    node.modal.CurrentStatus = Modal.Status.Finished;
+                }
             }
 
             eventBus.Publish(new NavigationChannel.AutoClose(screen, args));

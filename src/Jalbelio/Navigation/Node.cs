@@ -28,6 +28,7 @@ namespace Jalbelio.Navigation
         private string slotName;
         private bool shown;
         private bool entered;
+        private bool exitAnnounced;
         private UnityAction enterCallback;
         private UnityAction exitCallback;
 
@@ -75,10 +76,12 @@ namespace Jalbelio.Navigation
             slotName = insertable.labels[0];
             shown = false;
             entered = false;
+            exitAnnounced = false;
             eventBus.Publish(new SlotChannel.AttachModal(insertable, slotName, screen, this, (m, v) =>
             {
                 modal = m;
                 modalView = v;
+                m.myBus.AddListener<ModalChannel.AtModalExit>(this, e => exitAnnounced = true);
             }, CustomModalSetup));
         }
 
@@ -155,7 +158,7 @@ namespace Jalbelio.Navigation
         public void SetStartExitAnimationAllowed(UnityAction done)
         {
             exitCallback = done;
-            if (modal != null && !modal.CurrentStatus.HasValue)
+            if (modal != null && !exitAnnounced)
             {
                 modal.myBus.Publish(new ModalChannel.AtModalExit());
             }

@@ -7,8 +7,8 @@ using Xunit;
 namespace Game.Tests.Navigation
 {
     /// <summary>
-    /// A flow shaped like the games' own: the root opens StartMeta = [A, BeforeMeta = [B, C], D];
-    /// B says it is not valid.
+    /// A flow shaped like the games' own: the root opens StartMeta = [A, BeforeMeta = [B, E, C], D];
+    /// B says it is not valid, E fails while attaching (a node whose parts are missing).
     /// </summary>
     public class NavigationFlowTests
     {
@@ -19,6 +19,7 @@ namespace Game.Tests.Navigation
         public class B : MHScreen { public B() : base(false) { } }
         public class C : MHScreen { public C() : base(false) { } }
         public class D : MHScreen { public D() : base(false) { } }
+        public class E : MHScreen { public E() : base(false) { } }
         public class X : MHScreen { public X() : base(false) { } }
 
         public class RecordingNode : Node
@@ -32,6 +33,11 @@ namespace Game.Tests.Navigation
             public override void Deattach(MHScreen screen, object args) { log.Add("close " + name); }
             public override void Resume(object args) { log.Add("resume " + name); }
             public override string GetFeatureSlug() { return name; }
+        }
+
+        public class FailingNode : RecordingNode
+        {
+            public override void Attach(MHScreen screen, object args) { throw new System.InvalidOperationException("missing part"); }
         }
 
         /// <summary>Like ApplicationRootNode: opens the start flow, again on Resume unless given a screen.</summary>
@@ -63,6 +69,7 @@ namespace Game.Tests.Navigation
                 {
                     bus.Publish(new StickyChannel.RegisterNode(name, new RecordingNode { log = log, name = name, valid = name != "B" }));
                 }
+                bus.Publish(new StickyChannel.RegisterNode(nameof(E), new FailingNode { log = log, name = "E" }));
             }
 
             public Dictionary<string, MHScreen[]> GetScreens()
@@ -70,7 +77,7 @@ namespace Game.Tests.Navigation
                 return new Dictionary<string, MHScreen[]>
                 {
                     [nameof(StartMeta)] = new MHScreen[] { new A(), new BeforeMeta(), new D() },
-                    [nameof(BeforeMeta)] = new MHScreen[] { new B(), new C() },
+                    [nameof(BeforeMeta)] = new MHScreen[] { new B(), new E(), new C() },
                 };
             }
         }
@@ -91,7 +98,7 @@ namespace Game.Tests.Navigation
         }
 
         [Fact]
-        public void Flow_opens_its_screens_in_order_skipping_invalid_ones_and_resumes_on_close()
+        public void Flow_opens_its_screens_in_order_skipping_invalid_and_failing_ones_and_resumes_on_close()
         {
             var flow = Start();
             Assert.Equal(new[] { "open Root", "open A" }, flow.log);
