@@ -88,16 +88,16 @@ namespace Game.Tests.Navigation
             Boot();
             EventBus.Instance.Publish(new NavigationChannel.Open(new Popup()));
 
-            Transform slot = GameObject.Find("MHNavManager").transform.Find("CanvasPopup/test_popup");
-            Assert.NotNull(slot);
+            GameObject closeButton = Player.UiInspector.Find("MHNavManager/CanvasPopup/test_popup/modal_base(Clone)/CloseModalButton");
+            Assert.NotNull(closeButton);
             Assert.Equal(new[] { "Attach", "Show", "InFinished" }, events);
 
             events.Clear();
-            slot.GetComponentInChildren<ModalCloseButton>().OnPointerClick(null);
+            Player.UiInspector.Tap(closeButton);
             Engine.Step();
 
             Assert.Equal(new[] { "TouchClose", "Exit", "Deattach", "OutFinished", "Detach" }, events);
-            Assert.Null(slot.GetComponentInChildren<ModalViewModel>());
+            Assert.Null(GameObject.Find("MHNavManager").transform.Find("CanvasPopup/test_popup").GetComponentInChildren<ModalViewModel>());
         }
     }
 }
