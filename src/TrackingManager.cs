@@ -1601,7 +1601,7 @@ public class TrackingManager : TrackingBase
     /// </summary>
     protected virtual void AtTournamentStarted(TournamentChannel.TournamentStarted startedEvent)
     {
-        if(startedEvent.type == TournamentStartType.Practice)
+        if(startedEvent.type == TournamentType.Practice)
         {
             return;
         }
