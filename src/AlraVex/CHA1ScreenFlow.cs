@@ -116,7 +116,7 @@ namespace AlraVex
 			bus.Publish(new Jalbelio.Events.StickyChannel.RegisterNode(nameof(GameStartMetaScreen), null));
 			bus.Publish(new Jalbelio.Events.StickyChannel.RegisterNode(nameof(GameEndMetaScreen), null));
 			// Unlike the other meta screens, the no-tree meta screen has a real node.
-			bus.Publish(new Jalbelio.Events.StickyChannel.RegisterNode(nameof(TournamentNoTreeMetaScreen), new TournamentMetaScreenNode()));
+			bus.Publish(new Jalbelio.Events.StickyChannel.RegisterNode(nameof(TournamentNoTreeMetaScreen), new PracticeTournamentStartScreenNode()));
 			bus.Publish(new Jalbelio.Events.StickyChannel.RegisterNode(nameof(MainMenuMetaScreen), null));
 			bus.Publish(new Jalbelio.Events.StickyChannel.RegisterNode(nameof(AfterWinTournamentMetaScreen), null));
 			bus.Publish(new Jalbelio.Events.StickyChannel.RegisterNode(nameof(AfterLoseTournamentMetaScreen), null));

@@ -1,6 +1,7 @@
 using UnityEngine;
 using Jalbelio.Events;
 using Jalbelio.Modals;
+using static Jalbelio.Events.ModalChannel;
 using static Jalbelio.Navigation.Manager;
 using Jalbelio.Base;
 using Jalbelio.Tower;
