@@ -32,6 +32,7 @@ namespace Jalbelio.Navigation
         private Dictionary<string, MHScreen[]> flows = new Dictionary<string, MHScreen[]>();
         private Dictionary<string, Node> nodes = new Dictionary<string, Node>();
         private NavStack navStack;
+        private int openedCount;
         private IEventBus eventBus = EventBus.Instance;
 
         public Manager(IScreenFlow flow)
@@ -65,41 +66,40 @@ namespace Jalbelio.Navigation
 
         private void AtOpen(NavigationChannel.Open ev)
         {
-            bool opened = OpenScreen(ev.screen, ev.args ?? ev.screen.args, true);
+            int openedBefore = openedCount;
+            OpenScreen(ev.screen, ev.args ?? ev.screen.args, true);
             if (ev.callback != null)
             {
-                ev.callback(opened);
+                ev.callback(openedCount > openedBefore);
             }
         }
 
-        private bool OpenScreen(MHScreen screen, object args, bool direct)
+        private void OpenScreen(MHScreen screen, object args, bool direct)
         {
             string name = screen;
             if (screen is RootScreen)
             {
-                return OpenNode(screen, args);
+                OpenNode(screen, args);
             }
-
-            if (flows.ContainsKey(name) && (screen.IsMetaScreen || direct))
+            else if (flows.ContainsKey(name) && screen.IsMetaScreen)
             {
-                if (screen.IsMetaScreen)
-                {
-                    return OpenMeta(screen, args);
-                }
-
+                OpenMeta(screen, args);
+            }
+            else if (flows.ContainsKey(name) && direct)
+            {
                 // A plain screen listed as a flow key opens as the screen its flow names (e.g.
                 // with another layer).
                 MHScreen retyped = flows[name][0];
-                return OpenScreen(retyped, args ?? retyped.args, retyped.IsMetaScreen);
+                OpenScreen(retyped, args ?? retyped.args, retyped.IsMetaScreen);
             }
-
-            if (screen.IsMetaScreen)
+            else if (screen.IsMetaScreen)
             {
                 Debug.LogWarning("[NavMgr] No flow for meta screen " + name);
-                return false;
             }
-
-            return OpenNode(screen, args);
+            else
+            {
+                OpenNode(screen, args);
+            }
         }
 
         private bool OpenNode(MHScreen screen, object args)
@@ -145,6 +145,7 @@ namespace Jalbelio.Navigation
                 return false;
             }
 
+            openedCount++;
             eventBus.Publish(new NavigationChannel.AutoOpen(screen, args));
             if (!HasTransitions())
             {
@@ -155,6 +156,10 @@ namespace Jalbelio.Navigation
             return true;
         }
 
+        /// <summary>
+        /// Pushes a meta screen and opens the first of its screens that can open; false when the
+        /// meta screen itself could not open.
+        /// </summary>
         private bool OpenMeta(MHScreen screen, object args)
         {
             string name = screen;
@@ -169,26 +174,36 @@ namespace Jalbelio.Navigation
 
             Debug.Log("[NavMgr] Open meta " + name);
             Node node = nodes[name];
-            if (node != null)
+            try
             {
-                if (!node.IsValid(args))
+                if (node != null && !node.IsValid(args))
                 {
                     RemoveEntry(entry);
                     return false;
                 }
-                node.screen = screen;
-                node.Attach(screen, args);
+                if (node != null)
+                {
+                    node.screen = screen;
+                    node.Attach(screen, args);
+                }
+            }
+            catch (Exception e)
+            {
+                Debug.LogError("[NavMgr] Skip " + name + ": " + e.Message);
+                RemoveEntry(entry);
+                return false;
             }
 
             eventBus.Publish(new NavigationChannel.AutoOpen(screen, args));
-            return Advance(entry);
+            Advance(entry);
+            return true;
         }
 
         /// <summary>
         /// Opens the next screen of a meta entry that can open; when none is left the meta entry
         /// closes and what is below it resumes.
         /// </summary>
-        private bool Advance(NavObject entry)
+        private void Advance(NavObject entry)
         {
             object metaArgs = entry.queueData["args"];
             while (entry.queueIndex + 1 < entry.queue.Length)
@@ -196,21 +211,14 @@ namespace Jalbelio.Navigation
                 entry.queueIndex++;
                 MHScreen item = entry.queue[entry.queueIndex];
                 object itemArgs = item.args ?? metaArgs;
-                if (item.IsMetaScreen)
+                if (item.IsMetaScreen ? OpenMeta(item, itemArgs) : OpenNode(item, itemArgs))
                 {
-                    OpenMeta(item, itemArgs);
-                    return true;
-                }
-
-                if (OpenNode(item, itemArgs))
-                {
-                    return true;
+                    return;
                 }
             }
 
             entry.navScreen.markedForClosing = true;
             CleanupAndResume(null);
-            return false;
         }
 
         private void AtClose(NavigationChannel.Close ev)
