@@ -11,6 +11,7 @@ using static Jalbelio.Framework.Modules.MHModuleChannel;
 using static Jalbelio.Tower.TowerNavigationChannel;
 using static Jalbelio.Events.StickyChannel;
 using static Jalbelio.BoardV2.BoardV2Channel;
+using SolitaireBoardModel = Jalbelio.BoardV2.SolitaireBoardModel;
 
 namespace Jalbelio.Tower {
     /// <summary>

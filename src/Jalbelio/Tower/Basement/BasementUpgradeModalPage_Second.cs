@@ -6,7 +6,6 @@ using DG.Tweening.Core;
 using Jalbelio.Animations;
 using Jalbelio.Events;
 using Jalbelio.Navigation;
-using Jalbelio.LifetimeLog;
 
 namespace Jalbelio.Tower.Basement
 {
