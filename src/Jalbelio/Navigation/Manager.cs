@@ -262,20 +262,20 @@ namespace Jalbelio.Navigation
                 }
             }
 
-            CleanupAndResume(ev.args);
+            CleanupAndResume(ev.args, true);
         }
 
         /// <summary>
-        /// Pops the closed screens from the top, then resumes the new top: a meta screen goes on
-        /// with its flow, a screen or the root gets Resume.
+        /// Pops the closed screens from the top, then resumes the new top (always after a reset):
+        /// a meta screen goes on with its flow, a screen or the root gets Resume.
         /// </summary>
-        private void CleanupAndResume(object rootArgs)
+        private void CleanupAndResume(object rootArgs, bool always = false)
         {
             NavObject before = navStack.Last();
             navStack.CleanupClosedScreens(nodes, null);
             NavObject top = navStack.Last();
             PublishDebugStack();
-            if (top == null || top == before)
+            if (top == null || (top == before && !always))
             {
                 return;
             }
