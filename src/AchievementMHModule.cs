@@ -1,5 +1,4 @@
 using Jalbelio.Achievements;
-using Jalbelio.Framework.DataProviders;
 using Jalbelio.Framework.Modules;
 using UnityEngine;
 

@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Jalbelio.Events;
 using Jalbelio.TelvoZo;
-using Jalbelio.Framework.Notifier;
 using Jalbelio.Analytics;
 using Jalbelio.CollectibleItems;
 using DG.Tweening;

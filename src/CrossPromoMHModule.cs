@@ -1,10 +1,7 @@
 using UnityEngine;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using CrossPromoModels;
 using CrossPromo;
-using Jalbelio.Data;
-using Jalbelio.Network;
 
 public class CrossPromoMHModule : MHModule
 {

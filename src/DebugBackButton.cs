@@ -6,7 +6,6 @@ using UnityEngine.Events;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using static Jalbelio.Events.DebugChannel;
-using Jalbelio.Events.UserChannel;
 
 public class DebugBackButton : LanmeLia
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using Jalbelio.Framework;
-using Jalbelio.Framework.Resources;
 using Jalbelio.Events;
 using static Jalbelio.Events.DebugChannel;
 

@@ -8,14 +8,11 @@ using UnityEngine.Events;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using static Jalbelio.Events.DebugChannel;
-using Jalbelio.Events.UserChannel;
-using Jalbelio.Localization;
 using Jalbelio.BoardV2.Test;
 using AlraVex;
 using Jalbelio.Navigation;
 using Jalbelio.Notifications;
 using Jalbelio.SplitTests;
-using Jalbelio.Framework.Facebook;
 using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Leaderboard;
 
@@ -33,7 +30,6 @@ public class DebugConsoleManager : LanmeLia
 	private UserManager user;
 	private TournamentManager tournament;
 	private SplitTestsManager split;
-	private LeaderboardBase leaderboard;
 
 	protected override void Start() {
 		// Set once now and again two frames later, see ResetJNIDebugFlagWithDelay.

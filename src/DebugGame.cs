@@ -5,7 +5,6 @@ using Jalbelio.Events;
 using AlraVex;
 using Jalbelio.Leaderboard;
 using Jalbelio.BoardV2;
-using Jalbelio.Audio;
 using DG.Tweening;
 
 /// <summary>

@@ -2,7 +2,6 @@ using UnityEngine;
 using Jalbelio;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.SceneChannel;
 using Jalbelio.Framework.PersistentConnection;
 using Jalbelio.LostConnection;
 using Jalbelio.Modals;

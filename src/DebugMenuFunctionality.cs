@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using Jalbelio.Analytics;
-using Jalbelio.Analytics.Parameters;
 using Jalbelio.CIL;
 using Jalbelio.DebugMenu;
 using Jalbelio.Events;

@@ -5,7 +5,7 @@ using Jalbelio.Dashboard;
 using Jalbelio.Events;
 using Jalbelio.MHInput;
 using Jalbelio.Base;
-using Jalbelio.MHInput.MainPlayerInputChannel;
+using static Jalbelio.MHInput.MainPlayerInputChannel;
 using Button = Jalbelio.MHInput.MainPlayerInputChannel.Button;
 
 public class DebugMenuKeyInput : LanmeLia

@@ -2,12 +2,10 @@ using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Jalbelio.Analytics;
-using Jalbelio.Analytics.Parameters;
 using Jalbelio.Base;
 using static Jalbelio.Events.DebugChannel;
 using static Jalbelio.Events.GameEvent;
 using Jalbelio.Notifications;
-using JetBrains.Annotations;
 
 public class DebugMenuTouchInput : LanmeLia, IBeginDragHandler, IDragHandler, IEndDragHandler
 {

@@ -7,7 +7,6 @@ using Jalbelio.Events;
 using static Jalbelio.Events.DebugChannel;
 using Jalbelio.Navigation;
 using Jalbelio.BoardV2;
-using MHModals;
 using AlraVex;
 
 using DRADAFEN;

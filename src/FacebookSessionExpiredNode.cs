@@ -1,7 +1,5 @@
 using Jalbelio.Events;
 using Jalbelio.Base;
-using Jalbelio.Framework.ProfileManager;
-using Jalbelio.Framework.Routines;
 using UnityEngine;
 using Jalbelio.Navigation;
 

@@ -4,7 +4,6 @@ using Jalbelio.Events;
 using static Jalbelio.Events.TrackingChannel;
 using Jalbelio.Modals;
 using AlraVex;
-using SA;
 using System;
 using System.Collections.Generic;
 using System.Linq;

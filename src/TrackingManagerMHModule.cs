@@ -1,5 +1,4 @@
 using Jalbelio.Framework.Modules;
-using Jalbelio.Framework.Settings;
 using Jalbelio.Tower;
 using UnityEngine;
 

@@ -1,8 +1,6 @@
 using System;
 using CrossPromo;
 using UnityEngine;
-using Jalbelio.Data;
-using Jalbelio.Network;
 
 public class XPromoSlot : Slot
 {

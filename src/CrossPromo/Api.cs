@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Jalbelio.Events;
-using Jalbelio.Network;
 
 namespace CrossPromo
 {

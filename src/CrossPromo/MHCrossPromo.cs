@@ -4,7 +4,6 @@ using UnityEngine;
 using System.Collections;
 using Jalbelio.Events;
 using Jalbelio.Navigation;
-using CrossPromo.Utils;
 using System.Collections.Generic;
 using static Jalbelio.Events.StickyChannel;
 using static Jalbelio.Navigation.NavigationChannel;

@@ -6,7 +6,6 @@ using static Jalbelio.Events.StickyChannel;
 using static Jalbelio.Events.XPromoChannel;
 using Jalbelio.Navigation;
 using Jalbelio.ToastNotifications;
-using Jalbelio.XPromo;
 using System;
 using System.Collections;
 using UnityEngine;

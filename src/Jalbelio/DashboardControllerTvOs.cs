@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using Jalbelio.Core;
 using Jalbelio.MHInput;
 
 namespace Jalbelio

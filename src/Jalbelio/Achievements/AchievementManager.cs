@@ -7,10 +7,8 @@ using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Framework.FTUE;
 using Jalbelio.SplitTests;
-using Jalbelio.Framework.Notifier;
 using System;
 using Jalbelio.TelvoZo;
-using Jalbelio.Storage;
 using Jalbelio.CIL;
 namespace Jalbelio.Achievements
 {

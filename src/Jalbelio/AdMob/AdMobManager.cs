@@ -5,7 +5,6 @@ using Jalbelio.Base;
 using Jalbelio.Events;
 using static Jalbelio.Events.StickyChannel;
 using static Jalbelio.Events.XPromoChannel;
-using Jalbelio.XPromo;
 using System;
 using System.Collections;
 using UnityEngine;

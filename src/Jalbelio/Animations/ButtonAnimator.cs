@@ -1,7 +1,6 @@
 using UnityEngine;
 using Jalbelio.Base;
 using DG.Tweening;
-using Jalbelio.Extension;
 using UnityEngine.UI;
 using Jalbelio.Events;
 using System;

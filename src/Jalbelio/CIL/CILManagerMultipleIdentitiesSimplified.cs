@@ -7,11 +7,10 @@ using Jalbelio.Events;
 using SimpleJSON;
 using UnityEngine;
 using DRADAFEN;
-using Jalbelio.Interface;
 using Jalbelio.Currencies;
-using Jalbelio.Framework.JalbelioStore;
 using Jalbelio.Framework.PersistentConnection;
 using Jalbelio.UniqueActiveSession;
+using Jalbelio.MyAccount;
 
 namespace Jalbelio.CIL
 {

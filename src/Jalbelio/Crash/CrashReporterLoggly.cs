@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using Jalbelio.Events;
 using Jalbelio.Currencies;
+using Jalbelio.Base;
 
 namespace Jalbelio.Crash
 {

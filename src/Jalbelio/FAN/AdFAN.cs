@@ -13,7 +13,7 @@ namespace Jalbelio.FAN
 	/// A cross-promo banner that is showable only if it has not expired, its condition holds, and
 	/// the FAN provider reports a banner.
 	/// </summary>
-	public class AdFANBanner : CrossPromo.Banner {
+	public class AdFANBanner : Banner {
 
 		/// <summary>
 		/// Verify if this banner is valid
@@ -38,7 +38,7 @@ namespace Jalbelio.FAN
 	/// <summary>
 	/// This works the same as AdFANBanner but checks HasInterstitial.
 	/// </summary>
-	public class AdFANInterstitial : CrossPromo.Banner {
+	public class AdFANInterstitial : Banner {
 
 		/// <summary>
 		/// Verify if this banner is valid
@@ -63,7 +63,7 @@ namespace Jalbelio.FAN
 	/// <summary>
 	/// Native ads skip the provider check. Any exception is logged and treated as not showable.
 	/// </summary>
-	public class AdFANNativeAd : CrossPromo.Banner {
+	public class AdFANNativeAd : Banner {
 
 		/// <summary>
 		/// Verify if this banner is valid

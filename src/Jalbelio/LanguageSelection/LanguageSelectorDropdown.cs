@@ -6,7 +6,6 @@ using Jalbelio.Tower.Menu;
 using AlraVex;
 using System;
 using System.Collections.Generic;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Jalbelio.Base;
 using UnityEngine;
-using TMPro;
 
 namespace Jalbelio.LanguageSelection
 {

@@ -3,8 +3,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Jalbelio;
 using Jalbelio.Events;
-using Jalbelio.Events.AbstractModal;
-using Jalbelio.Events.SceneChannel;
 using Jalbelio.Framework.PersistentConnection;
 using static Jalbelio.Events.ModalChannel;
 using Jalbelio.Modals;

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 using Jalbelio.Base;
-using Jalbelio.LocalizationHelper;
 using Jalbelio.Events;
 using Jalbelio.Framework.PersistentConnection;
 

@@ -13,7 +13,7 @@ using UnityEngine.UI;
 using static Jalbelio.Events.FacebookChannel;
 using static Jalbelio.Events.FacebookChannel.Logout;
 using static Jalbelio.Framework.PersistentConnection.PersistentConnectionChannel;
-using static Jalbelio.MyAccount.MyAccountChannel;
+using static MyAccountChannel;
 
 namespace Jalbelio.MyAccount
 {

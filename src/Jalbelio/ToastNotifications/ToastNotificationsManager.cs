@@ -6,7 +6,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Logger = Gamelogic.Colorful.Logger;
 
 namespace Jalbelio.ToastNotifications
 {

@@ -1,6 +1,5 @@
 using Jalbelio.Events;
 using UnityEngine;
-using JetBrains.Annotations;
 using UnityEngine.Serialization;
 
 namespace Jalbelio.TuneAppTracking

@@ -11,7 +11,6 @@ using Jalbelio.LostConnection;
 using Jalbelio.Navigation;
 using PersistentConnectionChannel = Jalbelio.Framework.PersistentConnection.PersistentConnectionChannel;
 using PlatformSupport.Collections.ObjectModel;
-using ConfigManager = Jalbelio.Framework.ConfigManager;
 using UnityEngine;
 
 namespace Jalbelio.Framework.PersistentConnection
