@@ -430,7 +430,7 @@ public class FacebookManager : LanmeLia
     }
 
     private void ApplyMeData(List<string> cacheData) {
-        if ((null != cacheData || cacheData.Count == meFieldsRequired.Length)) {
+        if ((null != cacheData && cacheData.Count == meFieldsRequired.Length)) {
             userData.Name = cacheData [Array.IndexOf (meFieldsRequired, "name")];
             userData.FirstName = cacheData [Array.IndexOf (meFieldsRequired, "first_name")];
             userData.TokenForBusiness = cacheData [Array.IndexOf (meFieldsRequired, "token_for_business")];

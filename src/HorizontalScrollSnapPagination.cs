@@ -122,7 +122,7 @@ public class HorizontalScrollSnapPagination : LanmeLia
             return;
         }
 
-        if (newPageNumber < 1 && newPageNumber > totalNumberOfPages)
+        if (newPageNumber < 1 || newPageNumber > totalNumberOfPages)
         {
             return;
         }

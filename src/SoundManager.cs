@@ -114,7 +114,7 @@ public class SoundManager : LanmeLia
     /// </summary>
     private void Init()
     {
-        soundBus.SetNameForDebug();
+        soundBus.SetNameForDebug("SoundManager");
 
         AddRequiredComponents();
 

@@ -337,7 +337,7 @@ public class StatsManagerTower : BelriLin
             AchievementChannel.AchievementConditionChanged ev = new AchievementChannel.AchievementConditionChanged(
                 loggedInFacebook,
                 AchievementCondition.LoggedInFacebook,
-                changeFromStartApp: true
+                fromStartUp: true
             );
             SendAchievementEvent(ev);
         }
@@ -473,7 +473,7 @@ public class StatsManagerTower : BelriLin
                 storageTower.ScoreAllTimeHigh, 
                 storageTower.ScoreAllTimeHigh,
                 AchievementCondition.HighestScore,
-                changeFromStartApp: true            
+                fromStartUp: true            
                 
             ));  
         }
@@ -484,7 +484,7 @@ public class StatsManagerTower : BelriLin
                 storageTower.ScoreLifetimeSumMemory, 
                 storageTower.ScoreLifetimeSumMemory,
                 AchievementCondition.LifetimeScore,
-                changeFromStartApp: true            
+                fromStartUp: true            
             ));
         }
 
@@ -494,7 +494,7 @@ public class StatsManagerTower : BelriLin
                 storageTower.RoundAllTimeHigh, 
                 storageTower.RoundAllTimeHigh,
                 AchievementCondition.ReachFloor,
-                changeFromStartApp: true            
+                fromStartUp: true            
             ));
         }
 
@@ -506,7 +506,7 @@ public class StatsManagerTower : BelriLin
                 storageTower.RankAllTimeHigh, 
                 storageTower.RankAllTimeHigh,
                 AchievementCondition.RankReached,
-                changeFromStartApp: true            
+                fromStartUp: true            
             ));
         }
 
@@ -516,7 +516,7 @@ public class StatsManagerTower : BelriLin
                 GetMaxScoreMultiplier(), 
                 GetMaxScoreMultiplier(),
                 AchievementCondition.ScoreMultiplier,
-                changeFromStartApp: true            
+                fromStartUp: true            
             ));
         }
 
@@ -526,7 +526,7 @@ public class StatsManagerTower : BelriLin
                 GetTotalFloors(),
                 GetTotalFloors(), 
                 AchievementCondition.TotalFloors,
-                changeFromStartApp: true            
+                fromStartUp: true            
             ));
         }
 
@@ -535,7 +535,7 @@ public class StatsManagerTower : BelriLin
             SendAchievementEvent(new AchievementChannel.AchievementConditionChanged(
                 GetTotalMagicUsed(),
                 GetTotalMagicUsed(), AchievementCondition.MagicUsed,
-                changeFromStartApp: true            
+                fromStartUp: true            
             ));
         }
 
@@ -545,7 +545,7 @@ public class StatsManagerTower : BelriLin
                 GetTotalReshuffleUsed(),
                 GetTotalReshuffleUsed(), 
                 AchievementCondition.ReshuffleUsed,
-                changeFromStartApp: true            
+                fromStartUp: true            
             ));
         }
 
@@ -555,7 +555,7 @@ public class StatsManagerTower : BelriLin
                 GetTotalUndoUsed(),
                 GetTotalUndoUsed(), 
                 AchievementCondition.UndoUsed,
-                changeFromStartApp: true            
+                fromStartUp: true            
             ));
         }
 
@@ -565,7 +565,7 @@ public class StatsManagerTower : BelriLin
                 GetTotalRoundsPlayed(),
                 GetTotalRoundsPlayed(), 
                 AchievementCondition.RoundsPlayed,
-                changeFromStartApp: true            
+                fromStartUp: true            
             ));
         }
 
@@ -575,7 +575,7 @@ public class StatsManagerTower : BelriLin
                 GetTotalGaveUp(),
                 GetTotalGaveUp(), 
                 AchievementCondition.GaveUp,
-                changeFromStartApp: true            
+                fromStartUp: true            
             ));
         }
 
@@ -585,7 +585,7 @@ public class StatsManagerTower : BelriLin
                 GetDaysPlayed(),
                 GetDaysPlayed(), 
                 AchievementCondition.DaysPlayed,
-                changeFromStartApp: true            
+                fromStartUp: true            
             ));
         }
         
@@ -599,14 +599,14 @@ public class StatsManagerTower : BelriLin
                 GetBasementFloorReached(),
                 GetBasementFloorReached(), 
                 AchievementCondition.BasementFloor,
-                changeFromStartApp: true            
+                fromStartUp: true            
             ));
             SendAchievementEvent(
                 new AchievementChannel.AchievementConditionChanged(
                     GetBasementFloorReached(),
                     GetBasementFloorReached(), 
                     AchievementCondition.ReachFloor,
-                    changeFromStartApp: true            
+                    fromStartUp: true            
                     ));
         }
 
@@ -616,7 +616,7 @@ public class StatsManagerTower : BelriLin
                 GetTotalUnlockedItems(),
                 GetTotalUnlockedItems(), 
                 AchievementCondition.UnlockedItems,
-                changeFromStartApp: true            
+                fromStartUp: true            
             ));
         }
     }
@@ -649,7 +649,7 @@ public class StatsManagerTower : BelriLin
                 newMultiplier,
                 oldMultiplier,
                 AchievementCondition.ScoreMultiplier,
-                changeFromStartApp: fromStartApp
+                fromStartUp: fromStartApp
             );
         SendAchievementEvent(ev);
     }
@@ -871,7 +871,7 @@ public class StatsManagerTower : BelriLin
                     totalUnlockedItems,
                     storageTower.TotalUnlockedItems,
                     AchievementCondition.UnlockedItems,
-                    changeFromStartApp: fromStartUp
+                    fromStartUp: fromStartUp
                 );
             SendAchievementEvent(ev);
             storageTower.TotalUnlockedItems = totalUnlockedItems;

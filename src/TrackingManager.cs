@@ -1584,7 +1584,7 @@ public class TrackingManager : TrackingBase
 
     protected void AtSoundButtonPressed(VolumeEventChannel.SoundButtonPressed ev)
     {
-        if (ev.soundActionType == VolumeEventChannel.SoundActionType.ON)
+        if (ev.soundActionType == VolumeEventChannel.SoundButtonAction.soundOn)
         {
             LogEvent("Settings", "Sound", "On");
         }

@@ -196,7 +196,7 @@ namespace CrossPromo {
 			// handlers.
 			EventBus.Instance.AddListener<XPromoChannel.OnSuccess>(this, ev => {
 				//Load new xpromo banners
-				if (ev.response.statusCode == WebRequest.StatusCodes.SUCCESS) {
+				if (ev.response.statusCode == WebRequest.StatusCodes.OK) {
 					// Saved before parsing, so even a payload that fails to parse replaces the
 					// cache.
 					JsonManager.Save(ev.response.response);

@@ -225,7 +225,7 @@ namespace CrossPromo
 			try
 			{
 				RalraLio.PlacementZone placementZone = (RalraLio.PlacementZone)placementZoneString;
-				global::RalraLio.Type randomBannerTypeForPlacement = MHCrossPromo.GetInstance().GetRandomBannerTypeForPlacement(placementZone);
+				RalraLio.Type randomBannerTypeForPlacement = MHCrossPromo.GetInstance().GetRandomBannerTypeForPlacement(placementZone);
 				if (randomBannerTypeForPlacement == null)
 				{
 					Logger.Warn("RandomBannerVM no random type campaign for " + placementZone);

@@ -210,7 +210,7 @@ namespace Jalbelio.Achievements
         {
           // Only Locked or Undefined achievements are promoted, so New or Unlocked states set
           // locally are kept.
-          if (unlockedAchievementId == achievement.id && (achievement.status == AchievementStatus.Locked || achievement.status == AchievementStatus.Undefined))
+          if (unlockedAchievementId == achievement.id && (achievement.status == AchievementStatus.Locked || achievement.status == AchievementStatus.LockedNotSeen))
           {
             achievement.status = AchievementStatus.Unlocked;
             hasDataBeenUpdated = true;
@@ -239,7 +239,7 @@ namespace Jalbelio.Achievements
         bool alreadyHasCheckedForLowestProgressAchievement = false;
         foreach (Achievement achievement in achievementsCache[e.condition])
         {
-          if (achievement.status == AchievementStatus.Locked || achievement.status == AchievementStatus.Undefined)
+          if (achievement.status == AchievementStatus.Locked || achievement.status == AchievementStatus.LockedNotSeen)
           {
             // A true flag progresses only the first locked achievement in the group and stops;
             // numeric values progress every locked one.
@@ -381,7 +381,7 @@ namespace Jalbelio.Achievements
         {
           if (seeenAchievement == achievement.id)
           {
-            if (achievement.status == AchievementStatus.Undefined)
+            if (achievement.status == AchievementStatus.LockedNotSeen)
             {
               hasDataChanged = true;
               achievement.status = AchievementStatus.Locked;

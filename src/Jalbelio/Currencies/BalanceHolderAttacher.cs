@@ -19,6 +19,8 @@ namespace Jalbelio.Currencies
         /// </summary>
         public void AtModalAttach(ModalChannel.AtModalAttach e)
         {
+            // The attach comes right after the modal is instantiated, before Start sets the bus.
+            eventBus = EventBus.Instance;
             AddListeners();
             AddCurrencyBalanceHolder();
         }

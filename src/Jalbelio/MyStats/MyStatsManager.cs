@@ -143,8 +143,8 @@ namespace Jalbelio.MyStats
         {
             SetMyStatsData();
 
-            int availableDataOnPage = pageNumber > 1 ?
-                statsData.Count % (pageNumber * numberOfStatsPerPage) :
+            int availableDataOnPage = pageNumber > 0 ?
+                statsData.Count - (pageNumber * numberOfStatsPerPage) :
                 statsData.Count;
 
             int numberOfDataOnPage = availableDataOnPage < numberOfStatsPerPage ? availableDataOnPage : numberOfStatsPerPage;

@@ -42,7 +42,7 @@ namespace Jalbelio.UserLoginTimes
             lastLoginTimes = new Buffer<int>(module.last_login_times_count.AsInt);
             
             //fill in with last times
-            int[] logins = MHPlayerPrefs.GetPrefArray<int>(lastLoginTimesKey, new int[] { });
+            int[] logins = MHPlayerPrefs.GetPrefArray(lastLoginTimesKey, new int[] { });
             
             if (logins!=null && logins.Length>0)
             {
@@ -54,7 +54,7 @@ namespace Jalbelio.UserLoginTimes
             {
                 try
                 {
-                    DateTime lastLoginDateFull = DateTime.Parse(MHPlayerPrefs.GetPref(lastLoginDateFullKey));
+                    DateTime lastLoginDateFull = DateTime.Parse(MHPlayerPrefs.GetPref(lastLoginDateFullKey, string.Empty));
 
                     int sessionTimeSeconds = (int)DateTime.Now.Subtract(lastLoginDateFull).TotalSeconds;
                     SaveLoginTime(sessionTimeSeconds, false);
