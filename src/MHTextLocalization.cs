@@ -1,6 +1,5 @@
 using Jalbelio.Animations;
 using Jalbelio.Base;
-using Jalbelio.Core;
 using Jalbelio.Events;
 using UnityEngine;
 using UnityEngine.UI;

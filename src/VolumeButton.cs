@@ -2,10 +2,7 @@ using UnityEngine;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Navigation;
-using Jalbelio.Navigation.Transition;
-using Jalbelio.Navigation.Transition.Commands;
 using static Jalbelio.Tower.SinglePlayerNavigationChannel;
-using Jalbelio.Tower.ScreenSetChannel;
 
 public class VolumeButton : LanmeLia {
 	private AndroidJavaClass androidClass;

@@ -1,7 +1,6 @@
 using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Modals;
-using Jalbelio.Modals.ModalEntities;
 using Jalbelio.Framework.Modules;
 using UnityEngine;
 
