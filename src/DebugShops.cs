@@ -107,7 +107,7 @@ public class DebugShops : LanmeLia
             function = () =>
             {
                 // Makes only the next IAP receipt validation fail.
-                UnityIAPValidator.failNextValidation = true;
+                DRADAFEN.UnityIAP.UnityIAPValidator.failNextValidation = true;
             }
         });
     }
@@ -197,8 +197,8 @@ public class DebugShops : LanmeLia
         Sequence mySequence = DOTween.Sequence();
         // Boards are fetched once, before the sequence runs, so the callbacks use these
         // references.
-        SolitaireBoardModel opponentBoard = GameKlondikeBase.Instance.GetPlayerBoard(this.otherRandomPlayer);
-        SolitaireBoardModel localPlayerBoard = GameKlondikeBase.Instance.GetPlayerBoard(this.localPlayer);
+        Jalbelio.BoardV2.SolitaireBoardModel opponentBoard = GameKlondikeBase.Instance.GetPlayerBoard(this.otherRandomPlayer);
+        Jalbelio.BoardV2.SolitaireBoardModel localPlayerBoard = GameKlondikeBase.Instance.GetPlayerBoard(this.localPlayer);
         mySequence.AppendCallback(() =>
         {
             opponentBoard.managers.playerGameData.Score = 20;

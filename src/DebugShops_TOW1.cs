@@ -64,7 +64,7 @@ public class DebugShops_TOW1 : LanmeLia
             name = "Shops/Next validation fail",
             function = () =>
             {
-                UnityIAPValidator.failNextValidation = true;
+                DRADAFEN.UnityIAP.UnityIAPValidator.failNextValidation = true;
             }
         });
     }

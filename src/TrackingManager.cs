@@ -467,7 +467,7 @@ public class TrackingManager : TrackingBase
                     }
                     // The "Sum" purchase counter is logged whether or not the per-shop event was,
                     // with the price SKU as the value.
-                    LogEvent("Sum", "Purchase", "Purchase", e.package.GetPriceSku());
+                    LogEvent("Sum", "Purchase", "Purchase", (long)e.package.GetPriceSku());
                     break;
                 case DRADAFEN.PurchaseResult.notValid:
                     if (userStatusAndProductInfoFilled)
@@ -485,7 +485,7 @@ public class TrackingManager : TrackingBase
                             LogEvent(shopCategory, "Purchase validation fail", userPayingStatusAndPurchaseInfo);
                         }
                     }
-                    LogEvent("Sum", "Purchase", "Purchase validation fail", e.package.GetPriceSku());
+                    LogEvent("Sum", "Purchase", "Purchase validation fail", (long)e.package.GetPriceSku());
                     break;
                 default:
                     if (userStatusAndProductInfoFilled)
@@ -503,7 +503,7 @@ public class TrackingManager : TrackingBase
                             LogEvent(shopCategory, "Purchase fail", userPayingStatusAndPurchaseInfo);
                         }
                     }
-                    LogEvent("Sum", "Purchase", "Purchase fail", e.package.GetPriceSku());
+                    LogEvent("Sum", "Purchase", "Purchase fail", (long)e.package.GetPriceSku());
                     break;
             }
 
@@ -1474,7 +1474,7 @@ public class TrackingManager : TrackingBase
         {
             shopCategory = GetShopCategory(e.shopModel);
         }
-        else if (e.otherModal is AlraVex.ConvertDuringRoundModal)
+        else if (e.otherModal is ConvertDuringRoundModal)
         {
             shopCategory = "Convert diamonds during round";
         }
@@ -1601,7 +1601,7 @@ public class TrackingManager : TrackingBase
     /// </summary>
     protected virtual void AtTournamentStarted(TournamentChannel.TournamentStarted startedEvent)
     {
-        if(startedEvent.type == TournamentStartType.Practice)
+        if(startedEvent.type == TournamentType.Practice)
         {
             return;
         }
@@ -1665,7 +1665,7 @@ public class TrackingManager : TrackingBase
     /// </summary>
     protected void AtSplashScreenFinished(SplashScreenLoaderChannel.SplashScreenLoaderFinished e)
     {
-        LogEvent("Session", "Splash screen", "Splash screen", e.loadingTime);
+        LogEvent("Session", "Splash screen", "Splash screen", (long)e.loadingTime);
 
         SendMagicBalanceAtSessionStart();
     }

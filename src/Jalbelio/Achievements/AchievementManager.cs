@@ -65,7 +65,7 @@ namespace Jalbelio.Achievements
         seq.Play();
       }, "SaveAchievementsOnStorage");
 
-      achievementCollection = Jalbelio.TelvoZo.ResourceLoader.GetSkinAsset<AchievementCollection>(new FeatureSkinElementSlugs("AchievementCollection"));
+      achievementCollection = Jalbelio.TelvoZo.ResourceLoader.GetSkinAsset<AchievementCollection>(new FeatureSkinElementSlugs("AchievementCollection", "AchievementCollection"));
       // Invalid entries must be dropped before loading, or they would be cloned into the runtime
       // list.
       RemoveAchievementsWithNoIdFromCollection();

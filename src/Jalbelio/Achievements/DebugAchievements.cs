@@ -198,7 +198,7 @@ namespace Jalbelio.Achievements {
 					UpdateProgress (best.requiredAmount, condition);
 				} else if (condition.ordering == AchievementConditionOrdering.Descending) {
 					UpdateProgress (best.requiredAmount, condition);
-				} else if (condition.ordering ==  AchievementConditionOrdering.TrueOrFalse) {
+				} else if (condition.ordering ==  AchievementConditionOrdering.None) {
 					UpdateProgress (true, condition);
 				}
 				// One condition per frame, so the achievement updates are spread out instead of

@@ -28,8 +28,8 @@ namespace Jalbelio.BoardMessages
         protected List<SolitaireBoardModel> allBoards;
         protected Player localPlayer;
         /// <summary>
-        /// Holds the last 10 cards the local player sent to a foundation. The Peek in CheckScore
-        /// and the reading order in CheckLastSentCards rely on how Buffer orders its entries.
+        /// Holds the last 10 cards the local player sent to a foundation, oldest first; CheckScore
+        /// and CheckLastSentCards read the newest from the end.
         /// </summary>
         protected Buffer<CardSentWithTimeStamp> lastCardsSentToFoundation = new Buffer<CardSentWithTimeStamp>(10);
         

@@ -118,7 +118,7 @@ namespace Jalbelio.BoardMessages
                 // these messages and are not recorded as sent cards.
                 if (e.cards.Count == 1 && e.pileTo.pileType == CardPileType.Foundation)
                 {
-                    if(e.cards[0].Value == CardValue.Ace)
+                    if(e.cards[0].Value == CardValue.ACE)
                     {
                         if (playerIsInTheLead)
                         {
@@ -190,7 +190,7 @@ namespace Jalbelio.BoardMessages
             
             // Taking the lead means the last check saw the player behind and the difference is now
             // positive. Ace moves are left out because they have their own messages.
-            if (localPlayerWasBehind && diff > 0 && lastCardsSentToFoundation.Count > 0 && lastCardsSentToFoundation.Peek().card.Value != CardValue.Ace)
+            if (localPlayerWasBehind && diff > 0 && lastCardsSentToFoundation.Count > 0 && lastCardsSentToFoundation.ToArray()[lastCardsSentToFoundation.Count - 1].card.Value != CardValue.ACE)
             {
                 if (cardToFoundationAndTakeTheLead.IsValid())
                 {

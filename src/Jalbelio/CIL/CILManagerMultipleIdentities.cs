@@ -541,9 +541,9 @@ namespace Jalbelio.CIL
 					CILDocument serverDocument = new CILDocument(resultSuccess, GetGameIDCIL());
 					// Reset flow runs when the storage tower reports stats that need resetting, or
 					// on the first response of a launch while no identity selection is pending
-					// (status Nothing). && binds tighter than ||, so the second condition is the
+					// (status NotStarted). && binds tighter than ||, so the second condition is the
 					// pair together.
-					if (storageTower.ShouldResetLocalStats(currentDocument, serverDocument) == true || didClearLocalDataAtStart == false && CILManagerMultipleIdentitiesStatusHadler.GetStatusFromStorage() == CILManagerMultipleIdentitiesStatus.Nothing)
+					if (storageTower.ShouldResetLocalStats(currentDocument, serverDocument) == true || didClearLocalDataAtStart == false && CILManagerMultipleIdentitiesStatusHadler.GetStatusFromStorage() == CILManagerMultipleIdentitiesStatus.NotStarted)
 					{
                         // go get the backup, maybe it can help us
                         if (didClearLocalDataAtStart == false)

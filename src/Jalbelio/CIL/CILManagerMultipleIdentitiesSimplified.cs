@@ -425,10 +425,8 @@ namespace Jalbelio.CIL
 
 				this.SyncResultSuccess(result);
 
-				// The duplicate checker is bypassed so the login stamps are always sent with the
-				// merged document.
-				this.UpdateGameField("last_login", this.dateRoundedPlaceholder, surpassDuplicateChecker: true);
-				this.UpdateGameField("last_login_time", this.dateAndTimePlaceholder, surpassDuplicateChecker: true);
+				this.UpdateGameField("last_login", this.dateRoundedPlaceholder);
+				this.UpdateGameField("last_login_time", this.dateAndTimePlaceholder);
 
 				foreach (string fieldName in this.fieldsToCopyFromCIL)
 				{
@@ -494,7 +492,7 @@ namespace Jalbelio.CIL
 				{
 					failedCallback();
 				}
-			}, useThreads: this.useThreads, failCallbackBeforeRequest: () =>
+			}, useThreads: this.useThreads, updateFailedBeforeRequest: () =>
 			{
 				this.Log("UpdateCurrentIdentityToServer FAIL before request");
 
@@ -624,7 +622,7 @@ namespace Jalbelio.CIL
 							failedCallback();
 						}
 					}
-				}, useThreads: this.useThreads, failCallbackBeforeRequest: () =>
+				}, useThreads: this.useThreads, updateFailedBeforeRequest: () =>
 				{
 					this.Log("OtherDocument FAIL before actual request!");
 					if (failedCallback != null)
@@ -649,7 +647,7 @@ namespace Jalbelio.CIL
 						failedCallback();
 					}
 				}
-			}, useThreads: this.useThreads, failCallbackBeforeRequest: () =>
+			}, useThreads: this.useThreads, updateFailedBeforeRequest: () =>
 			{
 				this.Log("LocalDocument FAIL before actual request!");
 				if (failedCallback != null)
@@ -834,7 +832,7 @@ namespace Jalbelio.CIL
 					this.UpdateLastLoginTimes();
 					// The migration_to_v2 flag is written to the v1 document, so a reinstall that
 					// finds it skips copying the data again.
-					this.UpdateCustomDataGameField("migration_to_v2", new JSONData(true), surpassDuplicateChecker: false);
+					this.UpdateCustomDataGameField("migration_to_v2", new JSONData(true));
 
 					this.UpdateCurrentIdentityToServer(apiVersion: 1, gameID: GameUtils.GetGameID(), successCallback: (response2CILv1) =>
 					{
@@ -894,7 +892,7 @@ namespace Jalbelio.CIL
 
 						// v1 is flagged only after the v2 write succeeds. A failure in between
 						// leaves v1 unflagged, and a retry copies the data again.
-						this.UpdateCustomDataGameField("migration_to_v2", new JSONData(true), surpassDuplicateChecker: false);
+						this.UpdateCustomDataGameField("migration_to_v2", new JSONData(true));
 
 						this.UpdateCurrentIdentityToServer(apiVersion: 1, gameID: GameUtils.GetGameID(), successCallback: (response2CILv1) =>
 						{
@@ -1257,7 +1255,7 @@ namespace Jalbelio.CIL
 
 			try
 			{
-				this.UpdateGameField("ai_level", this.userManager.userPlayer.GetLevel(onlyLocal: false).ToString(), true);
+				this.UpdateGameField("ai_level", this.userManager.userPlayer.GetLevel(false).ToString(), true);
 			}
 			catch (Exception e)
 			{

@@ -17,7 +17,7 @@ namespace Jalbelio.DebugMenu
 
         public DebugMenuTree()
         {
-            root = new DebugMenuTreeNode("root");
+            root = new DebugMenuTreeNode("root", null);
             currentNode = root;
         }
 

@@ -146,7 +146,7 @@ namespace Jalbelio.MyAccount
                     else
                     {
                         // Not logged in but a token is stored: handle it as a logout.
-                        myAccountViewModel.AtFacebookLogout(new Logout());
+                        myAccountViewModel.AtFacebookLogout(new Logout(cilManager.currentDocument.GetFacebookBusinessToken()));
                     }
                 }
             }

@@ -103,7 +103,7 @@ namespace Jalbelio.Notifications
         {
             if (ldbManager != null && ldbManager.HasRanksFor(ldbTypesManager.GetCurrentLeaderboardType()))
             {
-                LeaderboardRank rank = ldbManager.GetLatestRank(ldbTypesManager.GetCurrentLeaderboardType());
+                LeaderboardRanksServerData rank = ldbManager.GetLatestRank(ldbTypesManager.GetCurrentLeaderboardType());
                 if (rank.UserIsInLeaderboard())
                 {
                     ScheduleLeaderboardLocalNotification(ldbManager.GetLatestRank(ldbTypesManager.GetCurrentLeaderboardType()).GetSecondsUntilReset());

@@ -307,7 +307,7 @@ namespace Jalbelio.Sound
 			{
 				if (e.fromPile.pileType == CardPileType.Deck_Draw && e.toPile.pileType == CardPileType.Deck_Discard)
 					PlayThrottled(SoundName.CardDraw);
-				if (e.toPile.pileType == CardPileType.Tableau)
+				if (e.toPile.pileType == CardPileType.Pile)
 					Play(SoundName.PlaceCard);
 				// Cards moved to the foundation by the automatic end sequence play no place sound.
 				if (e.toPile.pileType == CardPileType.Foundation && e.moveCardSource != BoardChannel.MoveCardSource.AUTO_END)
