@@ -231,6 +231,8 @@ public class TrackingManager : TrackingBase
         EventBus.Instance.AddListener<Jalbelio.BoardV2.BoardV2Channel.MagicUsedWhileCurrentHintIsMagic>(this, AtMagicUsedWhileCurrentHintIsMagic);
 
         EventBus.Instance.AddListener<UserProfileSettingsChannel.BatterySaver>(this, AtProfileBatterySaverToggle);
+        EventBus.Instance.AddListener<UserProfileSettingsChannel.AutoWin>(this, AtProfileAutoWinToggle);
+        EventBus.Instance.AddListener<UserProfileSettingsChannel.AutoHint>(this, AtProfileAutoHintToggle);
 
         EventBus.Instance.AddListener<Jalbelio.SendFeedback.SendUsFeedbackChannel.SendUsFeedbackSend>( this, AtSendUsFeedbackSend);
     }

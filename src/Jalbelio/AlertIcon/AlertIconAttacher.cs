@@ -61,6 +61,8 @@ namespace Jalbelio.AlertIcon
 
             EventBus.Instance.AddListener<GameChannel.StartGame>(this, AtStartGame);
 
+            EventBus.Instance.AddListener<GameChannel.BeforeStopGame>(this, AtBeforeStopGame);
+
             EventBus.Instance.AddListener<GameChannel.StopGame>(this, AtStopGame);
 
             EventBus.Instance.AddListener<CurrenciesChannel.CurrencyQuantityHasBeenUpdated<Currency.Magic>>(this, AtMagicUpdated);
@@ -98,9 +100,6 @@ namespace Jalbelio.AlertIcon
             }
         }
 
-        /// <summary>
-        /// No listener is registered for this handler in AddListeners.
-        /// </summary>
         private void AtBeforeStopGame(GameChannel.BeforeStopGame e)
         {
             if (currentIcon != null)
