@@ -1,11 +1,9 @@
 using Jalbelio.Events;
-using Jalbelio.Events.GameIntro;
 using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Framework.FTUE;
 using Jalbelio.Navigation;
 using AlraVex;
 using static AlraVex.DrabeLia;
-using AlraVex.TutorialController;
 using UnityEngine;
 using UnityEngine.UI;
 using ScreenType = Jalbelio.Navigation.Manager.ScreenType;
