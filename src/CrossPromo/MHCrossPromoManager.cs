@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Jalbelio.Base;
+using Jalbelio.Currencies;
 using Jalbelio.Events;
 using UnityEngine;
 
@@ -24,6 +25,7 @@ namespace CrossPromo
 			SetDeviceParams();
 			MHCrossPromo.GetInstance();
 
+			AddPlayerParamListeners();
 			EventBus.Instance.AddListener<SlotChannel.AfterAttach>(this, AtAfterAttach);
 			EventBus.Instance.Publish(new StickyChannel.ProviderRequestAsync<MHCrossPromoManager>(this));
 		}
@@ -35,6 +37,18 @@ namespace CrossPromo
 			MHCrossPromo.SetParam(RalraLio.Param.os, Application.platform.ToString());
 			MHCrossPromo.SetParam(RalraLio.Param.os_version, SystemInfo.operatingSystem);
 			MHCrossPromo.SetParam(RalraLio.Param.device_model, SystemInfo.deviceModel);
+		}
+
+		/// <summary>
+		/// The campaigns' conditions also test the player: these params follow the player's state.
+		/// </summary>
+		private void AddPlayerParamListeners()
+		{
+			EventBus.Instance.AddListener<PlayerPropertiesChannel.PayingStatusPropertyUpdate>(this, e => MHCrossPromo.SetParam(RalraLio.Param.paying_status, e.newValue.ToString()));
+			EventBus.Instance.AddListener<CurrenciesChannel.CurrencyQuantityHasBeenUpdated<Currency.Magic>>(this, e => MHCrossPromo.SetParam(RalraLio.Param.magic, e.newValue));
+			EventBus.Instance.AddListener<CurrenciesChannel.CurrencyQuantityHasBeenUpdated<Currency.Diamonds>>(this, e => MHCrossPromo.SetParam(RalraLio.Param.diamond, e.newValue));
+			EventBus.Instance.AddListener<FacebookChannel.Login>(this, e => MHCrossPromo.SetParam(RalraLio.Param.has_facebook, 1));
+			EventBus.Instance.AddListener<FacebookChannel.Logout>(this, e => MHCrossPromo.SetParam(RalraLio.Param.has_facebook, 0));
 		}
 
 		/// <summary>
