@@ -22,7 +22,7 @@ using System.Threading.Tasks;
 
 namespace GameServer
 {
-    public class GameServer
+    public partial class GameServer
     {
         private HttpListener listener;
         private readonly object gate = new object();
@@ -273,9 +273,13 @@ namespace GameServer
                     case "UserData":
                     case "DeleteUser":
                     case "MoveToLdb":
-                        return (200, Leaderboard(last, fields));
+                        return (200, Leaderboard(last, segments.Length >= 2 ? segments[segments.Length - 2] : "v1", fields));
                     case "SplitTests": return (200, SplitTests(fields));
                     case "Get": return Xpromo(fields);
+                    case "Quests":
+                    case "UpdateQuests":
+                    case "ClaimQuest":
+                        return Quests(last, fields);
                 }
             }
             return (404, Error("unknown endpoint " + path));
@@ -287,6 +291,7 @@ namespace GameServer
             return new JsonObject
             {
                 ["latest_app_version"] = latestAppVersion,
+                ["quests"] = SaveQuests(),
                 ["users"] = new JsonArray(users.Select(u => (JsonNode)new JsonObject
                 {
                     ["cilId"] = u.CilId, ["btoken"] = u.Btoken, ["created_at"] = u.CreatedAt,
@@ -313,6 +318,7 @@ namespace GameServer
         private void Load(JsonObject state)
         {
             latestAppVersion = (string)state["latest_app_version"] ?? "";
+            if (state["quests"] != null) LoadQuests(state["quests"].AsObject());
             foreach (var u in state["users"].AsArray())
             {
                 var user = new User { CilId = (string)u["cilId"], Btoken = (string)u["btoken"], CreatedAt = (long)u["created_at"] };
@@ -459,11 +465,15 @@ namespace GameServer
         }
 
         // ---------- leaderboards: scores submitted and ranked, weekly versions ----------
-        private string Leaderboard(string endpoint, Dictionary<string, string> fields)
+        /// <summary>
+        /// One board per game and type; ldb_id names the player. API v1 sends the points won since
+        /// the last request (they add up); later versions send the player's total.
+        /// </summary>
+        private string Leaderboard(string endpoint, string apiVersion, Dictionary<string, string> fields)
         {
             var type = Get(fields, "type") ?? Get(fields, "ldb") ?? "global_weekly";
-            var key = (Get(fields, "game") ?? "") + "/" + type + "/" + (Get(fields, "ldb_id") ?? "");
-            var me = Get(fields, "fbid") ?? Get(fields, "client_device") ?? Get(fields, "client_session") ?? "";
+            var key = (Get(fields, "game") ?? "") + "/" + type;
+            var me = Get(fields, "ldb_id") ?? Get(fields, "fbid") ?? Get(fields, "client_device") ?? Get(fields, "client_session") ?? "";
             var week = (int)(Now() / 604800);
             var board = GetBoard(key, week);
             switch (endpoint)
@@ -474,7 +484,7 @@ namespace GameServer
                     board.Scores.Remove(me);
                     return Data(new JsonObject { ["deleted"] = me });
                 case "MoveToLdb":
-                    foreach (var other in boards.Where(b => b.Key.StartsWith((Get(fields, "game") ?? "") + "/" + type + "/") && b.Value != board))
+                    foreach (var other in boards.Where(b => b.Key.StartsWith((Get(fields, "game") ?? "") + "/") && b.Value != board))
                     {
                         if (other.Value.Scores.TryGetValue(me, out var moved))
                         {
@@ -488,7 +498,7 @@ namespace GameServer
             if (points != null)
             {
                 if (!board.Scores.TryGetValue(me, out var score)) board.Scores[me] = score = new Score { Id = me };
-                score.Points = long.Parse(points);
+                score.Points = apiVersion == "v1" ? score.Points + long.Parse(points) : long.Parse(points);
                 score.Name = Get(fields, "name") ?? score.Name ?? "";
                 score.Country = int.TryParse(Get(fields, "country"), out var country) ? country : score.Country;
             }

@@ -16,13 +16,12 @@ using Jalbelio.Events;
 using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Modals;
 using Jalbelio.ToastNotifications;
-using Jalbelio.BoardV2.Bus;
-using Jalbelio.Events.SceneChannel;
 using Jalbelio.Tower.Basement;
-using Jalbelio.SeasonOfGiving;
 using Jalbelio.Framework.FTUE;
 using static Jalbelio.Events.DebugChannel;
-using Jalbelio.Utilities;
+using static Jalbelio.Navigation.Manager;
+using SolitaireBoardModel = Jalbelio.BoardV2.SolitaireBoardModel;
+using Card = Jalbelio.BoardV2.Card;
 
 namespace Jalbelio.Tower
 {
@@ -609,7 +608,7 @@ namespace Jalbelio.Tower
 			long previouScore = storage.ScoreCurrentMemory;
 			storage.ScoreThisRound += amount;
 			storage.ScoreCurrentMemory += amount;
-			boardModel.myBus.Publish(new BoardV2Channel.ScoreUpdateEvent(storage.ScoreCurrentMemory, previouScore, boardModel.player));
+			boardModel.myBus.Publish(new BoardV2Channel.ScoreUpdateEvent(storage.ScoreCurrentMemory, previouScore, boardModel.player, null));
 		}
 
 		public void ToggleAutoEnd()
