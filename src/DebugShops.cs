@@ -7,7 +7,6 @@ using Jalbelio.Events;
 using static Jalbelio.Events.DebugChannel;
 using Jalbelio.Navigation;
 using Jalbelio.BoardV2;
-using MHModals;
 using AlraVex;
 
 using DRADAFEN;
@@ -108,7 +107,7 @@ public class DebugShops : LanmeLia
             function = () =>
             {
                 // Makes only the next IAP receipt validation fail.
-                UnityIAPValidator.failNextValidation = true;
+                DRADAFEN.UnityIAP.UnityIAPValidator.failNextValidation = true;
             }
         });
     }
@@ -170,11 +169,11 @@ public class DebugShops : LanmeLia
             // shop.
             this.otherRandomPlayer.gameData.SetPlayerScore(20);
             this.otherRandomPlayer.gameData.board.myBus.Publish(
-                new BoardChannel.ScoreUpdateEvent(20, 0, otherRandomPlayer));
+                new BoardChannel.ScoreUpdateEvent(20, 0, otherRandomPlayer, null));
 
             this.localPlayer.gameData.SetPlayerScore(19);
             this.localPlayer.gameData.board.myBus.Publish(
-                new BoardChannel.ScoreUpdateEvent(19, 0, localPlayer));
+                new BoardChannel.ScoreUpdateEvent(19, 0, localPlayer, null));
             // The new game button must be enabled before the simulated click that follows.
             this.localPlayer.gameData.board.myBus.Publish(new BoardChannel.EnableNewGameButton());
         });
@@ -198,16 +197,16 @@ public class DebugShops : LanmeLia
         Sequence mySequence = DOTween.Sequence();
         // Boards are fetched once, before the sequence runs, so the callbacks use these
         // references.
-        SolitaireBoardModel opponentBoard = GameKlondikeBase.Instance.GetPlayerBoard(this.otherRandomPlayer);
-        SolitaireBoardModel localPlayerBoard = GameKlondikeBase.Instance.GetPlayerBoard(this.localPlayer);
+        Jalbelio.BoardV2.SolitaireBoardModel opponentBoard = GameKlondikeBase.Instance.GetPlayerBoard(this.otherRandomPlayer);
+        Jalbelio.BoardV2.SolitaireBoardModel localPlayerBoard = GameKlondikeBase.Instance.GetPlayerBoard(this.localPlayer);
         mySequence.AppendCallback(() =>
         {
             opponentBoard.managers.playerGameData.Score = 20;
             opponentBoard.myBus.Publish(
-                new BoardV2Channel.ScoreUpdateEvent(20, 0, otherRandomPlayer));
+                new BoardV2Channel.ScoreUpdateEvent(20, 0, otherRandomPlayer, null));
 
             localPlayerBoard.managers.playerGameData.Score = 19;
-            localPlayerBoard.myBus.Publish(new BoardV2Channel.ScoreUpdateEvent(19, 0, localPlayer));
+            localPlayerBoard.myBus.Publish(new BoardV2Channel.ScoreUpdateEvent(19, 0, localPlayer, null));
             // Stops the opponent's auto controller so it cannot raise its score past the forced
             // values.
             opponentBoard.managers.playerAutoController.Stop();

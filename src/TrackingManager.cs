@@ -231,6 +231,8 @@ public class TrackingManager : TrackingBase
         EventBus.Instance.AddListener<Jalbelio.BoardV2.BoardV2Channel.MagicUsedWhileCurrentHintIsMagic>(this, AtMagicUsedWhileCurrentHintIsMagic);
 
         EventBus.Instance.AddListener<UserProfileSettingsChannel.BatterySaver>(this, AtProfileBatterySaverToggle);
+        EventBus.Instance.AddListener<UserProfileSettingsChannel.AutoWin>(this, AtProfileAutoWinToggle);
+        EventBus.Instance.AddListener<UserProfileSettingsChannel.AutoHint>(this, AtProfileAutoHintToggle);
 
         EventBus.Instance.AddListener<Jalbelio.SendFeedback.SendUsFeedbackChannel.SendUsFeedbackSend>( this, AtSendUsFeedbackSend);
     }
@@ -467,7 +469,7 @@ public class TrackingManager : TrackingBase
                     }
                     // The "Sum" purchase counter is logged whether or not the per-shop event was,
                     // with the price SKU as the value.
-                    LogEvent("Sum", "Purchase", "Purchase", e.package.GetPriceSku());
+                    LogEvent("Sum", "Purchase", "Purchase", (long)e.package.GetPriceSku());
                     break;
                 case DRADAFEN.PurchaseResult.notValid:
                     if (userStatusAndProductInfoFilled)
@@ -485,7 +487,7 @@ public class TrackingManager : TrackingBase
                             LogEvent(shopCategory, "Purchase validation fail", userPayingStatusAndPurchaseInfo);
                         }
                     }
-                    LogEvent("Sum", "Purchase", "Purchase validation fail", e.package.GetPriceSku());
+                    LogEvent("Sum", "Purchase", "Purchase validation fail", (long)e.package.GetPriceSku());
                     break;
                 default:
                     if (userStatusAndProductInfoFilled)
@@ -503,7 +505,7 @@ public class TrackingManager : TrackingBase
                             LogEvent(shopCategory, "Purchase fail", userPayingStatusAndPurchaseInfo);
                         }
                     }
-                    LogEvent("Sum", "Purchase", "Purchase fail", e.package.GetPriceSku());
+                    LogEvent("Sum", "Purchase", "Purchase fail", (long)e.package.GetPriceSku());
                     break;
             }
 
@@ -1665,7 +1667,7 @@ public class TrackingManager : TrackingBase
     /// </summary>
     protected void AtSplashScreenFinished(SplashScreenLoaderChannel.SplashScreenLoaderFinished e)
     {
-        LogEvent("Session", "Splash screen", "Splash screen", e.loadingTime);
+        LogEvent("Session", "Splash screen", "Splash screen", (long)e.loadingTime);
 
         SendMagicBalanceAtSessionStart();
     }

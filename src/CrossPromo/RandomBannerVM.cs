@@ -6,7 +6,6 @@ using static Jalbelio.Events.StickyChannel;
 using static Jalbelio.Events.XPromoChannel;
 using Jalbelio.Navigation;
 using Jalbelio.ToastNotifications;
-using Jalbelio.XPromo;
 using System;
 using System.Collections;
 using UnityEngine;
@@ -226,7 +225,7 @@ namespace CrossPromo
 			try
 			{
 				RalraLio.PlacementZone placementZone = (RalraLio.PlacementZone)placementZoneString;
-				global::RalraLio.Type randomBannerTypeForPlacement = MHCrossPromo.GetInstance().GetRandomBannerTypeForPlacement(placementZone);
+				RalraLio.Type randomBannerTypeForPlacement = MHCrossPromo.GetInstance().GetRandomBannerTypeForPlacement(placementZone);
 				if (randomBannerTypeForPlacement == null)
 				{
 					Logger.Warn("RandomBannerVM no random type campaign for " + placementZone);

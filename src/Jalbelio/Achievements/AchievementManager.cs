@@ -7,10 +7,8 @@ using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Framework.FTUE;
 using Jalbelio.SplitTests;
-using Jalbelio.Framework.Notifier;
 using System;
 using Jalbelio.TelvoZo;
-using Jalbelio.Storage;
 using Jalbelio.CIL;
 namespace Jalbelio.Achievements
 {
@@ -67,7 +65,7 @@ namespace Jalbelio.Achievements
         seq.Play();
       }, "SaveAchievementsOnStorage");
 
-      achievementCollection = Jalbelio.TelvoZo.ResourceLoader.GetSkinAsset<AchievementCollection>(new FeatureSkinElementSlugs("AchievementCollection"));
+      achievementCollection = Jalbelio.TelvoZo.ResourceLoader.GetSkinAsset<AchievementCollection>(new FeatureSkinElementSlugs("AchievementCollection", "AchievementCollection"));
       // Invalid entries must be dropped before loading, or they would be cloned into the runtime
       // list.
       RemoveAchievementsWithNoIdFromCollection();
@@ -212,7 +210,7 @@ namespace Jalbelio.Achievements
         {
           // Only Locked or Undefined achievements are promoted, so New or Unlocked states set
           // locally are kept.
-          if (unlockedAchievementId == achievement.id && (achievement.status == AchievementStatus.Locked || achievement.status == AchievementStatus.Undefined))
+          if (unlockedAchievementId == achievement.id && (achievement.status == AchievementStatus.Locked || achievement.status == AchievementStatus.LockedNotSeen))
           {
             achievement.status = AchievementStatus.Unlocked;
             hasDataBeenUpdated = true;
@@ -241,7 +239,7 @@ namespace Jalbelio.Achievements
         bool alreadyHasCheckedForLowestProgressAchievement = false;
         foreach (Achievement achievement in achievementsCache[e.condition])
         {
-          if (achievement.status == AchievementStatus.Locked || achievement.status == AchievementStatus.Undefined)
+          if (achievement.status == AchievementStatus.Locked || achievement.status == AchievementStatus.LockedNotSeen)
           {
             // A true flag progresses only the first locked achievement in the group and stops;
             // numeric values progress every locked one.
@@ -383,7 +381,7 @@ namespace Jalbelio.Achievements
         {
           if (seeenAchievement == achievement.id)
           {
-            if (achievement.status == AchievementStatus.Undefined)
+            if (achievement.status == AchievementStatus.LockedNotSeen)
             {
               hasDataChanged = true;
               achievement.status = AchievementStatus.Locked;
