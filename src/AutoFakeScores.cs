@@ -1,7 +1,6 @@
 using UnityEngine;
 using Jalbelio.Base;
 using AlraVex;
-using AlraVex.Leaderboard;
 using Jalbelio.Events;
 
 // to use in TABLE scene.

@@ -2,9 +2,7 @@ using System;
 using Jalbelio.Framework.Modules;
 using UnityEngine;
 using AlraVex;
-using Jalbelio.Suit;
 using Jalbelio.Base;
-using Jalbelio.Dependency;
 using Jalbelio.Tower;
 
 [System.Serializable]

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using AlraVex;
-using AlraVex.Leaderboard;
 using Jalbelio.Events;
 using System;
 

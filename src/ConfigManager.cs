@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
-using InterfaceManager;
 using Jalbelio.Base;
 
 /// <summary>

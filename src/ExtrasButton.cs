@@ -1,15 +1,10 @@
 using System;
 using Jalbelio.Base;
-using Jalbelio.Debug;
 using Jalbelio.Events;
 using Jalbelio.TelvoZo;
 using Jalbelio.Navigation;
-using Jalbelio.Tasks;
-using MHEnums;
 using DRADAFEN;
-using MHMeta.Trigger;
 using AlraVex;
-using SingleSuite.MHUtils;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

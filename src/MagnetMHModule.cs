@@ -2,7 +2,6 @@ using Jalbelio.Framework.Modules;
 using UnityEngine;
 using Jalbelio.Framework;
 using Jalbelio.Events;
-using Jalbelio.Events.CoreInitializationChannel;
 
 public class MagnetMHModule : MHModule
 {

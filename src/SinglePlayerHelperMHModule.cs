@@ -2,7 +2,6 @@ using System;
 using AlraVex;
 using Jalbelio.Base;
 using Jalbelio.Framework.Modules;
-using Jalbelio.Localization;
 using UnityEngine;
 
 /// <summary>

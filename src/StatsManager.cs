@@ -1,5 +1,4 @@
 using Jalbelio.CIL;
-using Jalbelio.CIL.Data;
 using Jalbelio.Events;
 using static Jalbelio.Events.DebugChannel;
 using static Jalbelio.Events.PrivateChannel;

@@ -73,6 +73,18 @@ namespace Frankfort.Threading
             Enqueue(() => { dispatchCall(); return null; }, waitForExecution);
         }
 
+        /// <summary>As above; in safe mode an exception in the delegate is logged and goes no further.</summary>
+        public static void DispatchToMainThread(ThreadDispatchDelegate dispatchCall, bool waitForExecution, bool safeMode)
+        {
+            if (!safeMode) { DispatchToMainThread(dispatchCall, waitForExecution); return; }
+            Enqueue(() =>
+            {
+                try { dispatchCall(); }
+                catch (Exception e) { Debug.LogException(e); }
+                return null;
+            }, waitForExecution);
+        }
+
         /// <summary>Runs the delegate on the main thread and hands back its result (null when not waiting).</summary>
         public static object DispatchToMainThreadReturn(ThreadDispatchDelegateReturn dispatchCall, bool waitForExecution = true)
         {

@@ -341,6 +341,34 @@ namespace UnityEngine
         public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
     }
 
+    public static class ColorUtility
+    {
+        /// <summary>Parses "#RGB", "#RRGGBB", "#RRGGBBAA" (the '#' optional) or a colour name.</summary>
+        public static bool TryParseHtmlString(string htmlString, out Color color)
+        {
+            color = new Color(0, 0, 0, 1);
+            if (string.IsNullOrEmpty(htmlString)) return false;
+            var h = htmlString.Trim();
+            switch (h.ToLowerInvariant())
+            {
+                case "white": color = Color.white; return true;
+                case "black": color = Color.black; return true;
+                case "red": color = Color.red; return true;
+                case "green": color = Color.green; return true;
+                case "blue": color = Color.blue; return true;
+                case "yellow": color = Color.yellow; return true;
+                case "grey": case "gray": color = Color.grey; return true;
+                case "clear": color = Color.clear; return true;
+            }
+            if (h.StartsWith("#")) h = h.Substring(1);
+            if (h.Length == 3 || h.Length == 4) h = string.Concat(System.Linq.Enumerable.Select(h, ch => new string(ch, 2)));
+            if ((h.Length != 6 && h.Length != 8) || !uint.TryParse(h, System.Globalization.NumberStyles.HexNumber, null, out var v)) return false;
+            if (h.Length == 6) v = (v << 8) | 0xFF;
+            color = new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
+            return true;
+        }
+    }
+
     public struct LayerMask
     {
         public int value;

@@ -262,4 +262,11 @@ namespace UnityEngine.UI
             }
         }
     }
+
+    /// <summary>A text entry: holds the text typed or set.</summary>
+    public class InputField : Selectable
+    {
+        [SerializeField] private string m_Text = "";
+        public string text { get => m_Text; set => m_Text = value ?? ""; }
+    }
 }

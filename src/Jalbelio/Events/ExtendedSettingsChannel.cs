@@ -1,4 +1,3 @@
-using Jalbelio.Framework.Managers;
 
 namespace Jalbelio.Events
 {
