@@ -20,7 +20,11 @@ namespace Game.Tests.Navigation
         public class C : MHScreen { public C() : base(false) { } }
         public class D : MHScreen { public D() : base(false) { } }
         public class E : MHScreen { public E() : base(false) { } }
-        public class X : MHScreen { public X() : base(false) { } }
+        public class X : MHScreen
+        {
+            public X() : base(false) { }
+            public X(Manager.ScreenType screenType) : base(false, screenType) { }
+        }
 
         public class RecordingNode : Node
         {
@@ -59,6 +63,7 @@ namespace Game.Tests.Navigation
         public class TestFlow : IScreenFlow
         {
             public List<string> log = new List<string>();
+            public Dictionary<string, Node> nodes = new Dictionary<string, Node>();
 
             public void Setup(Manager nav, IEventBus bus)
             {
@@ -67,7 +72,8 @@ namespace Game.Tests.Navigation
                 bus.Publish(new StickyChannel.RegisterNode(nameof(BeforeMeta), null));
                 foreach (string name in new[] { "A", "B", "C", "D", "X" })
                 {
-                    bus.Publish(new StickyChannel.RegisterNode(name, new RecordingNode { log = log, name = name, valid = name != "B" }));
+                    nodes[name] = new RecordingNode { log = log, name = name, valid = name != "B" };
+                    bus.Publish(new StickyChannel.RegisterNode(name, nodes[name]));
                 }
                 bus.Publish(new StickyChannel.RegisterNode(nameof(E), new FailingNode { log = log, name = "E" }));
             }
@@ -78,6 +84,9 @@ namespace Game.Tests.Navigation
                 {
                     [nameof(StartMeta)] = new MHScreen[] { new A(), new BeforeMeta(), new D() },
                     [nameof(BeforeMeta)] = new MHScreen[] { new B(), new E(), new C() },
+                    // A plain screen as a flow key: opening it opens the screen listed, here on
+                    // another layer.
+                    [nameof(X)] = new MHScreen[] { new X(Manager.ScreenType.Popup) },
                 };
             }
         }
@@ -124,14 +133,15 @@ namespace Game.Tests.Navigation
         }
 
         [Fact]
-        public void Open_answers_inside_Publish_and_refuses_an_invalid_or_already_open_screen()
+        public void Open_answers_inside_Publish_refuses_invalid_or_open_screens_and_opens_a_plain_flow_key_as_listed()
         {
-            Start();
+            var flow = Start();
             var answers = new List<bool>();
             EventBus.Instance.Publish(new NavigationChannel.Open(new B(), null, opened => answers.Add(opened)));
             EventBus.Instance.Publish(new NavigationChannel.Open(new A(), null, opened => answers.Add(opened)));
             EventBus.Instance.Publish(new NavigationChannel.Open(new X(), null, opened => answers.Add(opened)));
             Assert.Equal(new[] { false, false, true }, answers);
+            Assert.Equal(Manager.ScreenType.Popup, flow.nodes["X"].screen.screenType);
         }
     }
 }
