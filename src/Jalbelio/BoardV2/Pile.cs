@@ -539,6 +539,8 @@ namespace Jalbelio.BoardV2 {
             DeckDraw,
             Initial,
             LightDeck,
+            Temp,
+            DeckReserve,
         }
 
         #endregion

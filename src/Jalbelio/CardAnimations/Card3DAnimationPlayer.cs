@@ -3,15 +3,15 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
-using Jalbelio.Configuration;
 using Jalbelio.CardAnimations;
 using Jalbelio.Events;
-using Jalbelio.Extensions;
 using Jalbelio.TelvoZo;
 using Jalbelio.UI;
 using UnityEngine;
 using Random = UnityEngine.Random;
 using AlraVex;
+using SolitaireBoardModel = Jalbelio.BoardV2.SolitaireBoardModel;
+using Card = Jalbelio.BoardV2.Card;
 using Jalbelio.BoardV2;
 
 namespace Jalbelio.CardAnimations
@@ -231,7 +231,7 @@ namespace Jalbelio.CardAnimations
         {
             SolitaireBoardViewModel boardView = null;
             
-            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<GameKlondikeBase>>(this, ev => boardView = ev.instance.userSolitaireBoardViewModel);
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<GameKlondikeBase>>(this, ev => boardView = ev.instance.userSolitaireBoardViewModel as SolitaireBoardViewModel);
             
             if (boardView == null)
             {

@@ -3,7 +3,6 @@ using Jalbelio.Events;
 using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Navigation;
 using static Jalbelio.Navigation.Manager;
-using Jalbelio.Navigation.TransitionPopup;
 using Jalbelio.Tower;
 using Jalbelio.Tower.Basement;
 using Jalbelio.Utils;
@@ -32,13 +31,13 @@ namespace Jalbelio.BoardV2.Score
         protected override void AtStartGame(GameChannel.StartGame e)
         {
             if (towerStorage != null)
-                scoreText.text = towerStorage.ScoreCurrentCache.GetFormattedNumberLocalized(Utils.FormattingUtils.EN_US);
+                scoreText.text = towerStorage.ScoreCurrentCache.GetFormattedNumberLocalized(Jalbelio.Utils.FormattingUtils.EN_US);
         }
 
         protected override void AtScoreUpdateEvent(BoardV2Channel.ScoreUpdateEvent e)
         {
             if(towerStorage != null)
-                scoreText.text = towerStorage.ScoreCurrentCache.GetFormattedNumberLocalized(Utils.FormattingUtils.EN_US);
+                scoreText.text = towerStorage.ScoreCurrentCache.GetFormattedNumberLocalized(Jalbelio.Utils.FormattingUtils.EN_US);
         }
 
         public void OnScoreClick()
