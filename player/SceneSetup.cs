@@ -28,33 +28,51 @@ namespace Player
                 throw new ArgumentException("unknown game '" + game + "' (cha1, tower, bistro, detective)");
             CurrentGame = game;
             Engine.Reset();
-            ResetStatics(System.Reflection.Assembly.Load("Game"));
             PlayerPrefs.Reload();
             ResourceFolders.Use(null);
             ResourceFolders.Roots.InsertRange(0, Array.ConvertAll(folders, f => System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", f)));
+            ResetStatics(System.Reflection.Assembly.Load("Game"));
             BuildRoots(game);
             UnityEngine.SceneManagement.SceneManager.sceneBuilder = scene => BuildRoots(game);
         }
 
         /// <summary>
         /// A boot is a fresh start of the game, as entering play mode is in Unity: the game
-        /// assembly's static fields go back to their initial values.
+        /// assembly's static fields go back to the values they had at the first boot (collections
+        /// as fresh copies).
         /// </summary>
         private static void ResetStatics(System.Reflection.Assembly assembly)
         {
-            const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Static |
-                System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
-            foreach (var type in assembly.GetTypes())
+            if (initialStatics == null)
             {
-                if (type.ContainsGenericParameters) continue;
-                foreach (var field in type.GetFields(flags))
+                initialStatics = new Dictionary<System.Reflection.FieldInfo, object>();
+                const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Static |
+                    System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
+                foreach (var type in assembly.GetTypes())
                 {
-                    if (field.IsLiteral || field.IsInitOnly) continue;
-                    field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+                    if (type.ContainsGenericParameters) continue;
+                    try
+                    {
+                        foreach (var field in type.GetFields(flags))
+                            if (!field.IsLiteral && !field.IsInitOnly) initialStatics[field] = Copy(field.GetValue(null));
+                    }
+                    catch (Exception e) { Debug.LogException(e); }
                 }
-                try { type.TypeInitializer?.Invoke(null, null); }
-                catch (Exception e) { Debug.LogException(e); }
+                return;
             }
+            foreach (var initial in initialStatics) initial.Key.SetValue(null, Copy(initial.Value));
+        }
+        private static Dictionary<System.Reflection.FieldInfo, object> initialStatics;
+
+        private static object Copy(object value)
+        {
+            if (value is Array array) return array.Clone();
+            if (value is System.Collections.ICollection && value.GetType().IsGenericType)
+            {
+                try { return Activator.CreateInstance(value.GetType(), value); }
+                catch (Exception) { }
+            }
+            return value;
         }
 
         private static void BuildRoots(string game)
