@@ -50,10 +50,9 @@ namespace Game.Tests.Network
         [Fact]
         public void PersistentConnectionConnectsPassesItsTestAndSurvivesARequest()
         {
-            int serverTime = 0;
-            EventBus.Instance.AddListener<PersistentConnectionChannel.ReceivedServerTimeStamp>(this, e => serverTime = e.serverTimestamp);
             var connection = PersistentConnectionManager.Instance;
-            Assert.True(Engine.RunUntil(() => serverTime > 0));
+            Assert.True(Engine.RunUntil(() => connection.GetLastKnownServerTime() > 0));
+            int serverTime = connection.GetLastKnownServerTime();
             Assert.Equal(PersistentConnectionStatus.Connected, connection.GetCurrentStatus());
             Assert.InRange(serverTime, DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 60, DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 60);
 
