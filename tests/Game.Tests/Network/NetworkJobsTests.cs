@@ -71,6 +71,30 @@ namespace Game.Tests.Network
         }
 
         [Fact]
+        public void RequestsTheServerRejectsEndInTheirFailCallbacks()
+        {
+            WebRequest.Result failed = null;
+            new WebRequest().Execute(ConfigManager.ConfigUrls.Mhapi_base + "/cil3/v2/NoSuchEndpoint",
+                new Dictionary<string, string> { { "game", "CHA1" } },
+                new WebRequest.WebRequestCallback(r => throw new InvalidOperationException("succeeded"), r => failed = r),
+                new WebRequest.Options(5000) { requestType = WebRequest.RequestType.BestHTTP });
+            Assert.True(Engine.RunUntil(() => failed != null));
+            Assert.Equal(WebRequest.StatusCodes.ERROR, failed.status);
+            Assert.Equal(404, failed.statusCode);
+
+            var connection = PersistentConnectionManager.Instance;
+            Assert.True(Engine.RunUntil(() => connection.GetCurrentStatus() == PersistentConnectionStatus.Connected));
+            string error = null;
+            int status = 0;
+            connection.WebRequest(ConfigManager.ConfigUrls.Mhapi_base + "/cil3/v2/NoSuchEndpoint", new Dictionary<string, string>(),
+                (e, code, text) => throw new InvalidOperationException("succeeded"),
+                (e, code, text) => { status = code; error = e; }, 5f);
+            Assert.True(Engine.RunUntil(() => error != null));
+            Assert.Equal(404, status);
+            Assert.Contains("unknown endpoint", error);
+        }
+
+        [Fact]
         public void ASecondSessionOfTheSameUserKicksTheFirst()
         {
             var connection = PersistentConnectionManager.Instance;
