@@ -177,7 +177,7 @@ namespace BestHTTP.SocketIO
             var ws = webSocket = new ClientWebSocket();
             var cts = cancel = new CancellationTokenSource();
             var connectTimeout = new CancellationTokenSource(Options.Timeout);
-            ConnectAndReceive(ws, cts, connectTimeout.Token);
+            _ = ConnectAndReceive(ws, cts, connectTimeout.Token);
         }
 
         public void Close()
@@ -234,15 +234,17 @@ namespace BestHTTP.SocketIO
                 text = "42" + json;
                 NetworkPump.SentWithoutAnswer();
             }
-            Send(ws, text);
+            _ = Send(ws, text);
         }
 
-        private async void Send(ClientWebSocket ws, string text)
+        // Tasks, not async void, and continuations off the caller's context: a host that waits for
+        // the async void work it started (a test runner) would wait for the socket to close.
+        private async Task Send(ClientWebSocket ws, string text)
         {
-            await sendLock.WaitAsync();
+            await sendLock.WaitAsync().ConfigureAwait(false);
             try
             {
-                await ws.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(text)), WebSocketMessageType.Text, true, CancellationToken.None);
+                await ws.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(text)), WebSocketMessageType.Text, true, CancellationToken.None).ConfigureAwait(false);
             }
             catch (Exception)
             {
@@ -254,18 +256,18 @@ namespace BestHTTP.SocketIO
             }
         }
 
-        private async void ConnectAndReceive(ClientWebSocket ws, CancellationTokenSource cts, CancellationToken connectToken)
+        private async Task ConnectAndReceive(ClientWebSocket ws, CancellationTokenSource cts, CancellationToken connectToken)
         {
             bool connected = false;
             string error = null;
             try
             {
-                await ws.ConnectAsync(BuildUri(), connectToken);
+                await ws.ConnectAsync(BuildUri(), connectToken).ConfigureAwait(false);
                 var buffer = new byte[64 * 1024];
                 var message = new StringBuilder();
                 while (!cts.IsCancellationRequested)
                 {
-                    var result = await ws.ReceiveAsync(new ArraySegment<byte>(buffer), cts.Token);
+                    var result = await ws.ReceiveAsync(new ArraySegment<byte>(buffer), cts.Token).ConfigureAwait(false);
                     if (result.MessageType == WebSocketMessageType.Close) break;
                     message.Append(Encoding.UTF8.GetString(buffer, 0, result.Count));
                     if (!result.EndOfMessage) continue;
