@@ -21,15 +21,12 @@ namespace Game.Tests.Types
         {
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "types-tests-" + Guid.NewGuid().ToString("N")));
             ServerHost.Start();
-            bool loaded = false;
-            Player.SceneSetup.Boot("tower");
-            EventBus.Instance.AddListener<MHModuleChannel.ModulesLoadFinished>(this, e => loaded = true);
-            Assert.True(Engine.RunUntil(() => loaded));
         }
 
         [Fact]
         public void TextsFillTheirPlaceholdersFollowTheLanguageAndLeaveAMissingKeyEmpty()
         {
+            Player.SceneSetup.Boot("tower");
             new Language();
             var round = new Dictionary<string, string> { { "round_number", "3" } };
             Assert.Equal("Round 3", Language.Get("GAME_START_ROUND", round));
@@ -48,7 +45,8 @@ namespace Game.Tests.Types
         {
             ServerHost.Current.AddSplitTest("language_selection",
                 new Dictionary<string, string> { { "languageselectormhmodule_language_selection_available", "TRUE" } });
-            var manager = new GameObject("SplitTestsManager").AddComponent<SplitTestsManager>();
+            Player.SceneSetup.Boot("tower");
+            var manager = GameObject.Find("SplitTestsManager").GetComponent<SplitTestsManager>();
             SplitTestServerData received = null;
             EventBus.Instance.AddListener<SplitTestChannel.SplitTestDataUpdate>(this, e => { if (e.manager == manager) received = e.data; });
 
