@@ -27,6 +27,7 @@ namespace Game.Tests.Types
         public void TextsFillTheirPlaceholdersFollowTheLanguageAndLeaveAMissingKeyEmpty()
         {
             Player.SceneSetup.Boot("tower");
+            // As LanguageSelectorMHModule builds it at the start (achievements stop the modules before it).
             new Language();
             var round = new Dictionary<string, string> { { "round_number", "3" } };
             Assert.Equal("Round 3", Language.Get("GAME_START_ROUND", round));

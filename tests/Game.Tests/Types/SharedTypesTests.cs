@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Jalbelio.Framework.MHRandom;
+using Jalbelio.Leaderboard;
 using Jalbelio.Utils;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -132,9 +133,6 @@ namespace Game.Tests.Types
         }
 
         [Serializable]
-        public class NamesDictionary : SerializableDictionary<string, int> { }
-
-        [Serializable]
         public sealed class Suit : SerializableEnumBase<Suit, int>
         {
             public Suit() { }
@@ -152,15 +150,16 @@ namespace Game.Tests.Types
             Assert.NotSame(Suit.Hearts, holder.suit);
             Assert.Equal("hearts", holder.suit.SerializedValue);
 
-            var dictionary = new NamesDictionary();
-            dictionary.Add("a", 1);
-            dictionary.Add("b", 2);
-            dictionary.Add("a", 3);
+            // As the tower leaderboard keeps its last results in the prefs.
+            var dictionary = new LastLeaderboardDataDictionary();
+            dictionary.Add(LeaderboardTypes.Types.TOWER_HOF, new LastLeaderboardData { lastLeaderboardRank = 1 });
+            dictionary.Add(LeaderboardTypes.Types.TOWER_DAILY, new LastLeaderboardData { lastLeaderboardRank = 2 });
+            dictionary.Add(LeaderboardTypes.Types.TOWER_HOF, new LastLeaderboardData { lastLeaderboardRank = 3, lastLeaderboardScore = 1500 });
 
-            var copy = JsonUtility.FromJson<NamesDictionary>(JsonUtility.ToJson(dictionary));
+            var copy = JsonUtility.FromJson<LastLeaderboardDataDictionary>(JsonUtility.ToJson(dictionary));
             Assert.Equal(2, copy.Count());
-            Assert.Equal(3, copy["a"]);
-            Assert.Equal(new List<string> { "a", "b" }, copy.Keys());
+            Assert.Equal(1500, copy[LeaderboardTypes.Types.TOWER_HOF].lastLeaderboardScore);
+            Assert.Equal(new List<LeaderboardTypes.Types> { LeaderboardTypes.Types.TOWER_HOF, LeaderboardTypes.Types.TOWER_DAILY }, copy.Keys());
         }
 
         [Fact]
