@@ -30,6 +30,8 @@ namespace Player
             }
             Console.WriteLine("[player] game server at " + Environment.GetEnvironmentVariable(GameServer.ServerHost.Setting));
             SceneSetup.Boot(game);
+            Jalbelio.Events.EventBus.Instance.AddListener<Jalbelio.Framework.Modules.MHModuleChannel.ModulesLoadFinished>(typeof(Program), e =>
+                Console.WriteLine("[player] modules started: " + string.Join(", ", MHModuleBundle.GetBuildBundle().Modules.Where(m => m != null).Select(m => m.Slug))));
             Engine.Run(1f);
             Console.WriteLine("[player] " + game + " started; commands: screen, tap <path>, drag <path> <path>, key <name>, wait <seconds>, quit");
             string line;

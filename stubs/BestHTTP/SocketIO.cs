@@ -177,7 +177,8 @@ namespace BestHTTP.SocketIO
             var ws = webSocket = new ClientWebSocket();
             var cts = cancel = new CancellationTokenSource();
             var connectTimeout = new CancellationTokenSource(Options.Timeout);
-            ConnectAndReceive(ws, cts, connectTimeout.Token);
+            // Off the calling thread's synchronization context: the frame loop blocks that thread.
+            Task.Run(() => ConnectAndReceive(ws, cts, connectTimeout.Token));
         }
 
         public void Close()
@@ -234,10 +235,10 @@ namespace BestHTTP.SocketIO
                 text = "42" + json;
                 NetworkPump.SentWithoutAnswer();
             }
-            Send(ws, text);
+            Task.Run(() => Send(ws, text));
         }
 
-        private async void Send(ClientWebSocket ws, string text)
+        private async Task Send(ClientWebSocket ws, string text)
         {
             await sendLock.WaitAsync();
             try
@@ -254,7 +255,7 @@ namespace BestHTTP.SocketIO
             }
         }
 
-        private async void ConnectAndReceive(ClientWebSocket ws, CancellationTokenSource cts, CancellationToken connectToken)
+        private async Task ConnectAndReceive(ClientWebSocket ws, CancellationTokenSource cts, CancellationToken connectToken)
         {
             bool connected = false;
             string error = null;

@@ -94,9 +94,16 @@ namespace Jalbelio.Framework.Modules
                 var module = modules[key];
                 currentModule++;
                 
-                // Unlike the synchronous manager, there is no try here, so an exception stops the
-                // coroutine and onComplete never fires.
-                module.AtStartApp();
+                // Per-module try, as in the synchronous manager, so one failing module does not
+                // stop the rest from starting or the load from finishing.
+                try
+                {
+                    module.AtStartApp();
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
                 if (string.IsNullOrEmpty(module.managerFeatureSlug) || string.IsNullOrEmpty(module.managerResourceSlug))
                 {
                     if (progressCallback!=null)
