@@ -1,7 +1,8 @@
 // Stand-in for the game backend's quests (part of the GameServer stand-in): the quests its
 // operators define (AddQuest), each player's progress on them, sent as counts per event
 // (UpdateQuests), a quest finishing when its count reaches the target, and the reward of a
-// finished quest paid once, on its first claim (ClaimQuest).
+// finished quest paid once, on its first claim (ClaimQuest). The operators' quests ship in
+// OperatorQuests.json beside it (loaded by ServerHost.Start).
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -28,6 +29,16 @@ namespace GameServer
         public void AddQuest(string json)
         {
             lock (gate) questDefinitions.Add(JsonNode.Parse(json).AsObject());
+        }
+
+        /// <summary>
+        /// The quests the operators define, from a data file (a JSON array of AddQuest's objects),
+        /// added when the server holds none yet.
+        /// </summary>
+        public void AddOperatorQuests(string file)
+        {
+            if (questDefinitions.Count > 0 || !System.IO.File.Exists(file)) return;
+            foreach (var quest in JsonNode.Parse(System.IO.File.ReadAllText(file)).AsArray()) AddQuest(quest.ToJsonString());
         }
 
         private (int, string) Quests(string endpoint, Dictionary<string, string> fields)

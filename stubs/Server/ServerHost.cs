@@ -27,6 +27,7 @@ namespace GameServer
             if (server == null)
             {
                 server = new GameServer(dataDir);
+                server.AddOperatorQuests(System.IO.Path.Combine(AppContext.BaseDirectory, "Server", "OperatorQuests.json"));
                 server.Start();
                 Environment.SetEnvironmentVariable(Setting, server.Url);
             }

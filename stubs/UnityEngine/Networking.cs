@@ -44,7 +44,7 @@ namespace UnityEngine
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             this.url = url;
-            var request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
+            var request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, GameServer.ServerHost.Resolve(new Uri(url)));
             if (postData != null)
             {
                 request.Content = new ByteArrayContent(postData);
