@@ -17,9 +17,10 @@ namespace Game.Tests.CHA1
     /// the flow is driven with taps, and a round ends the way the round does (BeforeStopGame,
     /// StopGame, TheGameHasFinished with the players' scores).
     /// </summary>
-    public class CHA1JobsTests
+    public class CHA1JobsTests : IDisposable
     {
         private readonly ITestOutputHelper output;
+        private readonly System.Collections.Generic.List<string> opened = new System.Collections.Generic.List<string>();
 
         public CHA1JobsTests(ITestOutputHelper output)
         {
@@ -30,6 +31,18 @@ namespace Game.Tests.CHA1
             Player.SceneSetup.Boot("cha1");
             EventBus.Instance.AddListener<MHModuleChannel.ModulesLoadFinished>(this, e => loaded = true);
             Assert.True(Engine.RunUntil(() => loaded));
+            Application.logMessageReceived += AtLog;
+        }
+
+        public void Dispose()
+        {
+            Application.logMessageReceived -= AtLog;
+        }
+
+        /// <summary>The screens the navigation opened, in order.</summary>
+        private void AtLog(string text, string stack, LogType type)
+        {
+            if (text.StartsWith("[NavMgr] Open ") && !text.StartsWith("[NavMgr] Open meta ")) opened.Add(text.Substring(14));
         }
 
         private static bool Shows(string view)
@@ -88,8 +101,8 @@ namespace Game.Tests.CHA1
             foreach (var row in Player.UiInspector.Describe()) output.WriteLine(row);
         }
 
-        [Fact]
-        public void FirstStartShowsTheTutorialSlidesThenPlaysThePracticeMatch()
+        /// <summary>First start: the quests, the tutorial slides, the practice match won 12 to 7, its results.</summary>
+        private void PlayPractice()
         {
             Assert.True(WaitFor("QuestsV2Modal"));
             Tap("QuestsV2Modal(Clone)/CloseButton");
@@ -107,9 +120,65 @@ namespace Game.Tests.CHA1
             Assert.Equal("7", Text("OpponentTotalScore"));
             Assert.Equal(opponent.GetFirstName(), Text("OpponentName"));
             Assert.True(WaitFor("AfterPractice"));
+        }
+
+        [Fact]
+        public void FirstStartShowsTheTutorialSlidesThenPlaysThePracticeMatch()
+        {
+            PlayPractice();
+            Assert.Equal(new[] { "QuestsScreen", "FTUEScreen", "PracticeGameScreen", "GameStartScreen", "GameResultsScreen", "AfterPracticeScreen" }, opened);
+        }
+
+        /// <summary>From the practice's last screen into the tournament's first round.</summary>
+        private TournamentModel StartTournament()
+        {
+            PlayPractice();
             Tap("AfterPractice(Clone)/Panel/StartButton");
-            Engine.Run(10f);
-            Dump();
+            Assert.True(Engine.RunUntil(() => opened.Contains("TournamentRoundScreen"), 20f));
+            return (TournamentModel)Tournaments().GetCurrentTournamentModel();
+        }
+
+        /// <summary>Plays the current round to its end and lets the flow go on to the next screens.</summary>
+        private void PlayRound(TournamentModel tournament, int localCards, int opponentCards)
+        {
+            Assert.True(Engine.RunUntil(() => opened.Last() == "GameStartScreen", 20f));
+            Engine.Run(5f);
+            opened.Clear();
+            EndRound(tournament.GetCurrentUserMatch(), localCards, opponentCards);
+            Engine.Run(20f);
+        }
+
+        [Fact]
+        public void TournamentOfEightPlayersOverThreeRoundsWithTheTreeBetweenRounds()
+        {
+            var tournament = StartTournament();
+            Assert.Equal(new[] { "TournamentStartScreen", "TournamentTreeScreen", "TournamentRoundScreen" }, opened.Skip(6).Take(3));
+            Assert.Equal(8, tournament.GetNumberOfPlayers());
+            Assert.Equal(3, tournament.GetNumberOfRounds());
+            Assert.Equal(4, tournament.GetPlayerMatches(1).Count);
+
+            // A win advances: the tree, then the next round against a winner of round 1.
+            PlayRound(tournament, 12, 7);
+            Assert.Equal(new[] { "GameResultsScreen", "TournamentTreeScreen", "TournamentRoundScreen", "GameStartScreen" }, opened);
+            Assert.Equal(2, tournament.GetRoundNumber());
+            Assert.Equal(2, tournament.GetPlayerMatches(2).Count);
+            Assert.All(tournament.GetPlayerMatches(1), match => Assert.True(match.HasWinner()));
+
+            // A draw replays the round, with no tree.
+            PlayRound(tournament, 7, 7);
+            Assert.Equal(new[] { "GameResultsScreen", "TournamentRoundScreen", "GameStartScreen" }, opened);
+            Assert.Equal(2, tournament.GetRoundNumber());
+
+            PlayRound(tournament, 12, 7);
+            Assert.Equal(3, tournament.GetRoundNumber());
+            Assert.Single(tournament.GetPlayerMatches(3));
+
+            // The final won: the tree's end transition and the win screen.
+            PlayRound(tournament, 12, 7);
+            output.WriteLine(string.Join("\n", opened));
+            Assert.True(tournament.IsFinishedWithFinalePlayed());
+            Assert.Contains("TournamentTreeEndTransitionScreen", opened);
+            Assert.Contains("TournamentWinTransitionScreen", opened);
         }
     }
 }
