@@ -120,7 +120,7 @@ namespace Player
         /// <summary>The scene objects of a game beyond the navigation roots, each on its own object.</summary>
         public static readonly Dictionary<string, string[]> GameRoots = new Dictionary<string, string[]>
         {
-            ["cha1"] = new[] { "ShuffleManager", "ApplicationManager", "AlraVex.TournamentWithoutCooldownManager", "AlraVex.OnlineUsersManager" },
+            ["cha1"] = new[] { "ShuffleManager", "StatsManager", "ApplicationManager", "AlraVex.TournamentWithoutCooldownManager", "AlraVex.OnlineUsersManager" },
         };
 
         private static void AddStarter(string game)

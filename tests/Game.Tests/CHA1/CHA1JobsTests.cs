@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using AlraVex;
 using GameServer;
+using Jalbelio.Currencies;
 using Jalbelio.Events;
 using Jalbelio.Framework.Modules;
 using UnityEngine;
@@ -179,6 +180,57 @@ namespace Game.Tests.CHA1
             Assert.True(tournament.IsFinishedWithFinalePlayed());
             Assert.Contains("TournamentTreeEndTransitionScreen", opened);
             Assert.Contains("TournamentWinTransitionScreen", opened);
+        }
+    
+        private static int Balance<T>() where T : Currency
+        {
+            int balance = -1;
+            EventBus.Instance.Publish(new CurrenciesChannel.GetAvailableCurrency<T>((quantity, timestamp) => balance = quantity));
+            return balance;
+        }
+
+        /// <summary>Loses round 1 of the running tournament and waits for the cooldown screen.</summary>
+        private void LoseRound()
+        {
+            var tournament = (TournamentModel)Tournaments().GetCurrentTournamentModel();
+            PlayRound(tournament, 5, 12);
+            Assert.True(WaitFor("LeaderboardLose"));
+            Assert.Equal(1, tournament.GetRoundNumber());
+            Assert.False(Tournaments().IsTournamentStarted());
+        }
+
+        /// <summary>Taps the cooldown screen's start button; true when a new tournament's round opened.</summary>
+        private bool TapStart()
+        {
+            var before = Tournaments().GetCurrentTournamentModel();
+            opened.Clear();
+            Tap("Slide2/StartButton");
+            Engine.Run(10f);
+            return Tournaments().IsTournamentStarted() && before != Tournaments().GetCurrentTournamentModel() && opened.Contains("TournamentRoundScreen");
+        }
+
+        [Fact]
+        public void ALostRoundEndsTheTournamentThenTheCooldownUnlessAFreeEntryTicketOrDiamondsPay()
+        {
+            StartTournament();
+            LoseRound();
+            Assert.InRange(Tournaments().GetCooldownSecondsRemained(), 890, 900);
+            Assert.Equal(0, Balance<Currency.TournamentWithoutCooldown>());
+            int diamonds = Balance<Currency.Diamonds>();
+            Assert.True(diamonds < 5);
+
+            // A free-entry ticket (as a quest pays it) goes first.
+            EventBus.Instance.Publish(new CurrenciesChannel.UpdateCurrencyQuantity<Currency.TournamentWithoutCooldown>(1, CurrencyUpdateSource.QuestsV2));
+            EventBus.Instance.Publish(new CurrenciesChannel.UpdateCurrencyQuantity<Currency.Diamonds>(5, CurrencyUpdateSource.Reward));
+            Assert.True(TapStart());
+            Assert.Equal(0, Balance<Currency.TournamentWithoutCooldown>());
+            Assert.Equal(diamonds + 5, Balance<Currency.Diamonds>());
+
+            // Without a ticket the cooldown costs 5 diamonds.
+            LoseRound();
+            Assert.True(Tournaments().GetCooldownSecondsRemained() > 0);
+            Assert.True(TapStart());
+            Assert.Equal(diamonds, Balance<Currency.Diamonds>());
         }
     }
 }
