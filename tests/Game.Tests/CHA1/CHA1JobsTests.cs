@@ -1,0 +1,236 @@
+using System;
+using System.IO;
+using System.Linq;
+using AlraVex;
+using GameServer;
+using Jalbelio.Currencies;
+using Jalbelio.Events;
+using Jalbelio.Framework.Modules;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Game.Tests.CHA1
+{
+    /// <summary>
+    /// The CHA1 jobs from the start, as the player runs them: the game boots on a fresh install,
+    /// the flow is driven with taps, and a round ends the way the round does (BeforeStopGame,
+    /// StopGame, TheGameHasFinished with the players' scores).
+    /// </summary>
+    public class CHA1JobsTests : IDisposable
+    {
+        private readonly ITestOutputHelper output;
+        private readonly System.Collections.Generic.List<string> opened = new System.Collections.Generic.List<string>();
+
+        public CHA1JobsTests(ITestOutputHelper output)
+        {
+            this.output = output;
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "cha1-tests-" + Guid.NewGuid().ToString("N")));
+            ServerHost.Start();
+            bool loaded = false;
+            Player.SceneSetup.Boot("cha1");
+            EventBus.Instance.AddListener<MHModuleChannel.ModulesLoadFinished>(this, e => loaded = true);
+            Assert.True(Engine.RunUntil(() => loaded));
+            Application.logMessageReceived += AtLog;
+        }
+
+        public void Dispose()
+        {
+            Application.logMessageReceived -= AtLog;
+        }
+
+        /// <summary>The screens the navigation opened, in order.</summary>
+        private void AtLog(string text, string stack, LogType type)
+        {
+            if (text.StartsWith("[NavMgr] Open ") && !text.StartsWith("[NavMgr] Open meta ")) opened.Add(text.Substring(14));
+        }
+
+        private static bool Shows(string view)
+        {
+            return Player.UiInspector.Describe().Any(row => row.Contains("/" + view + "(Clone)"));
+        }
+
+        private static bool WaitFor(string view, float seconds = 20f)
+        {
+            return Engine.RunUntil(() => Shows(view), seconds);
+        }
+
+        private static void Tap(string pathEnd)
+        {
+            var row = Player.UiInspector.Describe().First(r => r.Split(' ')[0].EndsWith(pathEnd));
+            Player.UiInspector.Tap(Player.UiInspector.Find(row.Split(' ')[0]));
+            Engine.Step();
+        }
+
+        private static TournamentManager Tournaments()
+        {
+            TournamentManager manager = null;
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<BaseTournamentManager>>(new object(), e => manager = e.instance as TournamentManager);
+            return manager;
+        }
+
+        /// <summary>
+        /// Ends the current round as the round does: each player's cards sent to the foundations
+        /// (one point each) make the score.
+        /// </summary>
+        private static void EndRound(PlayerMatch match, int localCards, int opponentCards)
+        {
+            foreach (var player in match.GetPlayerList())
+            {
+                if (player.gameData == null) player.gameData = new PlayerGameData(player);
+                int cards = player.isLocalPlayer ? localCards : opponentCards;
+                player.gameData.trackPoints.Clear();
+                for (int i = 0; i < cards; i++) player.gameData.trackPoints[new Card()] = 1;
+                player.gameData.CardsSent = cards;
+                player.gameData.SetPlayerScore(cards);
+            }
+            var result = new EndGameResult(match.GetPlayerList());
+            EventBus.Instance.Publish(new GameChannel.BeforeStopGame(result));
+            EventBus.Instance.Publish(new GameChannel.StopGame());
+            EventBus.Instance.Publish(new GameChannel.TheGameHasFinished(result));
+        }
+
+        private static string Text(string pathEnd)
+        {
+            var row = Player.UiInspector.Describe().FirstOrDefault(r => r.Split(' ')[0].EndsWith(pathEnd));
+            return row == null || !row.Contains(" text=\"") ? null : row.Substring(row.IndexOf(" text=\"") + 7).TrimEnd('"');
+        }
+
+        private void Dump()
+        {
+            foreach (var row in Player.UiInspector.Describe()) output.WriteLine(row);
+        }
+
+        /// <summary>First start: the quests, the tutorial slides, the practice match won 12 to 7, its results.</summary>
+        private void PlayPractice()
+        {
+            Assert.True(WaitFor("QuestsV2Modal"));
+            Tap("QuestsV2Modal(Clone)/CloseButton");
+            Assert.True(WaitFor("FTUE"));
+            Tap("SlidePlay/PlayButton");
+            Assert.True(WaitFor("GameModal"));
+            var practice = Tournaments().GetPracticeGameModel();
+            Assert.NotNull(practice);
+            Engine.Run(5f);
+            var opponent = practice.GetPracticeMatch().GetNonLocalPlayer();
+            EndRound(practice.GetPracticeMatch(), 12, 7);
+
+            Assert.True(WaitFor("GameResults"));
+            Assert.True(Engine.RunUntil(() => Text("UserTotalScore") == "12", 10f));
+            Assert.Equal("7", Text("OpponentTotalScore"));
+            Assert.Equal(opponent.GetFirstName(), Text("OpponentName"));
+            Assert.True(WaitFor("AfterPractice"));
+        }
+
+        [Fact]
+        public void FirstStartShowsTheTutorialSlidesThenPlaysThePracticeMatch()
+        {
+            PlayPractice();
+            Assert.Equal(new[] { "QuestsScreen", "FTUEScreen", "PracticeGameScreen", "GameStartScreen", "GameResultsScreen", "AfterPracticeScreen" }, opened);
+        }
+
+        /// <summary>From the practice's last screen into the tournament's first round.</summary>
+        private TournamentModel StartTournament()
+        {
+            PlayPractice();
+            Tap("AfterPractice(Clone)/Panel/StartButton");
+            Assert.True(Engine.RunUntil(() => opened.Contains("TournamentRoundScreen"), 20f));
+            return (TournamentModel)Tournaments().GetCurrentTournamentModel();
+        }
+
+        /// <summary>Plays the current round to its end and lets the flow go on to the next screens.</summary>
+        private void PlayRound(TournamentModel tournament, int localCards, int opponentCards)
+        {
+            Assert.True(Engine.RunUntil(() => opened.Last() == "GameStartScreen", 20f));
+            Engine.Run(5f);
+            opened.Clear();
+            EndRound(tournament.GetCurrentUserMatch(), localCards, opponentCards);
+            Engine.Run(20f);
+        }
+
+        [Fact]
+        public void TournamentOfEightPlayersOverThreeRoundsWithTheTreeBetweenRounds()
+        {
+            var tournament = StartTournament();
+            Assert.Equal(new[] { "TournamentStartScreen", "TournamentTreeScreen", "TournamentRoundScreen" }, opened.Skip(6).Take(3));
+            Assert.Equal(8, tournament.GetNumberOfPlayers());
+            Assert.Equal(3, tournament.GetNumberOfRounds());
+            Assert.Equal(4, tournament.GetPlayerMatches(1).Count);
+
+            // A win advances: the tree, then the next round against a winner of round 1.
+            PlayRound(tournament, 12, 7);
+            Assert.Equal(new[] { "GameResultsScreen", "TournamentTreeScreen", "TournamentRoundScreen", "GameStartScreen" }, opened);
+            Assert.Equal(2, tournament.GetRoundNumber());
+            Assert.Equal(2, tournament.GetPlayerMatches(2).Count);
+            Assert.All(tournament.GetPlayerMatches(1), match => Assert.True(match.HasWinner()));
+
+            // A draw replays the round, with no tree.
+            PlayRound(tournament, 7, 7);
+            Assert.Equal(new[] { "GameResultsScreen", "TournamentRoundScreen", "GameStartScreen" }, opened);
+            Assert.Equal(2, tournament.GetRoundNumber());
+
+            PlayRound(tournament, 12, 7);
+            Assert.Equal(3, tournament.GetRoundNumber());
+            Assert.Single(tournament.GetPlayerMatches(3));
+
+            // The final won: the tree's end transition and the win screen.
+            PlayRound(tournament, 12, 7);
+            output.WriteLine(string.Join("\n", opened));
+            Assert.True(tournament.IsFinishedWithFinalePlayed());
+            Assert.Contains("TournamentTreeEndTransitionScreen", opened);
+            Assert.Contains("TournamentWinTransitionScreen", opened);
+        }
+    
+        private static int Balance<T>() where T : Currency
+        {
+            int balance = -1;
+            EventBus.Instance.Publish(new CurrenciesChannel.GetAvailableCurrency<T>((quantity, timestamp) => balance = quantity));
+            return balance;
+        }
+
+        /// <summary>Loses round 1 of the running tournament and waits for the cooldown screen.</summary>
+        private void LoseRound()
+        {
+            var tournament = (TournamentModel)Tournaments().GetCurrentTournamentModel();
+            PlayRound(tournament, 5, 12);
+            Assert.True(WaitFor("LeaderboardLose"));
+            Assert.Equal(1, tournament.GetRoundNumber());
+            Assert.False(Tournaments().IsTournamentStarted());
+        }
+
+        /// <summary>Taps the cooldown screen's start button; true when a new tournament's round opened.</summary>
+        private bool TapStart()
+        {
+            var before = Tournaments().GetCurrentTournamentModel();
+            opened.Clear();
+            Tap("Slide2/StartButton");
+            Engine.Run(10f);
+            return Tournaments().IsTournamentStarted() && before != Tournaments().GetCurrentTournamentModel() && opened.Contains("TournamentRoundScreen");
+        }
+
+        [Fact]
+        public void ALostRoundEndsTheTournamentThenTheCooldownUnlessAFreeEntryTicketOrDiamondsPay()
+        {
+            StartTournament();
+            LoseRound();
+            Assert.InRange(Tournaments().GetCooldownSecondsRemained(), 890, 900);
+            Assert.Equal(0, Balance<Currency.TournamentWithoutCooldown>());
+            int diamonds = Balance<Currency.Diamonds>();
+            Assert.True(diamonds < 5);
+
+            // A free-entry ticket (as a quest pays it) goes first.
+            EventBus.Instance.Publish(new CurrenciesChannel.UpdateCurrencyQuantity<Currency.TournamentWithoutCooldown>(1, CurrencyUpdateSource.QuestsV2));
+            EventBus.Instance.Publish(new CurrenciesChannel.UpdateCurrencyQuantity<Currency.Diamonds>(5, CurrencyUpdateSource.Reward));
+            Assert.True(TapStart());
+            Assert.Equal(0, Balance<Currency.TournamentWithoutCooldown>());
+            Assert.Equal(diamonds + 5, Balance<Currency.Diamonds>());
+
+            // Without a ticket the cooldown costs 5 diamonds.
+            LoseRound();
+            Assert.True(Tournaments().GetCooldownSecondsRemained() > 0);
+            Assert.True(TapStart());
+            Assert.Equal(diamonds, Balance<Currency.Diamonds>());
+        }
+    }
+}
