@@ -77,6 +77,8 @@ namespace Player
 
         private static void BuildRoots(string game)
         {
+            // The game's database (tournament opponents...), opened at Start.
+            Add(new GameObject("MHDBManager"), "MHDBManager");
             // The module manager starts every feature from the game's MHModuleBundle asset.
             Add(new GameObject("MHModuleManager"), "Jalbelio.Framework.Modules.MHModuleManagerAsync");
             Add(new GameObject("SplitTestsManager"), "Jalbelio.SplitTests.SplitTestsManager");

@@ -14,7 +14,10 @@ namespace Jalbelio.Base
     {
 
         public bool enabledLogging = false;
-        protected Jalbelio.Events.IEventBus eventBus;
+        /// <summary>
+        /// Set at creation too: views attached by a slot are called before their Start.
+        /// </summary>
+        protected Jalbelio.Events.IEventBus eventBus = Jalbelio.Events.EventBus.Instance;
         /// <summary>
         /// Static, so every behaviour shares one manager reference once any of them resolves it.
         /// </summary>
