@@ -11,6 +11,7 @@ using Jalbelio.Navigation;
 using Player;
 using UnityEngine;
 using UnityEngine.StandIn;
+using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Xunit;
 
@@ -45,14 +46,83 @@ namespace Game.Tests.Store
             return root.GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
         }
 
-        [Fact]
-        public void TheShopOpensWithItsPackagesAndPrices()
+        const string Shop = "MHNavManager/CanvasModal/modal_shop/modal_base(Clone)/Content/DefaultMagicShop(Clone)/";
+        const string Products = Shop + "ProductsSlot/ShopProductsListViewPrefab/";
+
+        static void OpenShop()
         {
             EventBus.Instance.Publish(new NavigationChannel.Open(new DrabeLia.MagicShopMetaScreen()));
             Engine.Run(1f);
-            var shop = UiInspector.Describe().ToArray();
-            Console.WriteLine(string.Join("\n", shop));
-            Assert.Contains(shop, l => l.Contains("$"));
+        }
+
+        static string Text(string path)
+        {
+            return UiInspector.Find(path).GetComponent<Text>().text;
+        }
+
+        [Fact]
+        public void TheShopOpensWithItsPackagesAndPrices()
+        {
+            OpenShop();
+            Assert.Equal("$9.99", Text(Products + "ShopProductPrefab 110_diamonds_10/Price"));
+            Assert.Equal("$39.99", Text(Products + "ShopProductPrefab 600_diamonds_40/Price"));
+            Assert.Equal("10", Text(Products + "FreePackage daily_free_nonPayer/TextQuantity"));
+        }
+
+        [Fact]
+        public void APurchaseEndsUnpaidAndATestPurchaseGrantsOnce()
+        {
+            OpenShop();
+            var results = new System.Collections.Generic.List<PurchaseResult>();
+            EventBus.Instance.AddListener<IAPChannel.PurchaseEnd>(this, e => results.Add(e.result));
+            var buy = Products + "ShopProductPrefab 110_diamonds_10/Button";
+
+            UiInspector.Tap(UiInspector.Find(buy));
+            Assert.True(Engine.RunUntil(() => results.Count == 1));
+            Assert.NotEqual(PurchaseResult.success, results[0]);
+            Assert.Equal(0, Balance<Currency.Diamonds>());
+
+            StandInStore.ApproveOnePurchaseForTest("110_diamonds_10");
+            Engine.Run(1.5f);
+            UiInspector.Tap(UiInspector.Find(buy));
+            Assert.True(Engine.RunUntil(() => results.Count == 2));
+            Assert.Equal(PurchaseResult.success, results[1]);
+            Assert.Equal(110, Balance<Currency.Diamonds>());
+            Assert.Single(OrderIDHistoryManager.Instance.GetLastOrderIds(10));
+
+            Engine.Run(1.5f);
+            UiInspector.Tap(UiInspector.Find(buy));
+            Assert.True(Engine.RunUntil(() => results.Count == 3));
+            Assert.Equal(110, Balance<Currency.Diamonds>());
+            Assert.Single(OrderIDHistoryManager.Instance.GetLastOrderIds(10));
+        }
+
+        [Fact]
+        public void SpentMagicShowsInTheBalance()
+        {
+            OpenShop();
+            var amount = Shop + "BalanceSlot/BalanceHolderPrefab/SlotMagic/MagicBalancePrefab/Amount";
+            Assert.Equal("5", Text(amount));
+            EventBus.Instance.Publish(new CurrenciesChannel.UpdateCurrencyQuantity<Currency.Magic>(-1, CurrencyUpdateSource.InGame));
+            Engine.Run(2f);
+            Assert.Equal(4, Balance<Currency.Magic>());
+            Assert.Equal("4", Text(amount));
+        }
+
+        [Fact]
+        public void DailyFreeDiamondsAreClaimedOnceUntilTheCooldownEnds()
+        {
+            OpenShop();
+            UiInspector.Tap(UiInspector.Find(Products + "FreePackage daily_free_nonPayer/Button"));
+            Engine.Run(2f);
+            Assert.Equal(10, Balance<Currency.Diamonds>());
+            Jalbelio.Diamonds.DiamondsManager diamonds = null;
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<Jalbelio.Diamonds.DiamondsManager>>(this, e => diamonds = e.instance);
+            var cooldown = diamonds.GetDailyCooldown();
+            Assert.False(cooldown.CanBeClaimed());
+
+            cooldown.SetLastClaim(86400);
+            Assert.True(cooldown.CanBeClaimed());
         }
     }
 }
