@@ -124,5 +124,21 @@ namespace Game.Tests.Store
             cooldown.SetLastClaim(86400);
             Assert.True(cooldown.CanBeClaimed());
         }
+
+        [Fact]
+        public void DiamondsAreConvertedToMagicWithTheSlider()
+        {
+            EventBus.Instance.Publish(new CurrenciesChannel.UpdateCurrencyQuantity<Currency.Diamonds>(110, CurrencyUpdateSource.Purchase));
+            OpenShop();
+            var slider = Shop + "ConvertSliderSlot/ConversionSlider/";
+            int magic = int.Parse(Text(slider + "Description/Movable/MagicQuantity"));
+            int diamonds = int.Parse(Text(slider + "Description/Movable/DiamondsQuantity"));
+            Assert.True(magic > 0 && diamonds > 0 && diamonds <= 110);
+
+            UiInspector.Tap(UiInspector.Find(slider + "ConvertButton"));
+            Engine.Run(2f);
+            Assert.Equal(5 + magic, Balance<Currency.Magic>());
+            Assert.Equal(110 - diamonds, Balance<Currency.Diamonds>());
+        }
     }
 }
