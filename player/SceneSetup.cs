@@ -79,6 +79,8 @@ namespace Player
         {
             // The game's database (tournament opponents...), opened at Start.
             Add(new GameObject("MHDBManager"), "MHDBManager");
+            // The shuffles of tournament rounds.
+            Add(new GameObject("ShuffleManager"), "ShuffleManager");
             // The module manager starts every feature from the game's MHModuleBundle asset.
             Add(new GameObject("MHModuleManager"), "Jalbelio.Framework.Modules.MHModuleManagerAsync");
             Add(new GameObject("SplitTestsManager"), "Jalbelio.SplitTests.SplitTestsManager");
