@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Net.Http;
 using System.Collections.Generic;
+using System.Linq;
+using AlraVex;
 using GameServer;
 using Jalbelio.Events;
 using Jalbelio.Framework.Modules;
@@ -37,9 +39,40 @@ namespace Game.Tests.Leaderboard
             using var client = new HttpClient();
             var form = new FormUrlEncodedContent(new Dictionary<string, string>
             {
-                { "game", "CHA1" }, { "type", "global_weekly" }, { "ldb_id", player }, { "name", player }, { "points", points.ToString() }
+                { "game", ConfigManager.ConfigMain.Leaderboard_game }, { "type", "tournament_weekly" }, { "ldb_id", player }, { "name", player }, { "points", points.ToString() }
             });
             client.PostAsync(ServerHost.Current.Url + "/ldb/v1/Ranks", form).Result.EnsureSuccessStatusCode();
+        }
+
+        /// <summary>A round's result as the board reports it.</summary>
+        class RoundResult : IEndGameResult
+        {
+            readonly ResultType result; readonly long score;
+            public RoundResult(ResultType result, long score) { this.result = result; this.score = score; }
+            public ResultType GetResult() { return result; }
+            public long GetLocalUserScore() { return score; }
+            public bool IsAnyWin() { return result == ResultType.Won; }
+            public bool IsAnyLose() { return result == ResultType.Lost; }
+            public int GetLocalUserCardsSent() { return 0; }
+            public int GetLocalUserCardsSentFirst() { return 0; }
+        }
+
+        class Modules : Jalbelio.Base.BelriLin
+        {
+            public static LeaderboardTournamentScore Score() { return GetMHModule<LeaderboardTournamentScoreMHModule>().GetLdbTournamentScore(); }
+        }
+
+        static ITournament StartTournament()
+        {
+            BaseTournamentManager manager = null;
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<BaseTournamentManager>>(new object(), e => manager = e.instance);
+            manager.StartNewTournament();
+            return manager.GetCurrentTournamentModel();
+        }
+
+        static void EndRound(ITournament tournament, ResultType result, long score)
+        {
+            EventBus.Instance.Publish(new NavigationChannelTournament.TournamentRoundEnd(new RoundResult(result, score), 1, tournament));
         }
 
         [Fact]
@@ -47,13 +80,37 @@ namespace Game.Tests.Leaderboard
         {
             Jalbelio.CIL.CILManager cil = null;
             EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<Jalbelio.CIL.CILManager>>(this, e => cil = e.instance);
-            Engine.Run(5f);
-            Console.WriteLine("CIL " + (cil == null ? "none" : cil.HasData() + " " + cil.isActive));
+            Assert.True(Engine.RunUntil(() => ranks != null));
             Submit("other-a", 1000);
             Submit("other-b", 1);
-            EventBus.Instance.Publish(new TournamentChannel.TournamentEnded(true, false, null));
+
+            ranks = null;
+            var tournament = StartTournament();
+            EndRound(tournament, ResultType.Won, 100);
+            EndRound(tournament, ResultType.Won, 200);
+            EventBus.Instance.Publish(new TournamentChannel.TournamentEnded(true, false, tournament));
             Assert.True(Engine.RunUntil(() => ranks != null));
-            foreach (var r in ranks.serverRanks) Console.WriteLine("ROW " + r.rank + " " + r.name + " " + r.points + " " + r.isUser);
+
+            var me = ranks.GetUserRow(ranks.serverRanks);
+            Assert.Equal(100 * 1 + 200 * 2, me.points);
+            Assert.Equal(2, me.rank);
+            Assert.Equal(new[] { "other-a", cil.currentDocument.cilID.ToString(), "other-b" }, ranks.serverRanks.Select(r => r.ldbId));
+        }
+
+        [Fact]
+        public void TheScoreMultiplierGrowsOnWinsAndResetsOnALoss()
+        {
+            var score = Modules.Score();
+            var tournament = StartTournament();
+            Assert.Equal(1, score.GetScoreMultiplier());
+            EndRound(tournament, ResultType.Won, 10);
+            EndRound(tournament, ResultType.Won, 10);
+            Assert.Equal(3, score.GetScoreMultiplier());
+            Assert.Equal(10 + 20, score.GetTournamentScore());
+
+            EndRound(tournament, ResultType.Lost, 10);
+            Assert.Equal(1, score.GetScoreMultiplier());
+            Assert.Equal(3, score.GetLatestScoreMultiplier());
         }
     }
 }
