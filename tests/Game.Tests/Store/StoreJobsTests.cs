@@ -140,5 +140,28 @@ namespace Game.Tests.Store
             Assert.Equal(5 + magic, Balance<Currency.Magic>());
             Assert.Equal(110 - diamonds, Balance<Currency.Diamonds>());
         }
+
+        /// <summary>A round's result as the board reports it.</summary>
+        class RoundResult : IEndGameResult
+        {
+            public ResultType GetResult() { return ResultType.Won; }
+            public long GetLocalUserScore() { return 100; }
+            public bool IsAnyWin() { return true; }
+            public bool IsAnyLose() { return false; }
+            public int GetLocalUserCardsSent() { return 0; }
+            public int GetLocalUserCardsSentFirst() { return 0; }
+        }
+
+        [Fact]
+        public void ThePiggyBankFillsWithRoundWins()
+        {
+            BaseTournamentManager tournaments = null;
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<BaseTournamentManager>>(this, e => tournaments = e.instance);
+            tournaments.StartNewTournament();
+            EventBus.Instance.Publish(new GameChannel.TheGameHasFinished(new RoundResult()));
+            EventBus.Instance.Publish(new GameChannel.TheGameHasFinished(new RoundResult()));
+            // The first win is in round 1, the tournament then moves to round 2.
+            Assert.Equal(1 + 2, Balance<Currency.PiggyBank>());
+        }
     }
 }
