@@ -1033,7 +1033,10 @@ namespace Jalbelio.DashboardEvents {
                 EventBus.Instance.Publish(new CilEventChannel.CustomDataUpdated(DASHBOARD_EVENT_PROGRESS_CIL_KEY, json, false));
 
             } else {
-                //remove data from cil
+                //remove data from cil; the events can arrive before the CIL document does
+                if(cilManager == null || cilManager.currentDocument == null || cilManager.currentDocument.projectCustomDataFields == null) {
+                    return;
+                }
                 var cilJson = cilManager.currentDocument.projectCustomDataFields[DASHBOARD_EVENT_PROGRESS_CIL_KEY];
                 if(cilJson != null) {
                     EventBus.Instance.Publish(new CilEventChannel.RemoveCustomData(DASHBOARD_EVENT_PROGRESS_CIL_KEY, false));
