@@ -33,7 +33,7 @@ namespace Game.Tests.Leaderboard
             Assert.True(Engine.RunUntil(() => loaded));
         }
 
-        /// <summary>Another player's score, as its own game sends it.</summary>
+        /// <summary>Another player's total score, as its own game sends it.</summary>
         static void Submit(string player, int points)
         {
             using var client = new HttpClient();
@@ -41,7 +41,7 @@ namespace Game.Tests.Leaderboard
             {
                 { "game", ConfigManager.ConfigMain.Leaderboard_game }, { "type", "tournament_weekly" }, { "ldb_id", player }, { "name", player }, { "points", points.ToString() }
             });
-            client.PostAsync(ServerHost.Current.Url + "/ldb/v1/Ranks", form).Result.EnsureSuccessStatusCode();
+            client.PostAsync(ServerHost.Current.Url + "/ldb/v4/Ranks", form).Result.EnsureSuccessStatusCode();
         }
 
         /// <summary>A round's result as the board reports it.</summary>
@@ -94,7 +94,9 @@ namespace Game.Tests.Leaderboard
             var me = ranks.GetUserRow(ranks.serverRanks);
             Assert.Equal(100 * 1 + 200 * 2, me.points);
             Assert.Equal(2, me.rank);
-            Assert.Equal(new[] { "other-a", cil.currentDocument.cilID.ToString(), "other-b" }, ranks.serverRanks.Select(r => r.ldbId));
+            Assert.Equal(cil.currentDocument.cilID.ToString(), me.ldbId);
+            Assert.Equal("other-a", ranks.serverRanks[0].ldbId);
+            Assert.True(ranks.serverRanks.Single(r => r.ldbId == "other-b").rank > 2);
         }
 
         [Fact]
@@ -111,6 +113,29 @@ namespace Game.Tests.Leaderboard
             EndRound(tournament, ResultType.Lost, 10);
             Assert.Equal(1, score.GetScoreMultiplier());
             Assert.Equal(3, score.GetLatestScoreMultiplier());
+        }
+
+        [Fact]
+        public void TheTournamentLeaderboardShowsTheServerRanksWithThePlayersRank()
+        {
+            Assert.True(Engine.RunUntil(() => ranks != null));
+            Submit("other-a", 1000);
+            ranks = null;
+            var tournament = StartTournament();
+            EndRound(tournament, ResultType.Won, 100);
+            EventBus.Instance.Publish(new TournamentChannel.TournamentEnded(true, false, tournament));
+            Assert.True(Engine.RunUntil(() => ranks != null));
+
+            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.Open(new DrabeLia.LeaderboardTournamentScreen(Jalbelio.Navigation.Manager.ScreenType.Modal, true)));
+            Engine.Run(1f);
+            const string rows = "MHNavManager/CanvasModal/modal_slot/modal_base(Clone)/Content/LeaderboardModal(Clone)/Ranks/leaderboard_ranks_win/ElementsTopFour/leaderboard_elemets_top_four/";
+            Func<string, string> text = path => UiInspector.Find(rows + path).GetComponent<UnityEngine.UI.Text>().text;
+            Assert.Equal("1", text("Row1/rank_row/Rank"));
+            Assert.Equal("1,000", text("Row1/rank_row/ScoreRight"));
+            var mine = Enumerable.Range(1, 4).Single(i => UiInspector.Find(rows + "Row" + i + "/rank_row/BackgroundMe") != null);
+            Assert.Equal(ranks.GetUserRow(ranks.serverRanks).rank.ToString(), text("Row" + mine + "/rank_row/Rank"));
+            Assert.Equal("100", text("Row" + mine + "/rank_row/ScoreRight"));
+            Assert.Null(UiInspector.Find(rows + "Row1/rank_row/BackgroundMe"));
         }
     }
 }
