@@ -79,6 +79,8 @@ namespace Player
         {
             // The local database (opponents table, analytics queue) the modules register with.
             Add(new GameObject("MHDBManager"), "MHDBManager");
+            // The shuffles of tournament rounds.
+            Add(new GameObject("ShuffleManager"), "ShuffleManager");
             // The module manager starts every feature from the game's MHModuleBundle asset.
             Add(new GameObject("MHModuleManager"), "Jalbelio.Framework.Modules.MHModuleManagerAsync");
             Add(new GameObject("SplitTestsManager"), "Jalbelio.SplitTests.SplitTestsManager");
