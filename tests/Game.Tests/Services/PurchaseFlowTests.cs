@@ -51,7 +51,7 @@ namespace Game.Tests.Services
         public void AStorePurchaseIsUnpaidUnlessTheTestApprovesItAndThenGrantsItsGoodsOnce()
         {
             var package = CurrencyAssets.Instance.GetAllPackages()
-                .First(p => p.GetType() == typeof(MagicPackage) && p.IsStorePackage() && !p.IsFree() && !p.GetSku().Contains("extratime"));
+                .First(p => p.GetType() == typeof(MagicPackage) && p.IsStorePackage() && !p.IsFree());
             int quantity = int.Parse(package.GetSku().Split('_')[0]);
             int before = Magic();
 
