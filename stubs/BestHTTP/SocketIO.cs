@@ -177,7 +177,8 @@ namespace BestHTTP.SocketIO
             var ws = webSocket = new ClientWebSocket();
             var cts = cancel = new CancellationTokenSource();
             var connectTimeout = new CancellationTokenSource(Options.Timeout);
-            _ = ConnectAndReceive(ws, cts, connectTimeout.Token);
+            // Off the calling thread's synchronization context: the frame loop blocks that thread.
+            Task.Run(() => ConnectAndReceive(ws, cts, connectTimeout.Token));
         }
 
         public void Close()
@@ -234,17 +235,15 @@ namespace BestHTTP.SocketIO
                 text = "42" + json;
                 NetworkPump.SentWithoutAnswer();
             }
-            _ = Send(ws, text);
+            Task.Run(() => Send(ws, text));
         }
 
-        // Tasks, not async void, and continuations off the caller's context: a host that waits for
-        // the async void work it started (a test runner) would wait for the socket to close.
         private async Task Send(ClientWebSocket ws, string text)
         {
-            await sendLock.WaitAsync().ConfigureAwait(false);
+            await sendLock.WaitAsync();
             try
             {
-                await ws.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(text)), WebSocketMessageType.Text, true, CancellationToken.None).ConfigureAwait(false);
+                await ws.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(text)), WebSocketMessageType.Text, true, CancellationToken.None);
             }
             catch (Exception)
             {
@@ -262,12 +261,12 @@ namespace BestHTTP.SocketIO
             string error = null;
             try
             {
-                await ws.ConnectAsync(BuildUri(), connectToken).ConfigureAwait(false);
+                await ws.ConnectAsync(BuildUri(), connectToken);
                 var buffer = new byte[64 * 1024];
                 var message = new StringBuilder();
                 while (!cts.IsCancellationRequested)
                 {
-                    var result = await ws.ReceiveAsync(new ArraySegment<byte>(buffer), cts.Token).ConfigureAwait(false);
+                    var result = await ws.ReceiveAsync(new ArraySegment<byte>(buffer), cts.Token);
                     if (result.MessageType == WebSocketMessageType.Close) break;
                     message.Append(Encoding.UTF8.GetString(buffer, 0, result.Count));
                     if (!result.EndOfMessage) continue;

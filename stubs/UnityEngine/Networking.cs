@@ -1,5 +1,6 @@
 // Stand-in for Unity's WWW and WWWForm: real requests over System.Net.Http, completed on the
 // frame loop (a coroutine that yields the WWW resumes on the frame after the answer arrives).
+// Placeholder backend hosts go to the game-server stand-in (GameServer.ServerHost.Resolve).
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,0 +1,141 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Collections.Generic;
+using System.Linq;
+using AlraVex;
+using GameServer;
+using Jalbelio.Events;
+using Jalbelio.Framework.Modules;
+using Jalbelio.Leaderboard;
+using Player;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Game.Tests.Leaderboard
+{
+    /// <summary>
+    /// The CHA1 tournament leaderboard through LeaderboardManagerTournament and the game-server
+    /// stand-in.
+    /// </summary>
+    public class LeaderboardJobsTests
+    {
+        LeaderboardRanksServerData ranks;
+
+        public LeaderboardJobsTests()
+        {
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "leaderboard-tests-" + Guid.NewGuid().ToString("N")));
+            ServerHost.Start();
+            bool loaded = false;
+            SceneSetup.Boot("cha1");
+            EventBus.Instance.AddListener<MHModuleChannel.ModulesLoadFinished>(this, e => loaded = true);
+            EventBus.Instance.AddListener<LeaderboardChannel.RankUpdate>(this, e => ranks = e.latest);
+            Assert.True(Engine.RunUntil(() => loaded));
+        }
+
+        /// <summary>Another player's total score, as its own game sends it.</summary>
+        static void Submit(string player, int points)
+        {
+            using var client = new HttpClient();
+            var form = new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                { "game", ConfigManager.ConfigMain.Leaderboard_game }, { "type", "tournament_weekly" }, { "ldb_id", player }, { "name", player }, { "points", points.ToString() }
+            });
+            client.PostAsync(ServerHost.Current.Url + "/ldb/v4/Ranks", form).Result.EnsureSuccessStatusCode();
+        }
+
+        /// <summary>A round's result as the board reports it.</summary>
+        class RoundResult : IEndGameResult
+        {
+            readonly ResultType result; readonly long score;
+            public RoundResult(ResultType result, long score) { this.result = result; this.score = score; }
+            public ResultType GetResult() { return result; }
+            public long GetLocalUserScore() { return score; }
+            public bool IsAnyWin() { return result == ResultType.Won; }
+            public bool IsAnyLose() { return result == ResultType.Lost; }
+            public int GetLocalUserCardsSent() { return 0; }
+            public int GetLocalUserCardsSentFirst() { return 0; }
+        }
+
+        class Modules : Jalbelio.Base.BelriLin
+        {
+            public static LeaderboardTournamentScore Score() { return GetMHModule<LeaderboardTournamentScoreMHModule>().GetLdbTournamentScore(); }
+        }
+
+        static ITournament StartTournament()
+        {
+            BaseTournamentManager manager = null;
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<BaseTournamentManager>>(new object(), e => manager = e.instance);
+            manager.StartNewTournament();
+            return manager.GetCurrentTournamentModel();
+        }
+
+        static void EndRound(ITournament tournament, ResultType result, long score)
+        {
+            EventBus.Instance.Publish(new NavigationChannelTournament.TournamentRoundEnd(new RoundResult(result, score), 1, tournament));
+        }
+
+        [Fact]
+        public void AWonTournamentAddsPointsAndTheRanksComeFromTheServer()
+        {
+            Jalbelio.CIL.CILManager cil = null;
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<Jalbelio.CIL.CILManager>>(this, e => cil = e.instance);
+            Assert.True(Engine.RunUntil(() => ranks != null));
+            Submit("other-a", 1000);
+            Submit("other-b", 1);
+
+            ranks = null;
+            var tournament = StartTournament();
+            EndRound(tournament, ResultType.Won, 100);
+            EndRound(tournament, ResultType.Won, 200);
+            EventBus.Instance.Publish(new TournamentChannel.TournamentEnded(true, false, tournament));
+            Assert.True(Engine.RunUntil(() => ranks != null));
+
+            var me = ranks.GetUserRow(ranks.serverRanks);
+            Assert.Equal(100 * 1 + 200 * 2, me.points);
+            Assert.Equal(2, me.rank);
+            Assert.Equal(cil.currentDocument.cilID.ToString(), me.ldbId);
+            Assert.Equal("other-a", ranks.serverRanks[0].ldbId);
+            Assert.True(ranks.serverRanks.Single(r => r.ldbId == "other-b").rank > 2);
+        }
+
+        [Fact]
+        public void TheScoreMultiplierGrowsOnWinsAndResetsOnALoss()
+        {
+            var score = Modules.Score();
+            var tournament = StartTournament();
+            Assert.Equal(1, score.GetScoreMultiplier());
+            EndRound(tournament, ResultType.Won, 10);
+            EndRound(tournament, ResultType.Won, 10);
+            Assert.Equal(3, score.GetScoreMultiplier());
+            Assert.Equal(10 + 20, score.GetTournamentScore());
+
+            EndRound(tournament, ResultType.Lost, 10);
+            Assert.Equal(1, score.GetScoreMultiplier());
+            Assert.Equal(3, score.GetLatestScoreMultiplier());
+        }
+
+        [Fact]
+        public void TheTournamentLeaderboardShowsTheServerRanksWithThePlayersRank()
+        {
+            Assert.True(Engine.RunUntil(() => ranks != null));
+            Submit("other-a", 1000);
+            ranks = null;
+            var tournament = StartTournament();
+            EndRound(tournament, ResultType.Won, 100);
+            EventBus.Instance.Publish(new TournamentChannel.TournamentEnded(true, false, tournament));
+            Assert.True(Engine.RunUntil(() => ranks != null));
+
+            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.Open(new DrabeLia.LeaderboardTournamentScreen(Jalbelio.Navigation.Manager.ScreenType.Modal, true)));
+            Engine.Run(1f);
+            const string rows = "MHNavManager/CanvasModal/modal_slot/modal_base(Clone)/Content/LeaderboardModal(Clone)/Ranks/leaderboard_ranks_win/ElementsTopFour/leaderboard_elemets_top_four/";
+            Func<string, string> text = path => UiInspector.Find(rows + path).GetComponent<UnityEngine.UI.Text>().text;
+            Assert.Equal("1", text("Row1/rank_row/Rank"));
+            Assert.Equal("1,000", text("Row1/rank_row/ScoreRight"));
+            var mine = Enumerable.Range(1, 4).Single(i => UiInspector.Find(rows + "Row" + i + "/rank_row/BackgroundMe") != null);
+            Assert.Equal(ranks.GetUserRow(ranks.serverRanks).rank.ToString(), text("Row" + mine + "/rank_row/Rank"));
+            Assert.Equal("100", text("Row" + mine + "/rank_row/ScoreRight"));
+            Assert.Null(UiInspector.Find(rows + "Row1/rank_row/BackgroundMe"));
+        }
+    }
+}
