@@ -172,6 +172,7 @@ namespace Jalbelio.Navigation
                 nodes.Add(name, null);
             }
 
+            entry.queueData["openedBefore"] = openedCount;
             Debug.Log("[NavMgr] Open meta " + name);
             Node node = nodes[name];
             try
@@ -218,6 +219,20 @@ namespace Jalbelio.Navigation
             }
 
             entry.navScreen.markedForClosing = true;
+            if (openedCount == (int)entry.queueData["openedBefore"] && navStack.Last() == entry)
+            {
+                // A meta screen that opened nothing lets the flow it is part of go on, but
+                // resumes no screen or root below it: a start flow with no screen that can open
+                // would reopen itself forever.
+                navStack.CleanupClosedScreens(nodes, null);
+                PublishDebugStack();
+                if (navStack.Last() != null && navStack.Last().queue != null)
+                {
+                    Advance(navStack.Last());
+                }
+                return;
+            }
+
             CleanupAndResume(null);
         }
 

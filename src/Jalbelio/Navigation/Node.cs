@@ -85,6 +85,13 @@ namespace Jalbelio.Navigation
             }, CustomModalSetup));
         }
 
+        /// <summary>
+        /// Makes the modal visible. AtModalShow goes out once the modal has entered, so a plain
+        /// enter gives Attach, Show, InAnimationFinished, and an enter through a transition gives
+        /// Attach, Enter, Show, InAnimationFinished: GameStartModal plays its IN animation on
+        /// Enter and starts the countdown on a Show that comes after it. After a HideModal, Show
+        /// goes out again.
+        /// </summary>
         public void ShowModal()
         {
             if (modalView == null)
@@ -93,7 +100,7 @@ namespace Jalbelio.Navigation
             }
 
             modalView.gameObject.SetActive(true);
-            if (!shown)
+            if (entered && !shown)
             {
                 shown = true;
                 modal.myBus.Publish(new ModalChannel.AtModalShow());
@@ -140,6 +147,11 @@ namespace Jalbelio.Navigation
             if (modal != null && !entered)
             {
                 entered = true;
+                if (isVisible() && !shown)
+                {
+                    shown = true;
+                    modal.myBus.Publish(new ModalChannel.AtModalShow());
+                }
                 modal.myBus.Publish(new ModalChannel.AtModalInAnimationFinished());
             }
 

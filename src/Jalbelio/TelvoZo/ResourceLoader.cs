@@ -122,7 +122,17 @@ namespace Jalbelio.TelvoZo
             List<ResourceOptions> all = new List<ResourceOptions>();
             foreach (Node node in nodes)
             {
-                NodeResources nodeResources = node.GetResourcePaths();
+                NodeResources nodeResources = null;
+                try
+                {
+                    nodeResources = node.GetResourcePaths();
+                }
+                catch (System.Exception e)
+                {
+                    // A node whose parts are missing lists nothing, as the Manager skips it.
+                    Debug.LogError("ResourceLoader: no resources of " + node.GetType().Name + ": " + e.Message);
+                }
+
                 if (nodeResources == null)
                 {
                     continue;

@@ -18,6 +18,8 @@ namespace Game.Tests.Navigation
     {
         public class Root : RootScreen { public Root() : base(false) { } }
         public class Popup : MHScreen { public Popup() : base(false, Manager.ScreenType.Popup) { } }
+        public class Tree : MHScreen { public Tree() : base(false, Manager.ScreenType.Modal) { } }
+        public class Start : MHScreen { public Start() : base(false, Manager.ScreenType.Modal) { } }
 
         public static List<string> events = new List<string>();
 
@@ -45,6 +47,16 @@ namespace Game.Tests.Navigation
             public override string GetFeatureSlug() { return "TestPopup"; }
         }
 
+        /// <summary>Named as the nodes of NodeTransitionsViewModel's tree-to-start hand-over.</summary>
+        public class TournamentTreeNode : PopupNode
+        {
+            public override void Attach(MHScreen screen, object args) { AttachModalWithCallback(GetResourceSlug("Plain"), screen); }
+        }
+
+        public class GameStartNode : PopupNode
+        {
+        }
+
         public class RootNode : Node
         {
             public override bool IsValid(object args) { return true; }
@@ -59,6 +71,8 @@ namespace Game.Tests.Navigation
             {
                 bus.Publish(new StickyChannel.RegisterNode(nameof(Root), new RootNode()));
                 bus.Publish(new StickyChannel.RegisterNode(nameof(Popup), new PopupNode()));
+                bus.Publish(new StickyChannel.RegisterNode(nameof(Tree), new TournamentTreeNode()));
+                bus.Publish(new StickyChannel.RegisterNode(nameof(Start), new GameStartNode()));
             }
 
             public Dictionary<string, MHScreen[]> GetScreens() { return new Dictionary<string, MHScreen[]>(); }
@@ -75,6 +89,8 @@ namespace Game.Tests.Navigation
             File.WriteAllText(Path.Combine(folder, "Content.prefab"),
                 "{\"name\":\"Content\",\"components\":[{\"type\":\"Jalbelio.Modals.ModalInsertable\",\"fields\":{\"labels\":[\"test_popup\"]}}," +
                 "{\"type\":\"" + typeof(Listener).FullName + "\"}]}");
+            File.WriteAllText(Path.Combine(folder, "Plain.prefab"),
+                "{\"name\":\"Plain\",\"components\":[{\"type\":\"Jalbelio.Modals.ModalInsertable\",\"fields\":{\"labels\":[\"tree_slot\"]}}]}");
             ResourceFolders.Roots.Add(Path.GetDirectoryName(folder));
             Player.SceneSetup.BuildNavigationRoots();
             Engine.Step();
@@ -98,6 +114,29 @@ namespace Game.Tests.Navigation
 
             Assert.Equal(new[] { "TouchClose", "Exit", "Deattach", "OutFinished", "Detach" }, events);
             Assert.Null(GameObject.Find("MHNavManager").transform.Find("CanvasPopup/test_popup").GetComponentInChildren<ModalViewModel>());
+        }
+
+        /// <summary>
+        /// A plain enter skips the Enter hand-shake (Attach, Show, InAnimationFinished above); a
+        /// modal that takes over from a closing one enters with Enter before Show, as
+        /// GameStartModal needs to start its countdown on Show.
+        /// </summary>
+        [Fact]
+        public void A_modal_entering_through_a_transition_gets_Enter_before_Show_once_the_closing_modal_left()
+        {
+            Boot();
+            EventBus.Instance.Publish(new NavigationChannel.Open(new Tree()));
+            Engine.Step();
+            Engine.Step();
+
+            EventBus.Instance.Publish(new NavigationChannel.Close(new Tree()));
+            events.Clear();
+            EventBus.Instance.Publish(new NavigationChannel.Open(new Start()));
+            Assert.Equal(new[] { "Attach" }, events);
+            Engine.Step();
+
+            Assert.Equal(new[] { "Attach", "Enter", "Show", "InFinished" }, events);
+            Assert.Null(GameObject.Find("MHNavManager").transform.Find("CanvasModal/tree_slot").GetComponentInChildren<ModalViewModel>());
         }
     }
 }

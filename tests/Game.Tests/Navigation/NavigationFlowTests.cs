@@ -64,6 +64,7 @@ namespace Game.Tests.Navigation
         {
             public List<string> log = new List<string>();
             public Dictionary<string, Node> nodes = new Dictionary<string, Node>();
+            public bool noneValid;
 
             public void Setup(Manager nav, IEventBus bus)
             {
@@ -72,7 +73,7 @@ namespace Game.Tests.Navigation
                 bus.Publish(new StickyChannel.RegisterNode(nameof(BeforeMeta), null));
                 foreach (string name in new[] { "A", "B", "C", "D", "X" })
                 {
-                    nodes[name] = new RecordingNode { log = log, name = name, valid = name != "B" };
+                    nodes[name] = new RecordingNode { log = log, name = name, valid = !noneValid && name != "B" };
                     bus.Publish(new StickyChannel.RegisterNode(name, nodes[name]));
                 }
                 bus.Publish(new StickyChannel.RegisterNode(nameof(E), new FailingNode { log = log, name = "E" }));
@@ -91,11 +92,11 @@ namespace Game.Tests.Navigation
             }
         }
 
-        private static TestFlow Start()
+        private static TestFlow Start(bool noneValid = false)
         {
             Engine.Reset();
             EventBus.Instance.ClearAllEventListeners();
-            var flow = new TestFlow();
+            var flow = new TestFlow { noneValid = noneValid };
             new Manager(flow).Setup();
             EventBus.Instance.Publish(new NavigationChannel.Open(new TestRoot()));
             return flow;
@@ -142,6 +143,13 @@ namespace Game.Tests.Navigation
             EventBus.Instance.Publish(new NavigationChannel.Open(new X(), null, opened => answers.Add(opened)));
             Assert.Equal(new[] { false, false, true }, answers);
             Assert.Equal(Manager.ScreenType.Popup, flow.nodes["X"].screen.screenType);
+        }
+
+        [Fact]
+        public void A_start_flow_where_no_screen_can_open_does_not_reopen_itself()
+        {
+            var flow = Start(noneValid: true);
+            Assert.Equal(new[] { "open Root" }, flow.log);
         }
     }
 }

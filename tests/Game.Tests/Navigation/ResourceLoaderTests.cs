@@ -39,7 +39,7 @@ namespace Game.Tests.Navigation
         }
 
         [Fact]
-        public void A_skin_is_looked_up_before_the_plain_resource_and_the_splash_gets_each_node_path_once()
+        public void A_skin_is_looked_up_before_the_plain_resource_and_the_splash_gets_each_node_path_once_failing_nodes_aside()
         {
             Engine.Reset();
             EventBus.Instance.ClearAllEventListeners();
@@ -57,6 +57,8 @@ namespace Game.Tests.Navigation
             EventBus.Instance.Publish(new StickyChannel.RegisterNode("One", new PreloadNode { resources = new[] { "Modal", "Icon" } }));
             EventBus.Instance.Publish(new StickyChannel.RegisterNode("Two", new PreloadNode { resources = new[] { "Icon" } }));
             EventBus.Instance.Publish(new StickyChannel.RegisterNode("Meta", null));
+            // A node whose parts are missing (its list fails) adds nothing.
+            EventBus.Instance.Publish(new StickyChannel.RegisterNode("Broken", new PreloadNode()));
 
             var paths = loader.GetNodePaths().GetResources().ConvertAll(o => o.path.resourceSlug);
             Assert.Equal(new[] { "Modal", "Icon" }, paths);
