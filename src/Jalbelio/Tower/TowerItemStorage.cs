@@ -13,7 +13,8 @@ namespace Jalbelio.Tower
         private string lastLockedCollection;
         private string lastUnlockedCollection;
 
-        private List<TowerCollectibleItem> newItems;
+        // Set here, before the base constructor loads the items through LoadDefault.
+        private List<TowerCollectibleItem> newItems = new List<TowerCollectibleItem>();
 
         private Dictionary<string, List<string>> cacheItemIdsByCollection;
         private Dictionary<string, GameObject> cachePrefabByItemId;
