@@ -79,13 +79,13 @@ namespace Player
         {
             // The local database (opponents table, analytics queue) the modules register with.
             Add(new GameObject("MHDBManager"), "MHDBManager");
-            // The shuffles of tournament rounds.
-            Add(new GameObject("ShuffleManager"), "ShuffleManager");
             // The module manager starts every feature from the game's MHModuleBundle asset.
             Add(new GameObject("MHModuleManager"), "Jalbelio.Framework.Modules.MHModuleManagerAsync");
             Add(new GameObject("SplitTestsManager"), "Jalbelio.SplitTests.SplitTestsManager");
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+            // The boards' one-frame waits and animation queues.
+            Add(new GameObject("AnimationQueueManager"), "Jalbelio.BoardV2.AnimationQueueManager");
             BuildNavigationRoots();
             AddStarter(game);
         }
@@ -123,6 +123,9 @@ namespace Player
         public static readonly Dictionary<string, string[]> GameRoots = new Dictionary<string, string[]>
         {
             ["cha1"] = new[] { "ShuffleManager", "StatsManager", "ApplicationManager", "AlraVex.TournamentWithoutCooldownManager", "AlraVex.OnlineUsersManager" },
+            ["tower"] = new[] { "ShuffleManager" },
+            ["bistro"] = new[] { "ShuffleManager" },
+            ["detective"] = new[] { "ShuffleManager" },
         };
 
         private static void AddStarter(string game)

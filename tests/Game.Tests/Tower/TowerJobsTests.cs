@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using GameServer;
+using Jalbelio.BoardV2;
 using Jalbelio.Tower;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -47,6 +48,24 @@ namespace Game.Tests.Tower
             Assert.Contains(items, i => i.StartsWith("modern_"));
             Assert.Contains(items, i => i.EndsWith("_ladder"));
             Assert.DoesNotContain(items, i => i.StartsWith("default_"));
+        }
+
+        [Fact]
+        public void TheTowerScreenOpensARoundDealtOnTheTowerBoard()
+        {
+            Boot("tower");
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
+
+            Assert.IsType<GameTowerBoardV2>(GameKlondikeBase.Instance);
+            var state = GameKlondikeBase.Instance.GetUserBoard().boardController.boardState;
+            Assert.Equal(7, state.tableauPileCount);
+            int tableauCards = Enumerable.Range(0, state.tableauPileCount).Sum(i => state.GetPile(Pile.Type.Tableau, i).Count);
+            int deckCards = state.GetPile(Pile.Type.DeckDraw).Count + state.GetPile(Pile.Type.DeckDiscard).Count;
+            int foundationCards = Enumerable.Range(0, state.foundationPileCount).Sum(i => state.GetPile(Pile.Type.Foundation, i).Count);
+            Assert.Equal(52, tableauCards + deckCards + foundationCards);
+            Assert.True(tableauCards >= 28);
+            // The menu bar's buttons are handed the round's board.
+            Assert.NotNull(Player.UiInspector.Find("MHNavManager/CanvasScreen/menubar_slot/modal_base(Clone)/Content/MenuBar(Clone)/board_magic_button/MagicButton"));
         }
     }
 }
