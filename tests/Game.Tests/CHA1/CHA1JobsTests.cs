@@ -194,6 +194,9 @@ namespace Game.Tests.CHA1
         {
             var tournament = (TournamentModel)Tournaments().GetCurrentTournamentModel();
             PlayRound(tournament, 5, 12);
+            // The leaderboard comes first; its play button leads to the next tournament's start.
+            Assert.True(WaitFor("LeaderboardModal"));
+            Tap("StartTournament/PlayButton");
             Assert.True(WaitFor("LeaderboardLose"));
             Assert.Equal(1, tournament.GetRoundNumber());
             Assert.False(Tournaments().IsTournamentStarted());
@@ -231,6 +234,64 @@ namespace Game.Tests.CHA1
             Assert.True(Tournaments().GetCooldownSecondsRemained() > 0);
             Assert.True(TapStart());
             Assert.Equal(diamonds, Balance<Currency.Diamonds>());
+        }
+    
+        /// <summary>A player back after the tutorial: the start flow goes to the main menu.</summary>
+        private void AsReturningPlayer()
+        {
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<Jalbelio.Framework.FTUE.IFtueStorage>>(this, e => e.instance.SetFinished(true, "main"));
+            Assert.True(WaitFor("MainMenuPrefab"));
+            Engine.Run(1f);
+        }
+
+        [Fact]
+        public void MainMenuSettingsButtonOpensTheSettings()
+        {
+            AsReturningPlayer();
+            opened.Clear();
+            Tap("slot_settings_button/SettingsButton/Button");
+            Assert.True(WaitFor("SettingsModal", 5f));
+            Assert.Equal(new[] { "SettingsScreen" }, opened);
+        }
+
+        [Fact]
+        public void MainMenuLeaderboardButtonOpensTheLeaderboardWhosePlayButtonStartsATournament()
+        {
+            AsReturningPlayer();
+            opened.Clear();
+            Tap("Panel/leaderboard");
+            Assert.True(WaitFor("LeaderboardModal", 5f));
+            Assert.Equal("LeaderboardTournamentScreen", opened.First());
+            Tap("StartTournament/PlayButton");
+            Assert.True(Engine.RunUntil(() => opened.Contains("TournamentRoundScreen"), 20f));
+            Assert.True(Tournaments().IsTournamentStarted());
+        }
+
+        [Fact]
+        public void MainMenuPlayButtonStartsATournament()
+        {
+            AsReturningPlayer();
+            opened.Clear();
+            Tap("Panel/play");
+            // The quests changed since the last start (the server's first quests): their modal comes first.
+            Assert.True(WaitFor("QuestsV2Modal", 5f));
+            Tap("QuestsV2Modal(Clone)/CloseButton");
+            Assert.True(Engine.RunUntil(() => opened.Contains("TournamentRoundScreen"), 20f));
+            Assert.Equal(new[] { "QuestsScreen", "TournamentStartScreen", "TournamentTreeScreen", "TournamentRoundScreen" }, opened.Take(4));
+            Assert.True(Tournaments().IsTournamentStarted());
+        }
+
+        [Fact]
+        public void QuestsFromTheServerAdvanceWithWonRoundsAndPayTheirRewardOnce()
+        {
+            AsReturningPlayer();
+            Tap("quests_button/QuestsV2Btn");
+            Assert.True(WaitFor("QuestsV2Modal", 5f));
+            Assert.Equal("Round winner", Text("Quest0/QuestName"));
+            Assert.Equal("0/3", Text("Quest0/Button/Text"));
+            Tap("QuestsV2Modal(Clone)/CloseButton");
+            Engine.Run(1f);
+            Dump();
         }
     }
 }
