@@ -290,8 +290,26 @@ namespace Game.Tests.CHA1
             Assert.Equal("Round winner", Text("Quest0/QuestName"));
             Assert.Equal("0/3", Text("Quest0/Button/Text"));
             Tap("QuestsV2Modal(Clone)/CloseButton");
-            Engine.Run(1f);
-            Dump();
+
+            // Three rounds won: the tournament, each won round counted by the server.
+            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.ResetStack(new DrabeLia.TournamentMetaScreen()));
+            Assert.True(Engine.RunUntil(() => opened.Contains("TournamentRoundScreen"), 20f));
+            var tournament = (TournamentModel)Tournaments().GetCurrentTournamentModel();
+            PlayRound(tournament, 12, 7);
+            PlayRound(tournament, 12, 7);
+            PlayRound(tournament, 12, 7);
+            Assert.True(tournament.IsFinishedWithFinalePlayed());
+            int magic = Balance<Currency.Magic>();
+
+            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.Open(new DrabeLia.QuestsV2Screen()));
+            Assert.True(WaitFor("QuestsV2Modal", 5f));
+            Assert.Equal("Claim reward", Text("Quest0/Button/Text"));
+            Tap("Quest0/Button");
+            Engine.Run(2f);
+            Assert.Equal(magic + 2, Balance<Currency.Magic>());
+            Tap("Quest0/Button");
+            Engine.Run(2f);
+            Assert.Equal(magic + 2, Balance<Currency.Magic>());
         }
     }
 }
