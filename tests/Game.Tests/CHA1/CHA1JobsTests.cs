@@ -311,5 +311,20 @@ namespace Game.Tests.CHA1
             Engine.Run(2f);
             Assert.Equal(magic + 2, Balance<Currency.Magic>());
         }
+    
+        [Fact]
+        public void LeavingARoundThroughTheQuitScreenForfeitsIt()
+        {
+            var tournament = StartTournament();
+            Assert.True(Engine.RunUntil(() => opened.Last() == "GameStartScreen", 20f));
+            Engine.Run(5f);
+            opened.Clear();
+            Tap("game_modal/modal_base(Clone)/CloseModalButton");
+            Assert.True(WaitFor("QuitScreenModal", 5f));
+            Tap("/QuitButton");
+            Assert.True(WaitFor("MainMenuPrefab", 10f));
+            Assert.Equal(ResultType.Forfeit, Tournaments().GetGameResult().GetResult());
+            Assert.False(Tournaments().IsTournamentStarted());
+        }
     }
 }
