@@ -326,5 +326,20 @@ namespace Game.Tests.CHA1
             Assert.Equal(ResultType.Forfeit, Tournaments().GetGameResult().GetResult());
             Assert.False(Tournaments().IsTournamentStarted());
         }
+    
+        [Fact]
+        public void RateUsOpensTheStorePageWhenThePlayerLikesTheGame()
+        {
+            AsReturningPlayer();
+            // Opened by the game's code as a manual call does (a true argument).
+            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.Open(new DrabeLia.RateUsScreen(Jalbelio.Navigation.Manager.ScreenType.Modal), true));
+            Assert.True(WaitFor("RateUs", 5f));
+            Tap("Panel/yes_button");
+            Tap("Panel/yes_button");
+            Assert.Equal(ConfigManager.ConfigStore.GetFullStoreUrl(), Application.lastOpenedURL);
+            Assert.False(string.IsNullOrEmpty(Application.lastOpenedURL));
+            Engine.Run(2f);
+            Assert.False(Shows("RateUs"));
+        }
     }
 }
