@@ -255,7 +255,8 @@ namespace GameServer
             var segments = path.Trim('/').Split('/');
             var last = segments[segments.Length - 1];
             {
-                if (fields.TryGetValue("client_version", out var version) && string.CompareOrdinal(version, latestAppVersion) > 0)
+                // The app's version: a cross-promo request names its library's as client_version.
+                if ((fields.TryGetValue("app_version", out var version) || fields.TryGetValue("client_version", out version)) && string.CompareOrdinal(version, latestAppVersion) > 0)
                 {
                     latestAppVersion = version;
                 }
