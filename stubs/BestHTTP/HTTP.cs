@@ -116,13 +116,14 @@ namespace BestHTTP
         public HTTPRequest Send()
         {
             State = HTTPRequestStates.Queued;
-            var message = new HttpRequestMessage(new HttpMethod(MethodType.ToString().ToUpperInvariant()), ServerHost.Resolve(Uri));
+            var target = ServerHost.Resolve(Uri);
+            var message = new HttpRequestMessage(new HttpMethod(MethodType.ToString().ToUpperInvariant()), target);
             if (form != null)
             {
                 message.Content = form.GetContent();
             }
             cancel = new CancellationTokenSource(Timeout);
-            NetworkPump.Begin();
+            var counted = NetworkPump.Begin(target);
             HTTPManager.Client.SendAsync(message, cancel.Token).ContinueWith(task =>
             {
                 HTTPResponse response = null;
@@ -141,7 +142,7 @@ namespace BestHTTP
                     state = State == HTTPRequestStates.Aborted ? HTTPRequestStates.Aborted
                         : task.IsCanceled ? HTTPRequestStates.TimedOut : HTTPRequestStates.Error;
                 }
-                NetworkPump.End(() =>
+                NetworkPump.End(counted, () =>
                 {
                     State = state;
                     Response = response;
@@ -191,9 +192,10 @@ namespace BestHTTP
 
     /// <summary>
     /// Runs network callbacks on the frame loop (Engine.Tick). Frames are simulated and run as fast
-    /// as the machine allows, so while a request, an ack or a connection is pending a frame waits
-    /// for it (at most MaxWait of real time): an answer comes the frame after its request, and the
-    /// game's time-outs only fire when the server really does not answer.
+    /// as the machine allows, so while a request, an ack or a connection to this machine (the
+    /// game-server stand-in) is pending a frame waits for it (at most MaxWait of real time): an
+    /// answer comes the frame after its request, and the game's time-outs only fire when the server
+    /// really does not answer. Other hosts are not waited for.
     /// </summary>
     internal static class NetworkPump
     {
@@ -225,16 +227,19 @@ namespace BestHTTP
             Engine.Tick += OnTick;
         }
 
-        public static void Begin()
+        /// <summary>A request to target starts; true when frames wait for its answer.</summary>
+        public static bool Begin(Uri target)
         {
             Hook();
+            if (!target.IsLoopback) return false;
             Interlocked.Increment(ref inFlight);
+            return true;
         }
 
-        public static void End(Action callback)
+        public static void End(bool counted, Action callback)
         {
             queue.Enqueue(callback);
-            Answered();
+            if (counted) Answered();
             signal.Set();
         }
 

@@ -142,6 +142,8 @@ namespace BestHTTP.SocketIO
         private bool closedByUser;
         private bool opening;
         private float reconnectAt = -1f;
+        private Uri target;
+        private bool counted;
         private readonly Action update;
 
         static SocketManager()
@@ -173,10 +175,12 @@ namespace BestHTTP.SocketIO
             reconnectAt = -1f;
             if (!live.Contains(this)) live.Add(this);
             NetworkPump.AddUpdate(update);
-            NetworkPump.Begin();
+            target = BuildUri();
+            counted = NetworkPump.Begin(target);
             var ws = webSocket = new ClientWebSocket();
             var cts = cancel = new CancellationTokenSource();
-            var connectTimeout = new CancellationTokenSource(Options.Timeout);
+            var connectTimeout = CancellationTokenSource.CreateLinkedTokenSource(cts.Token);
+            connectTimeout.CancelAfter(Options.Timeout);
             // Off the calling thread's synchronization context: the frame loop blocks that thread.
             Task.Run(() => ConnectAndReceive(ws, cts, connectTimeout.Token));
         }
@@ -199,7 +203,7 @@ namespace BestHTTP.SocketIO
         {
             closedByUser = true;
             Socket.IsOpen = false;
-            for (int i = 0; i < acks.Count; i++) NetworkPump.Answered();
+            if (counted) for (int i = 0; i < acks.Count; i++) NetworkPump.Answered();
             acks.Clear();
             var ws = webSocket;
             webSocket = null;
@@ -228,12 +232,12 @@ namespace BestHTTP.SocketIO
                 var id = nextAckId++;
                 acks[id] = callback;
                 text = "42" + id + json;
-                NetworkPump.Begin();
+                if (counted) NetworkPump.Begin(target);
             }
             else
             {
                 text = "42" + json;
-                NetworkPump.SentWithoutAnswer();
+                if (counted) NetworkPump.SentWithoutAnswer();
             }
             Task.Run(() => Send(ws, text));
         }
@@ -259,9 +263,10 @@ namespace BestHTTP.SocketIO
         {
             bool connected = false;
             string error = null;
+            var counted = this.counted;
             try
             {
-                await ws.ConnectAsync(BuildUri(), connectToken);
+                await ws.ConnectAsync(target, connectToken);
                 var buffer = new byte[64 * 1024];
                 var message = new StringBuilder();
                 while (!cts.IsCancellationRequested)
@@ -275,7 +280,7 @@ namespace BestHTTP.SocketIO
                     if (text.StartsWith("40") && !connected)
                     {
                         connected = true;
-                        NetworkPump.End(() => OnOpened(ws));
+                        NetworkPump.End(counted, () => OnOpened(ws));
                     }
                     else if (text.StartsWith("4"))
                     {
@@ -289,7 +294,7 @@ namespace BestHTTP.SocketIO
             }
             if (!connected)
             {
-                NetworkPump.End(() => OnLost(ws, error ?? "connection refused", true));
+                NetworkPump.End(counted, () => OnLost(ws, error ?? "connection refused", true));
             }
             else
             {
@@ -345,7 +350,7 @@ namespace BestHTTP.SocketIO
             else if (type == '3' && acks.TryGetValue(id, out var callback))
             {
                 acks.Remove(id);
-                NetworkPump.Answered();
+                if (counted) NetworkPump.Answered();
                 callback(Socket, new Packet(SocketIOEventTypes.Ack, id, null, json), args);
             }
             else if (type == '1')
@@ -360,7 +365,7 @@ namespace BestHTTP.SocketIO
             if (closedByUser || (ws != webSocket && webSocket != null)) return;
             webSocket = null;
             opening = false;
-            for (int i = 0; i < acks.Count; i++) NetworkPump.Answered();
+            if (counted) for (int i = 0; i < acks.Count; i++) NetworkPump.Answered();
             acks.Clear();
             ws.Dispose();
             if (error != null)
