@@ -26,8 +26,6 @@ namespace Game.Tests.Navigation
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "flow-tests-" + Guid.NewGuid().ToString("N")));
             GameServer.ServerHost.Start();
             Application.logMessageReceived += AtLog;
-            // A fresh start, as the player's: nothing left on the bus by earlier tests.
-            EventBus.Instance.ClearAllEventListeners();
             Player.SceneSetup.Boot(game);
             EventBus.Instance.AddListener<NavigationChannel.AutoOpen>(this, e => opened[e.screen] = e.screen);
         }
