@@ -162,10 +162,12 @@ namespace Jalbelio.Solitaire.Championships {
 			historyDealer.DealCards();
 			yield return null;
 
+			// An AI board has one card view per suit on its foundations: only the user's cards
+			// are hidden before they fade in.
 			foreach (SolitaireBoardModel board in boards) {
 				boardViews[board].DistributeCardsToPiles();
-				board.boardAnimator.HideAllCards();
 			}
+			userBoard.boardAnimator.HideAllCards();
 			yield return null;
 
 			foreach (SolitaireBoardModel board in boards) {
