@@ -1,0 +1,167 @@
+using System;
+using System.IO;
+using System.Linq;
+using AlraVex;
+using DRADAFEN;
+using GameServer;
+using Jalbelio.Currencies;
+using Jalbelio.Events;
+using Jalbelio.Framework.Modules;
+using Jalbelio.Navigation;
+using Player;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.Purchasing;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests.Store
+{
+    /// <summary>
+    /// The store jobs of CHA1 (magic and diamonds), through the shop nodes, the IAP layer and the
+    /// billing stand-in as the player joins them.
+    /// </summary>
+    public class StoreJobsTests
+    {
+        public StoreJobsTests()
+        {
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "store-tests-" + Guid.NewGuid().ToString("N")));
+            ServerHost.Start();
+            bool loaded = false, packages = false;
+            SceneSetup.Boot("cha1");
+            EventBus.Instance.AddListener<MHModuleChannel.ModulesLoadFinished>(this, e => loaded = true);
+            EventBus.Instance.AddListener<IAPChannel.InitReady>(this, e => packages = true);
+            Assert.True(Engine.RunUntil(() => loaded && packages));
+        }
+
+        static int Balance<T>() where T : Currency
+        {
+            int quantity = -1;
+            EventBus.Instance.Publish(new CurrenciesChannel.GetAvailableCurrency<T>(new CurrenciesChannel.UserAvailableCurrency((q, t) => quantity = q)));
+            return quantity;
+        }
+
+        static string[] Texts(GameObject root)
+        {
+            return root.GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
+        }
+
+        const string Shop = "MHNavManager/CanvasModal/modal_shop/modal_base(Clone)/Content/DefaultMagicShop(Clone)/";
+        const string Products = Shop + "ProductsSlot/ShopProductsListViewPrefab/";
+
+        static void OpenShop()
+        {
+            EventBus.Instance.Publish(new NavigationChannel.Open(new DrabeLia.MagicShopMetaScreen()));
+            Engine.Run(1f);
+        }
+
+        static string Text(string path)
+        {
+            return UiInspector.Find(path).GetComponent<Text>().text;
+        }
+
+        [Fact]
+        public void TheShopOpensWithItsPackagesAndPrices()
+        {
+            OpenShop();
+            Assert.Equal("$9.99", Text(Products + "ShopProductPrefab 110_diamonds_10/Price"));
+            Assert.Equal("$39.99", Text(Products + "ShopProductPrefab 600_diamonds_40/Price"));
+            Assert.Equal("10", Text(Products + "FreePackage daily_free_nonPayer/TextQuantity"));
+        }
+
+        [Fact]
+        public void APurchaseEndsUnpaidAndATestPurchaseGrantsOnce()
+        {
+            OpenShop();
+            var results = new System.Collections.Generic.List<PurchaseResult>();
+            EventBus.Instance.AddListener<IAPChannel.PurchaseEnd>(this, e => results.Add(e.result));
+            var buy = Products + "ShopProductPrefab 110_diamonds_10/Button";
+
+            UiInspector.Tap(UiInspector.Find(buy));
+            Assert.True(Engine.RunUntil(() => results.Count == 1));
+            Assert.NotEqual(PurchaseResult.success, results[0]);
+            Assert.Equal(0, Balance<Currency.Diamonds>());
+
+            StandInStore.ApproveOnePurchaseForTest("110_diamonds_10");
+            Engine.Run(1.5f);
+            UiInspector.Tap(UiInspector.Find(buy));
+            Assert.True(Engine.RunUntil(() => results.Count == 2));
+            Assert.Equal(PurchaseResult.success, results[1]);
+            Assert.Equal(110, Balance<Currency.Diamonds>());
+            Assert.Single(OrderIDHistoryManager.Instance.GetLastOrderIds(10));
+
+            Engine.Run(1.5f);
+            UiInspector.Tap(UiInspector.Find(buy));
+            Assert.True(Engine.RunUntil(() => results.Count == 3));
+            Assert.Equal(110, Balance<Currency.Diamonds>());
+            Assert.Single(OrderIDHistoryManager.Instance.GetLastOrderIds(10));
+        }
+
+        [Fact]
+        public void SpentMagicShowsInTheBalance()
+        {
+            OpenShop();
+            var amount = Shop + "BalanceSlot/BalanceHolderPrefab/SlotMagic/MagicBalancePrefab/Amount";
+            Assert.Equal("5", Text(amount));
+            EventBus.Instance.Publish(new CurrenciesChannel.UpdateCurrencyQuantity<Currency.Magic>(-1, CurrencyUpdateSource.InGame));
+            Engine.Run(2f);
+            Assert.Equal(4, Balance<Currency.Magic>());
+            Assert.Equal("4", Text(amount));
+        }
+
+        [Fact]
+        public void DailyFreeDiamondsAreClaimedOnceUntilTheCooldownEnds()
+        {
+            OpenShop();
+            UiInspector.Tap(UiInspector.Find(Products + "FreePackage daily_free_nonPayer/Button"));
+            Engine.Run(2f);
+            Assert.Equal(10, Balance<Currency.Diamonds>());
+            Jalbelio.Diamonds.DiamondsManager diamonds = null;
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<Jalbelio.Diamonds.DiamondsManager>>(this, e => diamonds = e.instance);
+            var cooldown = diamonds.GetDailyCooldown();
+            Assert.False(cooldown.CanBeClaimed());
+
+            cooldown.SetLastClaim(86400);
+            Assert.True(cooldown.CanBeClaimed());
+        }
+
+        [Fact]
+        public void DiamondsAreConvertedToMagicWithTheSlider()
+        {
+            EventBus.Instance.Publish(new CurrenciesChannel.UpdateCurrencyQuantity<Currency.Diamonds>(110, CurrencyUpdateSource.Purchase));
+            OpenShop();
+            var slider = Shop + "ConvertSliderSlot/ConversionSlider/";
+            int magic = int.Parse(Text(slider + "Description/Movable/MagicQuantity"));
+            int diamonds = int.Parse(Text(slider + "Description/Movable/DiamondsQuantity"));
+            Assert.True(magic > 0 && diamonds > 0 && diamonds <= 110);
+
+            UiInspector.Tap(UiInspector.Find(slider + "ConvertButton"));
+            Engine.Run(2f);
+            Assert.Equal(5 + magic, Balance<Currency.Magic>());
+            Assert.Equal(110 - diamonds, Balance<Currency.Diamonds>());
+        }
+
+        /// <summary>A round's result as the board reports it.</summary>
+        class RoundResult : IEndGameResult
+        {
+            public ResultType GetResult() { return ResultType.Won; }
+            public long GetLocalUserScore() { return 100; }
+            public bool IsAnyWin() { return true; }
+            public bool IsAnyLose() { return false; }
+            public int GetLocalUserCardsSent() { return 0; }
+            public int GetLocalUserCardsSentFirst() { return 0; }
+        }
+
+        [Fact]
+        public void ThePiggyBankFillsWithRoundWins()
+        {
+            BaseTournamentManager tournaments = null;
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<BaseTournamentManager>>(this, e => tournaments = e.instance);
+            tournaments.StartNewTournament();
+            EventBus.Instance.Publish(new GameChannel.TheGameHasFinished(new RoundResult()));
+            EventBus.Instance.Publish(new GameChannel.TheGameHasFinished(new RoundResult()));
+            // The first win is in round 1, the tournament then moves to round 2.
+            Assert.Equal(1 + 2, Balance<Currency.PiggyBank>());
+        }
+    }
+}
