@@ -128,11 +128,28 @@ namespace Player
             ["detective"] = new[] { "ShuffleManager" },
         };
 
+        /// <summary>The slots that the starter's object holds in the game's scene (the Detective Magic debug scene's buttons).</summary>
+        public static readonly Dictionary<string, string[]> StarterSlots = new Dictionary<string, string[]>
+        {
+            ["detective"] = new[] { "board_magic_button", "board_powerup_undo" },
+        };
+
         private static void AddStarter(string game)
         {
             if (GameRoots.TryGetValue(game, out var roots))
                 foreach (var root in roots) Add(new GameObject(root.Substring(root.LastIndexOf('.') + 1)), root);
-            Add(new GameObject("NavigationStarter"), Starters[game]);
+            var starter = new GameObject("NavigationStarter");
+            if (StarterSlots.TryGetValue(game, out var slots))
+            {
+                foreach (var label in slots)
+                {
+                    var slot = new GameObject(label);
+                    slot.transform.SetParent(starter.transform);
+                    var component = Add(slot, "Slot");
+                    component.GetType().GetField("labels").SetValue(component, new[] { label });
+                }
+            }
+            Add(starter, Starters[game]);
         }
 
         private static Component Add(GameObject go, string typeName)

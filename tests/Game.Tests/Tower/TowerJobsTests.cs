@@ -67,5 +67,28 @@ namespace Game.Tests.Tower
             // The menu bar's buttons are handed the round's board.
             Assert.NotNull(Player.UiInspector.Find("MHNavManager/CanvasScreen/menubar_slot/modal_base(Clone)/Content/MenuBar(Clone)/board_magic_button/MagicButton"));
         }
+
+        [Fact]
+        public void BistroWalksItsOwnFlowIntoARoundOnTheTowerBoard()
+        {
+            Boot("bistro");
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
+
+            Assert.IsType<Jalbelio.Bistro.BistroManagerStarter>(UnityEngine.Object.FindObjectOfType<Jalbelio.Bistro.BistroManagerStarter>());
+            Assert.IsType<GameTowerBoardV2>(GameKlondikeBase.Instance);
+            Assert.NotNull(Player.UiInspector.Find("MHNavManager/CanvasScreen/modal_slot/modal_base(Clone)/Content/TowerModal(Clone)"));
+        }
+
+        [Fact]
+        public void DetectiveMagicStartsStraightIntoARoundWithItsDebugButtonsOnTheBoard()
+        {
+            Boot("detective");
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
+
+            Assert.Null(UnityEngine.Object.FindObjectOfType<TowerVM>());
+            GameObject magic = Player.UiInspector.Find("NavigationStarter/board_magic_button/DebugMagicButtonLarge");
+            Assert.NotNull(magic);
+            Assert.Same(GameKlondikeBase.Instance.GetUserBoard(), magic.GetComponent<Jalbelio.BoardV2.Magic.MagicButtonWithQuantityBoardV2>().myBoard);
+        }
     }
 }
