@@ -77,10 +77,8 @@ namespace Player
 
         private static void BuildRoots(string game)
         {
-            // The game's database (tournament opponents...), opened at Start.
+            // The local database (opponents table, analytics queue) the modules register with.
             Add(new GameObject("MHDBManager"), "MHDBManager");
-            // The shuffles of tournament rounds.
-            Add(new GameObject("ShuffleManager"), "ShuffleManager");
             // The module manager starts every feature from the game's MHModuleBundle asset.
             Add(new GameObject("MHModuleManager"), "Jalbelio.Framework.Modules.MHModuleManagerAsync");
             Add(new GameObject("SplitTestsManager"), "Jalbelio.SplitTests.SplitTestsManager");
@@ -119,8 +117,16 @@ namespace Player
             Add(new GameObject("BackButtonManager"), "Jalbelio.Navigation.BackButtonManager");
         }
 
+        /// <summary>The scene objects of a game beyond the navigation roots, each on its own object.</summary>
+        public static readonly Dictionary<string, string[]> GameRoots = new Dictionary<string, string[]>
+        {
+            ["cha1"] = new[] { "ShuffleManager", "StatsManager", "ApplicationManager", "AlraVex.TournamentWithoutCooldownManager", "AlraVex.OnlineUsersManager" },
+        };
+
         private static void AddStarter(string game)
         {
+            if (GameRoots.TryGetValue(game, out var roots))
+                foreach (var root in roots) Add(new GameObject(root.Substring(root.LastIndexOf('.') + 1)), root);
             Add(new GameObject("NavigationStarter"), Starters[game]);
         }
 

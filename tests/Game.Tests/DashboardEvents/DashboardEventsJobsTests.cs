@@ -22,6 +22,9 @@ namespace Game.Tests.DashboardEvents
         public DashboardEventsJobsTests()
         {
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "events-tests-" + Guid.NewGuid().ToString("N")));
+            // A fresh server: the device id is the machine's, so another test's saved player would
+            // come back through the cloud save.
+            ServerHost.Stop();
             ServerHost.Start();
             long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             ServerHost.Current.AddEvent("{\"name\":\"Win streak\",\"slug\":\"win_streak_test\",\"active\":true,\"options\":{\"start_datetime\":" + (now - 3600) +

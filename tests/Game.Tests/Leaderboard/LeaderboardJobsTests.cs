@@ -25,6 +25,9 @@ namespace Game.Tests.Leaderboard
         public LeaderboardJobsTests()
         {
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "leaderboard-tests-" + Guid.NewGuid().ToString("N")));
+            // A fresh server: the device id is the machine's, so another test's saved player would
+            // come back through the cloud save.
+            ServerHost.Stop();
             ServerHost.Start();
             bool loaded = false;
             SceneSetup.Boot("cha1");

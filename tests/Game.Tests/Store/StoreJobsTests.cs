@@ -26,6 +26,9 @@ namespace Game.Tests.Store
         public StoreJobsTests()
         {
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "store-tests-" + Guid.NewGuid().ToString("N")));
+            // A fresh server: the device id is the machine's, so another test's saved player would
+            // come back through the cloud save.
+            ServerHost.Stop();
             ServerHost.Start();
             bool loaded = false, packages = false;
             SceneSetup.Boot("cha1");
