@@ -1,0 +1,71 @@
+using System;
+using System.IO;
+using System.Linq;
+using GameServer;
+using Jalbelio.BoardV2;
+using Jalbelio.Tower;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Game.Tests.Tower
+{
+    /// <summary>
+    /// The Tower game started by the player, against the game-server stand-in.
+    /// </summary>
+    public class TowerJobsTests
+    {
+        public TowerJobsTests()
+        {
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "tower-tests-" + Guid.NewGuid().ToString("N")));
+            ServerHost.Start();
+        }
+
+        private static void Boot(string game)
+        {
+            // The game's endless async work (the persistent connection) must not be awaited by
+            // the test framework's context at the end of a test.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            Player.SceneSetup.Boot(game);
+        }
+
+        private static TowerFloorVM[] BuiltFloors()
+        {
+            return UnityEngine.Object.FindObjectsOfType<TowerFloorVM>().Where(f => f.blueprintLayout != null).ToArray();
+        }
+
+        [Fact]
+        public void TheStartOpensTheTowerScreenWithFloorsBuiltFromTheBuildData()
+        {
+            Boot("tower");
+            Assert.True(Engine.RunUntil(() => BuiltFloors().Length > 0, 20f));
+
+            Assert.NotNull(Player.UiInspector.Find("MHNavManager/CanvasScreen/modal_slot/modal_base(Clone)/Content/TowerModal(Clone)/Tower"));
+            TowerFloorVM floor = BuiltFloors().First();
+            // The first floors of a new tower come from the unlocked collections only.
+            Assert.Equal("ModernCollection", floor.blueprintCollection.Slug);
+            string[] items = floor.GetComponentsInChildren<TowerItem>().Select(i => i.itemId).ToArray();
+            Assert.Contains(items, i => i.StartsWith("modern_"));
+            Assert.Contains(items, i => i.EndsWith("_ladder"));
+            Assert.DoesNotContain(items, i => i.StartsWith("default_"));
+        }
+
+        [Fact]
+        public void TheTowerScreenOpensARoundDealtOnTheTowerBoard()
+        {
+            Boot("tower");
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
+
+            Assert.IsType<GameTowerBoardV2>(GameKlondikeBase.Instance);
+            var state = GameKlondikeBase.Instance.GetUserBoard().boardController.boardState;
+            Assert.Equal(7, state.tableauPileCount);
+            int tableauCards = Enumerable.Range(0, state.tableauPileCount).Sum(i => state.GetPile(Pile.Type.Tableau, i).Count);
+            int deckCards = state.GetPile(Pile.Type.DeckDraw).Count + state.GetPile(Pile.Type.DeckDiscard).Count;
+            int foundationCards = Enumerable.Range(0, state.foundationPileCount).Sum(i => state.GetPile(Pile.Type.Foundation, i).Count);
+            Assert.Equal(52, tableauCards + deckCards + foundationCards);
+            Assert.True(tableauCards >= 28);
+            // The menu bar's buttons are handed the round's board.
+            Assert.NotNull(Player.UiInspector.Find("MHNavManager/CanvasScreen/menubar_slot/modal_base(Clone)/Content/MenuBar(Clone)/board_magic_button/MagicButton"));
+        }
+    }
+}
