@@ -1,5 +1,6 @@
 // Stand-in for Unity's WWW and WWWForm: real requests over System.Net.Http, completed on the
-// frame loop (a coroutine that yields the WWW resumes on the frame after the answer arrives).
+// frame loop (a coroutine that yields the WWW resumes on the frame after the answer arrives); a
+// placeholder backend host goes to the game-server stand-in (GameServer.ServerHost.Resolve).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -44,7 +45,7 @@ namespace UnityEngine
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             this.url = url;
-            var request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
+            var request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, GameServer.ServerHost.Resolve(new Uri(url)));
             if (postData != null)
             {
                 request.Content = new ByteArrayContent(postData);

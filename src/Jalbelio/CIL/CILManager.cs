@@ -148,6 +148,7 @@ namespace Jalbelio.CIL
 
         protected virtual void InitSendUpdateCallback()
         {
+            // The wait goes to the constructor: the timer takes its length when it is made.
             sendUpdateThrottled = new DebounceCallback(() =>
             {
                 // Updates that fire during an identity change are dropped rather than sent under
@@ -190,11 +191,9 @@ namespace Jalbelio.CIL
                 // This runs even without a document, so an empty sync is how the first document is
                 // fetched.
                 UpdateCILDocumentToServer();
-            }, "MHAnalyticsTrackerQueue");
-
+            }, module.wait_after_update_sec.AsFloat, "MHAnalyticsTrackerQueue");
             // Sends are debounced by the module's wait setting, so rapid changes such as an IAP
             // followed by a currency update coalesce into one request.
-            sendUpdateThrottled.throttleTime = module.wait_after_update_sec.AsFloat;
         }
 
         public virtual int GetApiVersion() { return 1; }

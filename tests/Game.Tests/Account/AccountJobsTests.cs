@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text.Json.Nodes;
+using GameServer;
+using AlraVex;
+using DRADAFEN;
+using Jalbelio.CIL;
+using Jalbelio.Currencies;
+using Jalbelio.Events;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Game.Tests.Account
+{
+    /// <summary>
+    /// The account jobs from the start: CIL cloud save against the game-server stand-in.
+    /// </summary>
+    public class AccountJobsTests
+    {
+        private static readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(5) };
+        // The event bus holds its listeners' owners weakly: this one lives as long as the tests.
+        private static readonly object owner = new object();
+
+        public AccountJobsTests()
+        {
+            ServerHost.Start();
+            Environment.SetEnvironmentVariable("GAME_FACEBOOK_PROFILE", null);
+        }
+
+        private static string NewDataDir(string deviceId = null)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "account-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            if (deviceId != null)
+            {
+                // The device keeps its id across a reinstall, as the platform's id does.
+                File.WriteAllText(Path.Combine(dir, "PlayerPrefs.json"), "{\"mh_device_id\":\"" + deviceId + "\"}");
+            }
+            return dir;
+        }
+
+        /// <summary>Starts the game as the player does and waits until CIL has the server's document.</summary>
+        private static CILManager Boot(string dataDir)
+        {
+            // xunit waits at the end of a test for the async void methods it started: the socket's
+            // receive loop never ends, so the game runs outside xunit's context, as in the player.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
+            Player.SceneSetup.Boot("cha1");
+            CILManager cil = null;
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<CILManager>>(owner, e => cil = e.instance);
+            Assert.True(Engine.RunUntil(() => cil != null && cil.HasData() && !cil.syncInProgress));
+            return cil;
+        }
+
+        private static JsonNode ServerDocument(CILManager cil)
+        {
+            var form = new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                { "game", cil.GetGameIDCIL() }, { "device_id", DeviceUtils.GetDeviceID() }
+            });
+            string body = http.PostAsync(Environment.GetEnvironmentVariable(ServerHost.Setting) + "/cil3/v2/User", form).Result.Content.ReadAsStringAsync().Result;
+            return JsonNode.Parse(body)["data"]["games"].AsArray().First(g => (string)g["game_id"] == cil.GetGameIDCIL());
+        }
+
+        private static int Quantity(JsonNode game, string currency)
+        {
+            var entry = game["currency"].AsArray().FirstOrDefault(c => (string)c["n"] == currency);
+            return entry == null ? -1 : (int)entry["q"];
+        }
+
+        private static int Magic()
+        {
+            int magic = -1;
+            EventBus.Instance.Publish(new CurrenciesChannel.GetAvailableCurrency<Currency.Magic>((quantity, timestamp) => magic = quantity));
+            return magic;
+        }
+
+        [Fact]
+        public void FirstStartCreatesTheUserAndSavesCurrenciesFtueAndPayerFlags()
+        {
+            var cil = Boot(NewDataDir());
+            Assert.True(Engine.RunUntil(() => Quantity(ServerDocument(cil), "magic") == 5, 5f));
+            var game = ServerDocument(cil);
+            Assert.Contains(game["ftue"].AsArray(), f => (string)f["ftue_progress_key"] == "main");
+        }
+
+        /// <summary>
+        /// A change waits for the module's wait_after_update_sec (0.7 s) before it is sent; a fresh
+        /// install of the same device then gets it back from the server.
+        /// </summary>
+        [Fact]
+        public void AChangeSyncsAfterItsWaitAndAFreshInstallRestoresIt()
+        {
+            var cil = Boot(NewDataDir());
+            string deviceId = PlayerPrefs.GetString("mh_device_id");
+            Assert.True(Engine.RunUntil(() => Quantity(ServerDocument(cil), "magic") == 5, 5f));
+            Engine.Run(2f);
+            UserManager userManager = null;
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<UserManager>>(owner, e => userManager = e.instance);
+            userManager.UserPayingStatus = PayingStatus.regular;
+            EventBus.Instance.Publish(new CurrenciesChannel.UpdateCurrencyQuantity<Currency.Magic>(3, CurrencyUpdateSource.Purchase));
+            Engine.Run(0.5f);
+            Assert.Equal(5, Quantity(ServerDocument(cil), "magic"));
+            Assert.True(Engine.RunUntil(() => Quantity(ServerDocument(cil), "magic") == 8, 3f));
+            Assert.Equal("1", (string)ServerDocument(cil)["is_payer"]);
+
+            cil = Boot(NewDataDir(deviceId));
+            Assert.Equal(8, Magic());
+            Assert.Equal(PayingStatus.regular, cil.GetPayingStatus());
+            userManager = null;
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<UserManager>>(owner, e => userManager = e.instance);
+            Assert.Equal(PayingStatus.regular, userManager.UserPayingStatus);
+        }
+    }
+}
