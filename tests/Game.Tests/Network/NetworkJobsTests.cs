@@ -50,10 +50,9 @@ namespace Game.Tests.Network
         [Fact]
         public void PersistentConnectionConnectsPassesItsTestAndSurvivesARequest()
         {
-            int serverTime = 0;
-            EventBus.Instance.AddListener<PersistentConnectionChannel.ReceivedServerTimeStamp>(this, e => serverTime = e.serverTimestamp);
             var connection = PersistentConnectionManager.Instance;
-            Assert.True(Engine.RunUntil(() => serverTime > 0));
+            Assert.True(Engine.RunUntil(() => connection.GetLastKnownServerTime() > 0));
+            int serverTime = connection.GetLastKnownServerTime();
             Assert.Equal(PersistentConnectionStatus.Connected, connection.GetCurrentStatus());
             Assert.InRange(serverTime, DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 60, DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 60);
 
@@ -69,6 +68,30 @@ namespace Game.Tests.Network
             Assert.Contains("\"device-b\"", body);
             Engine.Run(6f);
             Assert.Equal(PersistentConnectionStatus.Connected, connection.GetCurrentStatus());
+        }
+
+        [Fact]
+        public void RequestsTheServerRejectsEndInTheirFailCallbacks()
+        {
+            WebRequest.Result failed = null;
+            new WebRequest().Execute(ConfigManager.ConfigUrls.Mhapi_base + "/cil3/v2/NoSuchEndpoint",
+                new Dictionary<string, string> { { "game", "CHA1" } },
+                new WebRequest.WebRequestCallback(r => throw new InvalidOperationException("succeeded"), r => failed = r),
+                new WebRequest.Options(5000) { requestType = WebRequest.RequestType.BestHTTP });
+            Assert.True(Engine.RunUntil(() => failed != null));
+            Assert.Equal(WebRequest.StatusCodes.ERROR, failed.status);
+            Assert.Equal(404, failed.statusCode);
+
+            var connection = PersistentConnectionManager.Instance;
+            Assert.True(Engine.RunUntil(() => connection.GetCurrentStatus() == PersistentConnectionStatus.Connected));
+            string error = null;
+            int status = 0;
+            connection.WebRequest(ConfigManager.ConfigUrls.Mhapi_base + "/cil3/v2/NoSuchEndpoint", new Dictionary<string, string>(),
+                (e, code, text) => throw new InvalidOperationException("succeeded"),
+                (e, code, text) => { status = code; error = e; }, 5f);
+            Assert.True(Engine.RunUntil(() => error != null));
+            Assert.Equal(404, status);
+            Assert.Contains("unknown endpoint", error);
         }
 
         [Fact]
