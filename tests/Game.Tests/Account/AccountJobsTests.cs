@@ -116,5 +116,44 @@ namespace Game.Tests.Account
             EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<UserManager>>(owner, e => userManager = e.instance);
             Assert.Equal(PayingStatus.regular, userManager.UserPayingStatus);
         }
-    }
+    
+        /// <summary>A gift the operators push is checked after the first sync of a start, and given once.</summary>
+        [Fact]
+        public void PushedDataArrivesOnce()
+        {
+            string dataDir = NewDataDir();
+            var cil = Boot(dataDir);
+            Assert.True(Engine.RunUntil(() => Quantity(ServerDocument(cil), "magic") == 5, 5f));
+            ServerHost.Current.QueuePush(cil.currentDocument.cilID, "magic", "10");
+
+            Boot(dataDir);
+            Assert.True(Engine.RunUntil(() => Magic() == 15, 5f));
+            Boot(dataDir);
+            Engine.Run(2f);
+            Assert.Equal(15, Magic());
+        }
+
+        /// <summary>
+        /// A Facebook login switches CIL to the user's identity (a new one on the server, given the
+        /// device's values); a logout goes back to the device's identity.
+        /// </summary>
+        [Fact]
+        public void FacebookLoginSwitchesIdentityAndLogoutReturns()
+        {
+            Environment.SetEnvironmentVariable("GAME_FACEBOOK_PROFILE",
+                "{\"id\":\"1001\",\"name\":\"Ann Lee\",\"first_name\":\"Ann\",\"token_for_business\":\"tfb-" + Guid.NewGuid().ToString("N") + "\"}");
+            var cil = Boot(NewDataDir());
+            string deviceIdentity = cil.currentDocument.cilID;
+            FacebookManager facebook = null;
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<FacebookManager>>(owner, e => facebook = e.instance);
+
+            facebook.LoginFB();
+            Assert.True(Engine.RunUntil(() => cil.HasData() && cil.currentDocument.cilID != deviceIdentity && !cil.syncInProgress, 10f));
+            Assert.Equal(2, ServerHost.Current.CilIds.Count(id => id == deviceIdentity || id == cil.currentDocument.cilID));
+            Assert.True(Engine.RunUntil(() => cil.currentDocument.GetCurrency("magic") == 5, 5f));
+
+            facebook.Logout();
+            Assert.True(Engine.RunUntil(() => cil.HasData() && cil.currentDocument.cilID == deviceIdentity && !cil.syncInProgress, 10f));
+        }
+}
 }
