@@ -35,6 +35,9 @@ public class EnumBase<E, T> where E : EnumBase<E, T> {
 
     static EnumBase() {
         mapping = new Dictionary<string, EnumBase<E, T>>();
+        // The values register themselves as E's static fields are made: a lookup before any of
+        // them was touched must find them too.
+        System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(E).TypeHandle);
     }
 
     public override string ToString() {

@@ -71,6 +71,7 @@ namespace GameServer
         private readonly Dictionary<string, Dictionary<string, int>> shuffleUsage = new Dictionary<string, Dictionary<string, int>>();
         private readonly List<(string slug, List<Dictionary<string, string>> versions)> splitTests = new List<(string, List<Dictionary<string, string>>)>();
         private readonly List<JsonObject> banners = new List<JsonObject>();
+        private readonly Dictionary<string, byte[]> images = new Dictionary<string, byte[]>();
         private readonly List<JsonNode> analyticsEvents = new List<JsonNode>();
         private readonly Dictionary<string, List<Session>> rooms = new Dictionary<string, List<Session>>();
         private string latestAppVersion = "";
@@ -102,6 +103,12 @@ namespace GameServer
         public void AddBanner(string json)
         {
             lock (gate) banners.Add(JsonNode.Parse(json).AsObject());
+        }
+
+        /// <summary>A campaign image the operators upload, served at /xpromo/name.</summary>
+        public void AddImage(string name, byte[] bytes)
+        {
+            lock (gate) images["/xpromo/" + name] = bytes;
         }
 
         public int AnalyticsEventCount
@@ -180,6 +187,16 @@ namespace GameServer
                 {
                     var ws = await context.AcceptWebSocketAsync(null);
                     await new Session(this, ws.WebSocket, request.QueryString["game"]).Run();
+                    return;
+                }
+                byte[] image;
+                lock (gate) images.TryGetValue(request.Url.AbsolutePath, out image);
+                if (image != null)
+                {
+                    response.ContentType = "image/png";
+                    response.ContentLength64 = image.Length;
+                    await response.OutputStream.WriteAsync(image, 0, image.Length);
+                    response.Close();
                     return;
                 }
                 var fields = new Dictionary<string, string>();

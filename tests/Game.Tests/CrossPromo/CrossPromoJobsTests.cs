@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using CrossPromo;
+using GameServer;
+using Jalbelio.Events;
+using Jalbelio.Framework.Modules;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Game.Tests.CrossPromo
+{
+    /// <summary>
+    /// Cross-promo campaigns from the game-server stand-in, through the MHCrossPromoManager that
+    /// CrossPromoMHModule starts.
+    /// </summary>
+    public class CrossPromoJobsTests
+    {
+        private static string Campaign(string slug, string zone, string sdkVersion)
+        {
+            return "{\"type\":\"MOBILE_INTERSTITIAL\",\"url\":\"https://store.example/app\",\"chance\":\"1\",\"slug\":\"" + slug + "\"," +
+                "\"versions\":[{\"slug\":\"v1\",\"image\":{\"short\":\"" + slug + ".png\",\"size\":{\"width\":\"600\",\"height\":\"800\"}},\"zones\":[],\"packages\":{}}]," +
+                "\"conditions\":{\"AND\":[{\"param\":\"sdk_version\",\"op\":\"=\",\"val\":\"" + sdkVersion + "\"}]}," +
+                "\"placeholders\":[\"" + zone + "\"]}";
+        }
+
+        private static byte[] Png(int width, int height)
+        {
+            var png = new byte[33];
+            new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R' }.CopyTo(png, 0);
+            png[18] = (byte)(width >> 8); png[19] = (byte)width;
+            png[22] = (byte)(height >> 8); png[23] = (byte)height;
+            return png;
+        }
+
+        /// <summary>
+        /// The campaigns are fetched at the start, cached with their images in the data folder, and
+        /// only those whose conditions hold for this app are shown.
+        /// </summary>
+        [Fact]
+        public void CampaignsAreFetchedCachedWithTheirImagesAndTargeted()
+        {
+            var server = ServerHost.Start();
+            string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            server.AddImage("shown" + tag + ".png", Png(600, 800));
+            server.AddImage("hidden" + tag + ".png", Png(600, 800));
+            server.AddBanner(Campaign("shown" + tag, "MOBILE_INTERSTITIAL_MAIN_MENU", MHCrossPromo.VERSION));
+            server.AddBanner(Campaign("hidden" + tag, "MOBILE_INTERSTITIAL_AFTER_TOURNEY_WIN", "0.1"));
+            string dataDir = Path.Combine(Path.GetTempPath(), "xpromo-tests-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+
+            Player.SceneSetup.Boot("cha1");
+            MHCrossPromoManager manager = null;
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<MHCrossPromoManager>>(this, e => manager = e.instance);
+            Assert.True(Engine.RunUntil(() => manager != null && MHCrossPromo.GetInstance().bannerManager.finishedLoading
+                && MHCrossPromo.GetInstance().bannerManager.HasValidBanner(RalraLio.Type.INTERSTITIAL, RalraLio.PlacementZone.INTERSTITIAL_MAIN_MENU)));
+
+            Assert.False(MHCrossPromo.GetInstance().bannerManager.HasValidBanner(RalraLio.Type.INTERSTITIAL, RalraLio.PlacementZone.INTERSTITIAL_AFTER_TOURNEY_WIN));
+            Assert.Contains("shown" + tag, File.ReadAllText(Path.Combine(dataDir, "mhxp", "data.json")));
+            Assert.Equal(2, Directory.GetFiles(Path.Combine(dataDir, "mhxp", "images")).Length);
+        }
+    }
+}
