@@ -35,7 +35,7 @@ namespace Jalbelio.Leaderboard
         /// Debug builds only: ranks come from LeaderboardMockupServerData instead of the server.
         /// </summary>
         public bool overrideServerData;
-        protected int requestsTimeOut = 10;
+        protected int requestsTimeOut = 30000;
         protected int requestsMaxRetries = 3;
         protected Dictionary<LeaderboardTypes.Types, LeaderboardRanksServerData> currentRank =
             new Dictionary<LeaderboardTypes.Types, LeaderboardRanksServerData>();
