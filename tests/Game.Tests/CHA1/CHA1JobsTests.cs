@@ -194,6 +194,9 @@ namespace Game.Tests.CHA1
         {
             var tournament = (TournamentModel)Tournaments().GetCurrentTournamentModel();
             PlayRound(tournament, 5, 12);
+            // The lost tournament's leaderboard comes first; its play button goes on.
+            Assert.True(WaitFor("LeaderboardModal"));
+            Tap("StartTournament/PlayButton");
             Assert.True(WaitFor("LeaderboardLose"));
             Assert.Equal(1, tournament.GetRoundNumber());
             Assert.False(Tournaments().IsTournamentStarted());
