@@ -13,8 +13,14 @@ namespace Game.Tests.CrossPromo
     /// Cross-promo campaigns from the game-server stand-in, through the MHCrossPromoManager that
     /// CrossPromoMHModule starts.
     /// </summary>
-    public class CrossPromoJobsTests
+    public class CrossPromoJobsTests : IDisposable
     {
+        /// <summary>The campaigns stay on the server they were given to: the next test gets a fresh one.</summary>
+        public void Dispose()
+        {
+            ServerHost.Stop();
+        }
+
         private static string Campaign(string slug, string zone, string sdkVersion)
         {
             return "{\"type\":\"MOBILE_INTERSTITIAL\",\"url\":\"https://store.example/app\",\"chance\":\"1\",\"slug\":\"" + slug + "\"," +
@@ -59,5 +65,29 @@ namespace Game.Tests.CrossPromo
             Assert.Contains("shown" + tag, File.ReadAllText(Path.Combine(dataDir, "mhxp", "data.json")));
             Assert.Equal(2, Directory.GetFiles(Path.Combine(dataDir, "mhxp", "images")).Length);
         }
-    }
+    
+        /// <summary>
+        /// A campaign for the interstitial before the nagging screen, cached by a first start, is
+        /// shown at the next start; tapping it is logged as a click.
+        /// </summary>
+        [Fact]
+        public void TheInterstitialShowsTheCampaignAndAClickIsLogged()
+        {
+            var server = ServerHost.Start();
+            string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            server.AddImage("start" + tag + ".png", Png(600, 800));
+            server.AddBanner(Campaign("start" + tag, "MOBILE_INTERSTITIAL_BEFORE_NAGGING", MHCrossPromo.VERSION));
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "xpromo-tests-" + Guid.NewGuid().ToString("N")));
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            var logged = new System.Collections.Generic.List<string>();
+            Player.SceneSetup.Boot("cha1");
+            EventBus.Instance.AddListener<XPromoChannel.LogEvent>(this, e => logged.Add(e.eventType + " " + e.banner));
+            Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<XPromoInterstitialModal>() != null, 20f));
+            Assert.True(Engine.RunUntil(() => logged.Contains("view start" + tag), 2f));
+
+            Player.UiInspector.Tap(UnityEngine.GameObject.Find("XPromoInterstitialBackground"));
+            Engine.Run(0.5f);
+            Assert.Contains("click start" + tag, logged);
+        }
+}
 }
