@@ -10,6 +10,7 @@ using DRADAFEN;
 using Jalbelio.CIL;
 using Jalbelio.Currencies;
 using Jalbelio.Events;
+using Jalbelio.PlayerStats.DaysPlayed;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -50,6 +51,7 @@ namespace Game.Tests.Account
             // receive loop never ends, so the game runs outside xunit's context, as in the player.
             System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
+            EventBus.Instance.ClearAllEventListeners();
             Player.SceneSetup.Boot("cha1");
             CILManager cil = null;
             EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<CILManager>>(owner, e => cil = e.instance);
@@ -155,5 +157,27 @@ namespace Game.Tests.Account
             facebook.Logout();
             Assert.True(Engine.RunUntil(() => cil.HasData() && cil.currentDocument.cilID == deviceIdentity && !cil.syncInProgress, 10f));
         }
-}
+
+        /// <summary>A start on a new day counts one more day played; another start that day does not.</summary>
+        [Fact]
+        public void DaysPlayedAreCounted()
+        {
+            string dataDir = NewDataDir();
+            Assert.Equal(1, DaysPlayedAfterStart(dataDir));
+            PlayerPrefs.SetInt("lastLoginDayPPKey", PlayerPrefs.GetInt("lastLoginDayPPKey") - 86400);
+            PlayerPrefs.Save();
+
+            Assert.Equal(2, DaysPlayedAfterStart(dataDir));
+            Assert.Equal(2, DaysPlayedAfterStart(dataDir));
+        }
+
+        private static int DaysPlayedAfterStart(string dataDir)
+        {
+            Boot(dataDir);
+            PlayerDaysPlayedBase daysPlayed = null;
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<PlayerDaysPlayedBase>>(owner, e => daysPlayed = e.instance);
+            Engine.Run(3f);
+            return daysPlayed.GetDaysPlayed();
+        }
+    }
 }
