@@ -86,6 +86,8 @@ namespace Player
             new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
             // The boards' one-frame waits and animation queues.
             Add(new GameObject("AnimationQueueManager"), "Jalbelio.BoardV2.AnimationQueueManager");
+            // The sound settings and players the volume button and the game's sounds ask for.
+            Add(new GameObject("SoundManager"), "SoundManager");
             BuildNavigationRoots();
             AddStarter(game);
         }
