@@ -63,7 +63,7 @@ namespace Game.Tests.CrossPromo
 
             Assert.False(MHCrossPromo.GetInstance().bannerManager.HasValidBanner(RalraLio.Type.INTERSTITIAL, RalraLio.PlacementZone.INTERSTITIAL_AFTER_TOURNEY_WIN));
             Assert.Contains("shown" + tag, File.ReadAllText(Path.Combine(dataDir, "mhxp", "data.json")));
-            Assert.Equal(2, Directory.GetFiles(Path.Combine(dataDir, "mhxp", "images")).Length);
+            Assert.True(Engine.RunUntil(() => Directory.GetFiles(Path.Combine(dataDir, "mhxp", "images")).Length == 2, 5f));
         }
     
         /// <summary>
