@@ -5,8 +5,8 @@ namespace Jalbelio.BoardV2
 	using UnityEngine.UI;
 
 	/// <summary>
-	/// A tap on the draw deck first asks the board to reset it, and if that succeeds it taps the
-	/// top card that follows.
+	/// A tap on the draw deck first asks the board to reset it (only an empty draw deck resets),
+	/// then taps the top card.
 	/// </summary>
 	public class DrawDeckInput : SolitaireBoardGOComponent, IPointerClickHandler
 	{
@@ -23,10 +23,11 @@ namespace Jalbelio.BoardV2
 		public void OnPointerClick(PointerEventData e)
 		{
 			// The input blocker is checked first, so the reset is never attempted while deck input
-			// is blocked.
-			if (myBoard.managers.inputBlocker.CanClick(InputBlocker.BlockedComponent.DeckDraw) &&
-			    myBoard.ProcessMovePayload(MovePayload.ResetDrawDeck()))
+			// is blocked. The reset is refused while the draw deck has cards; the top card is
+			// tapped either way.
+			if (myBoard.managers.inputBlocker.CanClick(InputBlocker.BlockedComponent.DeckDraw))
 			{
+				myBoard.ProcessMovePayload(MovePayload.ResetDrawDeck());
 				Pile deckDraw = myBoard.boardController.boardState.GetPile(Pile.Type.DeckDraw, 0);
 				// After a reset the pile can still be empty, so the top card is tapped only when
 				// one exists.

@@ -7,6 +7,8 @@ using Jalbelio.BoardV2;
 using Jalbelio.Events;
 using Jalbelio.Framework.Modules;
 using Jalbelio.Navigation;
+using Card = Jalbelio.BoardV2.Card;
+using SolitaireBoardView = Jalbelio.BoardV2.SolitaireBoardView;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -61,5 +63,168 @@ namespace Game.Tests.Board
             Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7 }, Enumerable.Range(0, state.tableauPileCount).Select(i => state.GetPile(Pile.Type.Tableau, i).Count));
             Assert.Equal(24, state.GetPile(Pile.Type.DeckDraw).Count);
         }
-    }
+    
+        private static SolitaireBoardView View(Jalbelio.BoardV2.SolitaireBoardModel board)
+        {
+            return GameKlondikeBase.Instance.GetBoardView(board);
+        }
+
+        private static GameObject CardObject(Jalbelio.BoardV2.SolitaireBoardModel board, Card card)
+        {
+            return View(board).GetCardView(card).gameObject;
+        }
+
+        private static void TapDrawPile(Jalbelio.BoardV2.SolitaireBoardModel board)
+        {
+            Player.UiInspector.Tap(View(board).GetPileView(board.boardController.boardState.GetPile(Pile.Type.DeckDraw)).gameObject);
+            Engine.Run(1f);
+        }
+
+        private static GameObject Button(string name)
+        {
+            return ((Component)GameKlondikeBase.Instance).transform.Find("Buttons/" + name).gameObject;
+        }
+
+        /// <summary>A drag held longer than a flick (a flick is taken as a tap).</summary>
+        private static void Drag(GameObject from, GameObject onto)
+        {
+            var corners = new Vector3[4];
+            ((RectTransform)onto.transform).GetWorldCorners(corners);
+            var data = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = from.transform.position };
+            var dragged = UnityEngine.EventSystems.ExecuteEvents.GetEventHandler<UnityEngine.EventSystems.IDragHandler>(from);
+            UnityEngine.EventSystems.ExecuteEvents.Execute(dragged, data, UnityEngine.EventSystems.ExecuteEvents.beginDragHandler);
+            Engine.Run(0.5f);
+            var target = (Vector2)((corners[0] + corners[2]) * 0.5f);
+            data.delta = target - data.position;
+            data.position = target;
+            UnityEngine.EventSystems.ExecuteEvents.Execute(dragged, data, UnityEngine.EventSystems.ExecuteEvents.dragHandler);
+            UnityEngine.EventSystems.ExecuteEvents.Execute(dragged, data, UnityEngine.EventSystems.ExecuteEvents.endDragHandler);
+            Engine.Run(1f);
+        }
+
+        /// <summary>A card move the hint strategy finds, drawing from the stock until there is one.</summary>
+        private static Jalbelio.BoardV2.Hint.Hint FindCardMove(Jalbelio.BoardV2.SolitaireBoardModel board, Func<Jalbelio.BoardV2.Hint.Hint, bool> wanted)
+        {
+            for (int i = 0; i < 60; i++)
+            {
+                var hint = board.managers.hintManager.strategy.GetAvailableHint() as Jalbelio.BoardV2.Hint.Hint;
+                if (hint != null && hint.type == HintPowerUp.HintType.CardMove && wanted(hint)) return hint;
+                TapDrawPile(board);
+            }
+            return null;
+        }
+
+        [Fact]
+        public void Stock_draws_one_card_to_the_discard_and_a_tap_on_the_empty_stock_resets_it()
+        {
+            var board = StartRound();
+            var state = board.boardController.boardState;
+            TapDrawPile(board);
+            Assert.Equal(23, state.GetPile(Pile.Type.DeckDraw).Count);
+            Assert.Equal(1, state.GetPile(Pile.Type.DeckDiscard).Count);
+
+            while (state.GetPile(Pile.Type.DeckDraw).Count > 0) TapDrawPile(board);
+            int discarded = state.GetPile(Pile.Type.DeckDiscard).Count;
+            TapDrawPile(board);
+            Assert.Equal(discarded - 1, state.GetPile(Pile.Type.DeckDraw).Count);
+            Assert.Equal(1, state.GetPile(Pile.Type.DeckDiscard).Count);
+        }
+
+        [Fact]
+        public void Tapping_a_card_moves_it_where_it_fits()
+        {
+            var board = StartRound();
+            var hint = FindCardMove(board, h => true);
+            Assert.NotNull(hint);
+            Card card = hint.cards[0];
+            Pile destination = hint.destination;
+            Player.UiInspector.Tap(CardObject(board, card));
+            Engine.Run(1f);
+            Assert.True(destination.HasCard(card));
+        }
+
+        [Fact]
+        public void A_dragged_card_lands_on_a_pile_that_takes_it_and_goes_back_from_one_that_does_not()
+        {
+            var board = StartRound();
+            var state = board.boardController.boardState;
+            var hint = FindCardMove(board, h => h.destination.type == Pile.Type.Tableau);
+            Assert.NotNull(hint);
+            Card card = hint.cards[0];
+            Pile source = state.GetPileForCard(card);
+            Pile destination = hint.destination;
+            Pile wrong = Enumerable.Range(0, state.tableauPileCount).Select(i => state.GetPile(Pile.Type.Tableau, i))
+                .First(p => p != source && p != destination && p.Count > 0 && !board.boardController.cardRules.CanAddCards(new System.Collections.Generic.List<Card> { card }, source, p));
+
+            Drag(CardObject(board, card), View(board).GetPileView(wrong).gameObject);
+            Assert.True(source.HasCard(card));
+
+            Drag(CardObject(board, card), View(board).GetPileView(destination).gameObject);
+            Assert.True(destination.HasCard(card));
+        }
+
+        [Fact]
+        public void Undo_takes_back_the_last_draw()
+        {
+            var board = StartRound();
+            var state = board.boardController.boardState;
+            TapDrawPile(board);
+            Assert.Equal(23, state.GetPile(Pile.Type.DeckDraw).Count);
+            Player.UiInspector.Tap(Button("UndoButton"));
+            Engine.Run(1f);
+            Assert.Equal(24, state.GetPile(Pile.Type.DeckDraw).Count);
+            Assert.Equal(0, state.GetPile(Pile.Type.DeckDiscard).Count);
+        }
+
+        [Fact]
+        public void Hint_button_shows_a_move()
+        {
+            var board = StartRound();
+            int hints = 0;
+            board.myBus.AddListener<BoardChannel.HintAnimationStart>(this, e => hints++);
+            Player.UiInspector.Tap(Button("HintButton"));
+            Engine.Run(1f);
+            Assert.Equal(1, hints);
+        }
+
+        [Fact]
+        public void Magic_turns_up_a_blocked_card_and_spends_one_magic()
+        {
+            var board = StartRound();
+            var state = board.boardController.boardState;
+            MagicManager magic = null;
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<MagicManager>>(this, e => magic = e.instance);
+            int before = magic.GetAvailableCurrency();
+            Assert.True(before > 0);
+            int faceDown = state.TableauCardCount(Card.Face.Down);
+            Player.UiInspector.Tap(Button("MagicButton"));
+            Engine.Run(3f);
+            Assert.Equal(before - 1, magic.GetAvailableCurrency());
+            Assert.Equal(faceDown - 1, state.TableauCardCount(Card.Face.Down));
+        }
+
+        [Fact]
+        public void The_AI_opponent_plays_its_own_board()
+        {
+            var board = StartRound();
+            var opponent = GameKlondikeBase.Instance.GetPlayerBoard(tournamentManager.GetCurrentTournamentModel() is TournamentModel t
+                ? Enumerable.Range(0, t.GetCurrentUserMatch().GetPlayerCount()).Select(i => t.GetCurrentUserMatch().GetPlayer(i)).First(p => !p.isLocalPlayer) : null);
+            Assert.NotNull(opponent);
+            var state = opponent.boardController.boardState;
+            Engine.Run(30f);
+            Assert.True(state.GetPile(Pile.Type.DeckDraw).Count < 24 || state.TableauCardCount(Card.Face.Down) < 21);
+            Assert.Equal(24, board.boardController.boardState.GetPile(Pile.Type.DeckDraw).Count);
+        }
+
+        [Fact]
+        public void Forfeit_ends_the_round_and_publishes_its_result()
+        {
+            var board = StartRound();
+            IEndGameResult result = null;
+            EventBus.Instance.AddListener<NavigationChannelTournament.TournamentRoundEnd>(this, e => result = e.gameResult);
+            GameKlondikeBase.Instance.UserForfeit();
+            Assert.True(Engine.RunUntil(() => result != null, 10f));
+            Assert.Equal(ResultType.Forfeit, result.GetResult());
+        }
+}
 }

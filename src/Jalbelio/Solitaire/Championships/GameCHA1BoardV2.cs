@@ -50,6 +50,8 @@ namespace Jalbelio.Solitaire.Championships {
 		public List<GameObject> opponentBoardComponents = new List<GameObject>();
 		public ScoreView userScoreView;
 		public ScoreView opponentScoreView;
+		public GameObject undoButton;
+		public GameObject magicButton;
 
 		[HideInInspector]
 		public List<GameObject> goToRelease = new List<GameObject>();
@@ -335,6 +337,17 @@ namespace Jalbelio.Solitaire.Championships {
 			}
 			if (opponentScoreView != null && GetFirstOpponentBoard() != null) {
 				opponentScoreView.AttachToBoardBus(GetFirstOpponentBoard());
+			}
+			// The user's undo, magic and draw deck stay locked until the modal's ButtonManager
+			// unlocks them at GameChannel.StartGame.
+			ButtonManager buttonManager = GetComponent<ButtonManager>();
+			if (buttonManager != null) {
+				buttonManager.AddButtons(new Dictionary<InputBlocker.BlockedComponent, GameObject> {
+					{ InputBlocker.BlockedComponent.Undo, undoButton },
+					{ InputBlocker.BlockedComponent.Magic, magicButton },
+					{ InputBlocker.BlockedComponent.DeckDraw, null },
+				});
+				buttonManager.Init(userBoard);
 			}
 			foreach (GameObject go in userBoardComponents) {
 				if (go != null) {
