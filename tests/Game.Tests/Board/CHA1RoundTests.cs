@@ -85,19 +85,25 @@ namespace Game.Tests.Board
             return ((Component)GameKlondikeBase.Instance).transform.Find("Buttons/" + name).gameObject;
         }
 
-        /// <summary>A drag held longer than a flick (a flick is taken as a tap).</summary>
-        private static void Drag(GameObject from, GameObject onto)
+        /// <summary>
+        /// A drag held longer than a flick (a flick is taken as a tap), moved until the card is
+        /// over the pile: the pointer moves on while the card lags behind it.
+        /// </summary>
+        private static void Drag(GameObject card, GameObject onto)
         {
             var corners = new Vector3[4];
             ((RectTransform)onto.transform).GetWorldCorners(corners);
-            var data = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = from.transform.position };
-            var dragged = UnityEngine.EventSystems.ExecuteEvents.GetEventHandler<UnityEngine.EventSystems.IDragHandler>(from);
+            Vector2 target = (corners[0] + corners[2]) * 0.5f;
+            var data = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = card.transform.position };
+            var dragged = UnityEngine.EventSystems.ExecuteEvents.GetEventHandler<UnityEngine.EventSystems.IDragHandler>(card);
             UnityEngine.EventSystems.ExecuteEvents.Execute(dragged, data, UnityEngine.EventSystems.ExecuteEvents.beginDragHandler);
             Engine.Run(0.5f);
-            var target = (Vector2)((corners[0] + corners[2]) * 0.5f);
-            data.delta = target - data.position;
-            data.position = target;
-            UnityEngine.EventSystems.ExecuteEvents.Execute(dragged, data, UnityEngine.EventSystems.ExecuteEvents.dragHandler);
+            for (int i = 0; i < 10 && Vector2.Distance(card.transform.position, target) > 1f; i++)
+            {
+                data.delta = (target - (Vector2)card.transform.position) * 0.5f;
+                data.position += data.delta;
+                UnityEngine.EventSystems.ExecuteEvents.Execute(dragged, data, UnityEngine.EventSystems.ExecuteEvents.dragHandler);
+            }
             UnityEngine.EventSystems.ExecuteEvents.Execute(dragged, data, UnityEngine.EventSystems.ExecuteEvents.endDragHandler);
             Engine.Run(1f);
         }
