@@ -48,9 +48,10 @@ namespace Game.Tests.Board
             return GameKlondikeBase.Instance.GetUserBoard();
         }
 
-        private Jalbelio.BoardV2.SolitaireBoardModel StartRound()
+        private Jalbelio.BoardV2.SolitaireBoardModel StartRound(bool freshData = true, int shuffleId = -1)
         {
-            BootToMainMenu();
+            BootToMainMenu(freshData);
+            UnityEngine.Object.FindObjectOfType<ShuffleManager>().forceShuffleId = shuffleId;
             tournamentManager.StartNewTournament();
             return OpenRound();
         }
@@ -223,14 +224,31 @@ namespace Game.Tests.Board
         }
 
         [Fact]
-        public void Forfeit_ends_the_round_and_publishes_its_result()
+        public void Quitting_through_the_quit_screen_forfeits_the_round_and_publishes_its_result()
         {
             var board = StartRound();
             IEndGameResult result = null;
             EventBus.Instance.AddListener<NavigationChannelTournament.TournamentRoundEnd>(this, e => result = e.gameResult);
-            GameKlondikeBase.Instance.UserForfeit();
+            Input.PressKey(KeyCode.Escape);
+            Engine.Run(1f);
+            var quitScreen = UnityEngine.Object.FindObjectOfType<QuitScreenViewModel>();
+            Assert.NotNull(quitScreen);
+            Player.UiInspector.Tap(quitScreen.transform.Find("RibbonBackground/QuitButton").gameObject);
             Assert.True(Engine.RunUntil(() => result != null, 10f));
             Assert.Equal(ResultType.Forfeit, result.GetResult());
+        }
+
+        [Fact]
+        public void An_unfinished_round_is_saved_and_resumed_after_a_restart()
+        {
+            var board = StartRound(shuffleId: 4242);
+            for (int i = 0; i < 3; i++) TapDrawPile(board);
+            Engine.Broadcast("OnApplicationPause", true);
+
+            board = StartRound(freshData: false, shuffleId: 4242);
+            var state = board.boardController.boardState;
+            Assert.Equal(21, state.GetPile(Pile.Type.DeckDraw).Count);
+            Assert.Equal(3, state.GetPile(Pile.Type.DeckDiscard).Count);
         }
 }
 }
