@@ -250,5 +250,52 @@ namespace Game.Tests.Board
             Assert.Equal(21, state.GetPile(Pile.Type.DeckDraw).Count);
             Assert.Equal(3, state.GetPile(Pile.Type.DeckDiscard).Count);
         }
+
+        [Fact]
+        public void A_card_sent_first_to_a_foundation_scores_the_first_sent_bonus()
+        {
+            var board = StartRound();
+            var opponent = GameKlondikeBase.Instance.GetPlayerBoard(((TournamentModel)tournamentManager.GetCurrentTournamentModel()).GetCurrentUserMatch().GetPlayer(0).isLocalPlayer
+                ? ((TournamentModel)tournamentManager.GetCurrentTournamentModel()).GetCurrentUserMatch().GetPlayer(1)
+                : ((TournamentModel)tournamentManager.GetCurrentTournamentModel()).GetCurrentUserMatch().GetPlayer(0));
+            var hint = FindCardMove(board, h => h.destination.type == Pile.Type.Foundation);
+            Assert.NotNull(hint);
+            Card card = hint.cards[0];
+            bool opponentFirst = board.sharedManagers.bonusManager.HasOpponentScoredFirst(card, board);
+            long before = board.managers.playerGameData.Score;
+            Player.UiInspector.Tap(CardObject(board, card));
+            Engine.Run(1f);
+            Assert.Equal(before + (opponentFirst ? 1 : 2), board.managers.playerGameData.Score);
+            Assert.True(opponentFirst || board.sharedManagers.bonusManager.HasOpponentScoredFirst(card, opponent));
+        }
+
+        [Fact]
+        public void With_no_card_face_down_the_round_wins_itself()
+        {
+            var board = StartRound();
+            IEndGameResult result = null;
+            EventBus.Instance.AddListener<NavigationChannelTournament.TournamentRoundEnd>(this, e => result = e.gameResult);
+            // A late position: the stock is played out and every tableau card is face up, one
+            // suit a pile from king down to ace.
+            var state = board.boardController.boardState;
+            var piles = Enumerable.Range(0, state.tableauPileCount).Select(i => state.GetPile(Pile.Type.Tableau, i))
+                .Concat(new[] { state.GetPile(Pile.Type.DeckDraw), state.GetPile(Pile.Type.DeckDiscard) }).ToList();
+            var cards = piles.SelectMany(p => p.cards).ToList();
+            foreach (var pile in piles) { pile.RemoveCards(new System.Collections.Generic.List<Card>(pile.cards)); pile.localCardPositionsAreDirty = pile.heightIsDirty = true; }
+            var last = cards.OrderBy(c => c.AsPlayingCard.value).First();
+            foreach (var suit in cards.GroupBy(c => c.AsPlayingCard.suit).Select((g, i) => new { g, i }))
+                foreach (Card card in suit.g.OrderByDescending(c => c.AsPlayingCard.value).Where(c => c != last))
+                {
+                    card.face = Card.Face.Up;
+                    state.GetPile(Pile.Type.Tableau, suit.i).AddCard(card);
+                }
+            state.GetPile(Pile.Type.DeckDraw).AddCard(last);
+            last.face = Card.Face.Down;
+            View(board).DistributeCardsToPiles();
+            TapDrawPile(board);
+            Assert.True(Engine.RunUntil(() => result != null, 60f));
+            Assert.True(result.IsAnyWin());
+            Assert.Equal(52, Enumerable.Range(0, 4).Sum(i => board.boardController.boardState.GetPile(Pile.Type.Foundation, i).Count));
+        }
 }
 }

@@ -229,6 +229,8 @@ namespace Jalbelio.Solitaire.Championships {
 			bool isUser = player.isLocalPlayer;
 			SolitaireBoardModel board = new SolitaireBoardModel(isUser ? SolitaireBoardModel.AnimatorType.Animated : SolitaireBoardModel.AnimatorType.Opponent);
 			board.player = player;
+			// An AI player's board is an opponent board, not a second local one.
+			player.isUsingOpponentBoard = !isUser;
 			if (!board.OneWayFoundationsEnabled()) {
 				board.boardController.cardRules = new KlondikeCardRules();
 			} else {
