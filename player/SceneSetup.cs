@@ -32,6 +32,9 @@ namespace Player
             ResourceFolders.Use(null);
             ResourceFolders.Roots.InsertRange(0, Array.ConvertAll(folders, f => System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", f)));
             ResetStatics(System.Reflection.Assembly.Load("Game"));
+            // The old scene's listeners and sticky events go with it (the bus may have been made
+            // before the first boot).
+            Jalbelio.Events.EventBus.Instance.ClearAllEventListeners();
             BuildRoots(game);
             UnityEngine.SceneManagement.SceneManager.sceneBuilder = scene => BuildRoots(game);
         }
@@ -128,11 +131,28 @@ namespace Player
             ["detective"] = new[] { "ShuffleManager" },
         };
 
+        /// <summary>The slots that the starter's object holds in the game's scene (the Detective Magic debug scene's buttons).</summary>
+        public static readonly Dictionary<string, string[]> StarterSlots = new Dictionary<string, string[]>
+        {
+            ["detective"] = new[] { "board_magic_button", "board_powerup_undo" },
+        };
+
         private static void AddStarter(string game)
         {
             if (GameRoots.TryGetValue(game, out var roots))
                 foreach (var root in roots) Add(new GameObject(root.Substring(root.LastIndexOf('.') + 1)), root);
-            Add(new GameObject("NavigationStarter"), Starters[game]);
+            var starter = new GameObject("NavigationStarter");
+            if (StarterSlots.TryGetValue(game, out var slots))
+            {
+                foreach (var label in slots)
+                {
+                    var slot = new GameObject(label);
+                    slot.transform.SetParent(starter.transform);
+                    var component = Add(slot, "Slot");
+                    component.GetType().GetField("labels").SetValue(component, new[] { label });
+                }
+            }
+            Add(starter, Starters[game]);
         }
 
         private static Component Add(GameObject go, string typeName)
