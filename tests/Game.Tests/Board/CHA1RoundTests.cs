@@ -1,0 +1,301 @@
+using System;
+using System.IO;
+using System.Linq;
+using AlraVex;
+using GameServer;
+using Jalbelio.BoardV2;
+using Jalbelio.Events;
+using Jalbelio.Framework.Modules;
+using Jalbelio.Navigation;
+using Card = Jalbelio.BoardV2.Card;
+using SolitaireBoardView = Jalbelio.BoardV2.SolitaireBoardView;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Game.Tests.Board
+{
+    /// <summary>
+    /// The CHA1 round, as the player runs it: the game boots to its main menu, a tournament is
+    /// started, and the round screen is opened through the navigation channel as the flow does.
+    /// </summary>
+    public class CHA1RoundTests
+    {
+        private BaseTournamentManager tournamentManager;
+
+        private void BootToMainMenu(bool freshData = true)
+        {
+            // The game's socket loops are async void: left on xunit's context, the test would wait
+            // for them to end.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            if (freshData)
+                Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "board-tests-" + Guid.NewGuid().ToString("N")));
+            ServerHost.Start();
+            // A returning user: the first-start practice match is behind them.
+            PlayerPrefs.Reload();
+            MHPlayerPrefs.SetPref("ftue_4_fin_main", 1);
+            PlayerPrefs.Save();
+            Player.SceneSetup.Boot("cha1");
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<BaseTournamentManager>>(this, e => tournamentManager = e.instance);
+            Assert.True(Engine.RunUntil(() => tournamentManager != null));
+            Engine.Run(2f);
+        }
+
+        private static Jalbelio.BoardV2.SolitaireBoardModel OpenRound()
+        {
+            EventBus.Instance.Publish(new NavigationChannel.Open(new DrabeLia.TournamentRoundScreen(Manager.ScreenType.Screen)));
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
+            return GameKlondikeBase.Instance.GetUserBoard();
+        }
+
+        private Jalbelio.BoardV2.SolitaireBoardModel StartRound(bool freshData = true, int shuffleId = -1)
+        {
+            BootToMainMenu(freshData);
+            UnityEngine.Object.FindObjectOfType<ShuffleManager>().forceShuffleId = shuffleId;
+            tournamentManager.StartNewTournament();
+            return OpenRound();
+        }
+
+        [Fact]
+        public void Round_is_dealt_from_the_tournament_shuffle()
+        {
+            var board = StartRound();
+            var state = board.boardController.boardState;
+            Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7 }, Enumerable.Range(0, state.tableauPileCount).Select(i => state.GetPile(Pile.Type.Tableau, i).Count));
+            Assert.Equal(24, state.GetPile(Pile.Type.DeckDraw).Count);
+        }
+    
+        private static SolitaireBoardView View(Jalbelio.BoardV2.SolitaireBoardModel board)
+        {
+            return GameKlondikeBase.Instance.GetBoardView(board);
+        }
+
+        private static GameObject CardObject(Jalbelio.BoardV2.SolitaireBoardModel board, Card card)
+        {
+            return View(board).GetCardView(card).gameObject;
+        }
+
+        private static void TapDrawPile(Jalbelio.BoardV2.SolitaireBoardModel board)
+        {
+            Player.UiInspector.Tap(View(board).GetPileView(board.boardController.boardState.GetPile(Pile.Type.DeckDraw)).gameObject);
+            Engine.Run(1f);
+        }
+
+        private static GameObject Button(string name)
+        {
+            return ((Component)GameKlondikeBase.Instance).transform.Find("Buttons/" + name).gameObject;
+        }
+
+        /// <summary>
+        /// A drag held longer than a flick (a flick is taken as a tap), moved until the card is
+        /// over the pile: the pointer moves on while the card lags behind it.
+        /// </summary>
+        private static void Drag(GameObject card, GameObject onto)
+        {
+            var corners = new Vector3[4];
+            ((RectTransform)onto.transform).GetWorldCorners(corners);
+            Vector2 target = (corners[0] + corners[2]) * 0.5f;
+            var data = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = card.transform.position };
+            var dragged = UnityEngine.EventSystems.ExecuteEvents.GetEventHandler<UnityEngine.EventSystems.IDragHandler>(card);
+            UnityEngine.EventSystems.ExecuteEvents.Execute(dragged, data, UnityEngine.EventSystems.ExecuteEvents.beginDragHandler);
+            Engine.Run(0.5f);
+            for (int i = 0; i < 10 && Vector2.Distance(card.transform.position, target) > 1f; i++)
+            {
+                data.delta = (target - (Vector2)card.transform.position) * 0.5f;
+                data.position += data.delta;
+                UnityEngine.EventSystems.ExecuteEvents.Execute(dragged, data, UnityEngine.EventSystems.ExecuteEvents.dragHandler);
+            }
+            UnityEngine.EventSystems.ExecuteEvents.Execute(dragged, data, UnityEngine.EventSystems.ExecuteEvents.endDragHandler);
+            Engine.Run(1f);
+        }
+
+        /// <summary>A card move the hint strategy finds, drawing from the stock until there is one.</summary>
+        private static Jalbelio.BoardV2.Hint.Hint FindCardMove(Jalbelio.BoardV2.SolitaireBoardModel board, Func<Jalbelio.BoardV2.Hint.Hint, bool> wanted)
+        {
+            for (int i = 0; i < 60; i++)
+            {
+                var hint = board.managers.hintManager.strategy.GetAvailableHint() as Jalbelio.BoardV2.Hint.Hint;
+                if (hint != null && hint.type == HintPowerUp.HintType.CardMove && wanted(hint)) return hint;
+                TapDrawPile(board);
+            }
+            return null;
+        }
+
+        [Fact]
+        public void Stock_draws_one_card_to_the_discard_and_a_tap_on_the_empty_stock_resets_it()
+        {
+            var board = StartRound();
+            var state = board.boardController.boardState;
+            TapDrawPile(board);
+            Assert.Equal(23, state.GetPile(Pile.Type.DeckDraw).Count);
+            Assert.Equal(1, state.GetPile(Pile.Type.DeckDiscard).Count);
+
+            while (state.GetPile(Pile.Type.DeckDraw).Count > 0) TapDrawPile(board);
+            int discarded = state.GetPile(Pile.Type.DeckDiscard).Count;
+            TapDrawPile(board);
+            Assert.Equal(discarded - 1, state.GetPile(Pile.Type.DeckDraw).Count);
+            Assert.Equal(1, state.GetPile(Pile.Type.DeckDiscard).Count);
+        }
+
+        [Fact]
+        public void Tapping_a_card_moves_it_where_it_fits()
+        {
+            var board = StartRound();
+            var hint = FindCardMove(board, h => true);
+            Assert.NotNull(hint);
+            Card card = hint.cards[0];
+            Pile destination = hint.destination;
+            Player.UiInspector.Tap(CardObject(board, card));
+            Engine.Run(1f);
+            Assert.True(destination.HasCard(card));
+        }
+
+        [Fact]
+        public void A_dragged_card_lands_on_a_pile_that_takes_it_and_goes_back_from_one_that_does_not()
+        {
+            var board = StartRound();
+            var state = board.boardController.boardState;
+            var hint = FindCardMove(board, h => h.destination.type == Pile.Type.Tableau);
+            Assert.NotNull(hint);
+            Card card = hint.cards[0];
+            Pile source = state.GetPileForCard(card);
+            Pile destination = hint.destination;
+            Pile wrong = Enumerable.Range(0, state.tableauPileCount).Select(i => state.GetPile(Pile.Type.Tableau, i))
+                .First(p => p != source && p != destination && p.Count > 0 && !board.boardController.cardRules.CanAddCards(new System.Collections.Generic.List<Card> { card }, source, p));
+
+            Drag(CardObject(board, card), View(board).GetPileView(wrong).gameObject);
+            Assert.True(source.HasCard(card));
+
+            Drag(CardObject(board, card), View(board).GetPileView(destination).gameObject);
+            Assert.True(destination.HasCard(card));
+        }
+
+        [Fact]
+        public void Undo_takes_back_the_last_draw()
+        {
+            var board = StartRound();
+            var state = board.boardController.boardState;
+            TapDrawPile(board);
+            Assert.Equal(23, state.GetPile(Pile.Type.DeckDraw).Count);
+            Player.UiInspector.Tap(Button("UndoButton"));
+            Engine.Run(1f);
+            Assert.Equal(24, state.GetPile(Pile.Type.DeckDraw).Count);
+            Assert.Equal(0, state.GetPile(Pile.Type.DeckDiscard).Count);
+        }
+
+        [Fact]
+        public void Hint_button_shows_a_move()
+        {
+            var board = StartRound();
+            int hints = 0;
+            board.myBus.AddListener<BoardChannel.HintAnimationStart>(this, e => hints++);
+            Player.UiInspector.Tap(Button("HintButton"));
+            Engine.Run(1f);
+            Assert.Equal(1, hints);
+        }
+
+        [Fact]
+        public void Magic_turns_up_a_blocked_card_and_spends_one_magic()
+        {
+            var board = StartRound();
+            var state = board.boardController.boardState;
+            MagicManager magic = null;
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<MagicManager>>(this, e => magic = e.instance);
+            int before = magic.GetAvailableCurrency();
+            Assert.True(before > 0);
+            int faceDown = state.TableauCardCount(Card.Face.Down);
+            Player.UiInspector.Tap(Button("MagicButton"));
+            Engine.Run(3f);
+            Assert.Equal(before - 1, magic.GetAvailableCurrency());
+            Assert.Equal(faceDown - 1, state.TableauCardCount(Card.Face.Down));
+        }
+
+        [Fact]
+        public void The_AI_opponent_plays_its_own_board()
+        {
+            var board = StartRound();
+            var opponent = GameKlondikeBase.Instance.GetPlayerBoard(tournamentManager.GetCurrentTournamentModel() is TournamentModel t
+                ? Enumerable.Range(0, t.GetCurrentUserMatch().GetPlayerCount()).Select(i => t.GetCurrentUserMatch().GetPlayer(i)).First(p => !p.isLocalPlayer) : null);
+            Assert.NotNull(opponent);
+            var state = opponent.boardController.boardState;
+            Engine.Run(30f);
+            Assert.True(state.GetPile(Pile.Type.DeckDraw).Count < 24 || state.TableauCardCount(Card.Face.Down) < 21);
+            Assert.Equal(24, board.boardController.boardState.GetPile(Pile.Type.DeckDraw).Count);
+        }
+
+        [Fact]
+        public void Quitting_through_the_quit_screen_forfeits_the_round_and_publishes_its_result()
+        {
+            var board = StartRound();
+            IEndGameResult result = null;
+            EventBus.Instance.AddListener<NavigationChannelTournament.TournamentRoundEnd>(this, e => result = e.gameResult);
+            Input.PressKey(KeyCode.Escape);
+            Engine.Run(1f);
+            var quitScreen = UnityEngine.Object.FindObjectOfType<QuitScreenViewModel>();
+            Assert.NotNull(quitScreen);
+            Player.UiInspector.Tap(quitScreen.transform.Find("RibbonBackground/QuitButton").gameObject);
+            Assert.True(Engine.RunUntil(() => result != null, 10f));
+            Assert.Equal(ResultType.Forfeit, result.GetResult());
+        }
+
+        [Fact]
+        public void An_unfinished_round_is_saved_and_resumed_after_a_restart()
+        {
+            var board = StartRound(shuffleId: 4242);
+            for (int i = 0; i < 3; i++) TapDrawPile(board);
+            Engine.Broadcast("OnApplicationPause", true);
+
+            board = StartRound(freshData: false, shuffleId: 4242);
+            var state = board.boardController.boardState;
+            Assert.Equal(21, state.GetPile(Pile.Type.DeckDraw).Count);
+            Assert.Equal(3, state.GetPile(Pile.Type.DeckDiscard).Count);
+        }
+
+        [Fact]
+        public void A_card_sent_first_to_a_foundation_scores_the_first_sent_bonus()
+        {
+            var board = StartRound();
+            var opponent = GameKlondikeBase.Instance.GetPlayerBoard(((TournamentModel)tournamentManager.GetCurrentTournamentModel()).GetCurrentUserMatch().GetPlayer(0).isLocalPlayer
+                ? ((TournamentModel)tournamentManager.GetCurrentTournamentModel()).GetCurrentUserMatch().GetPlayer(1)
+                : ((TournamentModel)tournamentManager.GetCurrentTournamentModel()).GetCurrentUserMatch().GetPlayer(0));
+            var hint = FindCardMove(board, h => h.destination.type == Pile.Type.Foundation);
+            Assert.NotNull(hint);
+            Card card = hint.cards[0];
+            bool opponentFirst = board.sharedManagers.bonusManager.HasOpponentScoredFirst(card, board);
+            long before = board.managers.playerGameData.Score;
+            Player.UiInspector.Tap(CardObject(board, card));
+            Engine.Run(1f);
+            Assert.Equal(before + (opponentFirst ? 1 : 2), board.managers.playerGameData.Score);
+            Assert.True(opponentFirst || board.sharedManagers.bonusManager.HasOpponentScoredFirst(card, opponent));
+        }
+
+        [Fact]
+        public void With_no_card_face_down_the_round_wins_itself()
+        {
+            var board = StartRound();
+            IEndGameResult result = null;
+            EventBus.Instance.AddListener<NavigationChannelTournament.TournamentRoundEnd>(this, e => result = e.gameResult);
+            // A late position: the stock is played out and every tableau card is face up, one
+            // suit a pile from king down to ace.
+            var state = board.boardController.boardState;
+            var piles = Enumerable.Range(0, state.tableauPileCount).Select(i => state.GetPile(Pile.Type.Tableau, i))
+                .Concat(new[] { state.GetPile(Pile.Type.DeckDraw), state.GetPile(Pile.Type.DeckDiscard) }).ToList();
+            var cards = piles.SelectMany(p => p.cards).ToList();
+            foreach (var pile in piles) { pile.RemoveCards(new System.Collections.Generic.List<Card>(pile.cards)); pile.localCardPositionsAreDirty = pile.heightIsDirty = true; }
+            var last = cards.OrderBy(c => c.AsPlayingCard.value).First();
+            foreach (var suit in cards.GroupBy(c => c.AsPlayingCard.suit).Select((g, i) => new { g, i }))
+                foreach (Card card in suit.g.OrderByDescending(c => c.AsPlayingCard.value).Where(c => c != last))
+                {
+                    card.face = Card.Face.Up;
+                    state.GetPile(Pile.Type.Tableau, suit.i).AddCard(card);
+                }
+            state.GetPile(Pile.Type.DeckDraw).AddCard(last);
+            last.face = Card.Face.Down;
+            View(board).DistributeCardsToPiles();
+            TapDrawPile(board);
+            Assert.True(Engine.RunUntil(() => result != null, 60f));
+            Assert.True(result.IsAnyWin());
+            Assert.Equal(52, Enumerable.Range(0, 4).Sum(i => board.boardController.boardState.GetPile(Pile.Type.Foundation, i).Count));
+        }
+}
+}
