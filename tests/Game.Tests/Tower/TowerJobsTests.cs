@@ -48,6 +48,8 @@ namespace Game.Tests.Tower
             Assert.Contains(items, i => i.StartsWith("modern_"));
             Assert.Contains(items, i => i.EndsWith("_ladder"));
             Assert.DoesNotContain(items, i => i.StartsWith("default_"));
+            // The floor's post sign shows its number.
+            Assert.Equal(floor.floorNumber.ToString(), floor.GetComponentInChildren<TowerFloorNumberText>().GetComponent<UnityEngine.UI.Text>().text);
         }
 
         [Fact]
