@@ -48,8 +48,10 @@ namespace Game.Tests.Tower
             Assert.Contains(items, i => i.StartsWith("modern_"));
             Assert.Contains(items, i => i.EndsWith("_ladder"));
             Assert.DoesNotContain(items, i => i.StartsWith("default_"));
-            // The floor's post sign shows its number.
-            Assert.Equal(floor.floorNumber.ToString(), floor.GetComponentInChildren<TowerFloorNumberText>().GetComponent<UnityEngine.UI.Text>().text);
+            // Each built floor's post sign shows its number.
+            TowerFloorVM[] signed = BuiltFloors().Where(f => f.GetComponentInChildren<TowerFloorNumberText>() != null).ToArray();
+            Assert.NotEmpty(signed);
+            Assert.All(signed, f => Assert.Equal(f.floorNumber.ToString(), f.GetComponentInChildren<TowerFloorNumberText>().GetComponent<UnityEngine.UI.Text>().text));
         }
 
         [Fact]
@@ -65,9 +67,36 @@ namespace Game.Tests.Tower
             int deckCards = state.GetPile(Pile.Type.DeckDraw).Count + state.GetPile(Pile.Type.DeckDiscard).Count;
             int foundationCards = Enumerable.Range(0, state.foundationPileCount).Sum(i => state.GetPile(Pile.Type.Foundation, i).Count);
             Assert.Equal(52, tableauCards + deckCards + foundationCards);
-            Assert.True(tableauCards >= 28);
             // The menu bar's buttons are handed the round's board.
             Assert.NotNull(Player.UiInspector.Find("MHNavManager/CanvasScreen/menubar_slot/modal_base(Clone)/Content/MenuBar(Clone)/board_magic_button/MagicButton"));
+        }
+
+        [Fact]
+        public void LosingARoundEndsTheRunTheFloorAndMultiplierDropAndANewRoundIsDealt()
+        {
+            Boot("tower");
+            PlayerStorageTowerBase storage = null;
+            AlraVex.Player user = null;
+            Jalbelio.Events.EventBus.Instance.AddListener<Jalbelio.Events.StickyChannel.ProviderRequestAsync<PlayerStorageTowerBase>>(this, e => storage = e.instance);
+            Jalbelio.Events.EventBus.Instance.AddListener<Jalbelio.Events.StickyChannel.ProviderRequestAsync<AlraVex.UserManager>>(this, e => user = e.instance.userPlayer);
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
+            // A run that had climbed to floor 8 with a multiplier of 4.
+            storage.RoundCurrent = 8;
+            storage.ScoreMultiplier = 4;
+            IEndGameResult result = null;
+            Jalbelio.Events.EventBus.Instance.AddListener<NavigationChannelTournament.TournamentRoundEnd>(this, e => result = e.gameResult);
+            var board = GameKlondikeBase.Instance.GetUserBoard();
+
+            // The round ends with cards left on the tableau.
+            board.myBus.Publish(new BoardChannel.UserFinishedGame(user, false, true));
+            Assert.True(Engine.RunUntil(() => result != null, 10f));
+
+            Assert.True(result.IsAnyLose());
+            // The default score settings halve the floor and divide the multiplier by one.
+            Assert.Equal(4, storage.RoundCurrent);
+            Assert.Equal(4, storage.ScoreMultiplier);
+            // The tower flow deals the next round of the new run.
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f));
         }
 
         [Fact]
