@@ -38,7 +38,7 @@ namespace Game.Tests.Tower
         public void TheStartOpensTheTowerScreenWithFloorsBuiltFromTheBuildData()
         {
             Boot("tower");
-            Assert.True(Engine.RunUntil(() => BuiltFloors().Length > 0, 20f));
+            Assert.True(Engine.RunUntil(() => BuiltFloors().Any(f => f.GetComponentInChildren<TowerFloorNumberText>() != null), 20f));
 
             Assert.NotNull(Player.UiInspector.Find("MHNavManager/CanvasScreen/modal_slot/modal_base(Clone)/Content/TowerModal(Clone)/Tower"));
             TowerFloorVM floor = BuiltFloors().First();
@@ -86,6 +86,7 @@ namespace Game.Tests.Tower
             IEndGameResult result = null;
             Jalbelio.Events.EventBus.Instance.AddListener<NavigationChannelTournament.TournamentRoundEnd>(this, e => result = e.gameResult);
             var board = GameKlondikeBase.Instance.GetUserBoard();
+            TowerVM tower = UnityEngine.Object.FindObjectOfType<TowerVM>();
 
             // The round ends with cards left on the tableau.
             board.myBus.Publish(new BoardChannel.UserFinishedGame(user, false, true));
@@ -95,8 +96,11 @@ namespace Game.Tests.Tower
             // The default score settings halve the floor and divide the multiplier by one.
             Assert.Equal(4, storage.RoundCurrent);
             Assert.Equal(4, storage.ScoreMultiplier);
-            // The tower flow deals the next round of the new run.
+            // The tower screen closes after the end transition, the start flow opens a new tower
+            // and deals the next round of the new run.
             Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f));
+            Assert.True(tower == null);
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<TowerVM>());
         }
 
         [Fact]
