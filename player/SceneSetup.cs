@@ -32,6 +32,9 @@ namespace Player
             ResourceFolders.Use(null);
             ResourceFolders.Roots.InsertRange(0, Array.ConvertAll(folders, f => System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", f)));
             ResetStatics(System.Reflection.Assembly.Load("Game"));
+            // The old scene's listeners and sticky events go with it (the bus may have been made
+            // before the first boot).
+            Jalbelio.Events.EventBus.Instance.ClearAllEventListeners();
             BuildRoots(game);
             UnityEngine.SceneManagement.SceneManager.sceneBuilder = scene => BuildRoots(game);
         }
@@ -86,6 +89,8 @@ namespace Player
             new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
             // The boards' one-frame waits and animation queues.
             Add(new GameObject("AnimationQueueManager"), "Jalbelio.BoardV2.AnimationQueueManager");
+            // The sound settings and players the volume button and the game's sounds ask for.
+            Add(new GameObject("SoundManager"), "SoundManager");
             BuildNavigationRoots();
             AddStarter(game);
         }

@@ -194,6 +194,9 @@ namespace Game.Tests.CHA1
         {
             var tournament = (TournamentModel)Tournaments().GetCurrentTournamentModel();
             PlayRound(tournament, 5, 12);
+            // The leaderboard comes first; its play button leads to the next tournament's start.
+            Assert.True(WaitFor("LeaderboardModal"));
+            Tap("StartTournament/PlayButton");
             Assert.True(WaitFor("LeaderboardLose"));
             Assert.Equal(1, tournament.GetRoundNumber());
             Assert.False(Tournaments().IsTournamentStarted());
@@ -231,6 +234,112 @@ namespace Game.Tests.CHA1
             Assert.True(Tournaments().GetCooldownSecondsRemained() > 0);
             Assert.True(TapStart());
             Assert.Equal(diamonds, Balance<Currency.Diamonds>());
+        }
+    
+        /// <summary>A player back after the tutorial: the start flow goes to the main menu.</summary>
+        private void AsReturningPlayer()
+        {
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<Jalbelio.Framework.FTUE.IFtueStorage>>(this, e => e.instance.SetFinished(true, "main"));
+            Assert.True(WaitFor("MainMenuPrefab"));
+            Engine.Run(1f);
+        }
+
+        [Fact]
+        public void MainMenuSettingsButtonOpensTheSettings()
+        {
+            AsReturningPlayer();
+            opened.Clear();
+            Tap("slot_settings_button/SettingsButton/Button");
+            Assert.True(WaitFor("SettingsModal", 5f));
+            Assert.Equal(new[] { "SettingsScreen" }, opened);
+        }
+
+        [Fact]
+        public void MainMenuLeaderboardButtonOpensTheLeaderboardWhosePlayButtonStartsATournament()
+        {
+            AsReturningPlayer();
+            opened.Clear();
+            Tap("Panel/leaderboard");
+            Assert.True(WaitFor("LeaderboardModal", 5f));
+            Assert.Equal("LeaderboardTournamentScreen", opened.First());
+            Tap("StartTournament/PlayButton");
+            Assert.True(Engine.RunUntil(() => opened.Contains("TournamentRoundScreen"), 20f));
+            Assert.True(Tournaments().IsTournamentStarted());
+        }
+
+        [Fact]
+        public void MainMenuPlayButtonStartsATournament()
+        {
+            AsReturningPlayer();
+            opened.Clear();
+            Tap("Panel/play");
+            // The quests changed since the last start (the server's first quests): their modal comes first.
+            Assert.True(WaitFor("QuestsV2Modal", 5f));
+            Tap("QuestsV2Modal(Clone)/CloseButton");
+            Assert.True(Engine.RunUntil(() => opened.Contains("TournamentRoundScreen"), 20f));
+            Assert.Equal(new[] { "QuestsScreen", "TournamentStartScreen", "TournamentTreeScreen", "TournamentRoundScreen" }, opened.Take(4));
+            Assert.True(Tournaments().IsTournamentStarted());
+        }
+
+        [Fact]
+        public void QuestsFromTheServerAdvanceWithWonRoundsAndPayTheirRewardOnce()
+        {
+            AsReturningPlayer();
+            Tap("quests_button/QuestsV2Btn");
+            Assert.True(WaitFor("QuestsV2Modal", 5f));
+            Assert.Equal("Round winner", Text("Quest0/QuestName"));
+            Assert.Equal("0/3", Text("Quest0/Button/Text"));
+            Tap("QuestsV2Modal(Clone)/CloseButton");
+
+            // Three rounds won: the tournament, each won round counted by the server.
+            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.ResetStack(new DrabeLia.TournamentMetaScreen()));
+            Assert.True(Engine.RunUntil(() => opened.Contains("TournamentRoundScreen"), 20f));
+            var tournament = (TournamentModel)Tournaments().GetCurrentTournamentModel();
+            PlayRound(tournament, 12, 7);
+            PlayRound(tournament, 12, 7);
+            PlayRound(tournament, 12, 7);
+            Assert.True(tournament.IsFinishedWithFinalePlayed());
+            int magic = Balance<Currency.Magic>();
+
+            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.Open(new DrabeLia.QuestsV2Screen()));
+            Assert.True(WaitFor("QuestsV2Modal", 5f));
+            Assert.Equal("Claim reward", Text("Quest0/Button/Text"));
+            Tap("Quest0/Button");
+            Engine.Run(2f);
+            Assert.Equal(magic + 2, Balance<Currency.Magic>());
+            Tap("Quest0/Button");
+            Engine.Run(2f);
+            Assert.Equal(magic + 2, Balance<Currency.Magic>());
+        }
+    
+        [Fact]
+        public void LeavingARoundThroughTheQuitScreenForfeitsIt()
+        {
+            var tournament = StartTournament();
+            Assert.True(Engine.RunUntil(() => opened.Last() == "GameStartScreen", 20f));
+            Engine.Run(5f);
+            opened.Clear();
+            Tap("game_modal/modal_base(Clone)/CloseModalButton");
+            Assert.True(WaitFor("QuitScreenModal", 5f));
+            Tap("/QuitButton");
+            Assert.True(WaitFor("MainMenuPrefab", 10f));
+            Assert.Equal(ResultType.Forfeit, Tournaments().GetGameResult().GetResult());
+            Assert.False(Tournaments().IsTournamentStarted());
+        }
+    
+        [Fact]
+        public void RateUsOpensTheStorePageWhenThePlayerLikesTheGame()
+        {
+            AsReturningPlayer();
+            // Opened by the game's code as a manual call does (a true argument).
+            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.Open(new DrabeLia.RateUsScreen(Jalbelio.Navigation.Manager.ScreenType.Modal), true));
+            Assert.True(WaitFor("RateUs", 5f));
+            Tap("Panel/yes_button");
+            Tap("Panel/yes_button");
+            Assert.Equal(ConfigManager.ConfigStore.GetFullStoreUrl(), Application.lastOpenedURL);
+            Assert.False(string.IsNullOrEmpty(Application.lastOpenedURL));
+            Engine.Run(2f);
+            Assert.False(Shows("RateUs"));
         }
     }
 }

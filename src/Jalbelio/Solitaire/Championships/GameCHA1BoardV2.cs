@@ -50,6 +50,8 @@ namespace Jalbelio.Solitaire.Championships {
 		public List<GameObject> opponentBoardComponents = new List<GameObject>();
 		public ScoreView userScoreView;
 		public ScoreView opponentScoreView;
+		public GameObject undoButton;
+		public GameObject magicButton;
 
 		[HideInInspector]
 		public List<GameObject> goToRelease = new List<GameObject>();
@@ -162,10 +164,12 @@ namespace Jalbelio.Solitaire.Championships {
 			historyDealer.DealCards();
 			yield return null;
 
+			// An AI board has one card view per suit on its foundations: only the user's cards
+			// are hidden before they fade in.
 			foreach (SolitaireBoardModel board in boards) {
 				boardViews[board].DistributeCardsToPiles();
-				board.boardAnimator.HideAllCards();
 			}
+			userBoard.boardAnimator.HideAllCards();
 			yield return null;
 
 			foreach (SolitaireBoardModel board in boards) {
@@ -225,6 +229,8 @@ namespace Jalbelio.Solitaire.Championships {
 			bool isUser = player.isLocalPlayer;
 			SolitaireBoardModel board = new SolitaireBoardModel(isUser ? SolitaireBoardModel.AnimatorType.Animated : SolitaireBoardModel.AnimatorType.Opponent);
 			board.player = player;
+			// An AI player's board is an opponent board, not a second local one.
+			player.isUsingOpponentBoard = !isUser;
 			if (!board.OneWayFoundationsEnabled()) {
 				board.boardController.cardRules = new KlondikeCardRules();
 			} else {
@@ -333,6 +339,17 @@ namespace Jalbelio.Solitaire.Championships {
 			}
 			if (opponentScoreView != null && GetFirstOpponentBoard() != null) {
 				opponentScoreView.AttachToBoardBus(GetFirstOpponentBoard());
+			}
+			// The user's undo, magic and draw deck stay locked until the modal's ButtonManager
+			// unlocks them at GameChannel.StartGame.
+			ButtonManager buttonManager = GetComponent<ButtonManager>();
+			if (buttonManager != null) {
+				buttonManager.AddButtons(new Dictionary<InputBlocker.BlockedComponent, GameObject> {
+					{ InputBlocker.BlockedComponent.Undo, undoButton },
+					{ InputBlocker.BlockedComponent.Magic, magicButton },
+					{ InputBlocker.BlockedComponent.DeckDraw, null },
+				});
+				buttonManager.Init(userBoard);
 			}
 			foreach (GameObject go in userBoardComponents) {
 				if (go != null) {
