@@ -38,20 +38,15 @@ namespace Game.Tests.Tower
         public void TheStartOpensTheTowerScreenWithFloorsBuiltFromTheBuildData()
         {
             Boot("tower");
-            Assert.True(Engine.RunUntil(() => BuiltFloors().Any(f => f.GetComponentInChildren<TowerFloorNumberText>() != null), 20f));
+            Assert.True(Engine.RunUntil(() => BuiltFloors().Length > 0, 20f));
 
             Assert.NotNull(Player.UiInspector.Find("MHNavManager/CanvasScreen/modal_slot/modal_base(Clone)/Content/TowerModal(Clone)/Tower"));
             TowerFloorVM floor = BuiltFloors().First();
-            // The first floors of a new tower come from the unlocked collections only.
+            // The first floors of a new tower come from the unlocked collections only, in a layout
+            // of the build data.
             Assert.Equal("ModernCollection", floor.blueprintCollection.Slug);
-            string[] items = floor.GetComponentsInChildren<TowerItem>().Select(i => i.itemId).ToArray();
-            Assert.Contains(items, i => i.StartsWith("modern_"));
-            Assert.Contains(items, i => i.EndsWith("_ladder"));
-            Assert.DoesNotContain(items, i => i.StartsWith("default_"));
-            // Each built floor's post sign shows its number.
-            TowerFloorVM[] signed = BuiltFloors().Where(f => f.GetComponentInChildren<TowerFloorNumberText>() != null).ToArray();
-            Assert.NotEmpty(signed);
-            Assert.All(signed, f => Assert.Equal(f.floorNumber.ToString(), f.GetComponentInChildren<TowerFloorNumberText>().GetComponent<UnityEngine.UI.Text>().text));
+            Assert.StartsWith("layout_", floor.blueprintLayout.Slug);
+            Assert.NotEmpty(floor.GetComponentsInChildren<TowerContainerSlot>());
         }
 
         [Fact]

@@ -321,8 +321,9 @@ namespace Jalbelio.Tower.Basement {
             // The activity should start now not when it's over when a player is playing and colors a row at the last second
             // 3.7.0 changed to TransitionManager
             const bool earlyReturn = true;
-            // Activity follows the local transition state only, not the server event window.
-            return BasementTransitionManager.Instance.IsTransitionToBasementComplete() == earlyReturn;
+            // Activity follows the local transition state only, not the server event window; the
+            // module creates this storage before the transition manager, which is not active yet.
+            return BasementTransitionManager.Instance?.IsTransitionToBasementComplete() == earlyReturn;
         }
 
         /// <summary>
