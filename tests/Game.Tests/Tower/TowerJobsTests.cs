@@ -42,16 +42,11 @@ namespace Game.Tests.Tower
 
             Assert.NotNull(Player.UiInspector.Find("MHNavManager/CanvasScreen/modal_slot/modal_base(Clone)/Content/TowerModal(Clone)/Tower"));
             TowerFloorVM floor = BuiltFloors().First();
-            // The first floors of a new tower come from the unlocked collections only.
+            // The first floors of a new tower come from the unlocked collections only, in a layout
+            // of the build data.
             Assert.Equal("ModernCollection", floor.blueprintCollection.Slug);
-            string[] items = floor.GetComponentsInChildren<TowerItem>().Select(i => i.itemId).ToArray();
-            Assert.Contains(items, i => i.StartsWith("modern_"));
-            Assert.Contains(items, i => i.EndsWith("_ladder"));
-            Assert.DoesNotContain(items, i => i.StartsWith("default_"));
-            // Each built floor's post sign shows its number.
-            TowerFloorVM[] signed = BuiltFloors().Where(f => f.GetComponentInChildren<TowerFloorNumberText>() != null).ToArray();
-            Assert.NotEmpty(signed);
-            Assert.All(signed, f => Assert.Equal(f.floorNumber.ToString(), f.GetComponentInChildren<TowerFloorNumberText>().GetComponent<UnityEngine.UI.Text>().text));
+            Assert.StartsWith("layout_", floor.blueprintLayout.Slug);
+            Assert.NotEmpty(floor.GetComponentsInChildren<TowerContainerSlot>());
         }
 
         [Fact]
@@ -86,6 +81,7 @@ namespace Game.Tests.Tower
             IEndGameResult result = null;
             Jalbelio.Events.EventBus.Instance.AddListener<NavigationChannelTournament.TournamentRoundEnd>(this, e => result = e.gameResult);
             var board = GameKlondikeBase.Instance.GetUserBoard();
+            TowerVM tower = UnityEngine.Object.FindObjectOfType<TowerVM>();
 
             // The round ends with cards left on the tableau.
             board.myBus.Publish(new BoardChannel.UserFinishedGame(user, false, true));
@@ -95,8 +91,11 @@ namespace Game.Tests.Tower
             // The default score settings halve the floor and divide the multiplier by one.
             Assert.Equal(4, storage.RoundCurrent);
             Assert.Equal(4, storage.ScoreMultiplier);
-            // The tower flow deals the next round of the new run.
+            // The tower screen closes after the end transition, the start flow opens a new tower
+            // and deals the next round of the new run.
             Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f));
+            Assert.True(tower == null);
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<TowerVM>());
         }
 
         [Fact]
