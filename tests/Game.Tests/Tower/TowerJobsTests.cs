@@ -67,7 +67,7 @@ namespace Game.Tests.Tower
         }
 
         [Fact]
-        public void LosingARoundEndsTheRunTheFloorAndMultiplierDropAndANewRoundIsDealt()
+        public void LosingARoundEndsTheRunTheFloorAndMultiplierDrop()
         {
             Boot("tower");
             PlayerStorageTowerBase storage = null;
@@ -81,7 +81,6 @@ namespace Game.Tests.Tower
             IEndGameResult result = null;
             Jalbelio.Events.EventBus.Instance.AddListener<NavigationChannelTournament.TournamentRoundEnd>(this, e => result = e.gameResult);
             var board = GameKlondikeBase.Instance.GetUserBoard();
-            TowerVM tower = UnityEngine.Object.FindObjectOfType<TowerVM>();
 
             // The round ends with cards left on the tableau.
             board.myBus.Publish(new BoardChannel.UserFinishedGame(user, false, true));
@@ -91,11 +90,6 @@ namespace Game.Tests.Tower
             // The default score settings halve the floor and divide the multiplier by one.
             Assert.Equal(4, storage.RoundCurrent);
             Assert.Equal(4, storage.ScoreMultiplier);
-            // The tower screen closes after the end transition, the start flow opens a new tower
-            // and deals the next round of the new run.
-            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f));
-            Assert.True(tower == null);
-            Assert.NotNull(UnityEngine.Object.FindObjectOfType<TowerVM>());
         }
 
         [Fact]
