@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using static Jalbelio.Events.PrivateChannel;
@@ -47,55 +48,19 @@ namespace AlraVex
         public CardValue Value
         {
             get { return _value; }
-            set
-            {
-                if (_value != value)
-                {
-                    var eve = new PropertyUpdate<CardValue>();
-                    eve.oldValue = _value;
-                    _value = value;
-                    eve.newValue = _value;
-                    eve.name = "value";
-                    eve.sender = this;
-                    myBus.Publish(eve);
-                }
-            }
+            set { Change(ref _value, value, "value"); }
         }
 
         public CardSuit Suit
         {
             get { return _suit; }
-            set
-            {
-                if (_suit != value)
-                {
-                    var eve = new PropertyUpdate<CardSuit>();
-                    eve.oldValue = _suit;
-                    _suit = value;
-                    eve.newValue = _suit;
-                    eve.name = "suit";
-                    eve.sender = this;
-                    myBus.Publish(eve);
-                }
-            }
+            set { Change(ref _suit, value, "suit"); }
         }
 
         public bool IsInteractable
         {
             get { return _interactable; }
-            set
-            {
-                if (_interactable != value)
-                {
-                    var eve = new PropertyUpdate<bool>();
-                    eve.oldValue = _interactable;
-                    _interactable = value;
-                    eve.newValue = _interactable;
-                    eve.name = "interactable";
-                    eve.sender = this;
-                    myBus.Publish(eve);
-                }
-            }
+            set { Change(ref _interactable, value, "interactable"); }
         }
 
         public bool IsFaceUp()
@@ -129,34 +94,13 @@ namespace AlraVex
             CardFace old = _face;
             _face = face;
 
-            var forView = new PropertyUpdateForView<CardFace>();
-            forView.oldValue = old;
-            forView.newValue = face;
-            forView.name = "face";
-            forView.sender = this;
-            forView.withAnimation = withAnimation;
-            myBus.Publish(forView);
-
-            var eve = new PropertyUpdate<CardFace>();
-            eve.oldValue = old;
-            eve.newValue = face;
-            eve.name = "face";
-            eve.sender = this;
-            myBus.Publish(eve);
+            Publish(new PropertyUpdateForView<CardFace> { withAnimation = withAnimation }, old, face, "face");
+            Publish(new PropertyUpdate<CardFace>(), old, face, "face");
         }
 
         public void SetHighlight(CardHighlight highlight)
         {
-            if (_highlight != highlight)
-            {
-                var eve = new PropertyUpdate<CardHighlight>();
-                eve.oldValue = _highlight;
-                _highlight = highlight;
-                eve.newValue = _highlight;
-                eve.name = "highlight";
-                eve.sender = this;
-                myBus.Publish(eve);
-            }
+            Change(ref _highlight, highlight, "highlight");
         }
 
         public bool IsHighlighted()
@@ -166,21 +110,37 @@ namespace AlraVex
 
         public void SetStarsTrail(CardStarsTrail starsTrail)
         {
-            if (_starsTrail != starsTrail)
-            {
-                var eve = new PropertyUpdate<CardStarsTrail>();
-                eve.oldValue = _starsTrail;
-                _starsTrail = starsTrail;
-                eve.newValue = _starsTrail;
-                eve.name = "stars_trail";
-                eve.sender = this;
-                myBus.Publish(eve);
-            }
+            Change(ref _starsTrail, starsTrail, "stars_trail");
         }
 
         public bool HasStarsTrail()
         {
             return _starsTrail == CardStarsTrail.STARS_TRAIL_ENABLED;
+        }
+
+        /// <summary>
+        /// Sets the field and publishes the change on myBus; setting the same value publishes
+        /// nothing.
+        /// </summary>
+        private void Change<T>(ref T field, T value, string name)
+        {
+            if (EqualityComparer<T>.Default.Equals(field, value))
+                return;
+            T old = field;
+            field = value;
+            Publish(new PropertyUpdate<T>(), old, value, name);
+        }
+
+        /// <summary>
+        /// Publishes under the event's own type (the bus dispatches on the exact type).
+        /// </summary>
+        private void Publish<TEvent, T>(TEvent eve, T oldValue, T newValue, string name) where TEvent : PropertyUpdate<T>
+        {
+            eve.oldValue = oldValue;
+            eve.newValue = newValue;
+            eve.name = name;
+            eve.sender = this;
+            myBus.Publish(eve);
         }
 
         public override string ToString()
