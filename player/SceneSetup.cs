@@ -128,7 +128,7 @@ namespace Player
         public static readonly Dictionary<string, string[]> GameRoots = new Dictionary<string, string[]>
         {
             ["cha1"] = new[] { "ShuffleManager", "StatsManager", "ApplicationManager", "AlraVex.TournamentWithoutCooldownManager", "AlraVex.OnlineUsersManager" },
-            ["tower"] = new[] { "ShuffleManager" },
+            ["tower"] = new[] { "ShuffleManager", "StatsManager" },
             ["bistro"] = new[] { "ShuffleManager" },
             ["detective"] = new[] { "ShuffleManager" },
         };

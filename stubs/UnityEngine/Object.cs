@@ -137,10 +137,12 @@ namespace UnityEngine
 
         internal IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) yield break;
+            // As in Unity, the object asked is searched whatever its state, and a child unless it is
+            // inactive itself (a floor is filled while hidden).
             yield return this;
             foreach (var child in m_Transform.children.ToArray())
-                foreach (var g in child.gameObject.SelfAndDescendants(includeInactive)) yield return g;
+                if (includeInactive || child.gameObject.activeSelf)
+                    foreach (var g in child.gameObject.SelfAndDescendants(includeInactive)) yield return g;
         }
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();

@@ -110,9 +110,9 @@ namespace Jalbelio.BoardV2
                 // An empty sender set means clickable.
                 return (blockedItems[item] == null || blockedItems[item].Count == 0);
             }
-            // A component that was never locked or disabled counts as not clickable, until an
-            // unlock has cleared all its senders.
-            return false; 
+            // A component that was never locked or disabled is clickable (the Tower stock is
+            // never locked before the first draw that empties it).
+            return true; 
         }
 
         private void CheckItemState(BlockedComponent item)

@@ -26,12 +26,38 @@ namespace Game.Tests.Tower
             // The game's endless async work (the persistent connection) must not be awaited by
             // the test framework's context at the end of a test.
             System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            // The same tower seed and deal in every run, whatever ran before.
+            UnityEngine.Random.InitState(1);
             Player.SceneSetup.Boot(game);
         }
 
         private static TowerFloorVM[] BuiltFloors()
         {
             return UnityEngine.Object.FindObjectsOfType<TowerFloorVM>().Where(f => f.blueprintLayout != null).ToArray();
+        }
+
+        private const string MenuBar = "MHNavManager/CanvasScreen/menubar_slot/modal_base(Clone)/Content/MenuBar(Clone)/";
+
+        /// <summary>The start, up to the first round dealt on the Tower board; the run's storage.</summary>
+        private PlayerStorageTowerBase StartRound()
+        {
+            Boot("tower");
+            PlayerStorageTowerBase storage = null;
+            Jalbelio.Events.EventBus.Instance.AddListener<Jalbelio.Events.StickyChannel.ProviderRequestAsync<PlayerStorageTowerBase>>(this, e => storage = e.instance);
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
+            Engine.Run(1f);
+            return storage;
+        }
+
+        private static Jalbelio.BoardV2.SolitaireBoardModel Board()
+        {
+            return GameKlondikeBase.Instance.GetUserBoard();
+        }
+
+        private static void TapDrawPile()
+        {
+            Player.UiInspector.Tap(GameKlondikeBase.Instance.GetBoardView(Board()).GetPileView(Board().boardController.boardState.GetPile(Pile.Type.DeckDraw)).gameObject);
+            Engine.Run(1f);
         }
 
         [Fact]
@@ -41,7 +67,7 @@ namespace Game.Tests.Tower
             Assert.True(Engine.RunUntil(() => BuiltFloors().Length > 0, 20f));
 
             Assert.NotNull(Player.UiInspector.Find("MHNavManager/CanvasScreen/modal_slot/modal_base(Clone)/Content/TowerModal(Clone)/Tower"));
-            TowerFloorVM floor = BuiltFloors().First();
+            TowerFloorVM floor = BuiltFloors().Single(f => f.floorNumber == 1);
             // The first floors of a new tower come from the unlocked collections only, in a layout
             // of the build data.
             Assert.Equal("ModernCollection", floor.blueprintCollection.Slug);
@@ -113,6 +139,95 @@ namespace Game.Tests.Tower
             GameObject magic = Player.UiInspector.Find("NavigationStarter/board_magic_button/DebugMagicButtonLarge");
             Assert.NotNull(magic);
             Assert.Same(GameKlondikeBase.Instance.GetUserBoard(), magic.GetComponent<Jalbelio.BoardV2.Magic.MagicButtonWithQuantityBoardV2>().myBoard);
+        }
+
+        [Fact]
+        public void ACardTappedToAFoundationScoresTheBaseScoreTimesTheRunsMultiplier()
+        {
+            PlayerStorageTowerBase storage = StartRound();
+            storage.ScoreMultiplier = 3;
+            var board = Board();
+            var state = board.boardController.boardState;
+            Card card = null;
+            Pile foundation = null;
+            for (int i = 0; i < 60 && card == null; i++)
+            {
+                var tops = Enumerable.Range(0, state.tableauPileCount).Select(p => state.GetPile(Pile.Type.Tableau, p)).Append(state.GetPile(Pile.Type.DeckDiscard))
+                    .Where(p => p.Count > 0).Select(p => (pile: p, card: p.GetLastCard()));
+                foreach (var top in tops)
+                    foreach (var f in Enumerable.Range(0, state.foundationPileCount).Select(p => state.GetPile(Pile.Type.Foundation, p)))
+                        if (card == null && board.boardController.cardRules.CanAddCards(new System.Collections.Generic.List<Card> { top.card }, top.pile, f)) { card = top.card; foundation = f; }
+                if (card == null) TapDrawPile();
+            }
+            Assert.NotNull(card);
+            long before = storage.ScoreCurrentMemory;
+
+            Player.UiInspector.Tap(GameKlondikeBase.Instance.GetBoardView(board).GetCardView(card).gameObject);
+            Engine.Run(1f);
+
+            Assert.True(foundation.HasCard(card));
+            // TowerScoreMHModule's fundation_base_score is 10.
+            Assert.Equal(before + 30, storage.ScoreCurrentMemory);
+            Assert.Equal((before + 30).ToString(), Player.UiInspector.Find(MenuBar + "slot_text_score_area/ScoreTextContainer/Text").GetComponent<UnityEngine.UI.Text>().text);
+        }
+
+        [Fact]
+        public void TheMenuBarsUndoAndMagicButtonsPlayOnTheTowerBoard()
+        {
+            StartRound();
+            var state = Board().boardController.boardState;
+            int stock = state.GetPile(Pile.Type.DeckDraw).Count;
+            TapDrawPile();
+            Assert.Equal(stock - 1, state.GetPile(Pile.Type.DeckDraw).Count);
+            Player.UiInspector.Tap(Player.UiInspector.Find(MenuBar + "board_powerup_undo/UndoButton"));
+            Engine.Run(1f);
+            Assert.Equal(stock, state.GetPile(Pile.Type.DeckDraw).Count);
+
+            int faceDown = state.TableauCardCount(Card.Face.Down);
+            Player.UiInspector.Tap(Player.UiInspector.Find(MenuBar + "board_magic_button/MagicButton"));
+            Engine.Run(3f);
+            Assert.Equal(faceDown - 1, state.TableauCardCount(Card.Face.Down));
+            Assert.Equal("4", Player.UiInspector.Find(MenuBar + "board_magic_button/MagicButton/Quantity").GetComponent<UnityEngine.UI.Text>().text);
+        }
+
+        [Fact]
+        public void AnIdleRoundShowsAHintByItself()
+        {
+            StartRound();
+            int hints = 0;
+            Board().myBus.AddListener<BoardChannel.HintAnimationStart>(this, e => hints++);
+            // The auto-hint's default wait is 6 s with moves available, 10 s without.
+            Assert.True(Engine.RunUntil(() => hints > 0, 20f));
+        }
+
+        [Fact]
+        public void WinningARoundBuildsTheNextFloorRunsTheElevatorAndUnlocksItsItems()
+        {
+            PlayerStorageTowerBase storage = StartRound();
+            int round = storage.RoundCurrent;
+            bool elevator = false;
+            Jalbelio.Events.EventBus.Instance.AddListener<TowerChannel.ElevatorUpFinished>(this, e => elevator = true);
+            var board = Board();
+
+            // The debug menu's "Win game": every playing card counted as sent.
+            board.managers.playerGameData.CardsSent = board.boardController.boardState.GetAllCards(Card.Type.PlayingCard).Count;
+            board.myBus.Publish(new BoardChannel.UserFinishedGame(board.player, false, true));
+            Assert.True(Engine.RunUntil(() => elevator, 30f), "elevator");
+
+            Assert.Equal(round + 1, storage.RoundCurrent);
+            TowerFloorVM floor = BuiltFloors().Single(f => f.floorNumber == round + 1);
+            Assert.StartsWith("layout_", floor.blueprintLayout.Slug);
+            // The floor of the unlocked item's collection, its slots filled with boxes.
+            Assert.Equal("DefaultCollection", floor.blueprintCollection.Slug);
+            Assert.Contains(floor.GetComponentsInChildren<TowerItem>(), i => i.isUnboxingContainer);
+            // The floor reached unlocks the achievement's item (AchievementCollection: floor 2,
+            // default_chair); the next round is dealt after the elevator and the new item is
+            // unboxed on the tower.
+            Jalbelio.CollectibleItems.CollectibleItemStorage<TowerCollectibleItem> items = null;
+            Jalbelio.Events.EventBus.Instance.AddListener<Jalbelio.Events.StickyChannel.ProviderRequestAsync<Jalbelio.CollectibleItems.CollectibleItemStorage<TowerCollectibleItem>>>(this, e => items = e.instance);
+            Assert.Equal(Jalbelio.CollectibleItems.CollectibleItem.Status.New, items.GetItem("default_chair").currentStatus);
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f), "next round");
+            Assert.True(Engine.RunUntil(() => floor.GetComponentsInChildren<TowerItem>().Any(i => i.itemId == "default_chair"), 10f), "unboxing");
         }
     }
 }
