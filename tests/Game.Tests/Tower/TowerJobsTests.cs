@@ -54,6 +54,15 @@ namespace Game.Tests.Tower
             return GameKlondikeBase.Instance.GetUserBoard();
         }
 
+        /// <summary>The debug menu's "Win game": every playing card counted as sent, the round finished.</summary>
+        private static Jalbelio.BoardV2.SolitaireBoardModel WinRound()
+        {
+            var board = Board();
+            board.managers.playerGameData.CardsSent = board.boardController.boardState.GetAllCards(Card.Type.PlayingCard).Count;
+            board.myBus.Publish(new BoardChannel.UserFinishedGame(board.player, false, true));
+            return board;
+        }
+
         private static void TapDrawPile()
         {
             Player.UiInspector.Tap(GameKlondikeBase.Instance.GetBoardView(Board()).GetPileView(Board().boardController.boardState.GetPile(Pile.Type.DeckDraw)).gameObject);
@@ -207,11 +216,7 @@ namespace Game.Tests.Tower
             int round = storage.RoundCurrent;
             bool elevator = false;
             Jalbelio.Events.EventBus.Instance.AddListener<TowerChannel.ElevatorUpFinished>(this, e => elevator = true);
-            var board = Board();
-
-            // The debug menu's "Win game": every playing card counted as sent.
-            board.managers.playerGameData.CardsSent = board.boardController.boardState.GetAllCards(Card.Type.PlayingCard).Count;
-            board.myBus.Publish(new BoardChannel.UserFinishedGame(board.player, false, true));
+            var board = WinRound();
             Assert.True(Engine.RunUntil(() => elevator, 30f), "elevator");
 
             Assert.Equal(round + 1, storage.RoundCurrent);
@@ -228,6 +233,42 @@ namespace Game.Tests.Tower
             Assert.Equal(Jalbelio.CollectibleItems.CollectibleItem.Status.New, items.GetItem("default_chair").currentStatus);
             Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f), "next round");
             Assert.True(Engine.RunUntil(() => floor.GetComponentsInChildren<TowerItem>().Any(i => i.itemId == "default_chair"), 10f), "unboxing");
+        }
+
+        [Fact]
+        public void TheMenuBarsMenuButtonOpensTheMenuWhoseSettingsSwitchTheAutoHint()
+        {
+            StartRound();
+            const string Modal = "MHNavManager/CanvasModal/modal_slot/modal_base(Clone)/Content/";
+            bool autoHint = AlraVex.UserProfileSettings.AutoHintSetting;
+            Player.UiInspector.Tap(Player.UiInspector.Find(MenuBar + "slot_menubar_menu_button/MenuModalButton"));
+            Engine.Run(2f);
+            Player.UiInspector.Tap(Player.UiInspector.Find(Modal + "MenuModal(Clone)/Settings"));
+            Engine.Run(2f);
+            Player.UiInspector.Tap(Player.UiInspector.Find(Modal + "SettingsModal(Clone)/AutoHint/auto_hint_toggle/Switch"));
+            Engine.Run(1f);
+            Assert.Equal(!autoHint, AlraVex.UserProfileSettings.AutoHintSetting);
+        }
+
+        [Fact]
+        public void TheRunsStatsAreKeptAndSyncedAndTheTowerComesBackFurnished()
+        {
+            PlayerStorageTowerBase storage = StartRound();
+            var board = WinRound();
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f));
+            Engine.Run(3f);
+
+            // The game started again on this device: the run goes on at floor 2, the floor built
+            // with its furniture, and the cloud document holds the tower stats.
+            storage = StartRound();
+            Assert.Equal(2, storage.RoundCurrent);
+            Assert.Equal(1, storage.TotalRoundsPlayed);
+            TowerFloorVM floor = BuiltFloors().Single(f => f.floorNumber == 2);
+            Assert.Contains(floor.GetComponentsInChildren<TowerItem>(), i => !i.itemId.StartsWith("arch_"));
+            Jalbelio.CIL.CILManager cil = null;
+            Jalbelio.Events.EventBus.Instance.AddListener<Jalbelio.Events.StickyChannel.ProviderRequestAsync<Jalbelio.CIL.CILManager>>(this, e => cil = e.instance);
+            Assert.Equal(2, cil.currentDocument.projectFields[PlayerStorageTowerCacheAndCIL.cilDocumentKey]["round"].AsInt);
+            Assert.Equal(1, cil.currentDocument.projectFields[PlayerStorageTowerCacheAndCIL.cilDocumentKey]["total_rounds_played"].AsInt);
         }
     }
 }
