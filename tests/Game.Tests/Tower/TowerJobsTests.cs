@@ -270,5 +270,22 @@ namespace Game.Tests.Tower
             Assert.Equal(2, cil.currentDocument.projectFields[PlayerStorageTowerCacheAndCIL.cilDocumentKey]["round"].AsInt);
             Assert.Equal(1, cil.currentDocument.projectFields[PlayerStorageTowerCacheAndCIL.cilDocumentKey]["total_rounds_played"].AsInt);
         }
+
+        [Fact]
+        public void AReshuffleDealsTheSameFloorAgainWithAnotherShuffle()
+        {
+            PlayerStorageTowerBase storage = StartRound();
+            int round = storage.RoundCurrent;
+            int shuffle = storage.ShuffleID;
+            var board = Board();
+
+            // What the reshuffle shop sends once the player spends a reshuffle.
+            Jalbelio.Events.EventBus.Instance.Publish(new Jalbelio.Reshuffle.ReshuffleChannel.StartReshuffle());
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f));
+
+            Assert.Equal(round, storage.RoundCurrent);
+            Assert.NotEqual(shuffle, storage.ShuffleID);
+            Assert.Equal(0, storage.TotalRoundsPlayed);
+        }
     }
 }
