@@ -86,11 +86,9 @@ namespace Jalbelio.Navigation
         }
 
         /// <summary>
-        /// Makes the modal visible. AtModalShow goes out once the modal has entered, so a plain
-        /// enter gives Attach, Show, InAnimationFinished, and an enter through a transition gives
-        /// Attach, Enter, Show, InAnimationFinished: GameStartModal plays its IN animation on
-        /// Enter and starts the countdown on a Show that comes after it. After a HideModal, Show
-        /// goes out again.
+        /// Makes the modal visible and sends AtModalShow; the enter (AtModalEnter, then
+        /// AtModalInAnimationFinished) follows, so every modal gets Attach, Show, Enter,
+        /// InAnimationFinished. After a HideModal, Show goes out again.
         /// </summary>
         public void ShowModal()
         {
@@ -100,7 +98,7 @@ namespace Jalbelio.Navigation
             }
 
             modalView.gameObject.SetActive(true);
-            if (entered && !shown)
+            if (!shown)
             {
                 shown = true;
                 modal.myBus.Publish(new ModalChannel.AtModalShow());
@@ -128,31 +126,28 @@ namespace Jalbelio.Navigation
         }
 
         /// <summary>
-        /// Lets the modal play its enter animation; done runs once AfterEnterAnimationFinished
-        /// is called. The modal base has no animation of its own, so it finishes at once unless
-        /// the content already did.
+        /// Lets the modal play its enter animation: AtModalEnter goes out, and done runs once
+        /// AfterEnterAnimationFinished is called. The modal base has no animation of its own, so it
+        /// finishes at once unless the content already did from AtModalEnter.
         /// </summary>
         public void SetStartEnterAnimationAllowed(UnityAction done)
         {
             enterCallback = done;
-            if (modal != null)
-            {
-                modal.myBus.Publish(new ModalChannel.AtModalEnter());
-            }
             AfterEnterAnimationFinished();
         }
 
+        /// <summary>
+        /// Ends the enter: a modal not entered yet gets AtModalEnter (a plain enter skips the
+        /// animation but not the event), then AtModalInAnimationFinished.
+        /// </summary>
         public void AfterEnterAnimationFinished()
         {
             if (modal != null && !entered)
             {
+                Modal entering = modal;
                 entered = true;
-                if (isVisible() && !shown)
-                {
-                    shown = true;
-                    modal.myBus.Publish(new ModalChannel.AtModalShow());
-                }
-                modal.myBus.Publish(new ModalChannel.AtModalInAnimationFinished());
+                entering.myBus.Publish(new ModalChannel.AtModalEnter());
+                entering.myBus.Publish(new ModalChannel.AtModalInAnimationFinished());
             }
 
             UnityAction callback = enterCallback;

@@ -106,7 +106,7 @@ namespace Game.Tests.Navigation
 
             GameObject closeButton = Player.UiInspector.Find("MHNavManager/CanvasPopup/test_popup/modal_base(Clone)/CloseModalButton");
             Assert.NotNull(closeButton);
-            Assert.Equal(new[] { "Attach", "Show", "InFinished" }, events);
+            Assert.Equal(new[] { "Attach", "Show", "Enter", "InFinished" }, events);
 
             events.Clear();
             Player.UiInspector.Tap(closeButton);
@@ -117,12 +117,11 @@ namespace Game.Tests.Navigation
         }
 
         /// <summary>
-        /// A plain enter skips the Enter hand-shake (Attach, Show, InAnimationFinished above); a
-        /// modal that takes over from a closing one enters with Enter before Show, as
-        /// GameStartModal needs to start its countdown on Show.
+        /// A modal that takes over from a closing one enters, with the same events, once the
+        /// closing modal left.
         /// </summary>
         [Fact]
-        public void A_modal_entering_through_a_transition_gets_Enter_before_Show_once_the_closing_modal_left()
+        public void A_modal_entering_through_a_transition_enters_once_the_closing_modal_left()
         {
             Boot();
             EventBus.Instance.Publish(new NavigationChannel.Open(new Tree()));
@@ -135,8 +134,30 @@ namespace Game.Tests.Navigation
             Assert.Equal(new[] { "Attach" }, events);
             Engine.Step();
 
-            Assert.Equal(new[] { "Attach", "Enter", "Show", "InFinished" }, events);
+            Assert.Equal(new[] { "Attach", "Show", "Enter", "InFinished" }, events);
             Assert.Null(GameObject.Find("MHNavManager").transform.Find("CanvasModal/tree_slot").GetComponentInChildren<ModalViewModel>());
+        }
+    
+        /// <summary>
+        /// Each content label names its own slot on the layer: two modals open on one layer both
+        /// stay, and closing one leaves the other.
+        /// </summary>
+        [Fact]
+        public void Two_modals_on_one_layer_keep_their_own_slots()
+        {
+            Boot();
+            EventBus.Instance.Publish(new NavigationChannel.Open(new Tree()));
+            Engine.Step();
+            EventBus.Instance.Publish(new NavigationChannel.Open(new Start()));
+            Engine.Step();
+            Transform layer = GameObject.Find("MHNavManager").transform.Find("CanvasModal");
+            Assert.NotNull(layer.Find("tree_slot").GetComponentInChildren<ModalViewModel>());
+            Assert.NotNull(layer.Find("test_popup").GetComponentInChildren<ModalViewModel>());
+
+            EventBus.Instance.Publish(new NavigationChannel.Close(new Start()));
+            Engine.Step();
+            Assert.Null(layer.Find("test_popup").GetComponentInChildren<ModalViewModel>());
+            Assert.NotNull(layer.Find("tree_slot").GetComponentInChildren<ModalViewModel>());
         }
     }
 }
