@@ -94,13 +94,13 @@ namespace Jalbelio.Achievements
         }
 
         /// <summary>
-        /// Only Locked or New achievements move; any other status ignores new values. Returns true
+        /// Only locked (seen or not) or New achievements move; Unlocked ones ignore new values. Returns true
         /// each time the target is met, including again while still New.
         /// </summary>
         public bool DoProgress(long newValue)
         {
             bool result = false;
-            if (status == AchievementStatus.Locked || status == AchievementStatus.New)
+            if (status == AchievementStatus.Locked || status == AchievementStatus.LockedNotSeen || status == AchievementStatus.New)
             {
                 // Unlock is checked first so currentAmount is clamped to the target, e.g. target
                 // 10 and value 14 stores 10.
@@ -125,7 +125,7 @@ namespace Jalbelio.Achievements
         public bool DoProgress(bool newValue)
         {
             bool result = false;
-            if (status == AchievementStatus.Locked || status == AchievementStatus.New)
+            if (status == AchievementStatus.Locked || status == AchievementStatus.LockedNotSeen || status == AchievementStatus.New)
             {
                 if (condition.NewValueIsValid(newValue))
                 {
