@@ -27,7 +27,7 @@ namespace Game.Tests.Features
             ServerHost.Start();
         }
 
-        private T Boot<T>(string game) where T : class
+        private T Boot<T>(string game = "tower") where T : class
         {
             System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             Player.SceneSetup.Boot(game);
@@ -71,6 +71,55 @@ namespace Game.Tests.Features
             Assert.Equal(AchievementStatus.LockedNotSeen, achievements.GetAchievements().Find(a => a.id == "rounds_played_10").status);
             Assert.Equal("Rounds played: 1.\nNew collection item unlocked!",
                 Player.UiInspector.Find("MHNavManager/CanvasScreen/menubar_slot/modal_base(Clone)/Content/MenuBar(Clone)/Toasts/ToastNotification(Clone)/Background/Text").GetComponent<UnityEngine.UI.Text>().text);
+        }
+    
+        const string settings = "MHNavManager/CanvasModal/extended_settings_slot/modal_base(Clone)/Content/SettingsModal(Clone)/";
+
+        private static void OpenSettings()
+        {
+            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.Open(new Jalbelio.Tower.TowerNavigationChannel.ExtendedSettingsScreen(Jalbelio.Navigation.Manager.ScreenType.Modal)));
+            Engine.Run(1f);
+        }
+
+        [Fact]
+        public void The_settings_toggles_for_auto_hint_and_auto_win_reach_the_board()
+        {
+            Boot<AchievementManager>();
+            var board = GameKlondikeBase.Instance.GetUserBoard();
+            int hints = 0;
+            board.myBus.AddListener<BoardChannel.AutoHintActionEvent>(this, e => hints++);
+            OpenSettings();
+            Assert.True(board.managers.autoWin.IsEnabled());
+
+            Player.UiInspector.Tap(Player.UiInspector.Find(settings + "auto_win_toggle/auto_win_toggle/Switch"));
+            Assert.False(board.managers.autoWin.IsEnabled());
+
+            // Auto-hint off: no hint however long the player waits; back on: a hint at once.
+            Player.UiInspector.Tap(Player.UiInspector.Find(settings + "auto_hint_toggle/auto_hint_toggle/Switch"));
+            hints = 0;
+            Engine.Run(30f);
+            Assert.Equal(0, hints);
+            Player.UiInspector.Tap(Player.UiInspector.Find(settings + "auto_hint_toggle/auto_hint_toggle/Switch"));
+            Assert.Equal(1, hints);
+        }
+    
+        [Fact]
+        public void A_language_chosen_in_the_settings_changes_the_texts_and_stays_after_a_restart()
+        {
+            Boot<AchievementManager>();
+            OpenSettings();
+            Assert.Equal("Settings", Player.UiInspector.Find(settings + "Title").GetComponent<UnityEngine.UI.Text>().text);
+
+            // The selector opens over the settings and lists the other languages.
+            Player.UiInspector.Tap(Player.UiInspector.Find(settings + "language_selector_toggle/language_selector_toggle"));
+            Engine.Run(1f);
+            Player.UiInspector.Tap(Player.UiInspector.Find(settings + "language_selector_toggle#2/Expandable/Holder/language_selector_button_fr/language_selector_button"));
+            Engine.Run(1f);
+            Assert.Equal("Paramètres", Player.UiInspector.Find(settings + "Title").GetComponent<UnityEngine.UI.Text>().text);
+
+            Boot<AchievementManager>();
+            OpenSettings();
+            Assert.Equal("Paramètres", Player.UiInspector.Find(settings + "Title").GetComponent<UnityEngine.UI.Text>().text);
         }
     }
 }
