@@ -92,6 +92,8 @@ namespace Player
             // The sound settings and players the volume button and the game's sounds ask for.
             Add(new GameObject("SoundManager"), "SoundManager");
             BuildNavigationRoots();
+            // Debug builds hold the debug menu (a swipe on it shows the entries the game registers).
+            if (Debug.isDebugBuild) UnityEngine.Object.Instantiate(Resources.Load<GameObject>("DebugMenu/DebugMenu")).name = "DebugMenu";
             AddStarter(game);
         }
 

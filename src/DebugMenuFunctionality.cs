@@ -370,8 +370,8 @@ public class DebugMenuFunctionality : MonoBehaviour
             PoolManager.ReleaseObject(button.gameObject);
             button.name = "DebugButton recycled";
             // Pooled buttons keep their onClick listeners, so they are cleared here to stop an old
-            // action firing from a reused button.
-            button.GetComponentInChildren<Button>().onClick.RemoveAllListeners();
+            // action firing from a reused button (released buttons are inactive, hence true).
+            button.GetComponentInChildren<Button>(true).onClick.RemoveAllListeners();
         }
 
         // Below the root a Back button is placed both above and below the entries so it can be

@@ -121,5 +121,62 @@ namespace Game.Tests.Features
             OpenSettings();
             Assert.Equal("Paramètres", Player.UiInspector.Find(settings + "Title").GetComponent<UnityEngine.UI.Text>().text);
         }
+    
+        /// <summary>The CHA1 start: the quests if shown, then the tutorial slides if shown (and tapped).</summary>
+        private static bool TutorialShown(string tap)
+        {
+            System.Collections.Generic.List<string> rows = null;
+            bool Shows(string view) { rows = new System.Collections.Generic.List<string>(Player.UiInspector.Describe()); return rows.Exists(r => r.Contains("/" + view + "(Clone)")); }
+            Assert.True(Engine.RunUntil(() => Shows("QuestsV2Modal") || Shows("FTUE") || Shows("MainMenuPrefab"), 20f));
+            if (Shows("QuestsV2Modal")) Player.UiInspector.Tap(Player.UiInspector.Find(rows.Find(r => r.EndsWith("QuestsV2Modal(Clone)/CloseButton [button]")).Split(' ')[0]));
+            bool tutorial = Engine.RunUntil(() => Shows("FTUE"), 5f);
+            if (tutorial && tap != null) Player.UiInspector.Tap(Player.UiInspector.Find(rows.Find(r => r.Contains(tap)).Split(' ')[0]));
+            Engine.Run(2f);
+            return tutorial;
+        }
+
+        [Fact]
+        public void The_tutorial_step_is_stored_so_a_restart_resumes_after_the_slides_seen()
+        {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            Player.SceneSetup.Boot("cha1");
+            Assert.True(TutorialShown(null));
+            // Left before its end, the tutorial shows again.
+            Player.SceneSetup.Boot("cha1");
+            Assert.True(TutorialShown("SlidePlay/PlayButton"));
+
+            Player.SceneSetup.Boot("cha1");
+            Assert.False(TutorialShown(null));
+        }
+    
+        /// <summary>Taps the debug menu's entry with that label.</summary>
+        private static void TapDebugEntry(string label)
+        {
+            string row = System.Linq.Enumerable.First(Player.UiInspector.Describe(), r => r.StartsWith("DebugMenu/Menu/Content/Functions/") && r.EndsWith("/Text text=\"" + label + "\""));
+            Player.UiInspector.Tap(Player.UiInspector.Find(row.Substring(0, row.LastIndexOf("/Text text="))));
+            Engine.Run(0.1f);
+        }
+
+        [Fact]
+        public void The_debug_menu_opens_with_a_swipe_and_runs_an_entry()
+        {
+            Debug.isDebugBuild = true;
+            try
+            {
+                Boot<AchievementManager>();
+                int magic = Magic();
+                Player.UiInspector.Drag(Player.UiInspector.Find("DebugMenu/SwipeArea"), Player.UiInspector.Find("DebugMenu/Title"));
+                Engine.Run(0.1f);
+                Assert.NotNull(Player.UiInspector.Find("DebugMenu/Menu/Content/Functions"));
+
+                TapDebugEntry("Magic");
+                TapDebugEntry("Magic +1");
+                Assert.Equal(magic + 1, Magic());
+            }
+            finally
+            {
+                Debug.isDebugBuild = false;
+            }
+        }
     }
 }
