@@ -133,8 +133,7 @@ namespace Jalbelio.CIL
 				// Runs even after an exception in the field updates above, so a failure in one
 				// field never blocks the upload.
 				UpdateCILDocumentToServer();
-			}, "MHAnalyticsTrackerQueue");
-			sendUpdateThrottled.throttleTime = module.wait_after_update_sec.AsFloat;
+			}, module.wait_after_update_sec.AsFloat, "MHAnalyticsTrackerQueue");
 		}
 
 		protected override void StartCilIfCan()

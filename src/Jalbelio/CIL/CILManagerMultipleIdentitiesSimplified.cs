@@ -258,9 +258,7 @@ namespace Jalbelio.CIL
                 }
 
                 this.UpdateCILDocumentToServer();
-            }, "CILManagerSendUpdateThrottle");
-
-            this.sendUpdateThrottled.throttleTime = this.module.wait_after_update_sec.AsFloat;
+            }, this.module.wait_after_update_sec.AsFloat, "CILManagerSendUpdateThrottle");
         }
 
 		protected override void StartCilIfCan()
