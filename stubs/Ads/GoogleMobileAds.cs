@@ -141,7 +141,12 @@ namespace GoogleMobileAds.Api
         public bool Visible { get; private set; }
 
         public void LoadAd(AdRequest request) => Load(request);
-        public void Show() => Visible = true;
+        public void Show()
+        {
+            Visible = true;
+            Debug.Log("[AdMob stand-in] BannerView " + adUnitId + " shown (no content)");
+        }
+
         public void Hide() => Visible = false;
 
         public void Destroy()

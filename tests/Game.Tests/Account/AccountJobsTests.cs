@@ -171,6 +171,28 @@ namespace Game.Tests.Account
             Assert.Equal(2, DaysPlayedAfterStart(dataDir));
         }
 
+        /// <summary>A start after a long enough break records its hour of day; a start right after the last does not.</summary>
+        [Fact]
+        public void LoginTimesAreCounted()
+        {
+            string dataDir = NewDataDir();
+            Assert.Equal(1, LoginTimesAfterStart(dataDir));
+            MHPlayerPrefs.SetPref("ppKeyLastLoginDateFull", DateTime.Now.AddHours(-1).ToString());
+            MHPlayerPrefs.Save(true);
+
+            Assert.Equal(2, LoginTimesAfterStart(dataDir));
+            Assert.Equal(2, LoginTimesAfterStart(dataDir));
+        }
+
+        private static int LoginTimesAfterStart(string dataDir)
+        {
+            Boot(dataDir);
+            UserManager userManager = null;
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<UserManager>>(owner, e => userManager = e.instance);
+            Engine.Run(2f);
+            return userManager.loginTimesManager.lastLoginTimes.ToArray().Length;
+        }
+
         private static int DaysPlayedAfterStart(string dataDir)
         {
             Boot(dataDir);
