@@ -21,9 +21,9 @@ namespace Game.Tests.CrossPromo
             ServerHost.Stop();
         }
 
-        private static string Campaign(string slug, string zone, string sdkVersion)
+        private static string Campaign(string slug, string zone, string sdkVersion, string type = "MOBILE_INTERSTITIAL")
         {
-            return "{\"type\":\"MOBILE_INTERSTITIAL\",\"url\":\"https://store.example/app\",\"chance\":\"1\",\"slug\":\"" + slug + "\"," +
+            return "{\"type\":\"" + type + "\",\"url\":\"https://store.example/app\",\"chance\":\"1\",\"slug\":\"" + slug + "\"," +
                 "\"versions\":[{\"slug\":\"v1\",\"image\":{\"short\":\"" + slug + ".png\",\"size\":{\"width\":\"600\",\"height\":\"800\"}},\"zones\":[],\"packages\":{}}]," +
                 "\"conditions\":{\"AND\":[{\"param\":\"sdk_version\",\"op\":\"=\",\"val\":\"" + sdkVersion + "\"}]}," +
                 "\"placeholders\":[\"" + zone + "\"]}";
@@ -88,6 +88,28 @@ namespace Game.Tests.CrossPromo
             Player.UiInspector.Tap(UnityEngine.GameObject.Find("XPromoInterstitialBackground"));
             Engine.Run(0.5f);
             Assert.Contains("click start" + tag, logged);
+        }
+
+        /// <summary>An AdMob banner campaign for the in-round zone is loaded through the AdMob stand-in and shown when a Tower round starts.</summary>
+        [Fact]
+        public void TheInRoundBannerShowsTheAdMobBannerWhenTheRoundStarts()
+        {
+            var server = ServerHost.Start();
+            server.AddBanner(Campaign("admob", "MOBILE_BANNER_IN_GAME_ROUND_SP", MHCrossPromo.VERSION, "MOBILE_ADMOB_BANNER"));
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "xpromo-tests-" + Guid.NewGuid().ToString("N")));
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            var logs = new System.Collections.Generic.List<string>();
+            UnityEngine.Application.LogCallback atLog = (text, stack, type) => logs.Add(text);
+            UnityEngine.Application.logMessageReceived += atLog;
+            try
+            {
+                Player.SceneSetup.Boot("tower");
+                Assert.True(Engine.RunUntil(() => logs.Exists(l => l.StartsWith("[AdMob stand-in] BannerView") && l.EndsWith("shown (no content)")), 40f));
+            }
+            finally
+            {
+                UnityEngine.Application.logMessageReceived -= atLog;
+            }
         }
 }
 }
