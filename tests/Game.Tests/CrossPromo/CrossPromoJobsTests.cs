@@ -90,6 +90,27 @@ namespace Game.Tests.CrossPromo
             Assert.Contains("click start" + tag, logged);
         }
 
+        /// <summary>With a "more games" campaign the CHA1 main menu holds the button, and tapping it shows that campaign's interstitial.</summary>
+        [Fact]
+        public void TheMoreGamesButtonShowsItsInterstitial()
+        {
+            var server = ServerHost.Start();
+            server.AddImage("more.png", Png(600, 800));
+            server.AddBanner(Campaign("more", "MOBILE_INTERSTITIAL_MORE_GAMES_BUTTON", MHCrossPromo.VERSION));
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "xpromo-tests-" + Guid.NewGuid().ToString("N")));
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            var logged = new System.Collections.Generic.List<string>();
+            Player.SceneSetup.Boot("cha1");
+            EventBus.Instance.AddListener<XPromoChannel.LogEvent>(this, e => logged.Add(e.eventType + " " + e.banner));
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<Jalbelio.Framework.FTUE.IFtueStorage>>(this, e => e.instance.SetFinished(true, "main"));
+            string button = null;
+            Assert.True(Engine.RunUntil(() => (button = System.Linq.Enumerable.FirstOrDefault(Player.UiInspector.Describe(), r => r.Contains("/MoreGamesButton/Button "))) != null, 20f));
+
+            Engine.Run(1f);
+            Player.UiInspector.Tap(Player.UiInspector.Find(button.Split(' ')[0]));
+            Assert.True(Engine.RunUntil(() => logged.Contains("view more"), 5f));
+        }
+
         /// <summary>An AdMob banner campaign for the in-round zone is loaded through the AdMob stand-in and shown when a Tower round starts.</summary>
         [Fact]
         public void TheInRoundBannerShowsTheAdMobBannerWhenTheRoundStarts()
