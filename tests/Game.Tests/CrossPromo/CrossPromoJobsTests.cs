@@ -90,6 +90,47 @@ namespace Game.Tests.CrossPromo
             Assert.Contains("click start" + tag, logged);
         }
 
+        private static System.Collections.Generic.List<string> BootWithCampaign(string game, string slug, string zone)
+        {
+            var server = ServerHost.Start();
+            server.AddImage(slug + ".png", Png(600, 800));
+            server.AddBanner(Campaign(slug, zone, MHCrossPromo.VERSION));
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "xpromo-tests-" + Guid.NewGuid().ToString("N")));
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            var logged = new System.Collections.Generic.List<string>();
+            Player.SceneSetup.Boot(game);
+            EventBus.Instance.AddListener<XPromoChannel.LogEvent>(logged, e => logged.Add(e.eventType + " " + e.banner));
+            return logged;
+        }
+
+        /// <summary>The interstitial after a Tower round shows its campaign once the round has ended.</summary>
+        [Fact]
+        public void TheInterstitialAfterARoundShowsItsCampaign()
+        {
+            var logged = BootWithCampaign("tower", "round", "MOBILE_INTERSTITIAL_AFTER_ROUND");
+            AlraVex.Player user = null;
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<AlraVex.UserManager>>(this, e => user = e.instance.userPlayer);
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
+            Assert.DoesNotContain("view round", logged);
+
+            GameKlondikeBase.Instance.GetUserBoard().myBus.Publish(new BoardChannel.UserFinishedGame(user, false, true));
+            Assert.True(Engine.RunUntil(() => logged.Contains("view round"), 20f));
+        }
+
+        /// <summary>Closing the shop without a purchase shows the after-shop interstitial's campaign.</summary>
+        [Fact]
+        public void TheInterstitialAfterTheShopShowsItsCampaign()
+        {
+            var logged = BootWithCampaign("cha1", "shop", "MOBILE_INTERSTITIAL_AFTER_SHOP_CLOSED");
+            MHCrossPromoManager manager = null;
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<MHCrossPromoManager>>(this, e => manager = e.instance);
+            Assert.True(Engine.RunUntil(() => manager != null && MHCrossPromo.GetInstance().bannerManager.finishedLoading, 20f));
+            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.Open(new AlraVex.DrabeLia.MagicShopMetaScreen()));
+            Engine.Run(2f);
+            Player.UiInspector.Tap(Player.UiInspector.Find("MHNavManager/CanvasModal/modal_shop/modal_base(Clone)/CloseModalButton"));
+            Assert.True(Engine.RunUntil(() => logged.Contains("view shop"), 10f));
+        }
+
         /// <summary>With a "more games" campaign the CHA1 main menu holds the button, and tapping it shows that campaign's interstitial.</summary>
         [Fact]
         public void TheMoreGamesButtonShowsItsInterstitial()
