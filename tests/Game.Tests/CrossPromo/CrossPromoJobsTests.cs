@@ -90,17 +90,33 @@ namespace Game.Tests.CrossPromo
             Assert.Contains("click start" + tag, logged);
         }
 
-        private static System.Collections.Generic.List<string> BootWithCampaign(string game, string slug, string zone)
+        private static System.Collections.Generic.List<string> BootWithCampaign(string game, string slug, string zone, string type = "MOBILE_INTERSTITIAL")
         {
             var server = ServerHost.Start();
             server.AddImage(slug + ".png", Png(600, 800));
-            server.AddBanner(Campaign(slug, zone, MHCrossPromo.VERSION));
+            server.AddBanner(Campaign(slug, zone, MHCrossPromo.VERSION, type));
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "xpromo-tests-" + Guid.NewGuid().ToString("N")));
             System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             var logged = new System.Collections.Generic.List<string>();
             Player.SceneSetup.Boot(game);
             EventBus.Instance.AddListener<XPromoChannel.LogEvent>(logged, e => logged.Add(e.eventType + " " + e.banner));
             return logged;
+        }
+
+        /// <summary>
+        /// An AppLovin, AdMob or Audience Network interstitial campaign is shown through its ad
+        /// stand-in from the interstitial modal, counted as viewed, and closes the modal when the ad closes.
+        /// </summary>
+        [Fact]
+        public void AdNetworkInterstitialsShowThroughTheirStandIns()
+        {
+            foreach (var type in new[] { "MOBILE_APPLOVIN_INTERSTITIAL", "MOBILE_ADMOB_INTERSTITIAL", "MOBILE_FAN_INTERSTITIAL" })
+            {
+                ServerHost.Stop();
+                var logged = BootWithCampaign("cha1", type, "MOBILE_INTERSTITIAL_BEFORE_NAGGING", type);
+                Assert.True(Engine.RunUntil(() => logged.Contains("view " + type), 20f), type);
+                Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<XPromoInterstitialModal>() == null, 5f), type);
+            }
         }
 
         /// <summary>The interstitial after a Tower round shows its campaign once the round has ended.</summary>
