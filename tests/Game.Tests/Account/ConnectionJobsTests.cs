@@ -72,7 +72,7 @@ namespace Game.Tests.Account
             var connection = (PersistentConnectionManager)Boot<IPersistentConnectionManager>("cha1");
             bool? popup = null;
             EventBus.Instance.AddListener<PersistentConnectionChannel.LostConnectionModalAction>(owner, e => popup = e.popupOpened);
-            Assert.True(Engine.RunUntil(() => connection.GetLastKnownServerTime() != 0 && GameObject.Find("MHNavManager/CanvasModal/modal_slot/modal_base(Clone)") != null, 20f));
+            Assert.True(Engine.RunUntil(() => connection.GetLastKnownServerTime() != 0 && GameObject.Find("MHNavManager/CanvasModal").GetComponentInChildren<Jalbelio.Modals.ModalViewModel>() != null, 20f));
 
             ServerHost.Stop();
             Assert.True(Engine.RunUntil(() => popup == true, 20f));
