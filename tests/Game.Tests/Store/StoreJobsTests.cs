@@ -29,7 +29,10 @@ namespace Game.Tests.Store
             // A fresh server: the device id is the machine's, so another test's saved player would
             // come back through the cloud save.
             ServerHost.Stop();
-            ServerHost.Start();
+            // The operators' campaign that shows rewarded ads in the shop.
+            ServerHost.Start().AddBanner("{\"type\":\"MOBILE_ADMOB_REWARDED\",\"url\":\"\",\"chance\":\"1\",\"slug\":\"rewarded\"," +
+                "\"versions\":[{\"slug\":\"v1\",\"image\":{\"short\":\"rewarded.png\",\"size\":{\"width\":\"1\",\"height\":\"1\"}},\"zones\":[],\"packages\":{}}]," +
+                "\"conditions\":{\"AND\":[{\"param\":\"sdk_version\",\"op\":\"=\",\"val\":\"" + global::CrossPromo.MHCrossPromo.VERSION + "\"}]},\"placeholders\":[\"MOBILE_REWARDED_IN_SHOP\"]}");
             bool loaded = false, packages = false;
             SceneSetup.Boot("cha1");
             EventBus.Instance.AddListener<MHModuleChannel.ModulesLoadFinished>(this, e => loaded = true);
@@ -165,6 +168,41 @@ namespace Game.Tests.Store
             EventBus.Instance.Publish(new GameChannel.TheGameHasFinished(new RoundResult()));
             // The first win is in round 1, the tournament then moves to round 2.
             Assert.Equal(1 + 2, Balance<Currency.PiggyBank>());
+
+            // The piggy bank's offer takes the daily free package's place once that is claimed;
+            // buying it moves the piggy bank's diamonds to the balance.
+            OpenShop();
+            UiInspector.Tap(UiInspector.Find(Products + "FreePackage daily_free_nonPayer/Button"));
+            Engine.Run(2f);
+            var piggy = Products + "PiggyBankProductPrefab 1_piggybank_2/";
+            Assert.Equal("3", Text(piggy + "TextQuantity"));
+            StandInStore.ApproveOnePurchaseForTest("1_piggybank_2");
+            UiInspector.Tap(UiInspector.Find(piggy + "Button"));
+            Engine.Run(2f);
+            Assert.Equal(10 + 3, Balance<Currency.Diamonds>());
+            Assert.Equal(0, Balance<Currency.PiggyBank>());
+        }
+
+        [Fact]
+        public void ARewardedAdGrantsDiamondsWithinTheDailyLimit()
+        {
+            // Nine of the day's ten ads were watched; the free package of the day is claimed.
+            MHPlayerPrefs.SetPref("ads_free_unix", DateTimeUtil.GetUnixTimestampDate());
+            MHPlayerPrefs.SetPref("ads_free_watched", 9);
+            OpenShop();
+            UiInspector.Tap(UiInspector.Find(Products + "FreePackage daily_free_nonPayer/Button"));
+            Engine.Run(2f);
+            UiInspector.Tap(UiInspector.Find(Shop.Replace("Content/DefaultMagicShop(Clone)/", "CloseModalButton")));
+            Engine.Run(2f);
+
+            OpenShop();
+            UiInspector.Tap(UiInspector.Find(Products + "FreePackage ads_free_nonPayer/Button"));
+            Engine.Run(5f);
+            Assert.Equal(10 + 1, Balance<Currency.Diamonds>());
+            UiInspector.Tap(UiInspector.Find(Shop.Replace("Content/DefaultMagicShop(Clone)/", "CloseModalButton")));
+            Engine.Run(2f);
+            OpenShop();
+            Assert.Null(UiInspector.Find(Products + "FreePackage ads_free_nonPayer"));
         }
     }
 }
