@@ -128,9 +128,9 @@ namespace Player
         public static readonly Dictionary<string, string[]> GameRoots = new Dictionary<string, string[]>
         {
             ["cha1"] = new[] { "ShuffleManager", "StatsManager", "ApplicationManager", "AlraVex.TournamentWithoutCooldownManager", "AlraVex.OnlineUsersManager" },
-            ["tower"] = new[] { "ShuffleManager" },
-            ["bistro"] = new[] { "ShuffleManager" },
-            ["detective"] = new[] { "ShuffleManager" },
+            ["tower"] = new[] { "ShuffleManager", "StatsManager" },
+            ["bistro"] = new[] { "ShuffleManager", "StatsManager" },
+            ["detective"] = new[] { "ShuffleManager", "StatsManager" },
         };
 
         /// <summary>The slots that the starter's object holds in the game's scene (the Detective Magic debug scene's buttons).</summary>

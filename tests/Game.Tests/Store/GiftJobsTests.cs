@@ -1,0 +1,92 @@
+using System;
+using System.IO;
+using GameServer;
+using Jalbelio.Currencies;
+using Jalbelio.Events;
+using Player;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Game.Tests.Store
+{
+    /// <summary>
+    /// The Tower game's gifts: the welcome gift from its alert icon on the menu bar and the
+    /// app-update gift at a round's start, each granted once.
+    /// </summary>
+    public class GiftJobsTests
+    {
+        const string MenuBar = "MHNavManager/CanvasScreen/menubar_slot/modal_base(Clone)/Content/MenuBar(Clone)/";
+        const string Gift = "MHNavManager/CanvasModal/modal_gift/modal_base(Clone)/Content/";
+
+        public GiftJobsTests()
+        {
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "gift-tests-" + Guid.NewGuid().ToString("N")));
+            ServerHost.Stop();
+            ServerHost.Start();
+        }
+
+        static void BootIntoARound(Action<StatsManager> stats = null)
+        {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            SceneSetup.Boot("tower");
+            if (stats != null)
+                EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<StatsManager>>(typeof(GiftJobsTests), e => stats(e.instance));
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
+            Engine.Run(1f);
+        }
+
+        static int Magic()
+        {
+            int quantity = -1;
+            EventBus.Instance.Publish(new CurrenciesChannel.GetAvailableCurrency<Currency.Magic>(new CurrenciesChannel.UserAvailableCurrency((q, t) => quantity = q)));
+            return quantity;
+        }
+
+        static void SpendAllMagic()
+        {
+            EventBus.Instance.Publish(new CurrenciesChannel.UpdateCurrencyQuantity<Currency.Magic>(-Magic(), CurrencyUpdateSource.InGame));
+            Engine.Run(1f);
+        }
+
+        [Fact]
+        public void TheWelcomeGiftIsGrantedOnceFromItsAlertIcon()
+        {
+            BootIntoARound();
+            PlayerStorageTowerBase storage = null;
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<PlayerStorageTowerBase>>(this, e => storage = e.instance);
+            // A new player out of magic after five rounds.
+            storage.TotalRoundsPlayed = 5;
+            SpendAllMagic();
+
+            UiInspector.Tap(UiInspector.Find(MenuBar + "alert_icon_slot/Default"));
+            Engine.Run(2f);
+            Assert.Equal(2, Magic());
+            // Claiming flies the magic into the modal's balance, then the modal closes.
+            UiInspector.Tap(UiInspector.Find(Gift + "WelcomeGiftModal(Clone)/ClaimButton"));
+            Engine.Run(5f);
+            Assert.Null(UiInspector.Find(Gift + "WelcomeGiftModal(Clone)"));
+
+            // Out of magic again, the gift's screen no longer opens (the icon now offers the
+            // welcome package).
+            SpendAllMagic();
+            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.Open(new AlraVex.DrabeLia.WelcomeGiftScreen(Jalbelio.Navigation.Manager.ScreenType.Modal, ShopChannel.WelcomeGiftModalOpened.Source.Icon)));
+            Engine.Run(2f);
+            Assert.Null(UiInspector.Find(Gift + "WelcomeGiftModal(Clone)"));
+            Assert.Equal(0, Magic());
+        }
+
+        [Fact]
+        public void TheAppUpdateGiftIsGrantedOnceToAReturningPlayer()
+        {
+            // A player of an earlier version, with two games played, starts this version's first
+            // round: the install's 5 magic and the gift's 2.
+            BootIntoARound(stats => stats.SetNumPlayedGames(2));
+            Assert.Equal("2 Magic", UiInspector.Find(Gift + "GiftModal(Clone)/QuantityText").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.Equal(5 + 2, Magic());
+
+            BootIntoARound();
+            Assert.Null(UiInspector.Find(Gift + "GiftModal(Clone)"));
+            Assert.Equal(5 + 2, Magic());
+        }
+    }
+}
