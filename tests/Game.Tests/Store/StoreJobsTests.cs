@@ -147,6 +147,27 @@ namespace Game.Tests.Store
             Assert.Equal(110 - diamonds, Balance<Currency.Diamonds>());
         }
 
+        [Fact]
+        public void ARoundOutOfMagicOffersDiamondsToMagicFromTheMagicButton()
+        {
+            EventBus.Instance.Publish(new CurrenciesChannel.UpdateCurrencyQuantity<Currency.Diamonds>(110, CurrencyUpdateSource.Purchase));
+            EventBus.Instance.Publish(new CurrenciesChannel.UpdateCurrencyQuantity<Currency.Magic>(-5, CurrencyUpdateSource.InGame));
+            BaseTournamentManager tournaments = null;
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<BaseTournamentManager>>(this, e => tournaments = e.instance);
+            tournaments.StartNewTournament();
+            EventBus.Instance.Publish(new NavigationChannel.Open(new DrabeLia.TournamentRoundScreen(Jalbelio.Navigation.Manager.ScreenType.Screen)));
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
+
+            UiInspector.Tap(((Component)GameKlondikeBase.Instance).transform.Find("Buttons/MagicButton").gameObject);
+            Engine.Run(2f);
+            var slider = "MHNavManager/CanvasModal/modal_convert_during_round/modal_base(Clone)/Content/ConvertDuringRoundModal(Clone)/ConvertSliderSlot/ConversionSlider/";
+            int magic = int.Parse(Text(slider + "Description/Movable/MagicQuantity"));
+            UiInspector.Tap(UiInspector.Find(slider + "ConvertButton"));
+            Engine.Run(3f);
+            Assert.Equal(magic, Balance<Currency.Magic>());
+            Assert.Null(UiInspector.Find(slider));
+        }
+
         /// <summary>A round's result as the board reports it.</summary>
         class RoundResult : IEndGameResult
         {
