@@ -104,18 +104,6 @@ namespace Game.Tests.Store
         }
 
         [Fact]
-        public void SpentMagicShowsInTheBalance()
-        {
-            OpenShop();
-            var amount = Shop + "BalanceSlot/BalanceHolderPrefab/SlotMagic/MagicBalancePrefab/Amount";
-            Assert.Equal("5", Text(amount));
-            EventBus.Instance.Publish(new CurrenciesChannel.UpdateCurrencyQuantity<Currency.Magic>(-1, CurrencyUpdateSource.InGame));
-            Engine.Run(2f);
-            Assert.Equal(4, Balance<Currency.Magic>());
-            Assert.Equal("4", Text(amount));
-        }
-
-        [Fact]
         public void DailyFreeDiamondsAreClaimedOnceUntilTheCooldownEnds()
         {
             OpenShop();

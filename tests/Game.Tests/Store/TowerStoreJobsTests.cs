@@ -10,17 +10,17 @@ using Xunit;
 namespace Game.Tests.Store
 {
     /// <summary>
-    /// The Tower game's gifts: the welcome gift from its alert icon on the menu bar and the
-    /// app-update gift at a round's start, each granted once.
+    /// The Tower game's magic on the board, and its gifts: the welcome gift from its alert icon on
+    /// the menu bar and the app-update gift at a round's start, each granted once.
     /// </summary>
-    public class GiftJobsTests
+    public class TowerStoreJobsTests
     {
         const string MenuBar = "MHNavManager/CanvasScreen/menubar_slot/modal_base(Clone)/Content/MenuBar(Clone)/";
         const string Gift = "MHNavManager/CanvasModal/modal_gift/modal_base(Clone)/Content/";
 
-        public GiftJobsTests()
+        public TowerStoreJobsTests()
         {
-            Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "gift-tests-" + Guid.NewGuid().ToString("N")));
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "tower-store-tests-" + Guid.NewGuid().ToString("N")));
             ServerHost.Stop();
             ServerHost.Start();
         }
@@ -30,7 +30,7 @@ namespace Game.Tests.Store
             System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             SceneSetup.Boot("tower");
             if (stats != null)
-                EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<StatsManager>>(typeof(GiftJobsTests), e => stats(e.instance));
+                EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<StatsManager>>(typeof(TowerStoreJobsTests), e => stats(e.instance));
             Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
             Engine.Run(1f);
         }
@@ -46,6 +46,19 @@ namespace Game.Tests.Store
         {
             EventBus.Instance.Publish(new CurrenciesChannel.UpdateCurrencyQuantity<Currency.Magic>(-Magic(), CurrencyUpdateSource.InGame));
             Engine.Run(1f);
+        }
+
+        [Fact]
+        public void MagicSpentOnTheBoardShowsOnItsButton()
+        {
+            BootIntoARound();
+            var button = UiInspector.Find(MenuBar + "board_magic_button/MagicButton");
+            var quantity = button.transform.Find("Quantity").GetComponent<UnityEngine.UI.Text>();
+            Assert.Equal("5", quantity.text);
+            UiInspector.Tap(button);
+            Engine.Run(3f);
+            Assert.Equal(4, Magic());
+            Assert.Equal("4", quantity.text);
         }
 
         [Fact]
