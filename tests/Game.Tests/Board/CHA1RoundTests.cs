@@ -16,8 +16,8 @@ using Xunit;
 namespace Game.Tests.Board
 {
     /// <summary>
-    /// The CHA1 round, as the player runs it: the game boots to its main menu, a tournament is
-    /// started, and the round screen is opened through the navigation channel as the flow does.
+    /// The CHA1 round, as the player runs it: the game boots to its main menu, and the play
+    /// button starts a tournament whose flow opens the round.
     /// </summary>
     public class CHA1RoundTests
     {
@@ -37,32 +37,44 @@ namespace Game.Tests.Board
             PlayerPrefs.Save();
             Player.SceneSetup.Boot("cha1");
             EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<BaseTournamentManager>>(this, e => tournamentManager = e.instance);
-            Assert.True(Engine.RunUntil(() => tournamentManager != null));
-            Engine.Run(2f);
+            Assert.True(Engine.RunUntil(() => Find("Panel/play") != null, 30f));
         }
 
-        private static Jalbelio.BoardV2.SolitaireBoardModel OpenRound()
+        /// <summary>The active object whose path ends so, or null.</summary>
+        private static GameObject Find(string pathEnd)
         {
-            EventBus.Instance.Publish(new NavigationChannel.Open(new DrabeLia.TournamentRoundScreen(Manager.ScreenType.Screen)));
-            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
-            return GameKlondikeBase.Instance.GetUserBoard();
+            var row = Player.UiInspector.Describe().FirstOrDefault(r => r.Split(' ')[0].EndsWith(pathEnd));
+            return row == null ? null : Player.UiInspector.Find(row.Split(' ')[0]);
         }
 
+        private static bool RoundStarted(GameKlondikeBase before = null)
+        {
+            return GameKlondikeBase.Instance != null && GameKlondikeBase.Instance != before && GameKlondikeBase.Instance.gameStarted;
+        }
+
+        /// <summary>Main menu play; the quests modal that comes first when the quests changed is closed.</summary>
         private Jalbelio.BoardV2.SolitaireBoardModel StartRound(bool freshData = true, int shuffleId = -1)
         {
             BootToMainMenu(freshData);
             UnityEngine.Object.FindObjectOfType<ShuffleManager>().forceShuffleId = shuffleId;
-            tournamentManager.StartNewTournament();
-            return OpenRound();
+            Player.UiInspector.Tap(Find("Panel/play"));
+            Assert.True(Engine.RunUntil(() => RoundStarted() || Find("QuestsV2Modal(Clone)/CloseButton") != null, 30f));
+            if (!RoundStarted()) Player.UiInspector.Tap(Find("QuestsV2Modal(Clone)/CloseButton"));
+            Assert.True(Engine.RunUntil(() => RoundStarted(), 30f));
+            return GameKlondikeBase.Instance.GetUserBoard();
+        }
+
+        private static void AssertDealt(Jalbelio.BoardV2.SolitaireBoardModel board)
+        {
+            var state = board.boardController.boardState;
+            Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7 }, Enumerable.Range(0, state.tableauPileCount).Select(i => state.GetPile(Pile.Type.Tableau, i).Count));
+            Assert.Equal(24, state.GetPile(Pile.Type.DeckDraw).Count);
         }
 
         [Fact]
         public void Round_is_dealt_from_the_tournament_shuffle()
         {
-            var board = StartRound();
-            var state = board.boardController.boardState;
-            Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7 }, Enumerable.Range(0, state.tableauPileCount).Select(i => state.GetPile(Pile.Type.Tableau, i).Count));
-            Assert.Equal(24, state.GetPile(Pile.Type.DeckDraw).Count);
+            AssertDealt(StartRound());
         }
     
         private static SolitaireBoardView View(Jalbelio.BoardV2.SolitaireBoardModel board)
@@ -210,13 +222,17 @@ namespace Game.Tests.Board
             Assert.Equal(faceDown - 1, state.TableauCardCount(Card.Face.Down));
         }
 
+        private Jalbelio.BoardV2.SolitaireBoardModel OpponentBoard()
+        {
+            var game = GameKlondikeBase.Instance;
+            return ((TournamentModel)tournamentManager.GetCurrentTournamentModel()).GetCurrentUserMatch().GetPlayerList().Select(game.GetPlayerBoard).First(b => b != game.GetUserBoard());
+        }
+
         [Fact]
         public void The_AI_opponent_plays_its_own_board()
         {
             var board = StartRound();
-            var opponent = GameKlondikeBase.Instance.GetPlayerBoard(tournamentManager.GetCurrentTournamentModel() is TournamentModel t
-                ? Enumerable.Range(0, t.GetCurrentUserMatch().GetPlayerCount()).Select(i => t.GetCurrentUserMatch().GetPlayer(i)).First(p => !p.isLocalPlayer) : null);
-            Assert.NotNull(opponent);
+            var opponent = OpponentBoard();
             var state = opponent.boardController.boardState;
             Engine.Run(30f);
             Assert.True(state.GetPile(Pile.Type.DeckDraw).Count < 24 || state.TableauCardCount(Card.Face.Down) < 21);
@@ -245,7 +261,14 @@ namespace Game.Tests.Board
             for (int i = 0; i < 3; i++) TapDrawPile(board);
             Engine.Broadcast("OnApplicationPause", true);
 
-            board = StartRound(freshData: false, shuffleId: 4242);
+            // After the restart the left tournament is over and the menu's play meets its
+            // cooldown: a new tournament whose round has the same shuffle is opened directly.
+            BootToMainMenu(freshData: false);
+            UnityEngine.Object.FindObjectOfType<ShuffleManager>().forceShuffleId = 4242;
+            tournamentManager.StartNewTournament();
+            EventBus.Instance.Publish(new NavigationChannel.Open(new DrabeLia.TournamentRoundScreen(Manager.ScreenType.Screen)));
+            Assert.True(Engine.RunUntil(() => RoundStarted(), 30f));
+            board = GameKlondikeBase.Instance.GetUserBoard();
             var state = board.boardController.boardState;
             Assert.Equal(21, state.GetPile(Pile.Type.DeckDraw).Count);
             Assert.Equal(3, state.GetPile(Pile.Type.DeckDiscard).Count);
@@ -255,9 +278,7 @@ namespace Game.Tests.Board
         public void A_card_sent_first_to_a_foundation_scores_the_first_sent_bonus()
         {
             var board = StartRound();
-            var opponent = GameKlondikeBase.Instance.GetPlayerBoard(((TournamentModel)tournamentManager.GetCurrentTournamentModel()).GetCurrentUserMatch().GetPlayer(0).isLocalPlayer
-                ? ((TournamentModel)tournamentManager.GetCurrentTournamentModel()).GetCurrentUserMatch().GetPlayer(1)
-                : ((TournamentModel)tournamentManager.GetCurrentTournamentModel()).GetCurrentUserMatch().GetPlayer(0));
+            var opponent = OpponentBoard();
             var hint = FindCardMove(board, h => h.destination.type == Pile.Type.Foundation);
             Assert.NotNull(hint);
             Card card = hint.cards[0];
@@ -269,14 +290,19 @@ namespace Game.Tests.Board
             Assert.True(opponentFirst || board.sharedManagers.bonusManager.HasOpponentScoredFirst(card, opponent));
         }
 
-        [Fact]
-        public void With_no_card_face_down_the_round_wins_itself()
+        private IEndGameResult roundEnd;
+
+        private void ListenForRoundEnd()
         {
-            var board = StartRound();
-            IEndGameResult result = null;
-            EventBus.Instance.AddListener<NavigationChannelTournament.TournamentRoundEnd>(this, e => result = e.gameResult);
-            // A late position: the stock is played out and every tableau card is face up, one
-            // suit a pile from king down to ace.
+            EventBus.Instance.AddListener<NavigationChannelTournament.TournamentRoundEnd>(this, e => roundEnd = e.gameResult);
+        }
+
+        /// <summary>
+        /// A late position: the stock is played out and every tableau card is face up, one suit a
+        /// pile from king down to ace, but for the lowest card, face down in the stock.
+        /// </summary>
+        private static void LatePosition(Jalbelio.BoardV2.SolitaireBoardModel board)
+        {
             var state = board.boardController.boardState;
             var piles = Enumerable.Range(0, state.tableauPileCount).Select(i => state.GetPile(Pile.Type.Tableau, i))
                 .Concat(new[] { state.GetPile(Pile.Type.DeckDraw), state.GetPile(Pile.Type.DeckDiscard) }).ToList();
@@ -291,11 +317,84 @@ namespace Game.Tests.Board
                 }
             state.GetPile(Pile.Type.DeckDraw).AddCard(last);
             last.face = Card.Face.Down;
+        }
+
+        private static int CardsOnFoundations(Jalbelio.BoardV2.SolitaireBoardModel board)
+        {
+            return Enumerable.Range(0, 4).Sum(i => board.boardController.boardState.GetPile(Pile.Type.Foundation, i).Count);
+        }
+
+        [Fact]
+        public void With_no_card_face_down_the_round_wins_itself_with_every_card_sent()
+        {
+            var board = StartRound();
+            ListenForRoundEnd();
+            LatePosition(board);
             View(board).DistributeCardsToPiles();
             TapDrawPile(board);
-            Assert.True(Engine.RunUntil(() => result != null, 60f));
-            Assert.True(result.IsAnyWin());
-            Assert.Equal(52, Enumerable.Range(0, 4).Sum(i => board.boardController.boardState.GetPile(Pile.Type.Foundation, i).Count));
+            Assert.True(Engine.RunUntil(() => roundEnd != null, 60f));
+            Assert.Equal(ResultType.Won4K, roundEnd.GetResult());
+            Assert.Equal(52, CardsOnFoundations(board));
+        }
+
+        [Fact]
+        public void An_opponent_that_sends_every_card_ends_the_round_lost_by_4K()
+        {
+            StartRound();
+            var opponent = OpponentBoard();
+            ListenForRoundEnd();
+            LatePosition(opponent);
+            Assert.True(Engine.RunUntil(() => roundEnd != null, 300f));
+            Assert.Equal(ResultType.Lost4K, roundEnd.GetResult());
+            Assert.Equal(52, CardsOnFoundations(opponent));
+        }
+
+        /// <summary>
+        /// The stock drawn through twice: the give-up button shows with the second reset, and the
+        /// player taps it.
+        /// </summary>
+        private static void GiveUp(Jalbelio.BoardV2.SolitaireBoardModel board)
+        {
+            var draw = board.boardController.boardState.GetPile(Pile.Type.DeckDraw);
+            for (int resets = 0; resets < 2; TapDrawPile(board))
+            {
+                Assert.Null(Find("Buttons/NewGameButton/Container"));
+                if (draw.Count == 0) resets++;
+            }
+            Player.UiInspector.Tap(Find("Buttons/NewGameButton/Container"));
+            Engine.Step();
+        }
+
+        [Fact]
+        public void Giving_up_behind_a_stuck_opponent_loses_the_round_at_once()
+        {
+            var board = StartRound();
+            var opponent = OpponentBoard();
+            opponent.managers.playerGameData.Score = 1;
+            // A stopped AI player declares itself stuck.
+            opponent.managers.playerAutoController.Stop();
+            ListenForRoundEnd();
+            GiveUp(board);
+            Assert.True(board.managers.playerGameData.IsStuck);
+            Assert.True(Engine.RunUntil(() => roundEnd != null, 3f));
+            Assert.Equal(ResultType.Lost, roundEnd.GetResult());
+        }
+
+        [Fact]
+        public void A_stuck_opponent_starts_the_end_timer_and_a_level_round_is_a_draw_dealt_again()
+        {
+            StartRound();
+            ListenForRoundEnd();
+            OpponentBoard().managers.playerAutoController.Stop();
+            Assert.True(Engine.RunUntil(() => Find("Timer/Container/Time") != null, 30f));
+            // The opponent's time out: three minutes, with no early end.
+            Engine.Run(170f);
+            Assert.Null(roundEnd);
+            Assert.True(Engine.RunUntil(() => roundEnd != null, 20f));
+            Assert.Equal(ResultType.Draw, roundEnd.GetResult());
+            var ended = GameKlondikeBase.Instance;
+            Assert.True(Engine.RunUntil(() => RoundStarted(ended), 60f));
+            AssertDealt(GameKlondikeBase.Instance.GetUserBoard());
         }
 }
 }
