@@ -87,16 +87,22 @@ namespace Player
             ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerExitHandler);
         }
 
-        /// <summary>Begin-drag and drag on the first object's drag handler, then drop onto the second and end-drag.</summary>
+        /// <summary>Begin-drag and drag on the first object's drag handler, then drop onto the second and end-drag.
+        /// The drag is held longer than a flick, and the pointer moves on until the dragged object, which may lag
+        /// behind it, is over the second.</summary>
         public static void Drag(GameObject from, GameObject to)
         {
             var data = Pointer(from);
             var dragged = ExecuteEvents.GetEventHandler<IDragHandler>(from);
             ExecuteEvents.Execute(dragged, data, ExecuteEvents.beginDragHandler);
+            Engine.Run(0.5f);
             var target = Pointer(to).position;
-            data.delta = target - data.position;
-            data.position = target;
-            ExecuteEvents.Execute(dragged, data, ExecuteEvents.dragHandler);
+            for (int i = 0; i < 10 && dragged != null && Vector2.Distance(Pointer(dragged).position, target) > 1f; i++)
+            {
+                data.delta = (target - Pointer(dragged).position) * 0.5f;
+                data.position += data.delta;
+                ExecuteEvents.Execute(dragged, data, ExecuteEvents.dragHandler);
+            }
             ExecuteEvents.ExecuteHierarchy(to, data, ExecuteEvents.dropHandler);
             ExecuteEvents.Execute(dragged, data, ExecuteEvents.endDragHandler);
         }

@@ -98,26 +98,9 @@ namespace Game.Tests.Board
             return ((Component)GameKlondikeBase.Instance).transform.Find("Buttons/" + name).gameObject;
         }
 
-        /// <summary>
-        /// A drag held longer than a flick (a flick is taken as a tap), moved until the card is
-        /// over the pile: the pointer moves on while the card lags behind it.
-        /// </summary>
         private static void Drag(GameObject card, GameObject onto)
         {
-            var corners = new Vector3[4];
-            ((RectTransform)onto.transform).GetWorldCorners(corners);
-            Vector2 target = (corners[0] + corners[2]) * 0.5f;
-            var data = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = card.transform.position };
-            var dragged = UnityEngine.EventSystems.ExecuteEvents.GetEventHandler<UnityEngine.EventSystems.IDragHandler>(card);
-            UnityEngine.EventSystems.ExecuteEvents.Execute(dragged, data, UnityEngine.EventSystems.ExecuteEvents.beginDragHandler);
-            Engine.Run(0.5f);
-            for (int i = 0; i < 10 && Vector2.Distance(card.transform.position, target) > 1f; i++)
-            {
-                data.delta = (target - (Vector2)card.transform.position) * 0.5f;
-                data.position += data.delta;
-                UnityEngine.EventSystems.ExecuteEvents.Execute(dragged, data, UnityEngine.EventSystems.ExecuteEvents.dragHandler);
-            }
-            UnityEngine.EventSystems.ExecuteEvents.Execute(dragged, data, UnityEngine.EventSystems.ExecuteEvents.endDragHandler);
+            Player.UiInspector.Drag(card, onto);
             Engine.Run(1f);
         }
 
@@ -189,10 +172,13 @@ namespace Game.Tests.Board
             var state = board.boardController.boardState;
             TapDrawPile(board);
             Assert.Equal(23, state.GetPile(Pile.Type.DeckDraw).Count);
+            Card drawn = state.GetPile(Pile.Type.DeckDiscard).GetLastCard();
             Player.UiInspector.Tap(Button("UndoButton"));
             Engine.Run(1f);
             Assert.Equal(24, state.GetPile(Pile.Type.DeckDraw).Count);
             Assert.Equal(0, state.GetPile(Pile.Type.DeckDiscard).Count);
+            // The card's view went back too.
+            Assert.Same(View(board).GetPileView(state.GetPile(Pile.Type.DeckDraw)), CardObject(board, drawn).GetComponentInParent<PileView>());
         }
 
         [Fact]
@@ -220,6 +206,8 @@ namespace Game.Tests.Board
             Engine.Run(3f);
             Assert.Equal(before - 1, magic.GetAvailableCurrency());
             Assert.Equal(faceDown - 1, state.TableauCardCount(Card.Face.Down));
+            // The card's flight ended: the magic button is unlocked again.
+            Assert.True(Button("MagicButton").GetComponent<UnityEngine.UI.Button>().IsInteractable());
         }
 
         private Jalbelio.BoardV2.SolitaireBoardModel OpponentBoard()

@@ -77,7 +77,7 @@ namespace Jalbelio.BoardV2.Undo
                 reverse.cards = new List<Card>(reverse.cards);
             }
             reverse.moveCardSource = MovePayload.Source.Undo;
-            reverse.releaseAfterProcessing = true;
+            // The animator releases it when its animation ends.
             myBoard.ProcessMovePayload(reverse);
         }
 
