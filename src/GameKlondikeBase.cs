@@ -26,6 +26,44 @@ public abstract class GameKlondikeBase : LanmeLia
 		}
 	}
 	
+	/// <summary>
+	/// Attaches the board's foundation row (PlayerBoard/PlayerFoundation) into the slot and hands
+	/// its pile views to the board view. The row is added to goToRelease so it is returned to the
+	/// pool at the end of the game. A prefab without the expected view component throws instead of
+	/// leaving the board half wired.
+	/// </summary>
+	protected void AttachFoundationPiles(SolitaireBoardModel board, SolitaireBoardView view, string slot, List<GameObject> goToRelease) {
+		eventBus.Publish(new SlotChannel.AttachPrefab("PlayerBoard", "PlayerFoundation", slot, (GameObject go) => {
+			go.name = "PlayerFoundation";
+			goToRelease.Add(go);
+			PlayerFoundationView playerFoundationView = go.GetComponent<PlayerFoundationView>();
+			if (playerFoundationView == null) {
+				throw new UnityException("PlayerFoundation missing PlayerFoundationView component!");
+			}
+			playerFoundationView.Init(board);
+			playerFoundationView.CopyGridLayoutValuesFromParent();
+			view.AttachFoundationPileViews(playerFoundationView);
+		}, this.gameObject));
+	}
+
+	/// <summary>
+	/// Attaches the board's tableau row (PlayerBoard/GameboardPiles) into slot_tableau, as
+	/// AttachFoundationPiles does the foundations.
+	/// </summary>
+	protected void AttachTableauPiles(SolitaireBoardModel board, SolitaireBoardView view, List<GameObject> goToRelease) {
+		eventBus.Publish(new SlotChannel.AttachPrefab("PlayerBoard", "GameboardPiles", "slot_tableau", (GameObject go) => {
+			go.name = "GameboardPiles";
+			goToRelease.Add(go);
+			PlayerTableauView playerTableauView = go.GetComponent<PlayerTableauView>();
+			if (playerTableauView == null) {
+				throw new UnityException("GameboardPiles missing PlayerTableauView component!");
+			}
+			playerTableauView.Init(board);
+			playerTableauView.CopyGridLayoutValuesFromParent();
+			view.AttachTableauPileViews(playerTableauView);
+		}, this.gameObject));
+	}
+
 	public abstract void UserForfeit();
 	
 	public abstract List<AlraVex.ShuffleModifiers> GetModifiers();

@@ -314,30 +314,8 @@ namespace Jalbelio.Tower {
 			// Every attached pile is added to goToRelease so it is returned to the pool at the end
 			// of the game. A prefab without the expected view component throws instead of leaving
 			// the board half wired.
-			eventBus.Publish(new SlotChannel.AttachPrefab("PlayerBoard", "PlayerFoundation", "slot_foundation_user", (GameObject go) => { 
-				go.name = "PlayerFoundation";
-				goToRelease.Add(go);
-				PlayerFoundationView playerFoundationView = go.GetComponent<PlayerFoundationView>();
-				if (playerFoundationView == null) {
-					throw new UnityException("PlayerFoundation missing PlayerFoundationView component!");
-				}
-				playerFoundationView.Init(boardModel);
-				playerFoundationView.CopyGridLayoutValuesFromParent();
-				boardView.AttachFoundationPileViews(playerFoundationView);
-			}, this.gameObject));
-
-			eventBus.Publish(new SlotChannel.AttachPrefab("PlayerBoard", "GameboardPiles", "slot_tableau", (GameObject go) => {
-				go.name = "GameboardPiles";
-				goToRelease.Add(go);
-				PlayerTableauView playerTableauView = go.GetComponent<PlayerTableauView>();
-				if (playerTableauView == null) {
-					throw new UnityException("GameboardPiles missing PlayerTableauView component!");
-				}
-				playerTableauView.Init(boardModel);
-				playerTableauView.CopyGridLayoutValuesFromParent();
-				boardView.AttachTableauPileViews(playerTableauView);
-
-			}, this.gameObject));
+			AttachFoundationPiles(boardModel, boardView, "slot_foundation_user", goToRelease);
+			AttachTableauPiles(boardModel, boardView, goToRelease);
 
 			// Yields a frame between the foundation and tableau group and the discard and draw
 			// group, to spread the attachment work.

@@ -284,30 +284,10 @@ namespace Jalbelio.Solitaire.Championships {
 				SolitaireBoardView view = boardViews[b];
 				bool isUser = b == userBoard;
 
-				eventBus.Publish(new SlotChannel.AttachPrefab("PlayerBoard", "PlayerFoundation", isUser ? "slot_foundation_user" : "slot_foundation_opponent", (GameObject go) => {
-					go.name = "PlayerFoundation";
-					goToRelease.Add(go);
-					PlayerFoundationView foundationView = go.GetComponent<PlayerFoundationView>();
-					if (foundationView == null) {
-						throw new UnityException("PlayerFoundation missing PlayerFoundationView component!");
-					}
-					foundationView.Init(b);
-					foundationView.CopyGridLayoutValuesFromParent();
-					view.AttachFoundationPileViews(foundationView);
-				}, this.gameObject));
+				AttachFoundationPiles(b, view, isUser ? "slot_foundation_user" : "slot_foundation_opponent", goToRelease);
 
 				if (isUser) {
-					eventBus.Publish(new SlotChannel.AttachPrefab("PlayerBoard", "GameboardPiles", "slot_tableau", (GameObject go) => {
-						go.name = "GameboardPiles";
-						goToRelease.Add(go);
-						PlayerTableauView tableauView = go.GetComponent<PlayerTableauView>();
-						if (tableauView == null) {
-							throw new UnityException("GameboardPiles missing PlayerTableauView component!");
-						}
-						tableauView.Init(b);
-						tableauView.CopyGridLayoutValuesFromParent();
-						view.AttachTableauPileViews(tableauView);
-					}, this.gameObject));
+					AttachTableauPiles(b, view, goToRelease);
 
 					yield return true;
 
