@@ -21,9 +21,9 @@ namespace Game.Tests.CrossPromo
             ServerHost.Stop();
         }
 
-        private static string Campaign(string slug, string zone, string sdkVersion)
+        private static string Campaign(string slug, string zone, string sdkVersion, string type = "MOBILE_INTERSTITIAL")
         {
-            return "{\"type\":\"MOBILE_INTERSTITIAL\",\"url\":\"https://store.example/app\",\"chance\":\"1\",\"slug\":\"" + slug + "\"," +
+            return "{\"type\":\"" + type + "\",\"url\":\"https://store.example/app\",\"chance\":\"1\",\"slug\":\"" + slug + "\"," +
                 "\"versions\":[{\"slug\":\"v1\",\"image\":{\"short\":\"" + slug + ".png\",\"size\":{\"width\":\"600\",\"height\":\"800\"}},\"zones\":[],\"packages\":{}}]," +
                 "\"conditions\":{\"AND\":[{\"param\":\"sdk_version\",\"op\":\"=\",\"val\":\"" + sdkVersion + "\"}]}," +
                 "\"placeholders\":[\"" + zone + "\"]}";
@@ -88,6 +88,106 @@ namespace Game.Tests.CrossPromo
             Player.UiInspector.Tap(UnityEngine.GameObject.Find("XPromoInterstitialBackground"));
             Engine.Run(0.5f);
             Assert.Contains("click start" + tag, logged);
+        }
+
+        private static System.Collections.Generic.List<string> BootWithCampaign(string game, string slug, string zone, string type = "MOBILE_INTERSTITIAL")
+        {
+            var server = ServerHost.Start();
+            server.AddImage(slug + ".png", Png(600, 800));
+            server.AddBanner(Campaign(slug, zone, MHCrossPromo.VERSION, type));
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "xpromo-tests-" + Guid.NewGuid().ToString("N")));
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            var logged = new System.Collections.Generic.List<string>();
+            Player.SceneSetup.Boot(game);
+            EventBus.Instance.AddListener<XPromoChannel.LogEvent>(logged, e => logged.Add(e.eventType + " " + e.banner));
+            return logged;
+        }
+
+        /// <summary>
+        /// An AppLovin, AdMob or Audience Network interstitial campaign is shown through its ad
+        /// stand-in from the interstitial modal, counted as viewed, and closes the modal when the ad closes.
+        /// </summary>
+        [Fact]
+        public void AdNetworkInterstitialsShowThroughTheirStandIns()
+        {
+            foreach (var type in new[] { "MOBILE_APPLOVIN_INTERSTITIAL", "MOBILE_ADMOB_INTERSTITIAL", "MOBILE_FAN_INTERSTITIAL" })
+            {
+                ServerHost.Stop();
+                var logged = BootWithCampaign("cha1", type, "MOBILE_INTERSTITIAL_BEFORE_NAGGING", type);
+                Assert.True(Engine.RunUntil(() => logged.Contains("view " + type), 20f), type);
+                Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<XPromoInterstitialModal>() == null, 5f), type);
+            }
+        }
+
+        /// <summary>The interstitial after a Tower round shows its campaign once the round has ended.</summary>
+        [Fact]
+        public void TheInterstitialAfterARoundShowsItsCampaign()
+        {
+            var logged = BootWithCampaign("tower", "round", "MOBILE_INTERSTITIAL_AFTER_ROUND");
+            AlraVex.Player user = null;
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<AlraVex.UserManager>>(this, e => user = e.instance.userPlayer);
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
+            Assert.DoesNotContain("view round", logged);
+
+            GameKlondikeBase.Instance.GetUserBoard().myBus.Publish(new BoardChannel.UserFinishedGame(user, false, true));
+            Assert.True(Engine.RunUntil(() => logged.Contains("view round"), 20f));
+        }
+
+        /// <summary>Closing the shop without a purchase shows the after-shop interstitial's campaign.</summary>
+        [Fact]
+        public void TheInterstitialAfterTheShopShowsItsCampaign()
+        {
+            var logged = BootWithCampaign("cha1", "shop", "MOBILE_INTERSTITIAL_AFTER_SHOP_CLOSED");
+            MHCrossPromoManager manager = null;
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<MHCrossPromoManager>>(this, e => manager = e.instance);
+            Assert.True(Engine.RunUntil(() => manager != null && MHCrossPromo.GetInstance().bannerManager.finishedLoading, 20f));
+            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.Open(new AlraVex.DrabeLia.MagicShopMetaScreen()));
+            Engine.Run(2f);
+            Player.UiInspector.Tap(Player.UiInspector.Find("MHNavManager/CanvasModal/modal_shop/modal_base(Clone)/CloseModalButton"));
+            Assert.True(Engine.RunUntil(() => logged.Contains("view shop"), 10f));
+        }
+
+        /// <summary>With a "more games" campaign the CHA1 main menu holds the button, and tapping it shows that campaign's interstitial.</summary>
+        [Fact]
+        public void TheMoreGamesButtonShowsItsInterstitial()
+        {
+            var server = ServerHost.Start();
+            server.AddImage("more.png", Png(600, 800));
+            server.AddBanner(Campaign("more", "MOBILE_INTERSTITIAL_MORE_GAMES_BUTTON", MHCrossPromo.VERSION));
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "xpromo-tests-" + Guid.NewGuid().ToString("N")));
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            var logged = new System.Collections.Generic.List<string>();
+            Player.SceneSetup.Boot("cha1");
+            EventBus.Instance.AddListener<XPromoChannel.LogEvent>(this, e => logged.Add(e.eventType + " " + e.banner));
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<Jalbelio.Framework.FTUE.IFtueStorage>>(this, e => e.instance.SetFinished(true, "main"));
+            string button = null;
+            Assert.True(Engine.RunUntil(() => (button = System.Linq.Enumerable.FirstOrDefault(Player.UiInspector.Describe(), r => r.Contains("/MoreGamesButton/Button "))) != null, 20f));
+
+            Engine.Run(1f);
+            Player.UiInspector.Tap(Player.UiInspector.Find(button.Split(' ')[0]));
+            Assert.True(Engine.RunUntil(() => logged.Contains("view more"), 5f));
+        }
+
+        /// <summary>An AdMob banner campaign for the in-round zone is loaded through the AdMob stand-in and shown when a Tower round starts.</summary>
+        [Fact]
+        public void TheInRoundBannerShowsTheAdMobBannerWhenTheRoundStarts()
+        {
+            var server = ServerHost.Start();
+            server.AddBanner(Campaign("admob", "MOBILE_BANNER_IN_GAME_ROUND_SP", MHCrossPromo.VERSION, "MOBILE_ADMOB_BANNER"));
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "xpromo-tests-" + Guid.NewGuid().ToString("N")));
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            var logs = new System.Collections.Generic.List<string>();
+            UnityEngine.Application.LogCallback atLog = (text, stack, type) => logs.Add(text);
+            UnityEngine.Application.logMessageReceived += atLog;
+            try
+            {
+                Player.SceneSetup.Boot("tower");
+                Assert.True(Engine.RunUntil(() => logs.Exists(l => l.StartsWith("[AdMob stand-in] BannerView") && l.EndsWith("shown (no content)")), 40f));
+            }
+            finally
+            {
+                UnityEngine.Application.logMessageReceived -= atLog;
+            }
         }
 }
 }
