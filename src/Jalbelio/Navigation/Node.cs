@@ -86,9 +86,10 @@ namespace Jalbelio.Navigation
         }
 
         /// <summary>
-        /// Makes the modal visible and sends AtModalShow; the enter (AtModalEnter, then
-        /// AtModalInAnimationFinished) follows, so every modal gets Attach, Show, Enter,
-        /// InAnimationFinished. After a HideModal, Show goes out again.
+        /// Makes the modal visible. AtModalShow goes out when the modal enters, just before
+        /// AtModalEnter, so every modal gets Attach, Show, Enter, InAnimationFinished (a modal
+        /// hidden again before it enters does not start its work). After a HideModal, Show goes
+        /// out again.
         /// </summary>
         public void ShowModal()
         {
@@ -98,6 +99,14 @@ namespace Jalbelio.Navigation
             }
 
             modalView.gameObject.SetActive(true);
+            if (entered)
+            {
+                PublishShow();
+            }
+        }
+
+        private void PublishShow()
+        {
             if (!shown)
             {
                 shown = true;
@@ -137,8 +146,8 @@ namespace Jalbelio.Navigation
         }
 
         /// <summary>
-        /// Ends the enter: a modal not entered yet gets AtModalEnter (a plain enter skips the
-        /// animation but not the event), then AtModalInAnimationFinished.
+        /// Ends the enter: a modal not entered yet gets AtModalShow if it is visible, AtModalEnter
+        /// (a plain enter skips the animation but not the event), then AtModalInAnimationFinished.
         /// </summary>
         public void AfterEnterAnimationFinished()
         {
@@ -146,6 +155,10 @@ namespace Jalbelio.Navigation
             {
                 Modal entering = modal;
                 entered = true;
+                if (isVisible())
+                {
+                    PublishShow();
+                }
                 entering.myBus.Publish(new ModalChannel.AtModalEnter());
                 entering.myBus.Publish(new ModalChannel.AtModalInAnimationFinished());
             }
