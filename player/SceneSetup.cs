@@ -146,6 +146,8 @@ namespace Player
             var starter = new GameObject("NavigationStarter");
             if (StarterSlots.TryGetValue(game, out var slots))
             {
+                // The debug scene's buttons are UI: the starter sits in the navigation canvas.
+                starter.transform.SetParent(GameObject.Find("MHNavManager").transform);
                 foreach (var label in slots)
                 {
                     var slot = new GameObject(label);

@@ -90,6 +90,7 @@ namespace GameServer
             }
         }
 
+        /// <summary>An event the operators schedule; a server with a folder keeps them in its state file's "events".</summary>
         public void AddEvent(string json)
         {
             lock (gate) events.Add(JsonNode.Parse(json).AsObject());
@@ -309,6 +310,7 @@ namespace GameServer
             return new JsonObject
             {
                 ["latest_app_version"] = latestAppVersion,
+                ["events"] = new JsonArray(events.Select(e => e.DeepClone()).ToArray()),
                 ["quests"] = SaveQuests(),
                 ["users"] = new JsonArray(users.Select(u => (JsonNode)new JsonObject
                 {
@@ -337,6 +339,7 @@ namespace GameServer
         {
             latestAppVersion = (string)state["latest_app_version"] ?? "";
             if (state["quests"] != null) LoadQuests(state["quests"].AsObject());
+            if (state["events"] != null) events.AddRange(state["events"].AsArray().Select(e => e.DeepClone().AsObject()));
             foreach (var u in state["users"].AsArray())
             {
                 var user = new User { CilId = (string)u["cilId"], Btoken = (string)u["btoken"], CreatedAt = (long)u["created_at"] };

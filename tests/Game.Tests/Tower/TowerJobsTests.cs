@@ -110,7 +110,7 @@ namespace Game.Tests.Tower
             Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
 
             Assert.Null(UnityEngine.Object.FindObjectOfType<TowerVM>());
-            GameObject magic = Player.UiInspector.Find("NavigationStarter/board_magic_button/DebugMagicButtonLarge");
+            GameObject magic = Player.UiInspector.Find("MHNavManager/NavigationStarter/board_magic_button/DebugMagicButtonLarge");
             Assert.NotNull(magic);
             Assert.Same(GameKlondikeBase.Instance.GetUserBoard(), magic.GetComponent<Jalbelio.BoardV2.Magic.MagicButtonWithQuantityBoardV2>().myBoard);
         }
