@@ -76,6 +76,12 @@ namespace GameServer
         private readonly Dictionary<string, List<Session>> rooms = new Dictionary<string, List<Session>>();
         private string latestAppVersion = "";
 
+        /// <summary>
+        /// The operators' weekly reward by last week's rank: first, second, third place, then
+        /// every other ranked player.
+        /// </summary>
+        public int[] WeeklyRewards { get; set; } = { 100, 50, 25, 10 };
+
         /// <summary>Nagging config served with the latest client version seen.</summary>
         public int NaggingSessionsAvailable { get; set; }
         public bool NaggingEnabled { get; set; }
@@ -359,9 +365,17 @@ namespace GameServer
             }
         }
 
-        private static long Now()
+        private long clockOffset;
+
+        /// <summary>Moves the server's clock on (a test's week passing: the weekly reset).</summary>
+        public void AdvanceClock(TimeSpan time)
         {
-            return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            lock (gate) clockOffset += (long)time.TotalSeconds;
+        }
+
+        internal long Now()
+        {
+            return DateTimeOffset.UtcNow.ToUnixTimeSeconds() + clockOffset;
         }
 
         private static string Data(JsonNode data)
@@ -536,7 +550,7 @@ namespace GameServer
             if (ranked.Count > 0) data["top_player"] = Row(ranked[0], 1, me);
             if (board.Last.TryGetValue(me, out var last))
             {
-                data["last_version"] = new JsonObject { ["rank"] = last.rank, ["points"] = last.points, ["reward"] = 0, ["version"] = last.version };
+                data["last_version"] = new JsonObject { ["rank"] = last.rank, ["points"] = last.points, ["reward"] = WeeklyRewards[Math.Min(last.rank, WeeklyRewards.Length) - 1], ["version"] = last.version };
             }
             return Data(data);
         }
@@ -713,7 +727,7 @@ namespace GameServer
                 switch (name)
                 {
                     case "connection_test":
-                        answer = new JsonArray(Now());
+                        answer = new JsonArray(server.Now());
                         break;
                     case "device_join":
                         room = game + "/" + args[1];

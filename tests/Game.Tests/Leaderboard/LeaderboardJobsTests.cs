@@ -140,5 +140,48 @@ namespace Game.Tests.Leaderboard
             Assert.Equal("100", text("Row" + mine + "/rank_row/ScoreRight"));
             Assert.Null(UiInspector.Find(rows + "Row1/rank_row/BackgroundMe"));
         }
-    }
+    
+        static int Magic()
+        {
+            int quantity = -1;
+            EventBus.Instance.Publish(new Jalbelio.Currencies.CurrenciesChannel.GetAvailableCurrency<Jalbelio.Currencies.Currency.Magic>(new Jalbelio.Currencies.CurrenciesChannel.UserAvailableCurrency((q, t) => quantity = q)));
+            return quantity;
+        }
+
+        [Fact]
+        public void TheWeeklyRewardIsClaimedOnce()
+        {
+            Assert.True(Engine.RunUntil(() => ranks != null));
+            var tournament = StartTournament();
+            EndRound(tournament, ResultType.Won, 100);
+            EventBus.Instance.Publish(new TournamentChannel.TournamentEnded(true, false, tournament));
+            ranks = null;
+            Assert.True(Engine.RunUntil(() => ranks != null));
+
+            // A week later the game starts again: last week's first place pays its reward, shown
+            // before the leaderboard (the main menu's leaderboard button).
+            Engine.Run(5f);
+            ServerHost.Current.AdvanceClock(TimeSpan.FromDays(7));
+            const string modal = "MHNavManager/CanvasModal/modal_slot/modal_base(Clone)/Content/LeaderboardRewardPrefabFirstPlace(Clone)";
+            Func<bool> reset = () =>
+            {
+                ranks = null;
+                SceneSetup.Boot("cha1");
+                EventBus.Instance.AddListener<LeaderboardChannel.RankUpdate>(this, e => ranks = e.latest);
+                Assert.True(Engine.RunUntil(() => ranks != null));
+                EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.Continue(new DrabeLia.AfterMenuLeaderboardMetaScreen()));
+                Engine.Run(1f);
+                return UiInspector.Find(modal) != null;
+            };
+            Assert.True(reset());
+            int before = Magic();
+            UiInspector.Tap(UiInspector.Find(modal + "/ClaimButton"));
+            UiInspector.Tap(UiInspector.Find(modal + "/ClaimButton"));
+            Assert.True(Engine.RunUntil(() => UiInspector.Find(modal) == null));
+            Assert.Equal(before + 10, Magic());
+
+            Assert.False(reset());
+            Assert.Equal(before + 10, Magic());
+        }
+}
 }
