@@ -2,7 +2,7 @@
 // 127.0.0.1 that answers each endpoint the game sends, HTTP and over the Socket.IO connection
 // ("api/request"), computed from what it was sent and kept in memory: CIL user documents
 // (created, stored, restored by device or business token), data pushes (queued, delivered once),
-// leaderboard scores (submitted, ranked, weekly versions), dashboard events and their limited
+// leaderboard scores (submitted, ranked, daily or weekly versions, rewards), dashboard events and their limited
 // items, split-test versions, shuffle usage, cross-promo campaigns (hash / not modified), the
 // nagging config and analytics uploads. Encrypted forms (__mvhq/__mvht, OpenSSL AES-256-CBC with
 // the MD5 key derivation) are decoded, as the protocol needs. Started by ServerHost.
@@ -55,6 +55,8 @@ namespace GameServer
             public string Name;
             public long Points;
             public int Country;
+            public int OldRank;
+            public long OldPoints;
         }
 
         private class Board
@@ -77,10 +79,10 @@ namespace GameServer
         private string latestAppVersion = "";
 
         /// <summary>
-        /// The operators' weekly reward by last week's rank: first, second, third place, then
+        /// The operators' reward for a board's last period, by rank: first, second, third place, then
         /// every other ranked player.
         /// </summary>
-        public int[] WeeklyRewards { get; set; } = { 100, 50, 25, 10 };
+        public int[] RankRewards { get; set; } = { 100, 50, 25, 10 };
 
         /// <summary>Nagging config served with the latest client version seen.</summary>
         public int NaggingSessionsAvailable { get; set; }
@@ -367,7 +369,7 @@ namespace GameServer
 
         private long clockOffset;
 
-        /// <summary>Moves the server's clock on (a test's week passing: the weekly reset).</summary>
+        /// <summary>Moves the server's clock on (a test's day or week passing: the leaderboards' reset).</summary>
         public void AdvanceClock(TimeSpan time)
         {
             lock (gate) clockOffset += (long)time.TotalSeconds;
@@ -496,7 +498,7 @@ namespace GameServer
             return Data(data);
         }
 
-        // ---------- leaderboards: scores submitted and ranked, weekly versions ----------
+        // ---------- leaderboards: scores submitted and ranked, daily or weekly versions ----------
         /// <summary>
         /// One board per game and type; ldb_id names the player. API v1 sends the points won since
         /// the last request (they add up); later versions send the player's total.
@@ -506,7 +508,9 @@ namespace GameServer
             var type = Get(fields, "type") ?? Get(fields, "ldb") ?? "global_weekly";
             var key = (Get(fields, "game") ?? "") + "/" + type;
             var me = Get(fields, "ldb_id") ?? Get(fields, "fbid") ?? Get(fields, "client_device") ?? Get(fields, "client_session") ?? "";
-            var week = (int)(Now() / 604800);
+            // A board's period: a day for the daily types, else a week.
+            var period = type.EndsWith("daily") ? 86400L : 604800L;
+            var week = (int)(Now() / period);
             var board = GetBoard(key, week);
             switch (endpoint)
             {
@@ -527,14 +531,20 @@ namespace GameServer
                     break;
             }
             var points = Get(fields, "points");
+            if (board.Scores.TryGetValue(me, out var score))
+            {
+                // The player's rank and points as its last request left them: a rank-up shows once.
+                score.OldRank = Ranked(board).FindIndex(s => s.Id == me) + 1;
+                score.OldPoints = score.Points;
+            }
             if (points != null)
             {
-                if (!board.Scores.TryGetValue(me, out var score)) board.Scores[me] = score = new Score { Id = me };
+                if (score == null) board.Scores[me] = score = new Score { Id = me };
                 score.Points = apiVersion == "v1" ? score.Points + long.Parse(points) : long.Parse(points);
                 score.Name = Get(fields, "name") ?? score.Name ?? "";
                 score.Country = int.TryParse(Get(fields, "country"), out var country) ? country : score.Country;
             }
-            var ranked = board.Scores.Values.OrderByDescending(s => s.Points).ThenBy(s => s.Id, StringComparer.Ordinal).ToList();
+            var ranked = Ranked(board);
             var mine = ranked.FindIndex(s => s.Id == me);
             var from = Math.Max(0, Math.Min(mine < 0 ? 0 : mine - 5, ranked.Count - 10));
             var players = new JsonArray();
@@ -545,14 +555,19 @@ namespace GameServer
                 ["players_old"] = new JsonArray(),
                 ["top_rank"] = ranked.Count > 0 ? from + 1 : 0,
                 ["landmarks"] = new JsonArray(),
-                ["version_payload"] = new JsonObject { ["reset_at"] = (week + 1) * 604800L - Now(), ["version"] = board.Version }
+                ["version_payload"] = new JsonObject { ["reset_at"] = (week + 1) * period - Now(), ["version"] = board.Version }
             };
             if (ranked.Count > 0) data["top_player"] = Row(ranked[0], 1, me);
             if (board.Last.TryGetValue(me, out var last))
             {
-                data["last_version"] = new JsonObject { ["rank"] = last.rank, ["points"] = last.points, ["reward"] = WeeklyRewards[Math.Min(last.rank, WeeklyRewards.Length) - 1], ["version"] = last.version };
+                data["last_version"] = new JsonObject { ["rank"] = last.rank, ["points"] = last.points, ["reward"] = RankRewards[Math.Min(last.rank, RankRewards.Length) - 1], ["version"] = last.version };
             }
             return Data(data);
+        }
+
+        private static List<Score> Ranked(Board board)
+        {
+            return board.Scores.Values.OrderByDescending(s => s.Points).ThenBy(s => s.Id, StringComparer.Ordinal).ToList();
         }
 
         private Board GetBoard(string key, int week)
@@ -574,7 +589,8 @@ namespace GameServer
             return new JsonObject
             {
                 ["fbid"] = s.Id, ["name"] = s.Name, ["rank"] = rank, ["points"] = s.Points,
-                ["isMe"] = s.Id == me, ["country"] = s.Country, ["ldbid"] = s.Id
+                ["isMe"] = s.Id == me, ["country"] = s.Country, ["ldbid"] = s.Id,
+                ["oldRank"] = s.Id == me ? s.OldRank : 0, ["oldPoints"] = s.Id == me ? s.OldPoints : 0
             };
         }
 
