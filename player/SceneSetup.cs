@@ -92,6 +92,8 @@ namespace Player
             // The sound settings and players the volume button and the game's sounds ask for.
             Add(new GameObject("SoundManager"), "SoundManager");
             BuildNavigationRoots();
+            // Debug builds hold the debug menu (a swipe on it shows the entries the game registers).
+            if (Debug.isDebugBuild) UnityEngine.Object.Instantiate(Resources.Load<GameObject>("DebugMenu/DebugMenu")).name = "DebugMenu";
             AddStarter(game);
         }
 
@@ -129,8 +131,8 @@ namespace Player
         {
             ["cha1"] = new[] { "ShuffleManager", "StatsManager", "ApplicationManager", "AlraVex.TournamentWithoutCooldownManager", "AlraVex.OnlineUsersManager" },
             ["tower"] = new[] { "ShuffleManager", "StatsManager" },
-            ["bistro"] = new[] { "ShuffleManager" },
-            ["detective"] = new[] { "ShuffleManager" },
+            ["bistro"] = new[] { "ShuffleManager", "StatsManager" },
+            ["detective"] = new[] { "ShuffleManager", "StatsManager" },
         };
 
         /// <summary>The slots that the starter's object holds in the game's scene (the Detective Magic debug scene's buttons).</summary>
@@ -146,6 +148,8 @@ namespace Player
             var starter = new GameObject("NavigationStarter");
             if (StarterSlots.TryGetValue(game, out var slots))
             {
+                // The debug scene's buttons are UI: the starter sits in the navigation canvas.
+                starter.transform.SetParent(GameObject.Find("MHNavManager").transform);
                 foreach (var label in slots)
                 {
                     var slot = new GameObject(label);

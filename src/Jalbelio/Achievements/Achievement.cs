@@ -94,7 +94,7 @@ namespace Jalbelio.Achievements
         }
 
         /// <summary>
-        /// Only Locked, LockedNotSeen or New achievements move; any other status ignores new values. Returns true
+        /// Only locked (seen or not) or New achievements move; Unlocked ones ignore new values. Returns true
         /// each time the target is met, including again while still New.
         /// </summary>
         public bool DoProgress(long newValue)

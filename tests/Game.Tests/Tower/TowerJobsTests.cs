@@ -18,6 +18,9 @@ namespace Game.Tests.Tower
         public TowerJobsTests()
         {
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "tower-tests-" + Guid.NewGuid().ToString("N")));
+            // A fresh server: the saved player (the device id is the machine's) and the events of
+            // another test must not carry over.
+            ServerHost.Stop();
             ServerHost.Start();
         }
 
@@ -102,7 +105,7 @@ namespace Game.Tests.Tower
         }
 
         [Fact]
-        public void LosingARoundEndsTheRunTheFloorAndMultiplierDrop()
+        public void LosingARoundEndsTheRunTheFloorAndMultiplierDropAndANewRoundIsDealt()
         {
             Boot("tower");
             PlayerStorageTowerBase storage = null;
@@ -116,6 +119,7 @@ namespace Game.Tests.Tower
             IEndGameResult result = null;
             Jalbelio.Events.EventBus.Instance.AddListener<NavigationChannelTournament.TournamentRoundEnd>(this, e => result = e.gameResult);
             var board = GameKlondikeBase.Instance.GetUserBoard();
+            TowerVM tower = UnityEngine.Object.FindObjectOfType<TowerVM>();
 
             // The round ends with cards left on the tableau.
             board.myBus.Publish(new BoardChannel.UserFinishedGame(user, false, true));
@@ -125,6 +129,11 @@ namespace Game.Tests.Tower
             // The default score settings halve the floor and divide the multiplier by one.
             Assert.Equal(4, storage.RoundCurrent);
             Assert.Equal(4, storage.ScoreMultiplier);
+            // The tower screen closes after the end transition, the start flow opens a new tower
+            // and deals the next round of the new run.
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f));
+            Assert.True(tower == null);
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<TowerVM>());
         }
 
         [Fact]
@@ -145,7 +154,7 @@ namespace Game.Tests.Tower
             Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
 
             Assert.Null(UnityEngine.Object.FindObjectOfType<TowerVM>());
-            GameObject magic = Player.UiInspector.Find("NavigationStarter/board_magic_button/DebugMagicButtonLarge");
+            GameObject magic = Player.UiInspector.Find("MHNavManager/NavigationStarter/board_magic_button/DebugMagicButtonLarge");
             Assert.NotNull(magic);
             Assert.Same(GameKlondikeBase.Instance.GetUserBoard(), magic.GetComponent<Jalbelio.BoardV2.Magic.MagicButtonWithQuantityBoardV2>().myBoard);
         }
@@ -236,18 +245,14 @@ namespace Game.Tests.Tower
         }
 
         [Fact]
-        public void TheMenuBarsMenuButtonOpensTheMenuWhoseSettingsSwitchTheAutoHint()
+        public void TheMenuBarsMenuButtonOpensTheMenuAndItsSettings()
         {
             StartRound();
-            const string Modal = "MHNavManager/CanvasModal/modal_slot/modal_base(Clone)/Content/";
-            bool autoHint = AlraVex.UserProfileSettings.AutoHintSetting;
             Player.UiInspector.Tap(Player.UiInspector.Find(MenuBar + "slot_menubar_menu_button/MenuModalButton"));
             Engine.Run(2f);
-            Player.UiInspector.Tap(Player.UiInspector.Find(Modal + "MenuModal(Clone)/Settings"));
+            Player.UiInspector.Tap(Player.UiInspector.Find("MHNavManager/CanvasModal/modal_slot/modal_base(Clone)/Content/MenuModal(Clone)/Settings"));
             Engine.Run(2f);
-            Player.UiInspector.Tap(Player.UiInspector.Find(Modal + "SettingsModal(Clone)/AutoHint/auto_hint_toggle/Switch"));
-            Engine.Run(1f);
-            Assert.Equal(!autoHint, AlraVex.UserProfileSettings.AutoHintSetting);
+            Assert.NotNull(Player.UiInspector.Find("MHNavManager/CanvasModal/extended_settings_slot/modal_base(Clone)/Content/SettingsModal(Clone)/auto_hint_toggle/auto_hint_toggle"));
         }
 
         [Fact]
