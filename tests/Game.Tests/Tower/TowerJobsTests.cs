@@ -66,6 +66,21 @@ namespace Game.Tests.Tower
             return board;
         }
 
+        /// <summary>A top card of the tableau or the discard that a foundation takes, drawing up to that many times for one.</summary>
+        private static (Card card, Pile foundation) FoundationMove(int draws)
+        {
+            var state = Board().boardController.boardState;
+            for (int i = 0; ; i++)
+            {
+                foreach (var pile in Enumerable.Range(0, state.tableauPileCount).Select(p => state.GetPile(Pile.Type.Tableau, p)).Append(state.GetPile(Pile.Type.DeckDiscard)).Where(p => p.Count > 0))
+                    foreach (var foundation in state.GetFoundations())
+                        if (pile.GetLastCard().face == Card.Face.Up && Board().boardController.cardRules.CanAddCards(new System.Collections.Generic.List<Card> { pile.GetLastCard() }, pile, foundation))
+                            return (pile.GetLastCard(), foundation);
+                if (i == draws) return (null, null);
+                TapDrawPile();
+            }
+        }
+
         private static void TapDrawPile()
         {
             Player.UiInspector.Tap(GameKlondikeBase.Instance.GetBoardView(Board()).GetPileView(Board().boardController.boardState.GetPile(Pile.Type.DeckDraw)).gameObject);
@@ -166,17 +181,7 @@ namespace Game.Tests.Tower
             storage.ScoreMultiplier = 3;
             var board = Board();
             var state = board.boardController.boardState;
-            Card card = null;
-            Pile foundation = null;
-            for (int i = 0; i < 60 && card == null; i++)
-            {
-                var tops = Enumerable.Range(0, state.tableauPileCount).Select(p => state.GetPile(Pile.Type.Tableau, p)).Append(state.GetPile(Pile.Type.DeckDiscard))
-                    .Where(p => p.Count > 0).Select(p => (pile: p, card: p.GetLastCard()));
-                foreach (var top in tops)
-                    foreach (var f in Enumerable.Range(0, state.foundationPileCount).Select(p => state.GetPile(Pile.Type.Foundation, p)))
-                        if (card == null && board.boardController.cardRules.CanAddCards(new System.Collections.Generic.List<Card> { top.card }, top.pile, f)) { card = top.card; foundation = f; }
-                if (card == null) TapDrawPile();
-            }
+            var (card, foundation) = FoundationMove(60);
             Assert.NotNull(card);
             long before = storage.ScoreCurrentMemory;
 
@@ -291,6 +296,38 @@ namespace Game.Tests.Tower
             Assert.Equal(round, storage.RoundCurrent);
             Assert.NotEqual(shuffle, storage.ShuffleID);
             Assert.Equal(0, storage.TotalRoundsPlayed);
+        }
+
+        [Fact]
+        public void TheMagnetSendsThePlayableCardsToTheFoundationsByItself()
+        {
+            Boot("tower");
+            // The magnet is a remote setting, off in the build's bundle.
+            MHModuleBundle.GetBuildBundle().Modules.OfType<MagnetMHModule>().Single().has_magnet_setting.OverwriteValue("true");
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
+            var state = Board().boardController.boardState;
+            int sent = state.GetFoundations().Sum(f => f.Count);
+            Engine.Run(1f);
+
+            // Whatever the draws turn up, no card a foundation takes is left for the player.
+            Assert.Equal((null, null), FoundationMove(24));
+            Assert.True(state.GetFoundations().Sum(f => f.Count) > sent);
+        }
+
+        [Fact]
+        public void GivingUpThroughTheNewGameShopEndsTheRun()
+        {
+            PlayerStorageTowerBase storage = StartRound();
+            storage.RoundCurrent = 6;
+            var board = Board();
+            Player.UiInspector.Tap(Player.UiInspector.Find(MenuBar + "NewGameButton"));
+            Engine.Run(2f);
+            string quit = Player.UiInspector.Describe().Select(row => row.Split(' ')[0]).First(path => path.EndsWith("NewGameShopModal(Clone)/Background/QuitButton"));
+            Player.UiInspector.Tap(Player.UiInspector.Find(quit));
+
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f));
+            Assert.Equal(1, storage.TotalGaveUp);
+            Assert.Equal(3, storage.RoundCurrent);
         }
     }
 }
