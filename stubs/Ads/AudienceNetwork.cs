@@ -113,6 +113,7 @@ namespace AudienceNetwork
         {
             if (!IsValid()) return false;
             Showing = true;
+            Debug.Log("[Audience Network stand-in] AdView " + PlacementId + " shown (no content)");
             Later(() => AdViewWillLogImpression?.Invoke());
             return true;
         }

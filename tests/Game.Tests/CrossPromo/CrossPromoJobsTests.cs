@@ -168,25 +168,31 @@ namespace Game.Tests.CrossPromo
             Assert.True(Engine.RunUntil(() => logged.Contains("view more"), 5f));
         }
 
-        /// <summary>An AdMob banner campaign for the in-round zone is loaded through the AdMob stand-in and shown when a Tower round starts.</summary>
+        /// <summary>
+        /// An AdMob or Audience Network banner campaign for the in-round zone is loaded through its
+        /// ad stand-in and shown when a Tower round starts.
+        /// </summary>
         [Fact]
-        public void TheInRoundBannerShowsTheAdMobBannerWhenTheRoundStarts()
+        public void TheInRoundBannerShowsTheAdNetworkBannerWhenTheRoundStarts()
         {
-            var server = ServerHost.Start();
-            server.AddBanner(Campaign("admob", "MOBILE_BANNER_IN_GAME_ROUND_SP", MHCrossPromo.VERSION, "MOBILE_ADMOB_BANNER"));
-            Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "xpromo-tests-" + Guid.NewGuid().ToString("N")));
-            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
-            var logs = new System.Collections.Generic.List<string>();
-            UnityEngine.Application.LogCallback atLog = (text, stack, type) => logs.Add(text);
-            UnityEngine.Application.logMessageReceived += atLog;
-            try
+            foreach (var type in new[] { "MOBILE_ADMOB_BANNER", "MOBILE_FAN_BANNER" })
             {
-                Player.SceneSetup.Boot("tower");
-                Assert.True(Engine.RunUntil(() => logs.Exists(l => l.StartsWith("[AdMob stand-in] BannerView") && l.EndsWith("shown (no content)")), 40f));
-            }
-            finally
-            {
-                UnityEngine.Application.logMessageReceived -= atLog;
+                ServerHost.Stop();
+                ServerHost.Start().AddBanner(Campaign(type, "MOBILE_BANNER_IN_GAME_ROUND_SP", MHCrossPromo.VERSION, type));
+                Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "xpromo-tests-" + Guid.NewGuid().ToString("N")));
+                System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+                var logs = new System.Collections.Generic.List<string>();
+                UnityEngine.Application.LogCallback atLog = (text, stack, logType) => logs.Add(text);
+                UnityEngine.Application.logMessageReceived += atLog;
+                try
+                {
+                    Player.SceneSetup.Boot("tower");
+                    Assert.True(Engine.RunUntil(() => logs.Exists(l => l.Contains(" stand-in] ") && l.EndsWith("shown (no content)")), 40f), type);
+                }
+                finally
+                {
+                    UnityEngine.Application.logMessageReceived -= atLog;
+                }
             }
         }
 }
