@@ -18,6 +18,7 @@ namespace Game.Tests.Account
 
         private static T Boot<T>(string game) where T : class
         {
+            ServerHost.Stop();
             ServerHost.Start();
             System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "connection-tests-" + Guid.NewGuid().ToString("N")));

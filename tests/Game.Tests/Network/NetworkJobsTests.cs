@@ -23,6 +23,8 @@ namespace Game.Tests.Network
         public NetworkJobsTests()
         {
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "network-tests-" + Guid.NewGuid().ToString("N")));
+            // A fresh server: an earlier test may have moved the last one's clock on.
+            ServerHost.Stop();
             ServerHost.Start();
             bool loaded = false;
             Player.SceneSetup.Boot("cha1");
