@@ -24,6 +24,9 @@ namespace Game.Tests.Features
         {
             this.output = output;
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "feature-tests-" + Guid.NewGuid().ToString("N")));
+            // A fresh server: the device id is the machine's, so another test's saved player would
+            // come back through the cloud save.
+            ServerHost.Stop();
             ServerHost.Start();
         }
 

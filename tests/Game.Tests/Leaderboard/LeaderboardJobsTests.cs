@@ -18,8 +18,11 @@ namespace Game.Tests.Leaderboard
     /// The CHA1 tournament leaderboard through LeaderboardManagerTournament and the game-server
     /// stand-in.
     /// </summary>
-    public class LeaderboardJobsTests
+    public class LeaderboardJobsTests : IDisposable
     {
+        /// <summary>The server's clock may have been moved on: the next tests get a fresh server.</summary>
+        public void Dispose() => ServerHost.Stop();
+
         LeaderboardRanksServerData ranks;
 
         public LeaderboardJobsTests()

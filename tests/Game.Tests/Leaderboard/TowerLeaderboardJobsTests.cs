@@ -14,8 +14,11 @@ namespace Game.Tests.Leaderboard
     /// The Tower leaderboard (daily board, hall of fame) through TowerLeaderboardManager and the
     /// game-server stand-in.
     /// </summary>
-    public class TowerLeaderboardJobsTests
+    public class TowerLeaderboardJobsTests : IDisposable
     {
+        /// <summary>The server's clock may have been moved on: the next tests get a fresh server.</summary>
+        public void Dispose() => ServerHost.Stop();
+
         LeaderboardRanksServerData ranks;
         PlayerStorageTowerBase storage;
         AlraVex.Player user;
