@@ -50,10 +50,18 @@ namespace Player
         {
             var roots = Engine.Roots.Where(r => r.activeInHierarchy).ToList();
             foreach (var root in roots.Where(r => r.GetComponentInChildren<Canvas>() != null))
-                foreach (var go in root.GetComponentsInChildren<Transform>().Select(t => t.gameObject))
+                foreach (var go in root.GetComponentsInChildren<Transform>().Where(Shown).Select(t => t.gameObject))
                     yield return PathOf(go) + Details(go);
             var others = roots.Where(r => r.GetComponentInChildren<Canvas>() == null).Select(r => r.name).ToList();
             if (others.Count > 0) yield return "(other roots: " + string.Join(", ", others) + ")";
+        }
+
+        /// <summary>False under an object scaled to nothing (a popup hidden by its OUT animation).</summary>
+        private static bool Shown(Transform t)
+        {
+            for (; t != null; t = t.parent)
+                if (t.localScale == Vector3.zero) return false;
+            return true;
         }
 
         private static string Details(GameObject go)
