@@ -33,7 +33,7 @@ namespace Player
             Jalbelio.Events.EventBus.Instance.AddListener<Jalbelio.Framework.Modules.MHModuleChannel.ModulesLoadFinished>(typeof(Program), e =>
                 Console.WriteLine("[player] modules started: " + string.Join(", ", MHModuleBundle.GetBuildBundle().Modules.Where(m => m != null).Select(m => m.Slug))));
             Engine.Run(1f);
-            Console.WriteLine("[player] " + game + " started; commands: screen, tap <path>, drag <path> <path>, key <name>, wait <seconds>, quit");
+            Console.WriteLine("[player] " + game + " started; commands: screen, tap <path>, drag <path> <path>, key <name>, wait <seconds>, background <seconds>, quit");
             string line;
             while ((line = Console.ReadLine()) != null)
             {
@@ -50,6 +50,10 @@ namespace Player
                     case "wait":
                         Engine.Run(float.TryParse(arg, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var s) ? s : 1f);
                         Console.WriteLine("[player] t=" + Time.time.ToString("F2"));
+                        break;
+                    case "background":
+                        Engine.Background(float.TryParse(arg, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var away) ? away : 1f);
+                        Engine.Step();
                         break;
                     case "screen":
                         var rows = UiInspector.Describe().ToList();

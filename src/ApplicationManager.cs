@@ -129,7 +129,8 @@ public class ApplicationManager : LanmeLia
 
             EventBus.Instance.Publish(new ApplicationChannel.ApplicationPausedInGame());
 
-            timeAppWentToBg = DateTimeUtil.GetUnixTimestamp();
+            // The engine's real time, which keeps running while the app is in the background.
+            timeAppWentToBg = (int)Time.realtimeSinceStartup;
 
             this.Log("OnApplication Manager Pause ");
 
@@ -163,7 +164,7 @@ public class ApplicationManager : LanmeLia
 
             // A strictly greater value than 900 seconds forfeits. allPlayers comes from the last
             // StartGame event.
-            if (DateTimeUtil.GetUnixTimestamp() - timeAppWentToBg > maxTimeToWaitInBg && gameOn)
+            if ((int)Time.realtimeSinceStartup - timeAppWentToBg > maxTimeToWaitInBg && gameOn)
             {
                 EndGameResult endGameResult = new EndGameResult(allPlayers, true, false, -1);
                 endGameResult.SetResultForfeit();

@@ -1,7 +1,8 @@
 // Replacement for the LeanLoader plug-in: loads a JSON document from a URL over HTTP in the
 // background, keeps a copy in a cache folder (used when the network fails) and hands the result
 // to the caller's callbacks on the main thread; LeanJSON reads it. Written from its callers in
-// src/; only the members they use.
+// src/; only the members they use. Placeholder backend hosts (*.example) go to the game-server
+// stand-in (GameServer.ServerHost.Resolve), as in the other HTTP stand-ins.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -58,7 +59,7 @@ public static class LeanLoader
             string text = null, error = null;
             try
             {
-                using (var response = client.GetAsync(url).GetAwaiter().GetResult())
+                using (var response = client.GetAsync(GameServer.ServerHost.Resolve(new Uri(url))).GetAwaiter().GetResult())
                 {
                     text = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
                     if (!response.IsSuccessStatusCode) { error = (int)response.StatusCode + " " + response.ReasonPhrase; text = null; }

@@ -17,8 +17,10 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float realtimeSinceStartup => unscaledTime;
-        public static double realtimeSinceStartupAsDouble => unscaledTime;
+        public static float realtimeSinceStartup => unscaledTime + backgroundTime;
+        public static double realtimeSinceStartupAsDouble => realtimeSinceStartup;
+        /// <summary>Time spent in the background (Engine.Background): real time with no frames.</summary>
+        internal static float backgroundTime;
         public static float timeSinceLevelLoad => time;
         public static float fixedTime => time;
         public static float fixedDeltaTime { get; set; } = 0.02f;
@@ -34,7 +36,7 @@ namespace UnityEngine
             deltaTime = dt * timeScale;
             time += deltaTime;
         }
-        internal static void Reset() { time = deltaTime = unscaledTime = unscaledDeltaTime = 0; frameCount = 0; timeScale = 1f; }
+        internal static void Reset() { time = deltaTime = unscaledTime = unscaledDeltaTime = backgroundTime = 0; frameCount = 0; timeScale = 1f; }
     }
 
     public enum LogType { Error, Assert, Warning, Log, Exception }

@@ -226,6 +226,17 @@ namespace UnityEngine.StandIn
                 if (!b.isDestroyed && b is MonoBehaviour) SendMessage(b, message, arg);
         }
 
+        /// <summary>
+        /// The app goes to the background for that many seconds and comes back: OnApplicationPause
+        /// true, real time passes with no frames (as on a device), OnApplicationPause false.
+        /// </summary>
+        public static void Background(float seconds)
+        {
+            Broadcast("OnApplicationPause", true);
+            Time.backgroundTime += seconds;
+            Broadcast("OnApplicationPause", false);
+        }
+
         /// <summary>Destroys the whole scene and forgets all schedules (tests start from here).</summary>
         public static void Reset()
         {
@@ -260,7 +271,13 @@ namespace UnityEngine.StandIn
                 case GameObject go:
                     bool active = go.activeInHierarchy;
                     if (active) HierarchyActivationChanged2Off(go);
-                    foreach (var g in go.SelfAndDescendants(true).Reverse().ToList())
+                    var hierarchy = go.SelfAndDescendants(true).Reverse().ToList();
+                    // As in Unity, the whole hierarchy stays there (Find, GetComponent) until every
+                    // OnDestroy in it has run.
+                    foreach (var g in hierarchy)
+                        foreach (var c in g.components.ToList())
+                            if (!c.isDestroyed && c.awoken && c is MonoBehaviour) { c.destroySent = true; SendMessage(c, "OnDestroy", null); }
+                    foreach (var g in hierarchy)
                     {
                         foreach (var c in g.components.ToList()) DestroyComponent(c, false);
                         g.isDestroyed = true;
@@ -291,7 +308,7 @@ namespace UnityEngine.StandIn
         {
             if (c.isDestroyed) return;
             if (single) Sleep(c);
-            if (c.awoken && c is MonoBehaviour) SendMessage(c, "OnDestroy", null);
+            if (c.awoken && c is MonoBehaviour && !c.destroySent) SendMessage(c, "OnDestroy", null);
             c.isDestroyed = true;
             if (c is MonoBehaviour mb) { StopAllCoroutines(mb); CancelInvoke(mb, null); }
             if (c is Behaviour b) behaviours.Remove(b);

@@ -187,6 +187,7 @@ namespace UnityEngine
     {
         internal GameObject m_GameObject;
         internal bool awoken;
+        internal bool destroySent;
         public GameObject gameObject => m_GameObject;
         public Transform transform => m_GameObject?.m_Transform;
         public override string name { get => m_GameObject != null ? m_GameObject.name : base.name; set { if (m_GameObject != null) m_GameObject.name = value; else base.name = value; } }

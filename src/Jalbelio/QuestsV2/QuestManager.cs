@@ -340,7 +340,7 @@ namespace Jalbelio.QuestsV2
                 {
                     Logger.Error("QuestManager " + endpoint + " failed " + result.statusCode + " " + result.error);
                     if (onFail != null) onFail();
-                }), null);
+                }), new WebRequest.Options());
         }
     }
 }

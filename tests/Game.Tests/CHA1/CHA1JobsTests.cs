@@ -27,6 +27,8 @@ namespace Game.Tests.CHA1
         {
             this.output = output;
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "cha1-tests-" + Guid.NewGuid().ToString("N")));
+            // A fresh server: the quests' progress is the machine's device's.
+            ServerHost.Stop();
             ServerHost.Start();
             bool loaded = false;
             Player.SceneSetup.Boot("cha1");
@@ -72,9 +74,9 @@ namespace Game.Tests.CHA1
 
         /// <summary>
         /// Ends the current round as the round does: each player's cards sent to the foundations
-        /// (one point each) make the score.
+        /// (one point each) make the score, unless the local player's score is given.
         /// </summary>
-        private static void EndRound(PlayerMatch match, int localCards, int opponentCards)
+        private static void EndRound(PlayerMatch match, int localCards, int opponentCards, int localScore = -1)
         {
             foreach (var player in match.GetPlayerList())
             {
@@ -83,9 +85,12 @@ namespace Game.Tests.CHA1
                 player.gameData.trackPoints.Clear();
                 for (int i = 0; i < cards; i++) player.gameData.trackPoints[new Card()] = 1;
                 player.gameData.CardsSent = cards;
-                player.gameData.SetPlayerScore(cards);
+                player.gameData.SetPlayerScore(player.isLocalPlayer && localScore >= 0 ? localScore : cards);
+                var board = GameKlondikeBase.Instance.GetPlayerBoard(player).managers.playerGameData;
+                board.CardsSent = cards;
+                board.Score = player.gameData.GetPlayerScore();
             }
-            var result = new EndGameResult(match.GetPlayerList());
+            var result = new Jalbelio.BoardV2.EndGameResultBoardV2(match.GetPlayerList());
             EventBus.Instance.Publish(new GameChannel.BeforeStopGame(result));
             EventBus.Instance.Publish(new GameChannel.StopGame());
             EventBus.Instance.Publish(new GameChannel.TheGameHasFinished(result));
@@ -112,8 +117,11 @@ namespace Game.Tests.CHA1
             Assert.True(WaitFor("GameModal"));
             var practice = Tournaments().GetPracticeGameModel();
             Assert.NotNull(practice);
-            Engine.Run(5f);
             var opponent = practice.GetPracticeMatch().GetNonLocalPlayer();
+            // The game start screen shows the two players.
+            Assert.True(WaitFor("StartRibbon"));
+            Assert.Contains(Player.UiInspector.Describe(), row => row.EndsWith("/StartRibbon(Clone)/OpponentAvatar/Avatar " + opponent.GetFirstName()));
+            Engine.Run(5f);
             EndRound(practice.GetPracticeMatch(), 12, 7);
 
             Assert.True(WaitFor("GameResults"));
@@ -140,12 +148,13 @@ namespace Game.Tests.CHA1
         }
 
         /// <summary>Plays the current round to its end and lets the flow go on to the next screens.</summary>
-        private void PlayRound(TournamentModel tournament, int localCards, int opponentCards)
+        private void PlayRound(TournamentModel tournament, int localCards, int opponentCards, int localScore = -1, Action during = null)
         {
             Assert.True(Engine.RunUntil(() => opened.Last() == "GameStartScreen", 20f));
             Engine.Run(5f);
+            during?.Invoke();
             opened.Clear();
-            EndRound(tournament.GetCurrentUserMatch(), localCards, opponentCards);
+            EndRound(tournament.GetCurrentUserMatch(), localCards, opponentCards, localScore);
             Engine.Run(20f);
         }
 
@@ -313,6 +322,39 @@ namespace Game.Tests.CHA1
         }
     
         [Fact]
+        public void TheTrackedConditionsOfATournamentAdvanceTheirQuests()
+        {
+            foreach (var condition in new[] { "points_154", "points_154_round_3", "use_magic_win_round", "rematch_won", "win_4k_all_rounds", "tournament_won" })
+                ServerHost.Current.AddQuest("{\"id\":\"" + condition + "\",\"name\":\"\",\"description\":\"\",\"event\":\"" + condition + "\",\"target\":5,\"reward_currency\":\"magic\",\"reward_amount\":1}");
+            Jalbelio.QuestsV2.QuestManager quests = null;
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<Jalbelio.QuestsV2.QuestManager>>(this, e => quests = e.instance);
+            IEventBus board = null;
+            EventBus.Instance.AddListener<GameChannel.StartGame>(this, e => board = e.boardBus);
+            AsReturningPlayer();
+            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.ResetStack(new DrabeLia.TournamentMetaScreen()));
+            Assert.True(Engine.RunUntil(() => opened.Contains("TournamentRoundScreen"), 20f));
+            var tournament = (TournamentModel)Tournaments().GetCurrentTournamentModel();
+
+            // Round 1 won with all 52 cards and 150 points, after two undos and a magic spent.
+            PlayRound(tournament, 52, 7, 150, () =>
+            {
+                board.Publish(new BoardChannel.UndoActionEventValid());
+                board.Publish(new BoardChannel.UndoActionEventValid());
+                EventBus.Instance.Publish(new CurrenciesChannel.UpdateCurrencyQuantity<Currency.Magic>(-1, CurrencyUpdateSource.InGame));
+            });
+            // Round 2 drawn, then the rematch won; the final won: all cards, 154 points each.
+            PlayRound(tournament, 7, 7);
+            PlayRound(tournament, 52, 7, 154);
+            PlayRound(tournament, 52, 7, 154);
+            Assert.True(tournament.IsFinishedWithFinalePlayed());
+
+            var progress = quests.GetAllQuests().ToDictionary(quest => quest.id, quest => quest.progress);
+            Assert.Equal(new[] { 3, 1, 1 }, new[] { progress["win_rounds_3"], progress["points_150"], progress["first_undo"] });
+            Assert.Equal(new[] { 2, 1, 1, 1, 1, 1 }, new[] { progress["points_154"], progress["points_154_round_3"], progress["use_magic_win_round"],
+                progress["rematch_won"], progress["win_4k_all_rounds"], progress["tournament_won"] });
+        }
+
+        [Fact]
         public void LeavingARoundThroughTheQuitScreenForfeitsIt()
         {
             var tournament = StartTournament();
@@ -327,6 +369,23 @@ namespace Game.Tests.CHA1
             Assert.False(Tournaments().IsTournamentStarted());
         }
     
+        [Fact]
+        public void FifteenMinutesInTheBackgroundForfeitsTheRound()
+        {
+            StartTournament();
+            Assert.True(Engine.RunUntil(() => opened.Last() == "GameStartScreen", 20f));
+            Engine.Run(5f);
+            // Ten minutes away: the round goes on.
+            Engine.Background(600f);
+            Engine.Run(1f);
+            Assert.True(Tournaments().IsTournamentStarted());
+            Assert.Null(Tournaments().GetGameResult());
+            Engine.Background(901f);
+            Engine.Run(1f);
+            Assert.Equal(ResultType.Forfeit, Tournaments().GetGameResult().GetResult());
+            Assert.False(Tournaments().IsTournamentStarted());
+        }
+
         [Fact]
         public void RateUsOpensTheStorePageWhenThePlayerLikesTheGame()
         {
