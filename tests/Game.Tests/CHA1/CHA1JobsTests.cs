@@ -207,6 +207,8 @@ namespace Game.Tests.CHA1
             Assert.True(WaitFor("LeaderboardModal"));
             Tap("StartTournament/PlayButton");
             Assert.True(WaitFor("LeaderboardLose"));
+            Assert.True(Engine.RunUntil(() => !string.IsNullOrEmpty(Text("Slide2/TimeToNext/CooldownText")), 5f));
+            Engine.Run(1f);
             Assert.Equal(1, tournament.GetRoundNumber());
             Assert.False(Tournaments().IsTournamentStarted());
         }
@@ -227,6 +229,7 @@ namespace Game.Tests.CHA1
             StartTournament();
             LoseRound();
             Assert.InRange(Tournaments().GetCooldownSecondsRemained(), 890, 900);
+            Assert.Matches("^00:1[45]:[0-9][0-9]$", Text("Slide2/TimeToNext/CooldownText"));
             Assert.Equal(0, Balance<Currency.TournamentWithoutCooldown>());
             int diamonds = Balance<Currency.Diamonds>();
             Assert.True(diamonds < 5);
