@@ -5,9 +5,9 @@ using Jalbelio.Modals;
 namespace AlraVex
 {
     /// <summary>
-    /// Modal listener of the tournament tree screens. Once entered it runs the tree of the
+    /// Modal listener of the tournament tree screens. Once shown it runs the tree of the
     /// TreeViewModel beside it, which calls TreeFinished when its animations are over; a tree
-    /// modal without a TreeViewModel (the dummy start screens) finishes as soon as it has entered.
+    /// modal without a TreeViewModel (the dummy start screens) finishes as soon as it is shown.
     /// </summary>
     public class TreeModal : LanmeLia, IModalEventListener
     {
@@ -19,13 +19,7 @@ namespace AlraVex
             myModalView = e.modalViewModel;
         }
 
-        public void AtModalShow(ModalChannel.AtModalShow e) { }
-
-        /// <summary>
-        /// The tree starts once the modal has entered: a tree that has nothing to animate finishes
-        /// at once, which the modal's show must not be in the middle of.
-        /// </summary>
-        public void AtModalInAnimationFinished(ModalChannel.AtModalInAnimationFinished e)
+        public void AtModalShow(ModalChannel.AtModalShow e)
         {
             TreeViewModel tree = GetComponent<TreeViewModel>();
             if (tree != null)
@@ -66,6 +60,8 @@ namespace AlraVex
         public void AtModalEnter(ModalChannel.AtModalEnter e) { }
 
         public void AtModalExit(ModalChannel.AtModalExit e) { }
+
+        public void AtModalInAnimationFinished(ModalChannel.AtModalInAnimationFinished e) { }
 
         public void AtModalOutAnimationFinished(ModalChannel.AtModalOutAnimationFinished e) { }
     }
