@@ -1,10 +1,13 @@
 using System;
 using System.IO;
+using System.Linq;
 using GameServer;
 using Jalbelio.BoardV2;
 using Jalbelio.Currencies;
 using Jalbelio.DashboardEvents;
 using Jalbelio.Events;
+using Jalbelio.Tower.Basement;
+using Jalbelio.Tower.Basement.Shop;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -67,6 +70,45 @@ namespace Game.Tests.Tower
             Player.UiInspector.Tap(modal.cardsButton[0].gameObject);
             Assert.True(Engine.RunUntil(() => picked.face == Card.Face.Up, 5f));
             Assert.Equal(magic - 1, Magic());
+        }
+    
+        [Fact]
+        public void BasementDealsALightCardWhoseLampRestoresPowerAndOffersARefillWhenPowerRunsOut()
+        {
+            ScheduleEvent("basement_1_regular");
+            Boot("tower");
+            // The first round is on the tower; the event's popup at its start moves the player into
+            // the basement, whose round deals a light card into the tableau.
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
+            GameKlondikeBase towerRound = GameKlondikeBase.Instance;
+            Assert.True(Engine.RunUntil(() => BasementPlayerStorage.Instance.IsActive() && GameKlondikeBase.Instance != towerRound && GameKlondikeBase.Instance.gameStarted, 30f));
+            BasementPlayerStorage storage = BasementPlayerStorage.Instance;
+            var board = GameKlondikeBase.Instance.GetUserBoard();
+            var state = board.boardController.boardState;
+            LightCard light = state.GetTableauPiles().SelectMany(p => p.cards).Select(c => c.AsLightCard).Single(c => c != null);
+            Assert.Equal(Card.Face.Down, light.face);
+            Assert.Equal(-1, storage.healthPoints);
+
+            // The light card is turned up where it lies: its tip shows, and once closed the card
+            // flies to the light deck and the first floor's lamp fills the power.
+            board.ProcessMovePayload(MovePayload.TurnFaceUp(light, state.GetPileForCard(light)));
+            BasementTutorialPopupModal tip = null;
+            Assert.True(Engine.RunUntil(() => (tip = UnityEngine.Object.FindObjectOfType<BasementTutorialPopupModal>()) != null && tip.popupButton.interactable, 5f));
+            Player.UiInspector.Tap(tip.popupButton.gameObject);
+            Assert.True(Engine.RunUntil(() => !GameKlondikeBase.Instance.gamePaused, 5f));
+            Assert.Equal(LightCard.LightType.Lamp, light.lightType);
+            Assert.Same(state.GetPile(Pile.Type.LightDeck), state.GetPileForCard(light));
+            Assert.Equal(storage.maxHealthPoints, storage.healthPoints);
+
+            // On floor 10 each card drawn costs power. With the power tips done and power for one
+            // draw left, a draw empties it and the refill shop opens.
+            MHPlayerPrefs.SetPref("basementPowerFtueStepKey", 3);
+            storage.round = 10;
+            storage.healthPoints = storage.powerLoss;
+            Card top = state.GetPile(Pile.Type.DeckDraw).GetLastCard();
+            Player.UiInspector.Tap(UnityEngine.Object.FindObjectsOfType<CardView>().First(v => v.myCard == top).gameObject);
+            Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<PowerShopModal>() != null, 5f));
+            Assert.Equal(0, storage.healthPoints);
         }
     }
 }
