@@ -77,10 +77,14 @@ namespace Game.Tests.Tower
         {
             ScheduleEvent("basement_1_regular");
             Boot("tower");
-            // The first round is on the tower; the event's popup at its start moves the player into
-            // the basement, whose round deals a light card into the tableau.
+            // The first round is on the tower; closing the event's popup at its start moves the
+            // player into the basement, whose round deals a light card into the tableau.
             Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
             GameKlondikeBase towerRound = GameKlondikeBase.Instance;
+            const string closePopup = "MHNavManager/CanvasModal/modal_dashboard_event_popup/modal_base(Clone)/CloseModalButton";
+            Assert.True(Engine.RunUntil(() => Player.UiInspector.Find(closePopup) != null, 10f));
+            Engine.Run(1f);
+            Player.UiInspector.Tap(Player.UiInspector.Find(closePopup));
             Assert.True(Engine.RunUntil(() => BasementPlayerStorage.Instance.IsActive() && GameKlondikeBase.Instance != towerRound && GameKlondikeBase.Instance.gameStarted, 30f));
             BasementPlayerStorage storage = BasementPlayerStorage.Instance;
             var board = GameKlondikeBase.Instance.GetUserBoard();
@@ -106,7 +110,9 @@ namespace Game.Tests.Tower
             storage.round = 10;
             storage.healthPoints = storage.powerLoss;
             Card top = state.GetPile(Pile.Type.DeckDraw).GetLastCard();
-            Player.UiInspector.Tap(UnityEngine.Object.FindObjectsOfType<CardView>().First(v => v.myCard == top).gameObject);
+            CardView topView = null;
+            Assert.True(Engine.RunUntil(() => (topView = UnityEngine.Object.FindObjectsOfType<CardView>().FirstOrDefault(v => v.myCard == top)) != null, 5f));
+            Player.UiInspector.Tap(topView.gameObject);
             Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<PowerShopModal>() != null, 5f));
             Assert.Equal(0, storage.healthPoints);
         }
