@@ -73,6 +73,33 @@ namespace Game.Tests.Tower
         }
     
         [Fact]
+        public void DetectiveMagicsFirstUseInTheTowerIsFreeAfterItsTutorial()
+        {
+            ScheduleEvent("magic_discover");
+            Boot("tower");
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
+            // Closing the event's popup at the round's start opens the tutorial, which holds the
+            // magic button.
+            const string closePopup = "MHNavManager/CanvasModal/modal_dashboard_event_popup/modal_base(Clone)/CloseModalButton";
+            Assert.True(Engine.RunUntil(() => Player.UiInspector.Find(closePopup) != null, 10f));
+            Engine.Run(1f);
+            Player.UiInspector.Tap(Player.UiInspector.Find(closePopup));
+            DetectiveMagicFTUEModal tutorial = null;
+            Assert.True(Engine.RunUntil(() => (tutorial = UnityEngine.Object.FindObjectOfType<DetectiveMagicFTUEModal>()) != null && tutorial.newMagicHolder.childCount > 0, 10f));
+            int magic = Magic();
+
+            Player.UiInspector.Tap(tutorial.newMagicHolder.GetChild(0).gameObject);
+            DetectiveMagicModal modal = null;
+            Assert.True(Engine.RunUntil(() => (modal = UnityEngine.Object.FindObjectOfType<DetectiveMagicModal>()) != null && modal.cardsButton[0].interactable, 5f));
+            var state = GameKlondikeBase.Instance.GetUserBoard().boardController.boardState;
+            Card picked = state.GetCard(modal.cardSlots[0].GetComponentInChildren<CardView>().myCard);
+            Player.UiInspector.Tap(modal.cardsButton[0].gameObject);
+            Assert.True(Engine.RunUntil(() => picked.face == Card.Face.Up, 5f));
+            Assert.Equal(magic, Magic());
+            Assert.True(((DetectiveMagicEventManager)events.GetEventInternalManager("magic_discover")).IsFTUEComplete());
+        }
+
+        [Fact]
         public void BasementDealsALightCardWhoseLampRestoresPowerAndOffersARefillWhenPowerRunsOut()
         {
             ScheduleEvent("basement_1_regular");
