@@ -1,10 +1,13 @@
 using System;
 using System.IO;
+using System.Linq;
 using GameServer;
 using Jalbelio.BoardV2;
 using Jalbelio.Currencies;
 using Jalbelio.DashboardEvents;
 using Jalbelio.Events;
+using Jalbelio.Tower.Basement;
+using Jalbelio.Tower.Basement.Shop;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -67,6 +70,78 @@ namespace Game.Tests.Tower
             Player.UiInspector.Tap(modal.cardsButton[0].gameObject);
             Assert.True(Engine.RunUntil(() => picked.face == Card.Face.Up, 5f));
             Assert.Equal(magic - 1, Magic());
+        }
+    
+        [Fact]
+        public void DetectiveMagicsFirstUseInTheTowerIsFreeAfterItsTutorial()
+        {
+            ScheduleEvent("magic_discover");
+            Boot("tower");
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
+            // Closing the event's popup at the round's start opens the tutorial, which holds the
+            // magic button.
+            const string closePopup = "MHNavManager/CanvasModal/modal_dashboard_event_popup/modal_base(Clone)/CloseModalButton";
+            Assert.True(Engine.RunUntil(() => Player.UiInspector.Find(closePopup) != null, 10f));
+            Engine.Run(1f);
+            Player.UiInspector.Tap(Player.UiInspector.Find(closePopup));
+            DetectiveMagicFTUEModal tutorial = null;
+            Assert.True(Engine.RunUntil(() => (tutorial = UnityEngine.Object.FindObjectOfType<DetectiveMagicFTUEModal>()) != null && tutorial.newMagicHolder.childCount > 0, 10f));
+            int magic = Magic();
+
+            Player.UiInspector.Tap(tutorial.newMagicHolder.GetChild(0).gameObject);
+            DetectiveMagicModal modal = null;
+            Assert.True(Engine.RunUntil(() => (modal = UnityEngine.Object.FindObjectOfType<DetectiveMagicModal>()) != null && modal.cardsButton[0].interactable, 5f));
+            var state = GameKlondikeBase.Instance.GetUserBoard().boardController.boardState;
+            Card picked = state.GetCard(modal.cardSlots[0].GetComponentInChildren<CardView>().myCard);
+            Player.UiInspector.Tap(modal.cardsButton[0].gameObject);
+            Assert.True(Engine.RunUntil(() => picked.face == Card.Face.Up, 5f));
+            Assert.Equal(magic, Magic());
+            Assert.True(((DetectiveMagicEventManager)events.GetEventInternalManager("magic_discover")).IsFTUEComplete());
+        }
+
+        [Fact]
+        public void BasementDealsALightCardWhoseLampRestoresPowerAndOffersARefillWhenPowerRunsOut()
+        {
+            ScheduleEvent("basement_1_regular");
+            Boot("tower");
+            // The first round is on the tower; closing the event's popup at its start moves the
+            // player into the basement, whose round deals a light card into the tableau.
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
+            GameKlondikeBase towerRound = GameKlondikeBase.Instance;
+            const string closePopup = "MHNavManager/CanvasModal/modal_dashboard_event_popup/modal_base(Clone)/CloseModalButton";
+            Assert.True(Engine.RunUntil(() => Player.UiInspector.Find(closePopup) != null, 10f));
+            Engine.Run(1f);
+            Player.UiInspector.Tap(Player.UiInspector.Find(closePopup));
+            Assert.True(Engine.RunUntil(() => BasementPlayerStorage.Instance.IsActive() && GameKlondikeBase.Instance != towerRound && GameKlondikeBase.Instance.gameStarted, 30f));
+            BasementPlayerStorage storage = BasementPlayerStorage.Instance;
+            var board = GameKlondikeBase.Instance.GetUserBoard();
+            var state = board.boardController.boardState;
+            LightCard light = state.GetTableauPiles().SelectMany(p => p.cards).Select(c => c.AsLightCard).Single(c => c != null);
+            Assert.Equal(Card.Face.Down, light.face);
+            Assert.Equal(-1, storage.healthPoints);
+
+            // The light card is turned up where it lies: its tip shows, and once closed the card
+            // flies to the light deck and the first floor's lamp fills the power.
+            board.ProcessMovePayload(MovePayload.TurnFaceUp(light, state.GetPileForCard(light)));
+            BasementTutorialPopupModal tip = null;
+            Assert.True(Engine.RunUntil(() => (tip = UnityEngine.Object.FindObjectOfType<BasementTutorialPopupModal>()) != null && tip.popupButton.interactable, 5f));
+            Player.UiInspector.Tap(tip.popupButton.gameObject);
+            Assert.True(Engine.RunUntil(() => !GameKlondikeBase.Instance.gamePaused, 5f));
+            Assert.Equal(LightCard.LightType.Lamp, light.lightType);
+            Assert.Same(state.GetPile(Pile.Type.LightDeck), state.GetPileForCard(light));
+            Assert.Equal(storage.maxHealthPoints, storage.healthPoints);
+
+            // On floor 10 each card drawn costs power. With the power tips done and power for one
+            // draw left, a draw empties it and the refill shop opens.
+            MHPlayerPrefs.SetPref("basementPowerFtueStepKey", 3);
+            storage.round = 10;
+            storage.healthPoints = storage.powerLoss;
+            Card top = state.GetPile(Pile.Type.DeckDraw).GetLastCard();
+            CardView topView = null;
+            Assert.True(Engine.RunUntil(() => (topView = UnityEngine.Object.FindObjectsOfType<CardView>().FirstOrDefault(v => v.myCard == top)) != null, 5f));
+            Player.UiInspector.Tap(topView.gameObject);
+            Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<PowerShopModal>() != null, 5f));
+            Assert.Equal(0, storage.healthPoints);
         }
     }
 }
