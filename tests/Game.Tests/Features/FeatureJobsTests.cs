@@ -68,12 +68,23 @@ namespace Game.Tests.Features
             Assert.Equal(AchievementStatus.LockedNotSeen, firstRound.status);
 
             GameKlondikeBase.Instance.GetUserBoard().myBus.Publish(new BoardChannel.UserFinishedGame(User(), false, true));
-            Assert.True(Engine.RunUntil(() => Magic() == magic + 1, 10f));
+            // When the next floor shows locked items (by the tower's random seed), the achievements
+            // tutorial toast comes first and stays until the player closes it.
+            const string toast = "MHNavManager/CanvasScreen/menubar_slot/modal_base(Clone)/Content/MenuBar(Clone)/Toasts/ToastNotification(Clone)/Background/";
+            bool closed = false;
+            Assert.True(Engine.RunUntil(() =>
+            {
+                if (!closed && Player.UiInspector.Find(toast + "Text")?.GetComponent<UnityEngine.UI.Text>().text == Language.Get("ACHIEVEMENTS_FTUE_TOAST"))
+                {
+                    Player.UiInspector.Tap(Player.UiInspector.Find(toast + "CloseButton"));
+                    closed = true;
+                }
+                return Magic() == magic + 1;
+            }, 10f));
 
             Assert.Equal(AchievementStatus.New, firstRound.status);
             Assert.Equal(AchievementStatus.LockedNotSeen, achievements.GetAchievements().Find(a => a.id == "rounds_played_10").status);
-            Assert.Equal("Rounds played: 1.\nNew collection item unlocked!",
-                Player.UiInspector.Find("MHNavManager/CanvasScreen/menubar_slot/modal_base(Clone)/Content/MenuBar(Clone)/Toasts/ToastNotification(Clone)/Background/Text").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.Equal("Rounds played: 1.\nNew collection item unlocked!", Player.UiInspector.Find(toast + "Text").GetComponent<UnityEngine.UI.Text>().text);
         }
     
         const string settings = "MHNavManager/CanvasModal/extended_settings_slot/modal_base(Clone)/Content/SettingsModal(Clone)/";
