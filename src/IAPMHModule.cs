@@ -77,7 +77,7 @@ public class IAPMHModule : MHModule {
                 return new IProductProvider[]{WelcomeMagicPackages.Instance, TowerSplittestPackages.Instance, Jalbelio.Tower.Basement.IAP.DefaultPowerPackages.Instance, DefaultReshufflePackages.Instance};
 
             case "cha1_magic_and_diamonds":
-                return new IProductProvider[]{WelcomeMagicPackages.Instance, DefaultDiamondPackages.Instance, NarrowLossShopPackage.Instance, DefaultPiggyBankPackages.Instance, Jalbelio.Leaderboard.IAP.DefaultKeepMultiplierPackages.Instance};
+                return new IProductProvider[]{WelcomeMagicPackages.Instance, WelcomeDiamondPackages.Instance, DefaultDiamondPackages.Instance, NarrowLossShopPackage.Instance, DefaultPiggyBankPackages.Instance, Jalbelio.Leaderboard.IAP.DefaultKeepMultiplierPackages.Instance};
             
             case "magic_bistro":
                 return new IProductProvider[]{WelcomeMagicPackages.Instance, BistroSplitTestPackages.Instance};

@@ -75,6 +75,26 @@ namespace Game.Tests.Store
             Assert.Equal("10", Text(Products + "FreePackage daily_free_nonPayer/TextQuantity"));
         }
 
+        /// <summary>
+        /// Out of magic and without diamonds enough for one magic, a new non-paying player gets the
+        /// welcome shop once, then the zero shop.
+        /// </summary>
+        [Fact]
+        public void OutOfMagicTheWelcomeShopOpensOnceThenTheZeroShop()
+        {
+            EventBus.Instance.Publish(new CurrenciesChannel.UpdateCurrencyQuantity<Currency.Magic>(-5, CurrencyUpdateSource.InGame));
+            EventBus.Instance.Publish(new NavigationChannel.Open(new DrabeLia.MagicShopMetaScreen()));
+            Engine.Run(1f);
+            var modal = "MHNavManager/CanvasModal/modal_shop/modal_base(Clone)/";
+            Assert.Equal("$0.99", Text(modal + "Content/WelcomePackagePrefab(Clone)/WelcomePackage/BuyBtn/Price"));
+            UiInspector.Tap(UiInspector.Find(modal + "CloseModalButton"));
+            Engine.Run(2f);
+
+            EventBus.Instance.Publish(new NavigationChannel.Open(new DrabeLia.MagicShopMetaScreen()));
+            Engine.Run(1f);
+            Assert.Equal("$9.99", Text(modal + "Content/ZeroMagicShopPrefab(Clone)/ProductsSlot/ShopProductsListViewPrefab/ShopProductPrefab 110_diamonds_10/Price"));
+        }
+
         [Fact]
         public void APurchaseEndsUnpaidAndATestPurchaseGrantsOnce()
         {
