@@ -1,0 +1,182 @@
+using System;
+using System.IO;
+using GameServer;
+using Jalbelio.Achievements;
+using Jalbelio.Currencies;
+using Jalbelio.Events;
+using Jalbelio.ToastNotifications;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Game.Tests.Features
+{
+    /// <summary>
+    /// Achievements, toasts, alert icons, settings, tutorial and debug menu, each as the Tower
+    /// player starts them.
+    /// </summary>
+    public class FeatureJobsTests
+    {
+        private readonly ITestOutputHelper output;
+
+        public FeatureJobsTests(ITestOutputHelper output)
+        {
+            this.output = output;
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "feature-tests-" + Guid.NewGuid().ToString("N")));
+            ServerHost.Start();
+        }
+
+        private T Boot<T>(string game = "tower") where T : class
+        {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            Player.SceneSetup.Boot(game);
+            T provided = null;
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<T>>(this, e => provided = e.instance);
+            Assert.True(Engine.RunUntil(() => provided != null && GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
+            return provided;
+        }
+
+        private void Dump()
+        {
+            foreach (var row in Player.UiInspector.Describe()) output.WriteLine(row);
+        }
+
+        private static int Magic()
+        {
+            int magic = -1;
+            EventBus.Instance.Publish(new CurrenciesChannel.GetAvailableCurrency<Currency.Magic>((quantity, timestamp) => magic = quantity));
+            return magic;
+        }
+
+        private static AlraVex.Player User()
+        {
+            AlraVex.Player user = null;
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<AlraVex.UserManager>>(new object(), e => user = e.instance.userPlayer);
+            return user;
+        }
+
+        [Fact]
+        public void A_round_played_unlocks_its_achievement_whose_toast_shows_and_pays_its_reward()
+        {
+            AchievementManager achievements = Boot<AchievementManager>("tower");
+            int magic = Magic();
+            Achievement firstRound = achievements.GetAchievements().Find(a => a.id == "rounds_played_1");
+            Assert.Equal(AchievementStatus.LockedNotSeen, firstRound.status);
+
+            GameKlondikeBase.Instance.GetUserBoard().myBus.Publish(new BoardChannel.UserFinishedGame(User(), false, true));
+            Assert.True(Engine.RunUntil(() => Magic() == magic + 1, 10f));
+
+            Assert.Equal(AchievementStatus.New, firstRound.status);
+            Assert.Equal(AchievementStatus.LockedNotSeen, achievements.GetAchievements().Find(a => a.id == "rounds_played_10").status);
+            Assert.Equal("Rounds played: 1.\nNew collection item unlocked!",
+                Player.UiInspector.Find("MHNavManager/CanvasScreen/menubar_slot/modal_base(Clone)/Content/MenuBar(Clone)/Toasts/ToastNotification(Clone)/Background/Text").GetComponent<UnityEngine.UI.Text>().text);
+        }
+    
+        const string settings = "MHNavManager/CanvasModal/extended_settings_slot/modal_base(Clone)/Content/SettingsModal(Clone)/";
+
+        private static void OpenSettings()
+        {
+            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.Open(new Jalbelio.Tower.TowerNavigationChannel.ExtendedSettingsScreen(Jalbelio.Navigation.Manager.ScreenType.Modal)));
+            Engine.Run(1f);
+        }
+
+        [Fact]
+        public void The_settings_toggles_for_auto_hint_and_auto_win_reach_the_board()
+        {
+            Boot<AchievementManager>();
+            var board = GameKlondikeBase.Instance.GetUserBoard();
+            int hints = 0;
+            board.myBus.AddListener<BoardChannel.AutoHintActionEvent>(this, e => hints++);
+            OpenSettings();
+            Assert.True(board.managers.autoWin.IsEnabled());
+
+            Player.UiInspector.Tap(Player.UiInspector.Find(settings + "auto_win_toggle/auto_win_toggle/Switch"));
+            Assert.False(board.managers.autoWin.IsEnabled());
+
+            // Auto-hint off: no hint however long the player waits; back on: a hint at once.
+            Player.UiInspector.Tap(Player.UiInspector.Find(settings + "auto_hint_toggle/auto_hint_toggle/Switch"));
+            hints = 0;
+            Engine.Run(30f);
+            Assert.Equal(0, hints);
+            Player.UiInspector.Tap(Player.UiInspector.Find(settings + "auto_hint_toggle/auto_hint_toggle/Switch"));
+            Assert.Equal(1, hints);
+        }
+    
+        [Fact]
+        public void A_language_chosen_in_the_settings_changes_the_texts_and_stays_after_a_restart()
+        {
+            Boot<AchievementManager>();
+            OpenSettings();
+            Assert.Equal("Settings", Player.UiInspector.Find(settings + "Title").GetComponent<UnityEngine.UI.Text>().text);
+
+            // The selector opens over the settings and lists the other languages.
+            Player.UiInspector.Tap(Player.UiInspector.Find(settings + "language_selector_toggle/language_selector_toggle"));
+            Engine.Run(1f);
+            Player.UiInspector.Tap(Player.UiInspector.Find(settings + "language_selector_toggle#2/Expandable/Holder/language_selector_button_fr/language_selector_button"));
+            Engine.Run(1f);
+            Assert.Equal("Paramètres", Player.UiInspector.Find(settings + "Title").GetComponent<UnityEngine.UI.Text>().text);
+
+            Boot<AchievementManager>();
+            OpenSettings();
+            Assert.Equal("Paramètres", Player.UiInspector.Find(settings + "Title").GetComponent<UnityEngine.UI.Text>().text);
+        }
+    
+        /// <summary>The CHA1 start: the quests if shown, then the tutorial slides if shown (and tapped).</summary>
+        private static bool TutorialShown(string tap)
+        {
+            System.Collections.Generic.List<string> rows = null;
+            bool Shows(string view) { rows = new System.Collections.Generic.List<string>(Player.UiInspector.Describe()); return rows.Exists(r => r.Contains("/" + view + "(Clone)")); }
+            Assert.True(Engine.RunUntil(() => Shows("QuestsV2Modal") || Shows("FTUE") || Shows("MainMenuPrefab"), 20f));
+            if (Shows("QuestsV2Modal")) Player.UiInspector.Tap(Player.UiInspector.Find(rows.Find(r => r.EndsWith("QuestsV2Modal(Clone)/CloseButton [button]")).Split(' ')[0]));
+            bool tutorial = Engine.RunUntil(() => Shows("FTUE"), 5f);
+            if (tutorial && tap != null) Player.UiInspector.Tap(Player.UiInspector.Find(rows.Find(r => r.Contains(tap)).Split(' ')[0]));
+            Engine.Run(2f);
+            return tutorial;
+        }
+
+        [Fact]
+        public void The_tutorial_step_is_stored_so_a_restart_resumes_after_the_slides_seen()
+        {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            Player.SceneSetup.Boot("cha1");
+            Assert.True(TutorialShown(null));
+            // Left before its end, the tutorial shows again.
+            Player.SceneSetup.Boot("cha1");
+            Assert.True(TutorialShown("SlidePlay/PlayButton"));
+
+            Player.SceneSetup.Boot("cha1");
+            Assert.False(TutorialShown(null));
+        }
+    
+        /// <summary>Taps the debug menu's entry with that label.</summary>
+        private static void TapDebugEntry(string label)
+        {
+            string row = System.Linq.Enumerable.First(Player.UiInspector.Describe(), r => r.StartsWith("DebugMenu/Menu/Content/Functions/") && r.EndsWith("/Text text=\"" + label + "\""));
+            Player.UiInspector.Tap(Player.UiInspector.Find(row.Substring(0, row.LastIndexOf("/Text text="))));
+            Engine.Run(0.1f);
+        }
+
+        [Fact]
+        public void The_debug_menu_opens_with_a_swipe_and_runs_an_entry()
+        {
+            Debug.isDebugBuild = true;
+            try
+            {
+                Boot<AchievementManager>();
+                int magic = Magic();
+                Player.UiInspector.Drag(Player.UiInspector.Find("DebugMenu/SwipeArea"), Player.UiInspector.Find("DebugMenu/Title"));
+                Engine.Run(0.1f);
+                Assert.NotNull(Player.UiInspector.Find("DebugMenu/Menu/Content/Functions"));
+
+                TapDebugEntry("Magic");
+                TapDebugEntry("Magic +1");
+                Assert.Equal(magic + 1, Magic());
+            }
+            finally
+            {
+                Debug.isDebugBuild = false;
+            }
+        }
+    }
+}
