@@ -62,6 +62,20 @@ namespace Game.Tests.Store
         }
 
         [Fact]
+        public void OutOfMagicTheGiveUpShopSellsTheSmallestMagicPackageUnpaid()
+        {
+            BootIntoARound();
+            SpendAllMagic();
+            UiInspector.Tap(UiInspector.Find(MenuBar + "NewGameButton"));
+            Engine.Run(2f);
+            var buy = "MHNavManager/CanvasModal/modal_new_game_shop/modal_base(Clone)/Content/NewGameShopModal(Clone)/Background/BuyMagic/Button";
+            Assert.Equal("$0.99", UiInspector.Find(buy + "/Price").GetComponent<UnityEngine.UI.Text>().text);
+            UiInspector.Tap(UiInspector.Find(buy));
+            Engine.Run(2f);
+            Assert.Equal(0, Magic());
+        }
+
+        [Fact]
         public void TheWelcomeGiftIsGrantedOnceFromItsAlertIcon()
         {
             BootIntoARound();
