@@ -21,8 +21,14 @@ namespace Game.Tests.Store
     /// The store jobs of CHA1 (magic and diamonds), through the shop nodes, the IAP layer and the
     /// billing stand-in as the player joins them.
     /// </summary>
-    public class StoreJobsTests
+    public class StoreJobsTests : IDisposable
     {
+        /// <summary>The player's cloud save stays on the server: the next test gets a fresh one.</summary>
+        public void Dispose()
+        {
+            ServerHost.Stop();
+        }
+
         public StoreJobsTests()
         {
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "store-tests-" + Guid.NewGuid().ToString("N")));

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using GameServer;
 using Jalbelio.Currencies;
 using Jalbelio.Events;
@@ -13,8 +14,14 @@ namespace Game.Tests.Store
     /// The Tower game's magic on the board, and its gifts: the welcome gift from its alert icon on
     /// the menu bar and the app-update gift at a round's start, each granted once.
     /// </summary>
-    public class TowerStoreJobsTests
+    public class TowerStoreJobsTests : IDisposable
     {
+        /// <summary>The player's cloud save stays on the server: the next test gets a fresh one.</summary>
+        public void Dispose()
+        {
+            ServerHost.Stop();
+        }
+
         const string MenuBar = "MHNavManager/CanvasScreen/menubar_slot/modal_base(Clone)/Content/MenuBar(Clone)/";
         const string Gift = "MHNavManager/CanvasModal/modal_gift/modal_base(Clone)/Content/";
 
@@ -25,10 +32,12 @@ namespace Game.Tests.Store
             ServerHost.Start();
         }
 
-        static void BootIntoARound(Action<StatsManager> stats = null)
+        static void BootIntoARound(Action<StatsManager> stats = null, string updateGiftVersion = null)
         {
             System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             SceneSetup.Boot("tower");
+            if (updateGiftVersion != null)
+                MHModuleBundle.GetBuildBundle().Modules.OfType<AppUpdateGiftManagerMHModule>().Single().valid_version.OverwriteValue(updateGiftVersion);
             if (stats != null)
                 EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<StatsManager>>(typeof(TowerStoreJobsTests), e => stats(e.instance));
             Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
@@ -105,13 +114,14 @@ namespace Game.Tests.Store
         [Fact]
         public void TheAppUpdateGiftIsGrantedOnceToAReturningPlayer()
         {
-            // A player of an earlier version, with two games played, starts this version's first
-            // round: the install's 5 magic and the gift's 2.
-            BootIntoARound(stats => stats.SetNumPlayedGames(2));
+            // The operators name this build (1.0.1) for the update gift; a player of an earlier
+            // version, with two games played, starts its first round: the install's 5 magic and the
+            // gift's 2.
+            BootIntoARound(stats => stats.SetNumPlayedGames(2), "1.0");
             Assert.Equal("2 Magic", UiInspector.Find(Gift + "GiftModal(Clone)/QuantityText").GetComponent<UnityEngine.UI.Text>().text);
             Assert.Equal(5 + 2, Magic());
 
-            BootIntoARound();
+            BootIntoARound(null, "1.0");
             Assert.Null(UiInspector.Find(Gift + "GiftModal(Clone)"));
             Assert.Equal(5 + 2, Magic());
         }
