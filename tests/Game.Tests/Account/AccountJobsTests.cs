@@ -158,6 +158,40 @@ namespace Game.Tests.Account
             Assert.True(Engine.RunUntil(() => cil.HasData() && cil.currentDocument.cilID == deviceIdentity && !cil.syncInProgress, 10f));
         }
 
+        /// <summary>
+        /// With multiple identities (Tower), the Facebook button opens My Account: a Facebook user
+        /// with progress from another device is shown both accounts, and keeping the other one
+        /// switches CIL to it.
+        /// </summary>
+        [Fact]
+        public void MyAccountShowsBothAccountsAndKeepsTheChosenOne()
+        {
+            string token = "tfb-" + Guid.NewGuid().ToString("N");
+            Environment.SetEnvironmentVariable("GAME_FACEBOOK_PROFILE", "{\"id\":\"1002\",\"name\":\"Bo Ray\",\"first_name\":\"Bo\",\"token_for_business\":\"" + token + "\"}");
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", NewDataDir());
+            Player.SceneSetup.Boot("tower");
+            CILManager cil = null;
+            FacebookManager facebook = null;
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<CILManager>>(owner, e => cil = e.instance);
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<FacebookManager>>(owner, e => facebook = e.instance);
+            Assert.True(Engine.RunUntil(() => facebook != null && cil != null && cil.HasData() && !cil.syncInProgress, 20f));
+            http.PostAsync(Environment.GetEnvironmentVariable(ServerHost.Setting) + "/cil3/v2/User", new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                { "game", cil.GetGameIDCIL() }, { "device_id", "other-device" }, { "btoken", token }, { "json", "{\"currency\":[{\"n\":\"magic\",\"q\":12,\"t\":1}]}" }
+            })).Wait();
+
+            // What the Facebook login button (FacebookButtonModalAttacher) does when tapped.
+            EventBus.Instance.Publish(new FacebookChannel.FacebookButtonPressed(false));
+            facebook.LoginFB();
+            string modal = null;
+            Assert.True(Engine.RunUntil(() => (modal = Player.UiInspector.Describe().FirstOrDefault(r => r.EndsWith("/MyAccountModal(Clone)/AccountSelection"))) != null, 10f));
+            Assert.Equal("12", Player.UiInspector.Find(modal + "/Other/Magic").GetComponent<UnityEngine.UI.Text>().text);
+            Player.UiInspector.Tap(Player.UiInspector.Find(modal + "/Other/KeepProgress"));
+            Player.UiInspector.Tap(Player.UiInspector.Find(modal.Replace("AccountSelection", "SelectionConfirmation/Yes")));
+            Assert.True(Engine.RunUntil(() => cil.currentDocument.GetFacebookBusinessToken() == token && cil.currentDocument.GetCurrency("magic") == 12, 10f));
+        }
+
         /// <summary>A start on a new day counts one more day played; another start that day does not.</summary>
         [Fact]
         public void DaysPlayedAreCounted()

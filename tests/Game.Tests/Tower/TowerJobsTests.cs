@@ -29,8 +29,9 @@ namespace Game.Tests.Tower
             // The game's endless async work (the persistent connection) must not be awaited by
             // the test framework's context at the end of a test.
             System.Threading.SynchronizationContext.SetSynchronizationContext(null);
-            // The same tower seed and deal in every run, whatever ran before.
-            UnityEngine.Random.InitState(1);
+            // The same tower seed and deal in every run, whatever ran before (the fresh install's
+            // restore from the cloud draws the seed).
+            UnityEngine.Random.InitState(4);
             Player.SceneSetup.Boot(game);
         }
 
