@@ -158,8 +158,24 @@ namespace Game.Tests.Account
             Assert.True(Engine.RunUntil(() => cil.HasData() && cil.currentDocument.cilID == deviceIdentity && !cil.syncInProgress, 10f));
         }
 
+        /// <summary>Starts Tower as the player does and waits until CIL has the server's document.</summary>
+        private static PlayerStorageTowerBase BootTower(string dataDir, out CILManager cil)
+        {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
+            Player.SceneSetup.Boot("tower");
+            CILManager found = null;
+            PlayerStorageTowerBase storage = null;
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<CILManager>>(owner, e => found = e.instance);
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<PlayerStorageTowerBase>>(owner, e => storage = e.instance);
+            Assert.True(Engine.RunUntil(() => found != null && found.HasData() && !found.syncInProgress && storage != null, 20f));
+            cil = found;
+            return storage;
+        }
+
         /// <summary>
-        /// With multiple identities (Tower), the Facebook button opens My Account: a Facebook user
+        /// With multiple identities (Tower), the Facebook login button opens My Account; here the
+        /// button of the session-expired popup (the player had logged in before). A Facebook user
         /// with progress from another device is shown both accounts, and keeping the other one
         /// switches CIL to it.
         /// </summary>
@@ -168,28 +184,41 @@ namespace Game.Tests.Account
         {
             string token = "tfb-" + Guid.NewGuid().ToString("N");
             Environment.SetEnvironmentVariable("GAME_FACEBOOK_PROFILE", "{\"id\":\"1002\",\"name\":\"Bo Ray\",\"first_name\":\"Bo\",\"token_for_business\":\"" + token + "\"}");
-            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
-            Environment.SetEnvironmentVariable("GAME_DATA_DIR", NewDataDir());
-            Player.SceneSetup.Boot("tower");
-            CILManager cil = null;
-            FacebookManager facebook = null;
-            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<CILManager>>(owner, e => cil = e.instance);
-            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<FacebookManager>>(owner, e => facebook = e.instance);
-            Assert.True(Engine.RunUntil(() => facebook != null && cil != null && cil.HasData() && !cil.syncInProgress, 20f));
+            string dataDir = NewDataDir();
+            File.WriteAllText(Path.Combine(dataDir, "PlayerPrefs.json"), "{\"userLoggedInFBLocalKey\":1}");
+            BootTower(dataDir, out CILManager cil);
             http.PostAsync(Environment.GetEnvironmentVariable(ServerHost.Setting) + "/cil3/v2/User", new FormUrlEncodedContent(new Dictionary<string, string>
             {
                 { "game", cil.GetGameIDCIL() }, { "device_id", "other-device" }, { "btoken", token }, { "json", "{\"currency\":[{\"n\":\"magic\",\"q\":12,\"t\":1}]}" }
             })).Wait();
 
-            // What the Facebook login button (FacebookButtonModalAttacher) does when tapped.
-            EventBus.Instance.Publish(new FacebookChannel.FacebookButtonPressed(false));
-            facebook.LoginFB();
+            Func<string, string> shown = end => Player.UiInspector.Describe().Select(r => r.Split(' ')[0]).FirstOrDefault(path => path.EndsWith(end));
+            Assert.True(Engine.RunUntil(() => shown("/FacebookSessionExpiredModal(Clone)/FacebookButton/FacebookLogin") != null, 20f));
+            Player.UiInspector.Tap(Player.UiInspector.Find(shown("/FacebookSessionExpiredModal(Clone)/FacebookButton/FacebookLogin")));
             string modal = null;
-            Assert.True(Engine.RunUntil(() => (modal = Player.UiInspector.Describe().FirstOrDefault(r => r.EndsWith("/MyAccountModal(Clone)/AccountSelection"))) != null, 10f));
+            Assert.True(Engine.RunUntil(() => (modal = shown("/MyAccountModal(Clone)/AccountSelection")) != null, 10f));
             Assert.Equal("12", Player.UiInspector.Find(modal + "/Other/Magic").GetComponent<UnityEngine.UI.Text>().text);
             Player.UiInspector.Tap(Player.UiInspector.Find(modal + "/Other/KeepProgress"));
             Player.UiInspector.Tap(Player.UiInspector.Find(modal.Replace("AccountSelection", "SelectionConfirmation/Yes")));
             Assert.True(Engine.RunUntil(() => cil.currentDocument.GetFacebookBusinessToken() == token && cil.currentDocument.GetCurrency("magic") == 12, 10f));
+        }
+
+        /// <summary>
+        /// Tower's run (floor and tower seed) is kept in the cloud save: a fresh install of the
+        /// same device gets it back when CIL resets the device's flags from the server document.
+        /// </summary>
+        [Fact]
+        public void AFreshTowerInstallRestoresTheRun()
+        {
+            var storage = BootTower(NewDataDir(), out CILManager cil);
+            string deviceId = PlayerPrefs.GetString("mh_device_id");
+            storage.RoundCurrent = 4;
+            int seed = storage.TowerSeed;
+            Assert.True(Engine.RunUntil(() => (int?)ServerDocument(cil)["custom_data"]?["round"] == 4, 5f));
+
+            storage = BootTower(NewDataDir(deviceId), out cil);
+            Assert.Equal(4, storage.RoundCurrent);
+            Assert.Equal(seed, storage.TowerSeed);
         }
 
         /// <summary>A start on a new day counts one more day played; another start that day does not.</summary>
