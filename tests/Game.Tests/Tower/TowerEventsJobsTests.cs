@@ -6,6 +6,7 @@ using Jalbelio.BoardV2;
 using Jalbelio.Currencies;
 using Jalbelio.DashboardEvents;
 using Jalbelio.Events;
+using Jalbelio.Tower;
 using Jalbelio.Tower.Basement;
 using Jalbelio.Tower.Basement.Shop;
 using UnityEngine.StandIn;
@@ -41,6 +42,9 @@ namespace Game.Tests.Tower
         private void Boot(string game)
         {
             System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            // The same deal in every run, whatever ran before: some deals leave the basement
+            // round's stock empty, with no card to draw.
+            UnityEngine.Random.InitState(1);
             Player.SceneSetup.Boot(game);
             EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<DashboardEventsManager>>(this, e => events = e.instance);
         }
@@ -50,6 +54,25 @@ namespace Game.Tests.Tower
             int quantity = -1;
             EventBus.Instance.Publish(new CurrenciesChannel.GetAvailableCurrency<Currency.Magic>(new CurrenciesChannel.UserAvailableCurrency((q, t) => quantity = q)));
             return quantity;
+        }
+
+        /// <summary>
+        /// The first round is on the tower; closing the event's popup at its start moves the
+        /// player into the event, whose tower screen and round open anew. The event tower's
+        /// current floor, built in its own floor slots.
+        /// </summary>
+        private TowerFloorVM MoveIntoEvent(string bundle, string floorSlots)
+        {
+            ScheduleEvent(bundle);
+            Boot("tower");
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
+            GameKlondikeBase towerRound = GameKlondikeBase.Instance;
+            const string closePopup = "MHNavManager/CanvasModal/modal_dashboard_event_popup/modal_base(Clone)/CloseModalButton";
+            Assert.True(Engine.RunUntil(() => Player.UiInspector.Find(closePopup) != null, 10f));
+            Engine.Run(1f);
+            Player.UiInspector.Tap(Player.UiInspector.Find(closePopup));
+            Assert.True(Engine.RunUntil(() => BasementPlayerStorage.Instance.IsActive() && GameKlondikeBase.Instance != towerRound && GameKlondikeBase.Instance.gameStarted, 30f));
+            return UnityEngine.Object.FindObjectsOfType<TowerFloorVM>().Single(f => f.blueprintLayout != null && f.floorNumber == BasementPlayerStorage.Instance.round && f.transform.parent.parent.name == floorSlots);
         }
 
         [Fact]
@@ -100,19 +123,13 @@ namespace Game.Tests.Tower
         }
 
         [Fact]
-        public void BasementDealsALightCardWhoseLampRestoresPowerAndOffersARefillWhenPowerRunsOut()
+        public void TheBasementTowerDealsALightCardWhoseLampRestoresPowerAndOffersAnUnpaidRefillWhenPowerRunsOut()
         {
-            ScheduleEvent("basement_1_regular");
-            Boot("tower");
-            // The first round is on the tower; closing the event's popup at its start moves the
-            // player into the basement, whose round deals a light card into the tableau.
-            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
-            GameKlondikeBase towerRound = GameKlondikeBase.Instance;
-            const string closePopup = "MHNavManager/CanvasModal/modal_dashboard_event_popup/modal_base(Clone)/CloseModalButton";
-            Assert.True(Engine.RunUntil(() => Player.UiInspector.Find(closePopup) != null, 10f));
-            Engine.Run(1f);
-            Player.UiInspector.Tap(Player.UiInspector.Find(closePopup));
-            Assert.True(Engine.RunUntil(() => BasementPlayerStorage.Instance.IsActive() && GameKlondikeBase.Instance != towerRound && GameKlondikeBase.Instance.gameStarted, 30f));
+            // The basement's round deals a light card into the tableau; the tower screen under it
+            // is the basement's, its current floor furnished from the basement collections.
+            TowerFloorVM floor = MoveIntoEvent("basement_1_regular", "BasementFloors");
+            Assert.Equal("BasementCollection", floor.blueprintCollection.Slug);
+            Assert.Equal("BasementArchitectureCollection", floor.blueprintArchitectureCollection.Slug);
             BasementPlayerStorage storage = BasementPlayerStorage.Instance;
             var board = GameKlondikeBase.Instance.GetUserBoard();
             var state = board.boardController.boardState;
@@ -142,6 +159,22 @@ namespace Game.Tests.Tower
             Player.UiInspector.Tap(topView.gameObject);
             Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<PowerShopModal>() != null, 5f));
             Assert.Equal(0, storage.healthPoints);
+
+            // The refills for the player's paying status are listed; a purchase ends unpaid.
+            const string refill = "MHNavManager/CanvasModal/modal_shop/modal_base(Clone)/Content/PowerShop(Clone)/ProductsSlot/ShopProductsListViewPrefab/ShopProductPrefab refill_power_2/";
+            Assert.True(Engine.RunUntil(() => Player.UiInspector.Find(refill + "Button") != null, 5f));
+            Assert.Equal("$1.99", Player.UiInspector.Find(refill + "Price").GetComponent<UnityEngine.UI.Text>().text);
+            Player.UiInspector.Tap(Player.UiInspector.Find(refill + "Button"));
+            Engine.Run(2f);
+            Assert.Equal(0, storage.healthPoints);
+        }
+
+        [Fact]
+        public void TheTrickOrTreatTowerBuildsItsSidewaysLayout()
+        {
+            TowerFloorVM floor = MoveIntoEvent("trick_or_treat_regular", "SidewaysFloors");
+            Assert.Equal("TrickOrTreatCollection", floor.blueprintCollection.Slug);
+            Assert.Equal("TrickOrTreatArchitectureCollection", floor.blueprintArchitectureCollection.Slug);
         }
     }
 }
