@@ -1,0 +1,129 @@
+using System;
+using System.IO;
+using GameServer;
+using Jalbelio.Currencies;
+using Jalbelio.DashboardEvents;
+using Jalbelio.Events;
+using Player;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Game.Tests.DashboardEvents
+{
+    /// <summary>
+    /// Tower's dashboard events from the game-server stand-in's schedule: the popup and label with
+    /// the event's timer, and the challenges counted on won rounds.
+    /// </summary>
+    public class TowerEventsJobsTests
+    {
+        DashboardEventsManager events;
+        AlraVex.Player user;
+
+        void Boot(string game, string bundle)
+        {
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "tower-events-tests-" + Guid.NewGuid().ToString("N")));
+            ServerHost.Stop();
+            ServerHost.Start();
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            ServerHost.Current.AddEvent("{\"name\":\"Test event\",\"slug\":\"" + bundle + "_test\",\"active\":true,\"options\":{\"start_datetime\":" + (now - 3600) +
+                ",\"end_datetime\":" + (now + 22 * 3600 + 1800) + ",\"duration\":24,\"preevent_duration\":0,\"postevent_duration\":0,\"functionality_bundle\":\"" + bundle + "\",\"has_event_completed\":true," +
+                "\"eligible_payer_status\":\"\",\"eligible_platforms\":[\"android\"],\"event_title_label\":true,\"challenge_label\":true,\"activeevent_popup\":true,\"completeevent_popup\":true}}");
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            SceneSetup.Boot(game);
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<DashboardEventsManager>>(this, e => events = e.instance);
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<AlraVex.UserManager>>(this, e => user = e.instance.userPlayer);
+        }
+
+        const string Popup = "MHNavManager/CanvasModal/modal_dashboard_event_popup/modal_base(Clone)/";
+        const string Label = "MHNavManager/CanvasScreen/game_modal/modal_base(Clone)/Content/GameModal(Clone)/EventLabel/slot_event_title/ChallengeEventTitleLabel/";
+
+        static string Text(string path)
+        {
+            return UiInspector.Find(path).GetComponent<UnityEngine.UI.Text>().text;
+        }
+
+        static int Magic()
+        {
+            int quantity = -1;
+            EventBus.Instance.Publish(new CurrenciesChannel.GetAvailableCurrency<Currency.Magic>(new CurrenciesChannel.UserAvailableCurrency((q, t) => quantity = q)));
+            return quantity;
+        }
+
+        /// <summary>Closes the event's popup when it shows, then waits for the round to start.</summary>
+        void StartARound()
+        {
+            Assert.True(Engine.RunUntil(() => UiInspector.Find(Popup + "Content/DashboardEventPopupModal(Clone)") != null || UiInspector.Find(Label + "ProgressText") != null, 30f));
+            if (UiInspector.Find(Popup + "CloseModalButton") != null)
+            {
+                Engine.Run(1f);
+                UiInspector.Tap(UiInspector.Find(Popup + "CloseModalButton"));
+            }
+            Assert.True(Engine.RunUntil(() => UiInspector.Find(Label + "ProgressText") != null, 10f));
+        }
+
+        void WinARound()
+        {
+            var board = GameKlondikeBase.Instance.GetUserBoard();
+            board.myBus.Publish(new BoardChannel.UserFinishedGame(user, false, false, ResultType.Won));
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board, 30f));
+        }
+
+        [Fact]
+        public void AnEventsPopupAndLabelShowItsTimer()
+        {
+            Boot("tower", "speed_climber");
+            Assert.True(Engine.RunUntil(() => UiInspector.Find(Popup + "Content/DashboardEventPopupModal(Clone)") != null, 30f));
+            Assert.StartsWith(" ends in 22h", Text(Popup + "Content/DashboardEventPopupModal(Clone)/EventPanel/EventSlot/active_speed_climber_popup/EventTimer"));
+            StartARound();
+            Assert.Equal("0 / 5 rounds", Text(Label + "ProgressText"));
+            Assert.StartsWith("9m 5", Text(Label + "TimerText"));
+        }
+
+        [Fact]
+        public void ASpeedClimbIsCountedAndItsRewardPaidOnce()
+        {
+            Boot("tower", "speed_climber");
+            StartARound();
+            int before = Magic();
+            for (int i = 0; i < 5; i++)
+            {
+                if (i > 0) StartARound();
+                Assert.Equal(i + " / 5 rounds", Text(Label + "ProgressText"));
+                WinARound();
+            }
+            Engine.Run(1f);
+            Assert.True(events.GetActiveEvent().IsEventCompletedByUser());
+            Assert.Equal(before + 1, Magic());
+        }
+    
+        class Won : IEndGameResult
+        {
+            public ResultType GetResult() { return ResultType.Won; }
+            public long GetLocalUserScore() { return 100; }
+            public bool IsAnyWin() { return true; }
+            public bool IsAnyLose() { return false; }
+            public int GetLocalUserCardsSent() { return 0; }
+            public int GetLocalUserCardsSentFirst() { return 0; }
+        }
+
+        [Fact]
+        public void ACrossPromoChallengeIsCountedAndItsMultiplierRewardPaid()
+        {
+            Boot("tower", "xpromo_challenge_tow_bis");
+            StartARound();
+            Assert.Equal("0 / 20 floors", Text(Label + "ProgressText"));
+            PlayerStorageTowerBase storage = null;
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<PlayerStorageTowerBase>>(this, e => storage = e.instance);
+            int before = storage.ScoreMultiplier;
+            // The module's twenty rounds to win, as the rounds' ends publish them.
+            for (int i = 0; i < 20; i++)
+            {
+                EventBus.Instance.Publish(new GameChannel.BeforeStopGame(new Won()));
+            }
+            Engine.Run(1f);
+            Assert.True(events.GetActiveEvent().IsEventCompletedByUser());
+            // The challenge pays the module's ten multiplier points.
+            Assert.Equal(before + 10, storage.ScoreMultiplier);
+        }
+}
+}
