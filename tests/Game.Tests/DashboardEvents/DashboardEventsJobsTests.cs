@@ -15,8 +15,14 @@ namespace Game.Tests.DashboardEvents
     /// Dashboard events: the schedule from the game-server stand-in, an active win streak counted
     /// on won rounds and its reward paid once.
     /// </summary>
-    public class DashboardEventsJobsTests
+    public class DashboardEventsJobsTests : IDisposable
     {
+        // The server's scores, events and clock must not reach the next test.
+        public void Dispose()
+        {
+            ServerHost.Stop();
+        }
+
         DashboardEventsManager events;
 
         public DashboardEventsJobsTests()

@@ -18,8 +18,14 @@ namespace Game.Tests.Leaderboard
     /// The CHA1 tournament leaderboard through LeaderboardManagerTournament and the game-server
     /// stand-in.
     /// </summary>
-    public class LeaderboardJobsTests
+    public class LeaderboardJobsTests : IDisposable
     {
+        // The server's scores, events and clock must not reach the next test.
+        public void Dispose()
+        {
+            ServerHost.Stop();
+        }
+
         LeaderboardRanksServerData ranks;
 
         public LeaderboardJobsTests()

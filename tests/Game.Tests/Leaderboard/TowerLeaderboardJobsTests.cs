@@ -14,8 +14,14 @@ namespace Game.Tests.Leaderboard
     /// The Tower leaderboard (daily board, hall of fame) through TowerLeaderboardManager and the
     /// game-server stand-in.
     /// </summary>
-    public class TowerLeaderboardJobsTests
+    public class TowerLeaderboardJobsTests : IDisposable
     {
+        // The server's scores, events and clock must not reach the next test.
+        public void Dispose()
+        {
+            ServerHost.Stop();
+        }
+
         LeaderboardRanksServerData ranks;
         PlayerStorageTowerBase storage;
         AlraVex.Player user;

@@ -14,10 +14,17 @@ namespace Game.Tests.DashboardEvents
     /// Tower's dashboard events from the game-server stand-in's schedule: the popup and label with
     /// the event's timer, and the challenges counted on won rounds.
     /// </summary>
-    public class TowerEventsJobsTests
+    public class TowerDashboardEventsJobsTests : IDisposable
     {
+        // The server's scores, events and clock must not reach the next test.
+        public void Dispose()
+        {
+            ServerHost.Stop();
+        }
+
         DashboardEventsManager events;
         AlraVex.Player user;
+        int eventRewards;
 
         void Boot(string game, string bundle)
         {
@@ -40,13 +47,6 @@ namespace Game.Tests.DashboardEvents
         static string Text(string path)
         {
             return UiInspector.Find(path).GetComponent<UnityEngine.UI.Text>().text;
-        }
-
-        static int Magic()
-        {
-            int quantity = -1;
-            EventBus.Instance.Publish(new CurrenciesChannel.GetAvailableCurrency<Currency.Magic>(new CurrenciesChannel.UserAvailableCurrency((q, t) => quantity = q)));
-            return quantity;
         }
 
         /// <summary>Closes the event's popup when it shows, then waits for the round to start.</summary>
@@ -84,7 +84,8 @@ namespace Game.Tests.DashboardEvents
         {
             Boot("tower", "speed_climber");
             StartARound();
-            int before = Magic();
+            // The event's reward, apart from what else the rounds pay (achievements).
+            EventBus.Instance.AddListener<CurrenciesChannel.UpdateCurrencyByName>(this, e => eventRewards += e.updateSource == CurrencyUpdateSource.EventReward ? e.quantity : 0);
             for (int i = 0; i < 5; i++)
             {
                 if (i > 0) StartARound();
@@ -93,7 +94,7 @@ namespace Game.Tests.DashboardEvents
             }
             Engine.Run(1f);
             Assert.True(events.GetActiveEvent().IsEventCompletedByUser());
-            Assert.Equal(before + 1, Magic());
+            Assert.Equal(1, eventRewards);
         }
     
         class Won : IEndGameResult
