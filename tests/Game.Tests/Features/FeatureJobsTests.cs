@@ -64,7 +64,8 @@ namespace Game.Tests.Features
             Achievement firstRound = achievements.GetAchievements().Find(a => a.id == "rounds_played_1");
             Assert.Equal(AchievementStatus.LockedNotSeen, firstRound.status);
 
-            GameKlondikeBase.Instance.GetUserBoard().myBus.Publish(new BoardChannel.UserFinishedGame(User(), false, true));
+            // A won round: the run goes on, its menu bar (where the toast shows) stays.
+            GameKlondikeBase.Instance.GetUserBoard().myBus.Publish(new BoardChannel.UserFinishedGame(User(), false, false, ResultType.Won));
             Assert.True(Engine.RunUntil(() => Magic() == magic + 1, 30f));
 
             Assert.Equal(AchievementStatus.New, firstRound.status);

@@ -87,5 +87,19 @@ namespace Game.Tests.Leaderboard
             Assert.Equal(before + 100, Magic());
             Assert.True(LeaderboardTypes.IsHOFType(ranks.leaderboardType));
         }
-    }
+    
+        [Fact]
+        public void ARestartWithTheSavedPlayerFetchesTheRanks()
+        {
+            PlayARound(ResultType.Won);
+            Engine.Run(3f);
+
+            // The CIL document is saved: the registration is answered before the player's storage comes.
+            ranks = null;
+            SceneSetup.Boot("tower");
+            EventBus.Instance.AddListener<LeaderboardChannel.RankUpdate>(this, e => ranks = e.latest);
+            Assert.True(Engine.RunUntil(() => ranks != null, 30f));
+            Assert.Equal(500, ranks.GetCurrentVersionPoints());
+        }
+}
 }
