@@ -24,6 +24,9 @@ namespace Game.Tests.Features
         {
             this.output = output;
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "feature-tests-" + Guid.NewGuid().ToString("N")));
+            // A fresh server: the device id is the machine's, so another test's saved player would
+            // come back through the cloud save.
+            ServerHost.Stop();
             ServerHost.Start();
         }
 
@@ -66,12 +69,23 @@ namespace Game.Tests.Features
 
             // A won round: the run goes on, its menu bar (where the toast shows) stays.
             GameKlondikeBase.Instance.GetUserBoard().myBus.Publish(new BoardChannel.UserFinishedGame(User(), false, false, ResultType.Won));
-            Assert.True(Engine.RunUntil(() => Magic() == magic + 1, 30f));
+            // When the next floor shows locked items (by the tower's random seed), the achievements
+            // tutorial toast comes first and stays until the player closes it.
+            const string toast = "MHNavManager/CanvasScreen/menubar_slot/modal_base(Clone)/Content/MenuBar(Clone)/Toasts/ToastNotification(Clone)/Background/";
+            bool closed = false;
+            Assert.True(Engine.RunUntil(() =>
+            {
+                if (!closed && Player.UiInspector.Find(toast + "Text")?.GetComponent<UnityEngine.UI.Text>().text == Language.Get("ACHIEVEMENTS_FTUE_TOAST"))
+                {
+                    Player.UiInspector.Tap(Player.UiInspector.Find(toast + "CloseButton"));
+                    closed = true;
+                }
+                return Magic() == magic + 1;
+            }, 30f));
 
             Assert.Equal(AchievementStatus.New, firstRound.status);
             Assert.Equal(AchievementStatus.LockedNotSeen, achievements.GetAchievements().Find(a => a.id == "rounds_played_10").status);
-            Assert.Equal("Rounds played: 1.\nNew collection item unlocked!",
-                Player.UiInspector.Find("MHNavManager/CanvasScreen/menubar_slot/modal_base(Clone)/Content/MenuBar(Clone)/Toasts/ToastNotification(Clone)/Background/Text").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.Equal("Rounds played: 1.\nNew collection item unlocked!", Player.UiInspector.Find(toast + "Text").GetComponent<UnityEngine.UI.Text>().text);
         }
     
         const string settings = "MHNavManager/CanvasModal/extended_settings_slot/modal_base(Clone)/Content/SettingsModal(Clone)/";

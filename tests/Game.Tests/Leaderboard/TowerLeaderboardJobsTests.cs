@@ -16,11 +16,8 @@ namespace Game.Tests.Leaderboard
     /// </summary>
     public class TowerLeaderboardJobsTests : IDisposable
     {
-        // The server's scores, events and clock must not reach the next test.
-        public void Dispose()
-        {
-            ServerHost.Stop();
-        }
+        /// <summary>The server's clock may have been moved on: the next tests get a fresh server.</summary>
+        public void Dispose() => ServerHost.Stop();
 
         LeaderboardRanksServerData ranks;
         PlayerStorageTowerBase storage;

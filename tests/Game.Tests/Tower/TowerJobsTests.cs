@@ -18,6 +18,9 @@ namespace Game.Tests.Tower
         public TowerJobsTests()
         {
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "tower-tests-" + Guid.NewGuid().ToString("N")));
+            // A fresh server: the saved player (the device id is the machine's) and the events of
+            // another test must not carry over.
+            ServerHost.Stop();
             ServerHost.Start();
         }
 
@@ -26,12 +29,62 @@ namespace Game.Tests.Tower
             // The game's endless async work (the persistent connection) must not be awaited by
             // the test framework's context at the end of a test.
             System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            // The same tower seed and deal in every run, whatever ran before.
+            UnityEngine.Random.InitState(1);
             Player.SceneSetup.Boot(game);
         }
 
         private static TowerFloorVM[] BuiltFloors()
         {
             return UnityEngine.Object.FindObjectsOfType<TowerFloorVM>().Where(f => f.blueprintLayout != null).ToArray();
+        }
+
+        private const string MenuBar = "MHNavManager/CanvasScreen/menubar_slot/modal_base(Clone)/Content/MenuBar(Clone)/";
+
+        /// <summary>The start, up to the first round dealt on the Tower board; the run's storage.</summary>
+        private PlayerStorageTowerBase StartRound()
+        {
+            Boot("tower");
+            PlayerStorageTowerBase storage = null;
+            Jalbelio.Events.EventBus.Instance.AddListener<Jalbelio.Events.StickyChannel.ProviderRequestAsync<PlayerStorageTowerBase>>(this, e => storage = e.instance);
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
+            Engine.Run(1f);
+            return storage;
+        }
+
+        private static Jalbelio.BoardV2.SolitaireBoardModel Board()
+        {
+            return GameKlondikeBase.Instance.GetUserBoard();
+        }
+
+        /// <summary>The debug menu's "Win game": every playing card counted as sent, the round finished.</summary>
+        private static Jalbelio.BoardV2.SolitaireBoardModel WinRound()
+        {
+            var board = Board();
+            board.managers.playerGameData.CardsSent = board.boardController.boardState.GetAllCards(Card.Type.PlayingCard).Count;
+            board.myBus.Publish(new BoardChannel.UserFinishedGame(board.player, false, true));
+            return board;
+        }
+
+        /// <summary>A top card of the tableau or the discard that a foundation takes, drawing up to that many times for one.</summary>
+        private static (Card card, Pile foundation) FoundationMove(int draws)
+        {
+            var state = Board().boardController.boardState;
+            for (int i = 0; ; i++)
+            {
+                foreach (var pile in Enumerable.Range(0, state.tableauPileCount).Select(p => state.GetPile(Pile.Type.Tableau, p)).Append(state.GetPile(Pile.Type.DeckDiscard)).Where(p => p.Count > 0))
+                    foreach (var foundation in state.GetFoundations())
+                        if (pile.GetLastCard().face == Card.Face.Up && Board().boardController.cardRules.CanAddCards(new System.Collections.Generic.List<Card> { pile.GetLastCard() }, pile, foundation))
+                            return (pile.GetLastCard(), foundation);
+                if (i == draws) return (null, null);
+                TapDrawPile();
+            }
+        }
+
+        private static void TapDrawPile()
+        {
+            Player.UiInspector.Tap(GameKlondikeBase.Instance.GetBoardView(Board()).GetPileView(Board().boardController.boardState.GetPile(Pile.Type.DeckDraw)).gameObject);
+            Engine.Run(1f);
         }
 
         [Fact]
@@ -41,7 +94,7 @@ namespace Game.Tests.Tower
             Assert.True(Engine.RunUntil(() => BuiltFloors().Length > 0, 20f));
 
             Assert.NotNull(Player.UiInspector.Find("MHNavManager/CanvasScreen/modal_slot/modal_base(Clone)/Content/TowerModal(Clone)/Tower"));
-            TowerFloorVM floor = BuiltFloors().First();
+            TowerFloorVM floor = BuiltFloors().Single(f => f.floorNumber == 1);
             // The first floors of a new tower come from the unlocked collections only, in a layout
             // of the build data.
             Assert.Equal("ModernCollection", floor.blueprintCollection.Slug);
@@ -67,7 +120,7 @@ namespace Game.Tests.Tower
         }
 
         [Fact]
-        public void LosingARoundEndsTheRunTheFloorAndMultiplierDrop()
+        public void LosingARoundEndsTheRunTheFloorAndMultiplierDropAndANewRoundIsDealt()
         {
             Boot("tower");
             PlayerStorageTowerBase storage = null;
@@ -81,6 +134,7 @@ namespace Game.Tests.Tower
             IEndGameResult result = null;
             Jalbelio.Events.EventBus.Instance.AddListener<NavigationChannelTournament.TournamentRoundEnd>(this, e => result = e.gameResult);
             var board = GameKlondikeBase.Instance.GetUserBoard();
+            TowerVM tower = UnityEngine.Object.FindObjectOfType<TowerVM>();
 
             // The round ends with cards left on the tableau.
             board.myBus.Publish(new BoardChannel.UserFinishedGame(user, false, true));
@@ -90,6 +144,11 @@ namespace Game.Tests.Tower
             // The default score settings halve the floor and divide the multiplier by one.
             Assert.Equal(4, storage.RoundCurrent);
             Assert.Equal(4, storage.ScoreMultiplier);
+            // The tower screen closes after the end transition, the start flow opens a new tower
+            // and deals the next round of the new run.
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f));
+            Assert.True(tower == null);
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<TowerVM>());
         }
 
         [Fact]
@@ -113,6 +172,162 @@ namespace Game.Tests.Tower
             GameObject magic = Player.UiInspector.Find("MHNavManager/NavigationStarter/board_magic_button/DebugMagicButtonLarge");
             Assert.NotNull(magic);
             Assert.Same(GameKlondikeBase.Instance.GetUserBoard(), magic.GetComponent<Jalbelio.BoardV2.Magic.MagicButtonWithQuantityBoardV2>().myBoard);
+        }
+
+        [Fact]
+        public void ACardTappedToAFoundationScoresTheBaseScoreTimesTheRunsMultiplier()
+        {
+            PlayerStorageTowerBase storage = StartRound();
+            storage.ScoreMultiplier = 3;
+            var board = Board();
+            var state = board.boardController.boardState;
+            var (card, foundation) = FoundationMove(60);
+            Assert.NotNull(card);
+            long before = storage.ScoreCurrentMemory;
+
+            Player.UiInspector.Tap(GameKlondikeBase.Instance.GetBoardView(board).GetCardView(card).gameObject);
+            Engine.Run(1f);
+
+            Assert.True(foundation.HasCard(card));
+            // TowerScoreMHModule's fundation_base_score is 10.
+            Assert.Equal(before + 30, storage.ScoreCurrentMemory);
+            Assert.Equal((before + 30).ToString(), Player.UiInspector.Find(MenuBar + "slot_text_score_area/ScoreTextContainer/Text").GetComponent<UnityEngine.UI.Text>().text);
+        }
+
+        [Fact]
+        public void TheMenuBarsUndoAndMagicButtonsPlayOnTheTowerBoard()
+        {
+            StartRound();
+            var state = Board().boardController.boardState;
+            int stock = state.GetPile(Pile.Type.DeckDraw).Count;
+            TapDrawPile();
+            Assert.Equal(stock - 1, state.GetPile(Pile.Type.DeckDraw).Count);
+            Player.UiInspector.Tap(Player.UiInspector.Find(MenuBar + "board_powerup_undo/UndoButton"));
+            Engine.Run(1f);
+            Assert.Equal(stock, state.GetPile(Pile.Type.DeckDraw).Count);
+
+            int faceDown = state.TableauCardCount(Card.Face.Down);
+            Player.UiInspector.Tap(Player.UiInspector.Find(MenuBar + "board_magic_button/MagicButton"));
+            Engine.Run(3f);
+            Assert.Equal(faceDown - 1, state.TableauCardCount(Card.Face.Down));
+            Assert.Equal("4", Player.UiInspector.Find(MenuBar + "board_magic_button/MagicButton/Quantity").GetComponent<UnityEngine.UI.Text>().text);
+        }
+
+        [Fact]
+        public void AnIdleRoundShowsAHintByItself()
+        {
+            StartRound();
+            int hints = 0;
+            Board().myBus.AddListener<BoardChannel.HintAnimationStart>(this, e => hints++);
+            // The auto-hint's default wait is 6 s with moves available, 10 s without.
+            Assert.True(Engine.RunUntil(() => hints > 0, 20f));
+        }
+
+        [Fact]
+        public void WinningARoundBuildsTheNextFloorRunsTheElevatorAndUnlocksItsItems()
+        {
+            PlayerStorageTowerBase storage = StartRound();
+            int round = storage.RoundCurrent;
+            bool elevator = false;
+            Jalbelio.Events.EventBus.Instance.AddListener<TowerChannel.ElevatorUpFinished>(this, e => elevator = true);
+            var board = WinRound();
+            Assert.True(Engine.RunUntil(() => elevator, 30f), "elevator");
+
+            Assert.Equal(round + 1, storage.RoundCurrent);
+            TowerFloorVM floor = BuiltFloors().Single(f => f.floorNumber == round + 1);
+            Assert.StartsWith("layout_", floor.blueprintLayout.Slug);
+            // The floor of the unlocked item's collection, its slots filled with boxes.
+            Assert.Equal("DefaultCollection", floor.blueprintCollection.Slug);
+            Assert.Contains(floor.GetComponentsInChildren<TowerItem>(), i => i.isUnboxingContainer);
+            // The floor reached unlocks the achievement's item (AchievementCollection: floor 2,
+            // default_chair); the next round is dealt after the elevator and the new item is
+            // unboxed on the tower.
+            Jalbelio.CollectibleItems.CollectibleItemStorage<TowerCollectibleItem> items = null;
+            Jalbelio.Events.EventBus.Instance.AddListener<Jalbelio.Events.StickyChannel.ProviderRequestAsync<Jalbelio.CollectibleItems.CollectibleItemStorage<TowerCollectibleItem>>>(this, e => items = e.instance);
+            Assert.Equal(Jalbelio.CollectibleItems.CollectibleItem.Status.New, items.GetItem("default_chair").currentStatus);
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f), "next round");
+            Assert.True(Engine.RunUntil(() => floor.GetComponentsInChildren<TowerItem>().Any(i => i.itemId == "default_chair"), 10f), "unboxing");
+        }
+
+        [Fact]
+        public void TheMenuBarsMenuButtonOpensTheMenuAndItsSettings()
+        {
+            StartRound();
+            Player.UiInspector.Tap(Player.UiInspector.Find(MenuBar + "slot_menubar_menu_button/MenuModalButton"));
+            Engine.Run(2f);
+            Player.UiInspector.Tap(Player.UiInspector.Find("MHNavManager/CanvasModal/modal_slot/modal_base(Clone)/Content/MenuModal(Clone)/Settings"));
+            Engine.Run(2f);
+            Assert.NotNull(Player.UiInspector.Find("MHNavManager/CanvasModal/extended_settings_slot/modal_base(Clone)/Content/SettingsModal(Clone)/auto_hint_toggle/auto_hint_toggle"));
+        }
+
+        [Fact]
+        public void TheRunsStatsAreKeptAndSyncedAndTheTowerComesBackFurnished()
+        {
+            PlayerStorageTowerBase storage = StartRound();
+            var board = WinRound();
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f));
+            Engine.Run(3f);
+
+            // The game started again on this device: the run goes on at floor 2, the floor built
+            // with its furniture, and the cloud document holds the tower stats.
+            storage = StartRound();
+            Assert.Equal(2, storage.RoundCurrent);
+            Assert.Equal(1, storage.TotalRoundsPlayed);
+            TowerFloorVM floor = BuiltFloors().Single(f => f.floorNumber == 2);
+            Assert.Contains(floor.GetComponentsInChildren<TowerItem>(), i => !i.itemId.StartsWith("arch_"));
+            Jalbelio.CIL.CILManager cil = null;
+            Jalbelio.Events.EventBus.Instance.AddListener<Jalbelio.Events.StickyChannel.ProviderRequestAsync<Jalbelio.CIL.CILManager>>(this, e => cil = e.instance);
+            Assert.Equal(2, cil.currentDocument.projectFields[PlayerStorageTowerCacheAndCIL.cilDocumentKey]["round"].AsInt);
+            Assert.Equal(1, cil.currentDocument.projectFields[PlayerStorageTowerCacheAndCIL.cilDocumentKey]["total_rounds_played"].AsInt);
+        }
+
+        [Fact]
+        public void AReshuffleDealsTheSameFloorAgainWithAnotherShuffle()
+        {
+            PlayerStorageTowerBase storage = StartRound();
+            int round = storage.RoundCurrent;
+            int shuffle = storage.ShuffleID;
+            var board = Board();
+
+            // What the reshuffle shop sends once the player spends a reshuffle.
+            Jalbelio.Events.EventBus.Instance.Publish(new Jalbelio.Reshuffle.ReshuffleChannel.StartReshuffle());
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f));
+
+            Assert.Equal(round, storage.RoundCurrent);
+            Assert.NotEqual(shuffle, storage.ShuffleID);
+            Assert.Equal(0, storage.TotalRoundsPlayed);
+        }
+
+        [Fact]
+        public void TheMagnetSendsThePlayableCardsToTheFoundationsByItself()
+        {
+            Boot("tower");
+            // The magnet is a remote setting, off in the build's bundle.
+            MHModuleBundle.GetBuildBundle().Modules.OfType<MagnetMHModule>().Single().has_magnet_setting.OverwriteValue("true");
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
+            var state = Board().boardController.boardState;
+            int sent = state.GetFoundations().Sum(f => f.Count);
+            Engine.Run(1f);
+
+            // Whatever the draws turn up, no card a foundation takes is left for the player.
+            Assert.Equal((null, null), FoundationMove(24));
+            Assert.True(state.GetFoundations().Sum(f => f.Count) > sent);
+        }
+
+        [Fact]
+        public void GivingUpThroughTheNewGameShopEndsTheRun()
+        {
+            PlayerStorageTowerBase storage = StartRound();
+            storage.RoundCurrent = 6;
+            var board = Board();
+            Player.UiInspector.Tap(Player.UiInspector.Find(MenuBar + "NewGameButton"));
+            Engine.Run(2f);
+            string quit = Player.UiInspector.Describe().Select(row => row.Split(' ')[0]).First(path => path.EndsWith("NewGameShopModal(Clone)/Background/QuitButton"));
+            Player.UiInspector.Tap(Player.UiInspector.Find(quit));
+
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f));
+            Assert.Equal(1, storage.TotalGaveUp);
+            Assert.Equal(3, storage.RoundCurrent);
         }
     }
 }
