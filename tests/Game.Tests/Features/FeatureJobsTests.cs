@@ -178,5 +178,27 @@ namespace Game.Tests.Features
                 Debug.isDebugBuild = false;
             }
         }
+    
+        [Fact]
+        public void My_stats_shows_the_rounds_played_over_its_two_pages()
+        {
+            Boot<AchievementManager>();
+            GameKlondikeBase.Instance.GetUserBoard().myBus.Publish(new BoardChannel.UserFinishedGame(User(), false, true));
+            Engine.Run(10f);
+            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.Open(new Jalbelio.Tower.SinglePlayerNavigationChannel.MyStatsScreen(Jalbelio.Navigation.Manager.ScreenType.Modal)));
+            Engine.Run(2f);
+            const string stats = "MHNavManager/CanvasModal/my_stats_slot/modal_base(Clone)/Content/MyStatsModal(Clone)/";
+            string Text(string path) => Player.UiInspector.Find(stats + path).GetComponent<UnityEngine.UI.Text>().text;
+
+            // Twelve stats, six a page: the second page holds the seventh to the twelfth.
+            Assert.Equal("Lifetime score", Text("Scroll/Content/Page0/Stats/Cell0/Label"));
+            Assert.Equal("Rounds played", Text("Scroll/Content/Page1/Stats/Cell0/Label"));
+            Assert.Equal("1", Text("Scroll/Content/Page1/Stats/Cell0/Value"));
+            Assert.Equal("Unlocked items", Text("Scroll/Content/Page1/Stats/Cell5/Label"));
+
+            Player.UiInspector.Tap(Player.UiInspector.Find(stats + "Pagination/Page2"));
+            Assert.Equal(90f, Player.UiInspector.Find(stats + "Pagination/Page2").GetComponent<RectTransform>().sizeDelta.x);
+            Assert.Equal(70f, Player.UiInspector.Find(stats + "Pagination/Page1").GetComponent<RectTransform>().sizeDelta.x);
+        }
     }
 }
