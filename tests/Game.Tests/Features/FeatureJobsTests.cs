@@ -57,7 +57,7 @@ namespace Game.Tests.Features
         }
 
         [Fact]
-        public void A_round_played_unlocks_its_achievement_whose_toast_shows_and_pays_its_reward()
+        public void A_round_played_unlocks_its_achievement_whose_toast_pays_its_reward_and_whose_page_shows_it()
         {
             AchievementManager achievements = Boot<AchievementManager>("tower");
             int magic = Magic();
@@ -71,6 +71,16 @@ namespace Game.Tests.Features
             Assert.Equal(AchievementStatus.LockedNotSeen, achievements.GetAchievements().Find(a => a.id == "rounds_played_10").status);
             Assert.Equal("Rounds played: 1.\nNew collection item unlocked!",
                 Player.UiInspector.Find("MHNavManager/CanvasScreen/menubar_slot/modal_base(Clone)/Content/MenuBar(Clone)/Toasts/ToastNotification(Clone)/Background/Text").GetComponent<UnityEngine.UI.Text>().text);
+
+            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.Open(new Jalbelio.Tower.SinglePlayerNavigationChannel.AchievementScreen(Jalbelio.Navigation.Manager.ScreenType.Modal)));
+            Engine.Run(3f);
+            // The page lists the next tier of each condition: the new one first, then the locked.
+            const string cells = "MHNavManager/CanvasModal/achievement_slot/modal_base(Clone)/Content/AchievementModal(Clone)/Scroll/Content/Page0/Achievements/";
+            string Text(string path) => Player.UiInspector.Find(cells + path).GetComponent<UnityEngine.UI.Text>().text;
+            Assert.Equal("Rounds played", Text("Cell0/Title"));
+            Assert.Equal("1", Text("Cell0/Top"));
+            Assert.NotNull(Player.UiInspector.Find(cells + "Cell0/NewRibbon"));
+            Assert.Equal("1 / 10", Text("Cell1/Top"));
         }
     
         const string settings = "MHNavManager/CanvasModal/extended_settings_slot/modal_base(Clone)/Content/SettingsModal(Clone)/";
