@@ -4,25 +4,20 @@ using GameServer;
 using Jalbelio.Achievements;
 using Jalbelio.Currencies;
 using Jalbelio.Events;
-using Jalbelio.ToastNotifications;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Game.Tests.Features
 {
     /// <summary>
-    /// Achievements, toasts, alert icons, settings, tutorial and debug menu, each as the Tower
-    /// player starts them.
+    /// Achievements, toasts, My Stats, settings, language, alert icons, tutorial and debug menu,
+    /// each as the player starts them (Tower; the tutorial in CHA1).
     /// </summary>
     public class FeatureJobsTests
     {
-        private readonly ITestOutputHelper output;
-
-        public FeatureJobsTests(ITestOutputHelper output)
+        public FeatureJobsTests()
         {
-            this.output = output;
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "feature-tests-" + Guid.NewGuid().ToString("N")));
             ServerHost.Start();
         }
@@ -35,11 +30,6 @@ namespace Game.Tests.Features
             EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<T>>(this, e => provided = e.instance);
             Assert.True(Engine.RunUntil(() => provided != null && GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
             return provided;
-        }
-
-        private void Dump()
-        {
-            foreach (var row in Player.UiInspector.Describe()) output.WriteLine(row);
         }
 
         private static int Magic()
@@ -209,6 +199,24 @@ namespace Game.Tests.Features
             Player.UiInspector.Tap(Player.UiInspector.Find(stats + "Pagination/Page2"));
             Assert.Equal(90f, Player.UiInspector.Find(stats + "Pagination/Page2").GetComponent<RectTransform>().sizeDelta.x);
             Assert.Equal(70f, Player.UiInspector.Find(stats + "Pagination/Page1").GetComponent<RectTransform>().sizeDelta.x);
+        }
+    
+        [Fact]
+        public void The_welcome_gift_alert_icon_appears_once_the_magic_is_spent_and_clears_when_the_gift_is_taken()
+        {
+            var storage = Boot<PlayerStorageTowerBase>();
+            storage.TotalRoundsPlayed = 5;
+            EventBus.Instance.Publish(new CurrenciesChannel.UpdateCurrencyQuantity<Currency.Magic>(-Magic(), CurrencyUpdateSource.InGame, null));
+            Engine.Run(1f);
+            const string slot = "MHNavManager/CanvasScreen/menubar_slot/modal_base(Clone)/Content/MenuBar(Clone)/alert_icon_slot/";
+            GameObject icon = Player.UiInspector.Find(slot + "Default");
+            Assert.NotNull(icon);
+
+            // The icon opens the welcome gift, whose magic makes the alert go.
+            Player.UiInspector.Tap(icon);
+            Engine.Run(2f);
+            Assert.True(Magic() > 0);
+            Assert.Null(Player.UiInspector.Find(slot + "Default"));
         }
     }
 }
