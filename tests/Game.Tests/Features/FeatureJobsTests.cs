@@ -73,6 +73,21 @@ namespace Game.Tests.Features
             Assert.Equal("1 / 10", Text("Cell1/Top"));
         }
     
+        /// <summary>A reward toast is stored until shown: one left unseen at quit pays at the next start.</summary>
+        [Fact]
+        public void A_reward_toast_left_unseen_pays_after_a_restart()
+        {
+            AchievementManager achievements = Boot<AchievementManager>();
+            int magic = Magic();
+            EventBus.Instance.Publish(new Jalbelio.ToastNotifications.ToastNotificationsChannel.PauseToasts(false));
+            GameKlondikeBase.Instance.GetUserBoard().myBus.Publish(new BoardChannel.UserFinishedGame(User(), false, true));
+            Assert.True(Engine.RunUntil(() => achievements.GetAchievements().Find(a => a.id == "rounds_played_1").status == AchievementStatus.New, 5f));
+            Assert.Equal(magic, Magic());
+
+            Boot<AchievementManager>();
+            Assert.True(Engine.RunUntil(() => Magic() == magic + 1, 10f));
+        }
+
         const string settings = "MHNavManager/CanvasModal/extended_settings_slot/modal_base(Clone)/Content/SettingsModal(Clone)/";
 
         private static void OpenSettings()
