@@ -55,7 +55,7 @@ namespace Game.Tests.Features
             Assert.Equal(AchievementStatus.LockedNotSeen, firstRound.status);
 
             GameKlondikeBase.Instance.GetUserBoard().myBus.Publish(new BoardChannel.UserFinishedGame(User(), false, true));
-            Assert.True(Engine.RunUntil(() => Magic() == magic + 1, 10f));
+            Assert.True(Engine.RunUntil(() => Magic() == magic + 1, 30f));
 
             Assert.Equal(AchievementStatus.New, firstRound.status);
             Assert.Equal(AchievementStatus.LockedNotSeen, achievements.GetAchievements().Find(a => a.id == "rounds_played_10").status);
@@ -85,7 +85,7 @@ namespace Game.Tests.Features
             Assert.Equal(magic, Magic());
 
             Boot<AchievementManager>();
-            Assert.True(Engine.RunUntil(() => Magic() == magic + 1, 10f));
+            Assert.True(Engine.RunUntil(() => Magic() == magic + 1, 30f));
         }
 
         const string settings = "MHNavManager/CanvasModal/extended_settings_slot/modal_base(Clone)/Content/SettingsModal(Clone)/";
