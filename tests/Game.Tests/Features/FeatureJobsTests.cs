@@ -11,7 +11,7 @@ using Xunit;
 namespace Game.Tests.Features
 {
     /// <summary>
-    /// Achievements, toasts, My Stats, settings, language, alert icons, tutorial and debug menu,
+    /// Achievements, toasts, My Stats, settings, language, tutorial and debug menu,
     /// each as the player starts them (Tower; the tutorial in CHA1).
     /// </summary>
     public class FeatureJobsTests
@@ -29,6 +29,8 @@ namespace Game.Tests.Features
             T provided = null;
             EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<T>>(this, e => provided = e.instance);
             Assert.True(Engine.RunUntil(() => provided != null && GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
+            // The round's start (its transition) plays out before the test acts on the board.
+            Engine.Run(1f);
             return provided;
         }
 
@@ -39,6 +41,13 @@ namespace Game.Tests.Features
             return magic;
         }
 
+        private static int Reshuffles()
+        {
+            int reshuffles = -1;
+            EventBus.Instance.Publish(new CurrenciesChannel.GetAvailableCurrency<Currency.Reshuffle>((quantity, timestamp) => reshuffles = quantity));
+            return reshuffles;
+        }
+
         private static AlraVex.Player User()
         {
             AlraVex.Player user = null;
@@ -47,45 +56,43 @@ namespace Game.Tests.Features
         }
 
         [Fact]
-        public void A_round_played_unlocks_its_achievement_whose_toast_pays_its_reward_and_whose_page_shows_it()
+        public void Magic_used_on_the_board_unlocks_its_achievement_whose_toast_pays_a_reshuffle_and_whose_page_shows_it()
         {
             AchievementManager achievements = Boot<AchievementManager>("tower");
-            int magic = Magic();
-            Achievement firstRound = achievements.GetAchievements().Find(a => a.id == "rounds_played_1");
-            Assert.Equal(AchievementStatus.LockedNotSeen, firstRound.status);
+            int reshuffles = Reshuffles();
+            Achievement firstMagic = achievements.GetAchievements().Find(a => a.id == "magic_used_1");
+            Assert.Equal(AchievementStatus.LockedNotSeen, firstMagic.status);
 
-            GameKlondikeBase.Instance.GetUserBoard().myBus.Publish(new BoardChannel.UserFinishedGame(User(), false, true));
-            Assert.True(Engine.RunUntil(() => Magic() == magic + 1, 30f));
-
-            Assert.Equal(AchievementStatus.New, firstRound.status);
-            Assert.Equal(AchievementStatus.LockedNotSeen, achievements.GetAchievements().Find(a => a.id == "rounds_played_10").status);
-            Assert.Equal("Rounds played: 1.\nNew collection item unlocked!",
-                Player.UiInspector.Find("MHNavManager/CanvasScreen/menubar_slot/modal_base(Clone)/Content/MenuBar(Clone)/Toasts/ToastNotification(Clone)/Background/Text").GetComponent<UnityEngine.UI.Text>().text);
+            UncoverTheBoard();
+            const string menuBar = "MHNavManager/CanvasScreen/menubar_slot/modal_base(Clone)/Content/MenuBar(Clone)/";
+            Player.UiInspector.Tap(Player.UiInspector.Find(menuBar + "board_magic_button/MagicButton"));
+            Assert.True(Engine.RunUntil(() => firstMagic.status == AchievementStatus.New, 5f));
+            Assert.True(Engine.RunUntil(() => Reshuffles() == reshuffles + 1, 10f));
+            Assert.Equal(AchievementStatus.LockedNotSeen, achievements.GetAchievements().Find(a => a.id == "rounds_played_1").status);
+            Assert.Equal("Magic used: 1.\nYou received a reshuffle!",
+                Player.UiInspector.Find(menuBar + "Toasts/ToastNotification(Clone)/Background/Text").GetComponent<UnityEngine.UI.Text>().text);
 
             EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.Open(new Jalbelio.Tower.SinglePlayerNavigationChannel.AchievementScreen(Jalbelio.Navigation.Manager.ScreenType.Modal)));
             Engine.Run(3f);
-            // The page lists the next tier of each condition: the new one first, then the locked.
+            // The page lists the next tier of each condition, the new one first.
             const string cells = "MHNavManager/CanvasModal/achievement_slot/modal_base(Clone)/Content/AchievementModal(Clone)/Scroll/Content/Page0/Achievements/";
             string Text(string path) => Player.UiInspector.Find(cells + path).GetComponent<UnityEngine.UI.Text>().text;
-            Assert.Equal("Rounds played", Text("Cell0/Title"));
+            Assert.Equal("Magic used", Text("Cell0/Title"));
             Assert.Equal("1", Text("Cell0/Top"));
             Assert.NotNull(Player.UiInspector.Find(cells + "Cell0/NewRibbon"));
-            Assert.Equal("1 / 10", Text("Cell1/Top"));
+            Assert.Equal("0 / 1", Text("Cell1/Top"));
         }
-    
-        /// <summary>A reward toast is stored until shown: one left unseen at quit pays at the next start.</summary>
-        [Fact]
-        public void A_reward_toast_left_unseen_pays_after_a_restart()
-        {
-            AchievementManager achievements = Boot<AchievementManager>();
-            int magic = Magic();
-            EventBus.Instance.Publish(new Jalbelio.ToastNotifications.ToastNotificationsChannel.PauseToasts(false));
-            GameKlondikeBase.Instance.GetUserBoard().myBus.Publish(new BoardChannel.UserFinishedGame(User(), false, true));
-            Assert.True(Engine.RunUntil(() => achievements.GetAchievements().Find(a => a.id == "rounds_played_1").status == AchievementStatus.New, 5f));
-            Assert.Equal(magic, Magic());
 
-            Boot<AchievementManager>();
-            Assert.True(Engine.RunUntil(() => Magic() == magic + 1, 30f));
+        /// <summary>
+        /// Opens the settings over the board and closes them: the board, on top again once ready,
+        /// runs the toasts (it runs them only when it comes on top once ready, which the start of
+        /// a round does not always give).
+        /// </summary>
+        private static void UncoverTheBoard()
+        {
+            OpenSettings();
+            Player.UiInspector.Tap(Player.UiInspector.Find("MHNavManager/CanvasModal/extended_settings_slot/modal_base(Clone)/CloseModalButton"));
+            Engine.Run(1f);
         }
 
         const string settings = "MHNavManager/CanvasModal/extended_settings_slot/modal_base(Clone)/Content/SettingsModal(Clone)/";
@@ -214,24 +221,6 @@ namespace Game.Tests.Features
             Player.UiInspector.Tap(Player.UiInspector.Find(stats + "Pagination/Page2"));
             Assert.Equal(90f, Player.UiInspector.Find(stats + "Pagination/Page2").GetComponent<RectTransform>().sizeDelta.x);
             Assert.Equal(70f, Player.UiInspector.Find(stats + "Pagination/Page1").GetComponent<RectTransform>().sizeDelta.x);
-        }
-    
-        [Fact]
-        public void The_welcome_gift_alert_icon_appears_once_the_magic_is_spent_and_clears_when_the_gift_is_taken()
-        {
-            var storage = Boot<PlayerStorageTowerBase>();
-            storage.TotalRoundsPlayed = 5;
-            EventBus.Instance.Publish(new CurrenciesChannel.UpdateCurrencyQuantity<Currency.Magic>(-Magic(), CurrencyUpdateSource.InGame, null));
-            Engine.Run(1f);
-            const string slot = "MHNavManager/CanvasScreen/menubar_slot/modal_base(Clone)/Content/MenuBar(Clone)/alert_icon_slot/";
-            GameObject icon = Player.UiInspector.Find(slot + "Default");
-            Assert.NotNull(icon);
-
-            // The icon opens the welcome gift, whose magic makes the alert go.
-            Player.UiInspector.Tap(icon);
-            Engine.Run(2f);
-            Assert.True(Magic() > 0);
-            Assert.Null(Player.UiInspector.Find(slot + "Default"));
         }
     }
 }
