@@ -255,7 +255,7 @@ namespace Game.Tests.Tower
             StartRound();
             Player.UiInspector.Tap(Player.UiInspector.Find(MenuBar + "slot_menubar_menu_button/MenuModalButton"));
             Engine.Run(2f);
-            Player.UiInspector.Tap(Player.UiInspector.Find("MHNavManager/CanvasModal/modal_slot/modal_base(Clone)/Content/MenuModal(Clone)/Settings"));
+            Player.UiInspector.Tap(Player.UiInspector.Find("MHNavManager/CanvasModal/extended_menu_slot/modal_base(Clone)/Content/MenuModal(Clone)/Settings"));
             Engine.Run(2f);
             Assert.NotNull(Player.UiInspector.Find("MHNavManager/CanvasModal/extended_settings_slot/modal_base(Clone)/Content/SettingsModal(Clone)/auto_hint_toggle/auto_hint_toggle"));
         }
