@@ -21,8 +21,14 @@ namespace Game.Tests.Store
     /// The store jobs of CHA1 (magic and diamonds), through the shop nodes, the IAP layer and the
     /// billing stand-in as the player joins them.
     /// </summary>
-    public class StoreJobsTests
+    public class StoreJobsTests : IDisposable
     {
+        /// <summary>The player's cloud save stays on the server: the next test gets a fresh one.</summary>
+        public void Dispose()
+        {
+            ServerHost.Stop();
+        }
+
         public StoreJobsTests()
         {
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "store-tests-" + Guid.NewGuid().ToString("N")));
@@ -73,6 +79,26 @@ namespace Game.Tests.Store
             Assert.Equal("$9.99", Text(Products + "ShopProductPrefab 110_diamonds_10/Price"));
             Assert.Equal("$39.99", Text(Products + "ShopProductPrefab 600_diamonds_40/Price"));
             Assert.Equal("10", Text(Products + "FreePackage daily_free_nonPayer/TextQuantity"));
+        }
+
+        /// <summary>
+        /// Out of magic and without diamonds enough for one magic, a new non-paying player gets the
+        /// welcome shop once, then the zero shop.
+        /// </summary>
+        [Fact]
+        public void OutOfMagicTheWelcomeShopOpensOnceThenTheZeroShop()
+        {
+            EventBus.Instance.Publish(new CurrenciesChannel.UpdateCurrencyQuantity<Currency.Magic>(-5, CurrencyUpdateSource.InGame));
+            EventBus.Instance.Publish(new NavigationChannel.Open(new DrabeLia.MagicShopMetaScreen()));
+            Engine.Run(1f);
+            var modal = "MHNavManager/CanvasModal/modal_shop/modal_base(Clone)/";
+            Assert.Equal("$0.99", Text(modal + "Content/WelcomePackagePrefab(Clone)/WelcomePackage/BuyBtn/Price"));
+            UiInspector.Tap(UiInspector.Find(modal + "CloseModalButton"));
+            Engine.Run(2f);
+
+            EventBus.Instance.Publish(new NavigationChannel.Open(new DrabeLia.MagicShopMetaScreen()));
+            Engine.Run(1f);
+            Assert.Equal("$9.99", Text(modal + "Content/ZeroMagicShopPrefab(Clone)/ProductsSlot/ShopProductsListViewPrefab/ShopProductPrefab 110_diamonds_10/Price"));
         }
 
         [Fact]
