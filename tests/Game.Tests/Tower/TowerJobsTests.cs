@@ -39,6 +39,8 @@ namespace Game.Tests.Tower
             return UnityEngine.Object.FindObjectsOfType<TowerFloorVM>().Where(f => f.blueprintLayout != null).ToArray();
         }
 
+        private const string Shop = "MHNavManager/CanvasModal/modal_shop/modal_base(Clone)/Content/";
+
         private const string MenuBar = "MHNavManager/CanvasScreen/menubar_slot/modal_base(Clone)/Content/MenuBar(Clone)/";
 
         /// <summary>The start, up to the first round dealt on the Tower board; the run's storage.</summary>
@@ -289,13 +291,16 @@ namespace Game.Tests.Tower
             int shuffle = storage.ShuffleID;
             var board = Board();
 
-            // What the reshuffle shop sends once the player spends a reshuffle.
-            Jalbelio.Events.EventBus.Instance.Publish(new Jalbelio.Reshuffle.ReshuffleChannel.StartReshuffle());
+            // The player spends the reshuffle a new player owns in the shop the reshuffle button opens.
+            Player.UiInspector.Tap(Player.UiInspector.Find(MenuBar + "board_powerup_reshuffle/ReshuffleButton"));
+            Engine.Run(2f);
+            Player.UiInspector.Tap(Player.UiInspector.Find(Shop + "ReshuffleShop(Clone)/UseReshuffle"));
             Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f));
 
             Assert.Equal(round, storage.RoundCurrent);
             Assert.NotEqual(shuffle, storage.ShuffleID);
             Assert.Equal(0, storage.TotalRoundsPlayed);
+            Assert.Equal(1, storage.TotalReshuffleUsed);
         }
 
         [Fact]
@@ -324,6 +329,10 @@ namespace Game.Tests.Tower
             Engine.Run(2f);
             string quit = Player.UiInspector.Describe().Select(row => row.Split(' ')[0]).First(path => path.EndsWith("NewGameShopModal(Clone)/Background/QuitButton"));
             Player.UiInspector.Tap(Player.UiInspector.Find(quit));
+            // The reshuffle offered instead is refused.
+            Engine.Run(2f);
+            Assert.NotNull(Player.UiInspector.Find(Shop + "SecondReshuffleShop(Clone)"));
+            Player.UiInspector.Tap(Player.UiInspector.Find(Shop.Replace("Content/", "CloseModalButton")));
 
             Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f));
             Assert.Equal(1, storage.TotalGaveUp);
