@@ -4,25 +4,20 @@ using GameServer;
 using Jalbelio.Achievements;
 using Jalbelio.Currencies;
 using Jalbelio.Events;
-using Jalbelio.ToastNotifications;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Game.Tests.Features
 {
     /// <summary>
-    /// Achievements, toasts, alert icons, settings, tutorial and debug menu, each as the Tower
-    /// player starts them.
+    /// Achievements, toasts, My Stats, settings, language, tutorial and debug menu,
+    /// each as the player starts them (Tower; the tutorial in CHA1).
     /// </summary>
     public class FeatureJobsTests
     {
-        private readonly ITestOutputHelper output;
-
-        public FeatureJobsTests(ITestOutputHelper output)
+        public FeatureJobsTests()
         {
-            this.output = output;
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "feature-tests-" + Guid.NewGuid().ToString("N")));
             // A fresh server: the device id is the machine's, so another test's saved player would
             // come back through the cloud save.
@@ -37,12 +32,9 @@ namespace Game.Tests.Features
             T provided = null;
             EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<T>>(this, e => provided = e.instance);
             Assert.True(Engine.RunUntil(() => provided != null && GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
+            // The round's start (its transition) plays out before the test acts on the board.
+            Engine.Run(1f);
             return provided;
-        }
-
-        private void Dump()
-        {
-            foreach (var row in Player.UiInspector.Describe()) output.WriteLine(row);
         }
 
         private static int Magic()
@@ -50,6 +42,13 @@ namespace Game.Tests.Features
             int magic = -1;
             EventBus.Instance.Publish(new CurrenciesChannel.GetAvailableCurrency<Currency.Magic>((quantity, timestamp) => magic = quantity));
             return magic;
+        }
+
+        private static int Reshuffles()
+        {
+            int reshuffles = -1;
+            EventBus.Instance.Publish(new CurrenciesChannel.GetAvailableCurrency<Currency.Reshuffle>((quantity, timestamp) => reshuffles = quantity));
+            return reshuffles;
         }
 
         private static AlraVex.Player User()
@@ -60,33 +59,45 @@ namespace Game.Tests.Features
         }
 
         [Fact]
-        public void A_round_played_unlocks_its_achievement_whose_toast_shows_and_pays_its_reward()
+        public void Magic_used_on_the_board_unlocks_its_achievement_whose_toast_pays_a_reshuffle_and_whose_page_shows_it()
         {
             AchievementManager achievements = Boot<AchievementManager>("tower");
-            int magic = Magic();
-            Achievement firstRound = achievements.GetAchievements().Find(a => a.id == "rounds_played_1");
-            Assert.Equal(AchievementStatus.LockedNotSeen, firstRound.status);
+            int reshuffles = Reshuffles();
+            Achievement firstMagic = achievements.GetAchievements().Find(a => a.id == "magic_used_1");
+            Assert.Equal(AchievementStatus.LockedNotSeen, firstMagic.status);
 
-            GameKlondikeBase.Instance.GetUserBoard().myBus.Publish(new BoardChannel.UserFinishedGame(User(), false, true));
-            // When the next floor shows locked items (by the tower's random seed), the achievements
-            // tutorial toast comes first and stays until the player closes it.
-            const string toast = "MHNavManager/CanvasScreen/menubar_slot/modal_base(Clone)/Content/MenuBar(Clone)/Toasts/ToastNotification(Clone)/Background/";
-            bool closed = false;
-            Assert.True(Engine.RunUntil(() =>
-            {
-                if (!closed && Player.UiInspector.Find(toast + "Text")?.GetComponent<UnityEngine.UI.Text>().text == Language.Get("ACHIEVEMENTS_FTUE_TOAST"))
-                {
-                    Player.UiInspector.Tap(Player.UiInspector.Find(toast + "CloseButton"));
-                    closed = true;
-                }
-                return Magic() == magic + 1;
-            }, 10f));
+            UncoverTheBoard();
+            const string menuBar = "MHNavManager/CanvasScreen/menubar_slot/modal_base(Clone)/Content/MenuBar(Clone)/";
+            Player.UiInspector.Tap(Player.UiInspector.Find(menuBar + "board_magic_button/MagicButton"));
+            Assert.True(Engine.RunUntil(() => firstMagic.status == AchievementStatus.New, 5f));
+            Assert.True(Engine.RunUntil(() => Reshuffles() == reshuffles + 1, 10f));
+            Assert.Equal(AchievementStatus.LockedNotSeen, achievements.GetAchievements().Find(a => a.id == "rounds_played_1").status);
+            Assert.Equal("Magic used: 1.\nYou received a reshuffle!",
+                Player.UiInspector.Find(menuBar + "Toasts/ToastNotification(Clone)/Background/Text").GetComponent<UnityEngine.UI.Text>().text);
 
-            Assert.Equal(AchievementStatus.New, firstRound.status);
-            Assert.Equal(AchievementStatus.LockedNotSeen, achievements.GetAchievements().Find(a => a.id == "rounds_played_10").status);
-            Assert.Equal("Rounds played: 1.\nNew collection item unlocked!", Player.UiInspector.Find(toast + "Text").GetComponent<UnityEngine.UI.Text>().text);
+            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.Open(new Jalbelio.Tower.SinglePlayerNavigationChannel.AchievementScreen(Jalbelio.Navigation.Manager.ScreenType.Modal)));
+            Engine.Run(3f);
+            // The page lists the next tier of each condition, the new one first.
+            const string cells = "MHNavManager/CanvasModal/achievement_slot/modal_base(Clone)/Content/AchievementModal(Clone)/Scroll/Content/Page0/Achievements/";
+            string Text(string path) => Player.UiInspector.Find(cells + path).GetComponent<UnityEngine.UI.Text>().text;
+            Assert.Equal("Magic used", Text("Cell0/Title"));
+            Assert.Equal("1", Text("Cell0/Top"));
+            Assert.NotNull(Player.UiInspector.Find(cells + "Cell0/NewRibbon"));
+            Assert.Equal("0 / 1", Text("Cell1/Top"));
         }
-    
+
+        /// <summary>
+        /// Opens the settings over the board and closes them: the board, on top again once ready,
+        /// runs the toasts (it runs them only when it comes on top once ready, which the start of
+        /// a round does not always give).
+        /// </summary>
+        private static void UncoverTheBoard()
+        {
+            OpenSettings();
+            Player.UiInspector.Tap(Player.UiInspector.Find("MHNavManager/CanvasModal/extended_settings_slot/modal_base(Clone)/CloseModalButton"));
+            Engine.Run(1f);
+        }
+
         const string settings = "MHNavManager/CanvasModal/extended_settings_slot/modal_base(Clone)/Content/SettingsModal(Clone)/";
 
         private static void OpenSettings()
@@ -191,6 +202,28 @@ namespace Game.Tests.Features
             {
                 Debug.isDebugBuild = false;
             }
+        }
+    
+        [Fact]
+        public void My_stats_shows_the_rounds_played_over_its_two_pages()
+        {
+            Boot<AchievementManager>();
+            GameKlondikeBase.Instance.GetUserBoard().myBus.Publish(new BoardChannel.UserFinishedGame(User(), false, true));
+            Engine.Run(10f);
+            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.Open(new Jalbelio.Tower.SinglePlayerNavigationChannel.MyStatsScreen(Jalbelio.Navigation.Manager.ScreenType.Modal)));
+            Engine.Run(2f);
+            const string stats = "MHNavManager/CanvasModal/my_stats_slot/modal_base(Clone)/Content/MyStatsModal(Clone)/";
+            string Text(string path) => Player.UiInspector.Find(stats + path).GetComponent<UnityEngine.UI.Text>().text;
+
+            // Twelve stats, six a page: the second page holds the seventh to the twelfth.
+            Assert.Equal("Lifetime score", Text("Scroll/Content/Page0/Stats/Cell0/Label"));
+            Assert.Equal("Rounds played", Text("Scroll/Content/Page1/Stats/Cell0/Label"));
+            Assert.Equal("1", Text("Scroll/Content/Page1/Stats/Cell0/Value"));
+            Assert.Equal("Unlocked items", Text("Scroll/Content/Page1/Stats/Cell5/Label"));
+
+            Player.UiInspector.Tap(Player.UiInspector.Find(stats + "Pagination/Page2"));
+            Assert.Equal(90f, Player.UiInspector.Find(stats + "Pagination/Page2").GetComponent<RectTransform>().sizeDelta.x);
+            Assert.Equal(70f, Player.UiInspector.Find(stats + "Pagination/Page1").GetComponent<RectTransform>().sizeDelta.x);
         }
     }
 }
