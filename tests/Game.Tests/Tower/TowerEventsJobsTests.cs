@@ -41,6 +41,7 @@ namespace Game.Tests.Tower
         private void Boot(string game)
         {
             System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            UnityEngine.Random.InitState(1);
             Player.SceneSetup.Boot(game);
             EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<DashboardEventsManager>>(this, e => events = e.instance);
         }
