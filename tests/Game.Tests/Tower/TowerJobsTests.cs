@@ -40,6 +40,8 @@ namespace Game.Tests.Tower
             return UnityEngine.Object.FindObjectsOfType<TowerFloorVM>().Where(f => f.blueprintLayout != null).ToArray();
         }
 
+        private const string Shop = "MHNavManager/CanvasModal/modal_shop/modal_base(Clone)/Content/";
+
         private const string MenuBar = "MHNavManager/CanvasScreen/menubar_slot/modal_base(Clone)/Content/MenuBar(Clone)/";
 
         /// <summary>The start, up to the first round dealt on the Tower board; the run's storage.</summary>
@@ -256,7 +258,7 @@ namespace Game.Tests.Tower
             StartRound();
             Player.UiInspector.Tap(Player.UiInspector.Find(MenuBar + "slot_menubar_menu_button/MenuModalButton"));
             Engine.Run(2f);
-            Player.UiInspector.Tap(Player.UiInspector.Find("MHNavManager/CanvasModal/modal_slot/modal_base(Clone)/Content/MenuModal(Clone)/Settings"));
+            Player.UiInspector.Tap(Player.UiInspector.Find("MHNavManager/CanvasModal/extended_menu_slot/modal_base(Clone)/Content/MenuModal(Clone)/Settings"));
             Engine.Run(2f);
             Assert.NotNull(Player.UiInspector.Find("MHNavManager/CanvasModal/extended_settings_slot/modal_base(Clone)/Content/SettingsModal(Clone)/auto_hint_toggle/auto_hint_toggle"));
         }
@@ -290,13 +292,16 @@ namespace Game.Tests.Tower
             int shuffle = storage.ShuffleID;
             var board = Board();
 
-            // What the reshuffle shop sends once the player spends a reshuffle.
-            Jalbelio.Events.EventBus.Instance.Publish(new Jalbelio.Reshuffle.ReshuffleChannel.StartReshuffle());
+            // The player spends the reshuffle a new player owns in the shop the reshuffle button opens.
+            Player.UiInspector.Tap(Player.UiInspector.Find(MenuBar + "board_powerup_reshuffle/ReshuffleButton"));
+            Engine.Run(2f);
+            Player.UiInspector.Tap(Player.UiInspector.Find(Shop + "ReshuffleShop(Clone)/UseReshuffle"));
             Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f));
 
             Assert.Equal(round, storage.RoundCurrent);
             Assert.NotEqual(shuffle, storage.ShuffleID);
             Assert.Equal(0, storage.TotalRoundsPlayed);
+            Assert.Equal(1, storage.TotalReshuffleUsed);
         }
 
         [Fact]
@@ -325,6 +330,10 @@ namespace Game.Tests.Tower
             Engine.Run(2f);
             string quit = Player.UiInspector.Describe().Select(row => row.Split(' ')[0]).First(path => path.EndsWith("NewGameShopModal(Clone)/Background/QuitButton"));
             Player.UiInspector.Tap(Player.UiInspector.Find(quit));
+            // The reshuffle offered instead is refused.
+            Engine.Run(2f);
+            Assert.NotNull(Player.UiInspector.Find(Shop + "SecondReshuffleShop(Clone)"));
+            Player.UiInspector.Tap(Player.UiInspector.Find(Shop.Replace("Content/", "CloseModalButton")));
 
             Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f));
             Assert.Equal(1, storage.TotalGaveUp);
