@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using AlraVex;
 using Jalbelio.Events;
 using Jalbelio.Notifications;
 using UnityEngine.StandIn;
@@ -29,6 +31,40 @@ namespace Game.Tests.Features
             Engine.Run(1f);
             Assert.Equal(withCooldown - 1, File.ReadAllText(scheduled).Split("\"Id\"").Length);
             Assert.Contains("finish learning", File.ReadAllText(scheduled));
+        }
+
+        /// <summary>The active object whose path ends so, or null.</summary>
+        private static UnityEngine.GameObject Find(string pathEnd)
+        {
+            var row = Player.UiInspector.Describe().FirstOrDefault(r => r.Split(' ')[0].EndsWith(pathEnd));
+            return row == null ? null : Player.UiInspector.Find(row.Split(' ')[0]);
+        }
+
+        [Fact]
+        public void ARoundStartSchedulesTheDailyFreeAndItsForfeitedTournamentTheLeaderboardReset()
+        {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            string dataDir = Path.Combine(Path.GetTempPath(), "notifications-tests-" + Guid.NewGuid().ToString("N"));
+            string scheduled = Path.Combine(dataDir, "notifications.json");
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
+            GameServer.ServerHost.Stop();
+            GameServer.ServerHost.Start();
+            // A returning user: the main menu's play button starts a tournament round.
+            UnityEngine.PlayerPrefs.Reload();
+            MHPlayerPrefs.SetPref("ftue_4_fin_main", 1);
+            UnityEngine.PlayerPrefs.Save();
+            Player.SceneSetup.Boot("cha1");
+            Assert.True(Engine.RunUntil(() => Find("Panel/play") != null, 30f));
+            Player.UiInspector.Tap(Find("Panel/play"));
+            Assert.True(Engine.RunUntil(() => Find("QuestsV2Modal(Clone)/CloseButton") != null || (GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted), 30f));
+            if (Find("QuestsV2Modal(Clone)/CloseButton") != null) Player.UiInspector.Tap(Find("QuestsV2Modal(Clone)/CloseButton"));
+            Assert.True(Engine.RunUntil(() => File.Exists(scheduled) && File.ReadAllText(scheduled).Contains("free gift"), 30f));
+
+            // Quitting forfeits the round, which ends the tournament; the ranks then hold the player.
+            UnityEngine.Input.PressKey(UnityEngine.KeyCode.Escape);
+            Engine.Run(1f);
+            Player.UiInspector.Tap(UnityEngine.Object.FindObjectOfType<QuitScreenViewModel>().transform.Find("RibbonBackground/QuitButton").gameObject);
+            Assert.True(Engine.RunUntil(() => File.ReadAllText(scheduled).Contains("daily leaderboard is over"), 30f));
         }
     }
 }
