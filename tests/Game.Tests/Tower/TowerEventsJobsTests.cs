@@ -31,12 +31,12 @@ namespace Game.Tests.Tower
         }
 
         /// <summary>Schedules an event of the bundle, active for the next day.</summary>
-        private static void ScheduleEvent(string bundle)
+        private static void ScheduleEvent(string bundle, string options = "")
         {
             long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             ServerHost.Current.AddEvent("{\"name\":\"" + bundle + "\",\"slug\":\"" + bundle + "_test\",\"active\":true,\"options\":{\"start_datetime\":" + (now - 3600) +
                 ",\"end_datetime\":" + (now + 23 * 3600) + ",\"duration\":24,\"preevent_duration\":0,\"postevent_duration\":0,\"functionality_bundle\":\"" + bundle +
-                "\",\"eligible_payer_status\":\"\",\"eligible_platforms\":[\"android\"],\"activeevent_popup\":true}}");
+                "\",\"eligible_payer_status\":\"\",\"eligible_platforms\":[\"android\"],\"activeevent_popup\":true" + options + "}}");
         }
 
         private void Boot(string game)
@@ -61,9 +61,9 @@ namespace Game.Tests.Tower
         /// player into the event, whose tower screen and round open anew. The event tower's
         /// current floor, built in its own floor slots.
         /// </summary>
-        private TowerFloorVM MoveIntoEvent(string bundle, string floorSlots)
+        private TowerFloorVM MoveIntoEvent(string bundle, string floorSlots, string options = "")
         {
-            ScheduleEvent(bundle);
+            ScheduleEvent(bundle, options);
             Boot("tower");
             Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
             GameKlondikeBase towerRound = GameKlondikeBase.Instance;
@@ -167,6 +167,22 @@ namespace Game.Tests.Tower
             Player.UiInspector.Tap(Player.UiInspector.Find(refill + "Button"));
             Engine.Run(2f);
             Assert.Equal(0, storage.healthPoints);
+        }
+
+        /// <summary>The basement's event label in the round opens the inventory.</summary>
+        [Fact]
+        public void TheBasementEventLabelOpensTheInventoryWithATilePerItem()
+        {
+            MoveIntoEvent("basement_1_regular", "BasementFloors", ",\"event_title_label\":true");
+            DashboardEventLabel label = null;
+            Assert.True(Engine.RunUntil(() => (label = UnityEngine.Object.FindObjectsOfType<DashboardEventLabel>().FirstOrDefault()) != null, 5f));
+            Player.UiInspector.Tap(label.gameObject);
+            BasementInventoryModal inventory = null;
+            Assert.True(Engine.RunUntil(() => (inventory = UnityEngine.Object.FindObjectOfType<BasementInventoryModal>()) != null && inventory.gridContainer.GetComponentsInChildren<BasementInventoryTile>().Length == 6, 5f));
+            // Before the tutorials every item is locked and tells the floor it unlocks at.
+            BasementInventoryTile lamp = inventory.gridContainer.Find("Lamp Container").GetComponentInChildren<BasementInventoryTile>();
+            Assert.True(lamp.lockedContainer.activeSelf);
+            Assert.Equal("Unlocks at floor -1", lamp.inventoryItemLockedDetails.text);
         }
 
         [Fact]
