@@ -20,6 +20,8 @@ namespace Jalbelio.Tower
 			// The tower screen reads the round and seed before the first round is dealt.
 			InitTournamentModels();
 			EventBus.Instance.AddListener<GameChannel.TheGameHasFinished>(this, AtGameFinished);
+			// Moving into or out of the basement picks the model anew.
+			EventBus.Instance.AddListener<BasementChannel.StartBasementTransition>(this, e => InitTournamentModels());
 			// A result belongs to the round it ended: the next round's start clears it.
 			EventBus.Instance.AddListener<GameChannel.StartGame>(this, e => gameResult = null);
 			EventBus.Instance.Publish(new StickyChannel.ProviderRequestAsync<BaseTournamentManager>(this));

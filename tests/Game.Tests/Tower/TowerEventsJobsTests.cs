@@ -10,6 +10,7 @@ using Jalbelio.Tower;
 using Jalbelio.Tower.Basement;
 using Jalbelio.Tower.Basement.Shop;
 using UnityEngine.StandIn;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests.Tower
@@ -183,6 +184,50 @@ namespace Game.Tests.Tower
             BasementInventoryTile lamp = inventory.gridContainer.Find("Lamp Container").GetComponentInChildren<BasementInventoryTile>();
             Assert.True(lamp.lockedContainer.activeSelf);
             Assert.Equal("Unlocks at floor -1", lamp.inventoryItemLockedDetails.text);
+        }
+
+        /// <summary>
+        /// Power runs out and the refill is skipped: the round is lost, and the upgrade screen
+        /// after it spends the generator part on the lamp.
+        /// </summary>
+        [Fact]
+        public void AfterALostBasementRoundTheUpgradeScreenAppliesTheChosenUpgrade()
+        {
+            MoveIntoEvent("basement_1_regular", "BasementFloors");
+            BasementPlayerStorage storage = BasementPlayerStorage.Instance;
+            var state = GameKlondikeBase.Instance.GetUserBoard().boardController.boardState;
+            MHPlayerPrefs.SetPref("basementPowerFtueStepKey", 3);
+            storage.round = 10;
+            storage.generatorParts = 1;
+            storage.healthPoints = storage.powerLoss;
+            int lampTier = storage.maxHealthPointsTier;
+            Card top = state.GetPile(Pile.Type.DeckDraw).GetLastCard();
+            CardView topView = null;
+            Assert.True(Engine.RunUntil(() => (topView = UnityEngine.Object.FindObjectsOfType<CardView>().FirstOrDefault(v => v.myCard == top)) != null, 5f));
+            Player.UiInspector.Tap(topView.gameObject);
+            const string closeShop = "MHNavManager/CanvasModal/modal_shop/modal_base(Clone)/CloseModalButton";
+            Assert.True(Engine.RunUntil(() => Player.UiInspector.Find(closeShop) != null, 5f));
+            Engine.Run(1f);
+            Player.UiInspector.Tap(Player.UiInspector.Find(closeShop));
+
+            const string modal = "MHNavManager/CanvasModal/modal_slot/modal_base(Clone)/Content/Modal(Clone)/";
+            Button claim = null;
+            Assert.True(Engine.RunUntil(() => (claim = Player.UiInspector.Find(modal + "Page1/Page1/ClaimRewardButton")?.GetComponent<Button>()) != null && claim.interactable, 60f));
+            Assert.Equal("1 / 5", Player.UiInspector.Find(modal + "Page1/Page1/Generator/GeneratorProgressText").GetComponent<Text>().text);
+            Player.UiInspector.Tap(claim.gameObject);
+            // The part flies to the lamp and the charger; once input is free the player picks the lamp.
+            BasementUpgradeModalPage_Second choice = null;
+            Assert.True(Engine.RunUntil(() => (choice = UnityEngine.Object.FindObjectOfType<BasementUpgradeModalPage_Second>()) != null && !choice.inputBlocker.activeSelf, 10f));
+            BasementUpgradeTile lamp = UnityEngine.Object.FindObjectsOfType<BasementUpgradeTile>().Single(t => t.myItem.itemType == BasementPlayerStorage.InventoryItem.Lamp);
+            Assert.Equal(BasementUpgradeTile.State.Active, lamp.state);
+            Player.UiInspector.Tap(lamp.transform.Find("BottomButton").gameObject);
+            Button upgrade = Player.UiInspector.Find(modal + "Page2/Page2/Button").GetComponent<Button>();
+            Assert.True(Engine.RunUntil(() => upgrade.interactable, 5f));
+            Player.UiInspector.Tap(upgrade.gameObject);
+            Assert.True(Engine.RunUntil(() => storage.maxHealthPointsTier == lampTier + 1, 5f));
+            // The run starts again from the first floor; with no score to keep the last page is skipped.
+            Assert.Equal(1, storage.round);
+            Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<BasementUpgradeModal>() == null, 5f));
         }
 
         [Fact]
