@@ -43,15 +43,6 @@ namespace Game.Tests.DashboardEvents
             Assert.True(Engine.RunUntil(() => updated && events.GetActiveEvent() != null));
         }
 
-        class Won : IEndGameResult
-        {
-            public ResultType GetResult() { return ResultType.Won; }
-            public long GetLocalUserScore() { return 100; }
-            public bool IsAnyWin() { return true; }
-            public bool IsAnyLose() { return false; }
-            public int GetLocalUserCardsSent() { return 0; }
-            public int GetLocalUserCardsSentFirst() { return 0; }
-        }
 
         static int Reshuffles()
         {
@@ -70,7 +61,7 @@ namespace Game.Tests.DashboardEvents
             int before = Reshuffles();
             for (int i = 0; i < 10; i++)
             {
-                EventBus.Instance.Publish(new GameChannel.BeforeStopGame(new Won()));
+                EventBus.Instance.Publish(new GameChannel.BeforeStopGame(new RoundResult(ResultType.Won, 100)));
             }
             Engine.Run(1f);
             Assert.True(active.IsEventCompletedByUser());
@@ -78,7 +69,7 @@ namespace Game.Tests.DashboardEvents
 
             for (int i = 0; i < 10; i++)
             {
-                EventBus.Instance.Publish(new GameChannel.BeforeStopGame(new Won()));
+                EventBus.Instance.Publish(new GameChannel.BeforeStopGame(new RoundResult(ResultType.Won, 100)));
             }
             Engine.Run(1f);
             Assert.Equal(before + 1, Reshuffles());

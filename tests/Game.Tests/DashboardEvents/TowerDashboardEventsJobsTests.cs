@@ -97,15 +97,6 @@ namespace Game.Tests.DashboardEvents
             Assert.Equal(1, eventRewards);
         }
     
-        class Won : IEndGameResult
-        {
-            public ResultType GetResult() { return ResultType.Won; }
-            public long GetLocalUserScore() { return 100; }
-            public bool IsAnyWin() { return true; }
-            public bool IsAnyLose() { return false; }
-            public int GetLocalUserCardsSent() { return 0; }
-            public int GetLocalUserCardsSentFirst() { return 0; }
-        }
 
         [Fact]
         public void ACrossPromoChallengeIsCountedAndItsMultiplierRewardPaid()
@@ -119,7 +110,7 @@ namespace Game.Tests.DashboardEvents
             // The module's twenty rounds to win, as the rounds' ends publish them.
             for (int i = 0; i < 20; i++)
             {
-                EventBus.Instance.Publish(new GameChannel.BeforeStopGame(new Won()));
+                EventBus.Instance.Publish(new GameChannel.BeforeStopGame(new RoundResult(ResultType.Won, 100)));
             }
             Engine.Run(1f);
             Assert.True(events.GetActiveEvent().IsEventCompletedByUser());

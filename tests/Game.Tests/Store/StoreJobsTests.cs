@@ -182,16 +182,6 @@ namespace Game.Tests.Store
             Assert.Null(UiInspector.Find(slider));
         }
 
-        /// <summary>A round's result as the board reports it.</summary>
-        class RoundResult : IEndGameResult
-        {
-            public ResultType GetResult() { return ResultType.Won; }
-            public long GetLocalUserScore() { return 100; }
-            public bool IsAnyWin() { return true; }
-            public bool IsAnyLose() { return false; }
-            public int GetLocalUserCardsSent() { return 0; }
-            public int GetLocalUserCardsSentFirst() { return 0; }
-        }
 
         [Fact]
         public void ThePiggyBankFillsWithRoundWins()
@@ -199,8 +189,8 @@ namespace Game.Tests.Store
             BaseTournamentManager tournaments = null;
             EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<BaseTournamentManager>>(this, e => tournaments = e.instance);
             tournaments.StartNewTournament();
-            EventBus.Instance.Publish(new GameChannel.TheGameHasFinished(new RoundResult()));
-            EventBus.Instance.Publish(new GameChannel.TheGameHasFinished(new RoundResult()));
+            EventBus.Instance.Publish(new GameChannel.TheGameHasFinished(new RoundResult(ResultType.Won, 100)));
+            EventBus.Instance.Publish(new GameChannel.TheGameHasFinished(new RoundResult(ResultType.Won, 100)));
             // The first win is in round 1, the tournament then moves to round 2.
             Assert.Equal(1 + 2, Balance<Currency.PiggyBank>());
 
