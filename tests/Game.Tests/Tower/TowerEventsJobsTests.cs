@@ -230,6 +230,25 @@ namespace Game.Tests.Tower
             Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<BasementUpgradeModal>() == null, 5f));
         }
 
+        /// <summary>With the charger owned, a won floor charges the battery by the charger's power.</summary>
+        [Fact]
+        public void WithTheChargerAWonFloorRefillsPower()
+        {
+            MoveIntoEvent("basement_1_regular", "BasementFloors");
+            BasementPlayerStorage storage = BasementPlayerStorage.Instance;
+            storage.round = 2;
+            storage.chargerUnlocked = true;
+            storage.healthPoints = storage.maxHealthPoints - storage.healthPointRegeneration - 2;
+            int power = storage.healthPoints;
+            AlraVex.Player user = null;
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<AlraVex.UserManager>>(this, e => user = e.instance.userPlayer);
+            var board = GameKlondikeBase.Instance.GetUserBoard();
+            board.myBus.Publish(new BoardChannel.UserFinishedGame(user, false, false, ResultType.Won));
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f));
+            Engine.Run(3f);
+            Assert.Equal(power + storage.healthPointRegeneration, storage.healthPoints);
+        }
+
         [Fact]
         public void TheTrickOrTreatTowerBuildsItsSidewaysLayout()
         {
