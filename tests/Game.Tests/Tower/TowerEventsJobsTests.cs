@@ -36,7 +36,7 @@ namespace Game.Tests.Tower
         {
             long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             ServerHost.Current.AddEvent("{\"name\":\"" + bundle + "\",\"slug\":\"" + bundle + "_test\",\"active\":true,\"options\":{\"start_datetime\":" + (now - 3600) +
-                ",\"end_datetime\":" + (now + 23 * 3600) + ",\"duration\":24,\"preevent_duration\":0,\"postevent_duration\":0,\"functionality_bundle\":\"" + bundle +
+                ",\"end_datetime\":" + (now + 23 * 3600) + ",\"duration\":24,\"preevent_duration\":0,\"functionality_bundle\":\"" + bundle +
                 "\",\"eligible_payer_status\":\"\",\"eligible_platforms\":[\"android\"],\"activeevent_popup\":true" + options + "}}");
         }
 
@@ -247,6 +247,38 @@ namespace Game.Tests.Tower
             Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f));
             Engine.Run(3f);
             Assert.Equal(power + storage.healthPointRegeneration, storage.healthPoints);
+        }
+
+        /// <summary>
+        /// The event ends and the next start is in its post-event phase: its closing popup shows
+        /// the best floor, and once it is closed the round is on the tower again.
+        /// </summary>
+        [Fact]
+        public void AfterTheBasementEventEndsItsPostEventPopupShowsTheBestFloor()
+        {
+            // The server keeps what it was sent in a folder, as the player's does, and its
+            // operators' schedule moves on between the two starts.
+            string serverData = Path.Combine(Path.GetTempPath(), "tower-events-server-" + Guid.NewGuid().ToString("N"));
+            ServerHost.Stop();
+            ServerHost.Start(serverData);
+            MoveIntoEvent("basement_1_regular", "BasementFloors", ",\"postevent_duration\":24,\"postevent_popup\":true");
+            ServerHost.Stop();
+            string stateFile = Path.Combine(serverData, "server.json");
+            var state = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(stateFile));
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            state["events"][0]["options"]["start_datetime"] = now - 25 * 3600;
+            state["events"][0]["options"]["end_datetime"] = now - 3600;
+            File.WriteAllText(stateFile, state.ToJsonString());
+            ServerHost.Start(serverData);
+
+            Boot("tower");
+            const string popup = "MHNavManager/CanvasModal/modal_dashboard_event_popup/modal_base(Clone)/";
+            const string info = popup + "Content/DashboardEventPopupModal(Clone)/EventPanel/EventSlot/post_basement_popup/EventInfoText";
+            Assert.True(Engine.RunUntil(() => Player.UiInspector.Find(info) != null, 30f));
+            Assert.Equal("Best floor: -1", Player.UiInspector.Find(info).GetComponent<Text>().text);
+            Engine.Run(1f);
+            Player.UiInspector.Tap(Player.UiInspector.Find(popup + "CloseModalButton"));
+            Assert.True(Engine.RunUntil(() => !BasementPlayerStorage.Instance.IsActive() && GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
         }
 
         [Fact]
