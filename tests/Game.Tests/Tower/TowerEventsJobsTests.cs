@@ -220,6 +220,9 @@ namespace Game.Tests.Tower
             Assert.True(Engine.RunUntil(() => (choice = UnityEngine.Object.FindObjectOfType<BasementUpgradeModalPage_Second>()) != null && !choice.inputBlocker.activeSelf, 10f));
             BasementUpgradeTile lamp = UnityEngine.Object.FindObjectsOfType<BasementUpgradeTile>().Single(t => t.myItem.itemType == BasementPlayerStorage.InventoryItem.Lamp);
             Assert.Equal(BasementUpgradeTile.State.Active, lamp.state);
+            // The battery, still locked, tells how many parts it needs.
+            BasementUpgradeTile battery = UnityEngine.Object.FindObjectsOfType<BasementUpgradeTile>().Single(t => t.myItem.itemType == BasementPlayerStorage.InventoryItem.Battery);
+            Assert.Equal("You need 2 more parts for the Generator.", battery.partsRequiredText.text);
             Player.UiInspector.Tap(lamp.transform.Find("BottomButton").gameObject);
             Button upgrade = Player.UiInspector.Find(modal + "Page2/Page2/Button").GetComponent<Button>();
             Assert.True(Engine.RunUntil(() => upgrade.interactable, 5f));
