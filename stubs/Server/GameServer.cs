@@ -503,8 +503,9 @@ namespace GameServer
 
         // ---------- leaderboards: scores submitted and ranked, daily or weekly versions ----------
         /// <summary>
-        /// One board per game and type; ldb_id names the player. API v1 sends the points won since
-        /// the last request (they add up); later versions send the player's total.
+        /// One board per game and type; ldb_id names the player. The Tower boards (tower_*) are sent
+        /// the player's tower score, its total; the others (global_weekly, tournament_weekly) the
+        /// points won since the last request, which add up.
         /// </summary>
         private string Leaderboard(string endpoint, string apiVersion, Dictionary<string, string> fields)
         {
@@ -543,7 +544,7 @@ namespace GameServer
             if (points != null)
             {
                 if (score == null) board.Scores[me] = score = new Score { Id = me };
-                score.Points = apiVersion == "v1" ? score.Points + long.Parse(points) : long.Parse(points);
+                score.Points = type.StartsWith("tower_") ? long.Parse(points) : score.Points + long.Parse(points);
                 score.Name = Get(fields, "name") ?? score.Name ?? "";
                 score.Country = int.TryParse(Get(fields, "country"), out var country) ? country : score.Country;
             }

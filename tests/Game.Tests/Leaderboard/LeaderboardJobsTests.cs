@@ -93,6 +93,32 @@ namespace Game.Tests.Leaderboard
             Assert.True(ranks.serverRanks.Single(r => r.ldbId == "other-b").rank > 2);
         }
 
+        /// <summary>
+        /// A won tournament's score, then a lost one's few points (the multiplier its won round
+        /// reached): the board adds them to the player's total.
+        /// </summary>
+        [Fact]
+        public void AWonTournamentThenALostOneAddUpOnTheBoard()
+        {
+            Assert.True(Engine.RunUntil(() => ranks != null));
+            Func<ResultType, long> play = result =>
+            {
+                EventBus.Instance.Publish(new GameChannel.TheGameHasFinished(new RoundResult(result, 10)));
+                ranks = null;
+                Engine.Run(1f);
+                return ranks == null ? -1 : ranks.GetUserRow(ranks.serverRanks).points;
+            };
+            StartTournament();
+            play(ResultType.Won);
+            play(ResultType.Won);
+            Assert.Equal(10 * 1 + 10 * 2 + 10 * 3, play(ResultType.Won));
+
+            // The multiplier goes on growing with the next tournament's won round (4, then 5).
+            StartTournament();
+            play(ResultType.Won);
+            Assert.Equal(60 + 5, play(ResultType.Lost));
+        }
+
         [Fact]
         public void TheScoreMultiplierGrowsOnWinsAndResetsOnALoss()
         {
