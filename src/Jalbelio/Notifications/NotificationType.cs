@@ -6,8 +6,9 @@ namespace Jalbelio.Notifications
     public enum NotificationType
     {
         Tournament,
+        // The tournament cooldown's notification: the managers publish it under this name.
+        CooldownCleared = Tournament,
         Debug,
-        CooldownCleared,
         LeaderboardReset
     }
 }

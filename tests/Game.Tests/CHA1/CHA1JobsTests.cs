@@ -248,6 +248,27 @@ namespace Game.Tests.CHA1
             Assert.Equal(diamonds, Balance<Currency.Diamonds>());
         }
     
+        /// <summary>
+        /// A lost tournament schedules the cooldown's local notification; the next tournament
+        /// (started with a free-entry ticket, which schedules its own reminder) won cancels it.
+        /// </summary>
+        [Fact]
+        public void ALostTournamentSchedulesTheCooldownNotificationAndTheNextOneWonCancelsIt()
+        {
+            string scheduled = Path.Combine(Environment.GetEnvironmentVariable("GAME_DATA_DIR"), "notifications.json");
+            Func<bool> cooldownNotification = () => File.ReadAllText(scheduled).Contains("next tournament");
+            StartTournament();
+            LoseRound();
+            Assert.True(cooldownNotification());
+
+            EventBus.Instance.Publish(new CurrenciesChannel.UpdateCurrencyQuantity<Currency.TournamentWithoutCooldown>(1, CurrencyUpdateSource.QuestsV2));
+            Assert.True(TapStart());
+            var tournament = (TournamentModel)Tournaments().GetCurrentTournamentModel();
+            for (int round = 1; round <= 3; round++) PlayRound(tournament, 12, 7);
+            Assert.True(tournament.IsFinishedWithFinalePlayed());
+            Assert.False(cooldownNotification());
+        }
+    
         /// <summary>A player back after the tutorial: the start flow goes to the main menu.</summary>
         private void AsReturningPlayer()
         {
