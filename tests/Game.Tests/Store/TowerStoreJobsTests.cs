@@ -85,6 +85,32 @@ namespace Game.Tests.Store
         }
 
         [Fact]
+        public void OutOfMagicTheMagicButtonOpensTheMagicShopWhichADeclinedPurchaseLeavesOpen()
+        {
+            BootIntoARound();
+            SpendAllMagic();
+            var exceptions = new System.Collections.Generic.List<string>();
+            UnityEngine.Application.LogCallback atLog = (text, stack, type) => { if (type == UnityEngine.LogType.Exception) exceptions.Add(text); };
+            UnityEngine.Application.logMessageReceived += atLog;
+            try
+            {
+                UiInspector.Tap(UiInspector.Find(MenuBar + "board_magic_button/MagicButton"));
+                Engine.Run(2f);
+                const string shop = "MHNavManager/CanvasModal/modal_shop/modal_base(Clone)/Content/DefaultMagicShop(Clone)/";
+                var buy = UiInspector.Find(shop + "ProductsSlot/ShopProductsListViewPrefab/ShopProductPrefab 2_magic_2/Button");
+                UiInspector.Tap(buy);
+                Engine.Run(2f);
+                Assert.Equal(0, Magic());
+                Assert.True(buy.GetComponent<UnityEngine.UI.Button>().interactable);
+                Assert.Empty(exceptions.Where(e => e.Contains("NullReferenceException")));
+            }
+            finally
+            {
+                UnityEngine.Application.logMessageReceived -= atLog;
+            }
+        }
+
+        [Fact]
         public void TheWelcomeGiftIsGrantedOnceFromItsAlertIcon()
         {
             BootIntoARound();
