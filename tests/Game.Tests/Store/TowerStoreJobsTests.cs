@@ -138,6 +138,35 @@ namespace Game.Tests.Store
         }
 
         [Fact]
+        public void AfterTheWelcomeGiftItsAlertIconOffersTheWelcomePackageUnpaid()
+        {
+            BootIntoARound();
+            PlayerStorageTowerBase storage = null;
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<PlayerStorageTowerBase>>(this, e => storage = e.instance);
+            storage.TotalRoundsPlayed = 5;
+            SpendAllMagic();
+            UiInspector.Tap(UiInspector.Find(MenuBar + "alert_icon_slot/Default"));
+            Engine.Run(2f);
+            UiInspector.Tap(UiInspector.Find(Gift + "WelcomeGiftModal(Clone)/ClaimButton"));
+            Engine.Run(5f);
+
+            // Out of magic again, the icon offers the welcome package: one package, bought unpaid.
+            SpendAllMagic();
+            UiInspector.Tap(UiInspector.Find(MenuBar + "alert_icon_slot/Default"));
+            Engine.Run(2f);
+            const string offer = "MHNavManager/CanvasModal/modal_welcome_package/modal_base(Clone)/Content/WelcomePackageShop(Clone)/";
+            Assert.Equal("15 Magic", UiInspector.Find(offer + "QuantityText").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.Equal("$1.99", UiInspector.Find(offer + "BuyButton/PriceText").GetComponent<UnityEngine.UI.Text>().text);
+            UiInspector.Tap(UiInspector.Find(offer + "BuyButton"));
+            Engine.Run(2f);
+            Assert.Equal(0, Magic());
+            Assert.True(UiInspector.Find(offer + "BuyButton").GetComponent<UnityEngine.UI.Button>().interactable);
+            UiInspector.Tap(UiInspector.Find("MHNavManager/CanvasModal/modal_welcome_package/modal_base(Clone)/CloseModalButton"));
+            Engine.Run(2f);
+            Assert.Null(UiInspector.Find(offer));
+        }
+
+        [Fact]
         public void TheAppUpdateGiftIsGrantedOnceToAReturningPlayer()
         {
             // The operators name this build (1.0.1) for the update gift; a player of an earlier
