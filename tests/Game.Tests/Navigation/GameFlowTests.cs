@@ -115,5 +115,23 @@ namespace Game.Tests.Navigation
 
             Assert.Equal(new[] { "quit screen True" }, closes);
         }
+
+        [Fact]
+        public void Tower_start_finds_every_view_its_screens_preload()
+        {
+            var missing = new List<string>();
+            Application.LogCallback atMissing = (text, stackTrace, type) => { if (text.Contains("ResourceLoader: missing resource")) missing.Add(text); };
+            Application.logMessageReceived += atMissing;
+            try
+            {
+                Boot("tower");
+                Assert.True(Engine.RunUntil(() => log.Contains("Open TowerScreen"), 60f));
+            }
+            finally
+            {
+                Application.logMessageReceived -= atMissing;
+            }
+            Assert.Empty(missing);
+        }
     }
 }
