@@ -1,58 +1,76 @@
 using Jalbelio.Events;
+using AlraVex;
 
 /// <summary>
-/// The quit screens' events: the in-game quit screen (opened, closed, quit) and the app's quit
-/// menu; EnableBackButton/DisableBackButton switch the hardware back key (BackButtonManager).
+/// Event channel for the in-game quit screen, the quit-app menu and back-button toggling.
 /// </summary>
 public class QuitScreenChannel : GameEvent
 {
-	public class QuitScreenOpened : QuitScreenChannel
-	{
-		public TournamentType tournamentType;
-		public int roundNumber;
-		public bool isInTree;
+   /// <summary>
+   /// Base for quit screen events: tournament type, round number and whether the screen was opened
+   /// in the tournament tree.
+   /// </summary>
+   public class QuitScreenEvent : QuitScreenChannel
+   {
+      public TournamentType tournamentType;
+      public int roundNumber;
+      public bool isInTree;
 
-		public QuitScreenOpened(TournamentType tournamentType, int roundNumber, bool isInTree)
-		{
-			this.tournamentType = tournamentType;
-			this.roundNumber = roundNumber;
-			this.isInTree = isInTree;
-		}
-	}
+      public QuitScreenEvent(TournamentType tournamentType, int roundNumber, bool isInTree = false)
+      {
+         this.tournamentType = tournamentType;
+         this.roundNumber = roundNumber;
+         this.isInTree = isInTree;
+      }
+   }
 
-	public class QuitScreenClosed : QuitScreenOpened
-	{
-		public QuitScreenClosed(TournamentType tournamentType, int roundNumber, bool isInTree) : base(tournamentType, roundNumber, isInTree)
-		{
-		}
-	}
+   public class QuitScreenOpened : QuitScreenEvent
+   {
+      public QuitScreenOpened(TournamentType tournamentType, int roundNumber, bool isInTree = false) 
+        : base(tournamentType, roundNumber, isInTree)
+      {
+      }
+   }
 
-	public class Quit : QuitScreenOpened
-	{
-		public Quit(TournamentType tournamentType, int roundNumber, bool isInTree) : base(tournamentType, roundNumber, isInTree)
-		{
-		}
-	}
+   public class QuitScreenClosed : QuitScreenEvent
+   {
+      public QuitScreenClosed(TournamentType tournamentType, int roundNumber, bool isInTree = false) 
+        : base(tournamentType, roundNumber, isInTree)
+      {
+      }
+   }
 
-	public class QuitAppMenuOpened : QuitScreenChannel
-	{
-	}
+   /// <summary>
+   /// Player Quit from Practice/Tournament
+   /// </summary>
+   public class Quit : QuitScreenEvent
+   {
+      public Quit(TournamentType tournamentType, int roundNumber, bool isInTree = false)
+        : base(tournamentType, roundNumber, isInTree)
+      {
+      }
+   }
 
-	public class QuitAppMenuClosed : QuitScreenChannel
-	{
-		public bool exitingApp;
+   public class EnableBackButton : QuitScreenChannel
+   {
+   }
 
-		public QuitAppMenuClosed(bool exitingApp)
-		{
-			this.exitingApp = exitingApp;
-		}
-	}
+   public class DisableBackButton : QuitScreenChannel
+   {
+   }
 
-	public class EnableBackButton : QuitScreenChannel
-	{
-	}
+   public class QuitAppMenuOpened : QuitScreenChannel { }
+   /// <summary>
+   /// Sent when the quit-app menu closes; exitingApp is true only when the quit button started the
+   /// close.
+   /// </summary>
+   public class QuitAppMenuClosed : QuitScreenChannel
+   {
+        public QuitAppMenuClosed(bool exitingApp)
+        {
+            this.exitingApp = exitingApp;
+        }
 
-	public class DisableBackButton : QuitScreenChannel
-	{
-	}
+        public bool exitingApp { get; protected set; }
+   }
 }
