@@ -30,6 +30,7 @@ public class DebugConsoleManager : LanmeLia
 	private UserManager user;
 	private TournamentManager tournament;
 	private SplitTestsManager split;
+	private LeaderboardBase leaderboard;
 
 	protected override void Start() {
 		// Set once now and again two frames later, see ResetJNIDebugFlagWithDelay.

@@ -358,7 +358,7 @@ public class DebugGame:LanmeLia {
                     if(GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard()!=null) {
                         // A zero-score update only asks the user board to refresh its display
                         // after the debug score change.
-                        GameKlondikeBase.Instance.GetUserBoard().myBus.Publish(new BoardV2Channel.ScoreUpdateEvent(0,0,localPlayer,null));
+                        GameKlondikeBase.Instance.GetUserBoard().myBus.Publish(new BoardV2Channel.ScoreUpdateEvent(0,0,localPlayer));
                     }
                 }
             }
@@ -410,14 +410,14 @@ public class DebugGame:LanmeLia {
                     otherBoard.managers.playerGameData.CardsSent = otherBoard.boardController.boardState.GetAllCards(Jalbelio.BoardV2.Card.Type.PlayingCard).Count;
                 }
                 // The score is written to player data first, then this event updates the display.
-                otherBoard.myBus.Publish(new BoardV2Channel.ScoreUpdateEvent(opponentPoints,0,otherRandomPlayer,null));
+                otherBoard.myBus.Publish(new BoardV2Channel.ScoreUpdateEvent(opponentPoints,0,otherRandomPlayer));
 
                 var localBoard = GameKlondikeBase.Instance.GetPlayerBoard(localPlayer);
                 localBoard.managers.playerGameData.Score = myPoints;
                 if(myPoints>=154) {
                     localBoard.managers.playerGameData.CardsSent = localBoard.boardController.boardState.GetAllCards(Jalbelio.BoardV2.Card.Type.PlayingCard).Count;
                 }
-                localBoard.myBus.Publish(new BoardV2Channel.ScoreUpdateEvent(myPoints,0,localPlayer,null));
+                localBoard.myBus.Publish(new BoardV2Channel.ScoreUpdateEvent(myPoints,0,localPlayer));
             } else {
                 otherRandomPlayer.gameData.SetPlayerScore(opponentPoints);
                 localPlayer.gameData.SetPlayerScore(myPoints);

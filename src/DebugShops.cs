@@ -107,7 +107,7 @@ public class DebugShops : LanmeLia
             function = () =>
             {
                 // Makes only the next IAP receipt validation fail.
-                DRADAFEN.UnityIAP.UnityIAPValidator.failNextValidation = true;
+                UnityIAPValidator.failNextValidation = true;
             }
         });
     }
@@ -169,11 +169,11 @@ public class DebugShops : LanmeLia
             // shop.
             this.otherRandomPlayer.gameData.SetPlayerScore(20);
             this.otherRandomPlayer.gameData.board.myBus.Publish(
-                new BoardChannel.ScoreUpdateEvent(20, 0, otherRandomPlayer, null));
+                new BoardChannel.ScoreUpdateEvent(20, 0, otherRandomPlayer));
 
             this.localPlayer.gameData.SetPlayerScore(19);
             this.localPlayer.gameData.board.myBus.Publish(
-                new BoardChannel.ScoreUpdateEvent(19, 0, localPlayer, null));
+                new BoardChannel.ScoreUpdateEvent(19, 0, localPlayer));
             // The new game button must be enabled before the simulated click that follows.
             this.localPlayer.gameData.board.myBus.Publish(new BoardChannel.EnableNewGameButton());
         });
@@ -203,10 +203,10 @@ public class DebugShops : LanmeLia
         {
             opponentBoard.managers.playerGameData.Score = 20;
             opponentBoard.myBus.Publish(
-                new BoardV2Channel.ScoreUpdateEvent(20, 0, otherRandomPlayer, null));
+                new BoardV2Channel.ScoreUpdateEvent(20, 0, otherRandomPlayer));
 
             localPlayerBoard.managers.playerGameData.Score = 19;
-            localPlayerBoard.myBus.Publish(new BoardV2Channel.ScoreUpdateEvent(19, 0, localPlayer, null));
+            localPlayerBoard.myBus.Publish(new BoardV2Channel.ScoreUpdateEvent(19, 0, localPlayer));
             // Stops the opponent's auto controller so it cannot raise its score past the forced
             // values.
             opponentBoard.managers.playerAutoController.Stop();

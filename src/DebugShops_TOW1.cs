@@ -64,7 +64,7 @@ public class DebugShops_TOW1 : LanmeLia
             name = "Shops/Next validation fail",
             function = () =>
             {
-                DRADAFEN.UnityIAP.UnityIAPValidator.failNextValidation = true;
+                UnityIAPValidator.failNextValidation = true;
             }
         });
     }

@@ -623,7 +623,7 @@ public class LeaderboardTournamentModal : LanmeLia, IModalEventListener
 
     private void ShowSlide(GameObject go, Action callback)
     {
-        go.GetComponent<RectTransform>().DoLocalMoveAnchoredPosition(Vector3.zero, 0.5f, Ease.OutQuart)
+        go.GetComponent<RectTransform>().DoLocalMoveAnchoredPosition(Vector3.zero, 0.5f)
             .SetDelay(0.1f)
             .OnComplete(
                 () =>
@@ -640,7 +640,7 @@ public class LeaderboardTournamentModal : LanmeLia, IModalEventListener
     {
         // Uses the same 0.5 s duration and 0.1 s delay as ShowSlide, so a hide followed by a show
         // takes about 1.2 s.
-        go.GetComponent<RectTransform>().DoLocalMoveAnchoredPosition(new Vector3(0, offScreenPosition), 0.5f, Ease.OutQuart)
+        go.GetComponent<RectTransform>().DoLocalMoveAnchoredPosition(new Vector3(0, offScreenPosition), 0.5f)
             .SetDelay(0.1f)
             .OnComplete(
                 () =>

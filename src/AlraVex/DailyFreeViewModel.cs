@@ -76,7 +76,7 @@ namespace AlraVex
             // claiming until PurchaseEnd clears it.
             if (clickLock.Length > 0)
             {
-                global::Logger.Info("Ignore click on buy - because we have lock " + clickLock);
+                Logger.Info("Ignore click on buy - because we have lock " + clickLock);
                 return;
             }
 

@@ -85,7 +85,7 @@ namespace AlraVex
 
         private int GetUsersBasedOnLocalTime(int minOnlineUsers, int maxOnlineUsers)
         {
-            global::Logger.Info("online users getting users based on local time from " + minOnlineUsers + " to " + maxOnlineUsers);
+            Logger.Info("online users getting users based on local time from " + minOnlineUsers + " to " + maxOnlineUsers);
             // With 1300 and 2400, middle is 1850 and variation is 366, so daytime falls in the
             // range 1666 to 2033.
             var middleDay = (minOnlineUsers + maxOnlineUsers) / 2;

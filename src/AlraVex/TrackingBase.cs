@@ -111,14 +111,6 @@ namespace AlraVex
 		}
 
 		/// <summary>
-		/// A fractional value (a price, a loading time) is sent without its fraction.
-		/// </summary>
-		protected void LogEvent(string category, string action, string label, float value, Dictionary<Extras, string> extras = null)
-		{
-			LogEvent(category, action, label, (long)value, extras);
-		}
-
-		/// <summary>
 		/// Building the event and publishing it are guarded separately: a failure while filling
 		/// fields logs and drops the event, while a failure in a subscriber is logged after the
 		/// event was already handed to the bus.

@@ -19,8 +19,6 @@ namespace Jalbelio.Currencies
         /// </summary>
         public void AtModalAttach(ModalChannel.AtModalAttach e)
         {
-            // The attach comes right after the modal is instantiated, before Start sets the bus.
-            eventBus = EventBus.Instance;
             AddListeners();
             AddCurrencyBalanceHolder();
         }

@@ -608,7 +608,7 @@ namespace Jalbelio.Tower
 			long previouScore = storage.ScoreCurrentMemory;
 			storage.ScoreThisRound += amount;
 			storage.ScoreCurrentMemory += amount;
-			boardModel.myBus.Publish(new BoardV2Channel.ScoreUpdateEvent(storage.ScoreCurrentMemory, previouScore, boardModel.player, null));
+			boardModel.myBus.Publish(new BoardV2Channel.ScoreUpdateEvent(storage.ScoreCurrentMemory, previouScore, boardModel.player));
 		}
 
 		public void ToggleAutoEnd()
