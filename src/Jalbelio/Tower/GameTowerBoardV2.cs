@@ -350,7 +350,7 @@ namespace Jalbelio.Tower {
 					goToRelease.Add(go);
 					PlayerLightCardPileView lightCardPileView = go.GetComponent<PlayerLightCardPileView>();
 					if (lightCardPileView == null) {
-						throw new UnityException("LightDeckPile missing PlayerLightCardPileView component!");
+						throw new UnityException("PlayerDraw missing PlayerDrawView component!");
 					}
 					lightCardPileView.Init(boardModel);
 					boardView.AttachLightDeck(lightCardPileView);
@@ -696,7 +696,7 @@ namespace Jalbelio.Tower {
 		}
 
 		private void InputBlockerComponentStatusChanged(InputBlocker.BlockedComponent component, InputBlocker.State newState) {
-			if (component == InputBlocker.BlockedComponent.Cards) {
+			if (component == InputBlocker.BlockedComponent.Input) {
 				SetTouchInputLocked(newState == InputBlocker.State.Locked);
 			}
 		}
