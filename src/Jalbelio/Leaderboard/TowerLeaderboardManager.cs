@@ -97,13 +97,7 @@ namespace Jalbelio.Leaderboard
 			EventBus.Instance.AddListener<LeaderboardChannel.LeaderboardUpdateWithCurrentScore>(this, ev =>
 				UpdateLeaderboardWithCurrentScore());
 			EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<PlayerStorageTowerBase>>(this, (ev) =>
-			{
-				storage = ev.instance;
-				// A registration answered before the storage came (a restart with the CIL document
-				// saved) fetches the ranks now.
-				if (connectionEstablied && !HasRanksFor(ldbTypesManager.GetCurrentLeaderboardType()))
-					FetchRankDataFromServerWithoutScore(ldbTypesManager.GetCurrentLeaderboardType());
-			});
+				storage = ev.instance);
 			EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<BaseTournamentManager>>(this, (ev) =>
 				tournamentManager = (TowerTournamentManager)ev.instance);
 			EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<DashboardEventsManager>>(this, (ev) =>
@@ -673,9 +667,6 @@ namespace Jalbelio.Leaderboard
 				SendUserDataToServer(false);
 				return;
 			}
-			// The storage tells the HOF state; its provider fetches once it comes.
-			if (storage == null)
-				return;
 
 			GetRankDataFromServerForLdbTypes(LeaderboardTypes.GetTypes(storage.HallOfFameTournament));
 		}
