@@ -5,12 +5,14 @@ using Jalbelio.Modals;
 using Jalbelio.Base;
 
 /// <summary>
-/// Start banner modal. It plays the IN animations on enter (after show) and starts the 3-2-1
-/// countdown once they finish, then hands control back to the navigation node.
+/// Start banner modal. With an enter transition it plays the 3-2-1 countdown on show. Otherwise it
+/// plays the IN animations on show and starts the countdown once they finish.
 /// </summary>
 public class GameStartModal : LanmeLia, IModalEventListener {
 	ModalViewModel myModalView;
 	AlraVex.GameStartViewModel viewModel;
+
+	bool hadEnterAnimation = false;
 
 	SinglePlayerHelperMHModule aiHelperMHModule;
 
@@ -52,9 +54,18 @@ public class GameStartModal : LanmeLia, IModalEventListener {
 
 	public void AtModalShow (ModalChannel.AtModalShow e) 
 	{
-		if(viewModel != null)
-		{
-			viewModel.InitAvatars();
+		// AtModalEnter ran first, so the IN animation has already played and the countdown can
+		// start at once.
+		if (hadEnterAnimation) {
+			Start321Animation ();
+		} else {
+			if(viewModel != null)
+			{
+				viewModel.InitAvatars();
+			}
+
+			AnimationHelper.StartAllAnimationsInChildren(gameObject, "IN");
+			EventBus.Instance.Publish(new TournamentChannel.GameStartModalAnimationInStarted());
 		}
 
 		EventBus.Instance.Publish(new GameChannel.StartRibbonPlay());
@@ -90,6 +101,7 @@ public class GameStartModal : LanmeLia, IModalEventListener {
 	}
 
 	public void AtModalEnter (ModalChannel.AtModalEnter e) {
+		hadEnterAnimation = true;
 		AnimationHelper.StartAllAnimationsInChildren(gameObject, "IN");
 		EventBus.Instance.Publish(new TournamentChannel.GameStartModalAnimationInStarted());
 	}
@@ -121,11 +133,15 @@ public class GameStartModal : LanmeLia, IModalEventListener {
 	}
 
 	/// <summary>
-	/// Animation event: starts the countdown and hands control back to the navigation node.
+	/// Animation event. Without an enter transition this starts the countdown; with one it hands
+	/// control back to the navigation node.
 	/// </summary>
 	public void InAnimationsFinished () {
-		Start321Animation();
-		myModalView.node.AfterEnterAnimationFinished();
+		if (!hadEnterAnimation) {
+			Start321Animation();
+		} else {
+			myModalView.node.AfterEnterAnimationFinished();
+		}
 	}
 
 	public void OutAnimationsFinished () {

@@ -78,7 +78,10 @@ namespace AlraVex
 
         public void AtModalHide(ModalChannel.AtModalHide e) { }
 
-        public void AtModalEnter(ModalChannel.AtModalEnter e) { }
+        public void AtModalEnter(ModalChannel.AtModalEnter e)
+        {
+            myModalView.node.AfterEnterAnimationFinished();
+        }
 
         public void AtModalExit(ModalChannel.AtModalExit e) { }
 

@@ -86,10 +86,10 @@ namespace Jalbelio.Navigation
         }
 
         /// <summary>
-        /// Makes the modal visible. AtModalShow goes out when the modal enters, just before
-        /// AtModalEnter, so every modal gets Attach, Show, Enter, InAnimationFinished (a modal
-        /// hidden again before it enters does not start its work). After a HideModal, Show goes
-        /// out again.
+        /// Makes the modal visible. AtModalShow goes out once the modal has entered, so a plain
+        /// enter gives Attach, Show, InAnimationFinished, and an enter through a transition gives
+        /// Attach, Enter, Show, InAnimationFinished (a modal hidden again before it enters does not
+        /// start its work). After a HideModal, Show goes out again.
         /// </summary>
         public void ShowModal()
         {
@@ -135,19 +135,24 @@ namespace Jalbelio.Navigation
         }
 
         /// <summary>
-        /// Lets the modal play its enter animation: AtModalEnter goes out, and done runs once
-        /// AfterEnterAnimationFinished is called. The modal base has no animation of its own, so it
-        /// finishes at once unless the content already did from AtModalEnter.
+        /// Lets the modal play its enter animation: AtModalEnter goes out, and done runs once the
+        /// content calls AfterEnterAnimationFinished (from AtModalEnter, or when its own enter
+        /// animation ends, as GameStartModal does). A node with no modal finishes at once.
         /// </summary>
         public void SetStartEnterAnimationAllowed(UnityAction done)
         {
             enterCallback = done;
+            if (modal != null && !entered)
+            {
+                modal.myBus.Publish(new ModalChannel.AtModalEnter());
+                return;
+            }
             AfterEnterAnimationFinished();
         }
 
         /// <summary>
-        /// Ends the enter: a modal not entered yet gets AtModalShow if it is visible, AtModalEnter
-        /// (a plain enter skips the animation but not the event), then AtModalInAnimationFinished.
+        /// Ends the enter: a modal not entered yet gets AtModalShow if it is visible, then
+        /// AtModalInAnimationFinished.
         /// </summary>
         public void AfterEnterAnimationFinished()
         {
@@ -159,7 +164,6 @@ namespace Jalbelio.Navigation
                 {
                     PublishShow();
                 }
-                entering.myBus.Publish(new ModalChannel.AtModalEnter());
                 entering.myBus.Publish(new ModalChannel.AtModalInAnimationFinished());
             }
 

@@ -23,7 +23,7 @@ namespace Game.Tests.Navigation
 
         public static List<string> events = new List<string>();
 
-        /// <summary>The content's listener: closes the modal when asked to.</summary>
+        /// <summary>The content's listener: ends its enter at once and closes the modal when asked to.</summary>
         public class Listener : MonoBehaviour, IModalEventListener
         {
             ModalViewModel view;
@@ -33,7 +33,7 @@ namespace Game.Tests.Navigation
             public void AtModalClickClose(ModalChannel.AtModalTouchClose e) { events.Add("TouchClose"); view.Finish(); }
             public void AtModalHide(ModalChannel.AtModalHide e) { events.Add("Hide"); }
             public void AtModalDetach(ModalChannel.AtModalDetach e) { events.Add("Detach"); }
-            public void AtModalEnter(ModalChannel.AtModalEnter e) { events.Add("Enter"); }
+            public void AtModalEnter(ModalChannel.AtModalEnter e) { events.Add("Enter"); view.node.AfterEnterAnimationFinished(); }
             public void AtModalExit(ModalChannel.AtModalExit e) { events.Add("Exit"); }
             public void AtModalInAnimationFinished(ModalChannel.AtModalInAnimationFinished e) { events.Add("InFinished"); }
             public void AtModalOutAnimationFinished(ModalChannel.AtModalOutAnimationFinished e) { events.Add("OutFinished"); }
@@ -106,7 +106,7 @@ namespace Game.Tests.Navigation
 
             GameObject closeButton = Player.UiInspector.Find("MHNavManager/CanvasPopup/test_popup/modal_base(Clone)/CloseModalButton");
             Assert.NotNull(closeButton);
-            Assert.Equal(new[] { "Attach", "Show", "Enter", "InFinished" }, events);
+            Assert.Equal(new[] { "Attach", "Show", "InFinished" }, events);
 
             events.Clear();
             Player.UiInspector.Tap(closeButton);
@@ -117,11 +117,12 @@ namespace Game.Tests.Navigation
         }
 
         /// <summary>
-        /// A modal that takes over from a closing one enters, with the same events, once the
-        /// closing modal left.
+        /// A plain enter skips the Enter hand-shake (Attach, Show, InAnimationFinished above); a
+        /// modal that takes over from a closing one enters with Enter before Show, as
+        /// GameStartModal needs to start its countdown on Show.
         /// </summary>
         [Fact]
-        public void A_modal_entering_through_a_transition_enters_once_the_closing_modal_left()
+        public void A_modal_entering_through_a_transition_gets_Enter_before_Show_once_the_closing_modal_left()
         {
             Boot();
             EventBus.Instance.Publish(new NavigationChannel.Open(new Tree()));
@@ -134,7 +135,7 @@ namespace Game.Tests.Navigation
             Assert.Equal(new[] { "Attach" }, events);
             Engine.Step();
 
-            Assert.Equal(new[] { "Attach", "Show", "Enter", "InFinished" }, events);
+            Assert.Equal(new[] { "Attach", "Enter", "Show", "InFinished" }, events);
             Assert.Null(GameObject.Find("MHNavManager").transform.Find("CanvasModal/tree_slot").GetComponentInChildren<ModalViewModel>());
         }
     
