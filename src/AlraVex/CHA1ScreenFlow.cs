@@ -151,7 +151,7 @@ namespace AlraVex
 
 			// Additional screens
 			bus.Publish(new Jalbelio.Events.StickyChannel.RegisterNode(nameof(FourKingsAnimationScreen), new FourKingsAnimationNode()));
-			bus.Publish(new Jalbelio.Events.StickyChannel.RegisterNode(nameof(QuestsScreen), new QuestsV2Node(true)));
+			bus.Publish(new Jalbelio.Events.StickyChannel.RegisterNode(nameof(QuestsScreen), new QuestsNode()));
 			bus.Publish(new Jalbelio.Events.StickyChannel.RegisterNode(nameof(DebugModalScreen), new DebugModalNode()));
 
 			//Quits

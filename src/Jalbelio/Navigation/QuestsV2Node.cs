@@ -3,24 +3,21 @@ using Jalbelio.Events;
 namespace Jalbelio.Navigation
 {
     /// <summary>
-    /// The quests V2 modal. Opened directly (the main menu's quests button) it always shows; built
-    /// with onlyWhenQuestsChanged (the quests screen of the start flow) it is armed only when the
-    /// quests changed since the player last saw them.
+    /// The quests V2 modal, opened directly (the main menu's quests button): it shows whenever the
+    /// quest manager is there.
     /// </summary>
     public class QuestsV2Node : QuestsNode
     {
         private Jalbelio.QuestsV2.QuestManager questManager;
-        private bool onlyWhenQuestsChanged;
 
-        public QuestsV2Node(bool onlyWhenQuestsChanged = false)
+        public QuestsV2Node()
         {
-            this.onlyWhenQuestsChanged = onlyWhenQuestsChanged;
             EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<Jalbelio.QuestsV2.QuestManager>>(this, ev => questManager = ev.instance);
         }
 
         public override bool IsValid(object args)
         {
-            if (questManager != null && (!onlyWhenQuestsChanged || questManager.DidQuestsChanged()))
+            if (questManager != null)
             {
                 openAtNextCall = true;
             }

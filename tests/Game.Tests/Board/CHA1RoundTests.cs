@@ -52,14 +52,12 @@ namespace Game.Tests.Board
             return GameKlondikeBase.Instance != null && GameKlondikeBase.Instance != before && GameKlondikeBase.Instance.gameStarted;
         }
 
-        /// <summary>Main menu play; the quests modal that comes first when the quests changed is closed.</summary>
+        /// <summary>Main menu play; the round starts once the start ribbon has counted down.</summary>
         private Jalbelio.BoardV2.SolitaireBoardModel StartRound(bool freshData = true, int shuffleId = -1)
         {
             BootToMainMenu(freshData);
             UnityEngine.Object.FindObjectOfType<ShuffleManager>().forceShuffleId = shuffleId;
             Player.UiInspector.Tap(Find("Panel/play"));
-            Assert.True(Engine.RunUntil(() => RoundStarted() || Find("QuestsV2Modal(Clone)/CloseButton") != null, 30f));
-            if (!RoundStarted()) Player.UiInspector.Tap(Find("QuestsV2Modal(Clone)/CloseButton"));
             Assert.True(Engine.RunUntil(() => RoundStarted(), 30f));
             return GameKlondikeBase.Instance.GetUserBoard();
         }

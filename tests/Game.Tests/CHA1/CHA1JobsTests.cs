@@ -107,11 +107,9 @@ namespace Game.Tests.CHA1
             foreach (var row in Player.UiInspector.Describe()) output.WriteLine(row);
         }
 
-        /// <summary>First start: the quests, the tutorial slides, the practice match won 12 to 7, its results.</summary>
+        /// <summary>First start: the tutorial slides, the practice match won 12 to 7, its results.</summary>
         private void PlayPractice()
         {
-            Assert.True(WaitFor("QuestsV2Modal"));
-            Tap("QuestsV2Modal(Clone)/CloseButton");
             Assert.True(WaitFor("FTUE"));
             Tap("SlidePlay/PlayButton");
             Assert.True(WaitFor("GameModal"));
@@ -135,7 +133,7 @@ namespace Game.Tests.CHA1
         public void FirstStartShowsTheTutorialSlidesThenPlaysThePracticeMatch()
         {
             PlayPractice();
-            Assert.Equal(new[] { "QuestsScreen", "FTUEScreen", "PracticeGameScreen", "GameStartScreen", "GameResultsScreen", "AfterPracticeScreen" }, opened);
+            Assert.Equal(new[] { "FTUEScreen", "PracticeGameScreen", "GameStartScreen", "GameResultsScreen", "AfterPracticeScreen" }, opened);
         }
 
         /// <summary>From the practice's last screen into the tournament's first round.</summary>
@@ -162,7 +160,7 @@ namespace Game.Tests.CHA1
         public void TournamentOfEightPlayersOverThreeRoundsWithTheTreeBetweenRounds()
         {
             var tournament = StartTournament();
-            Assert.Equal(new[] { "TournamentStartScreen", "TournamentTreeScreen", "TournamentRoundScreen" }, opened.Skip(6).Take(3));
+            Assert.Equal(new[] { "TournamentStartScreen", "TournamentTreeScreen", "TournamentRoundScreen" }, opened.Skip(5).Take(3));
             Assert.Equal(8, tournament.GetNumberOfPlayers());
             Assert.Equal(3, tournament.GetNumberOfRounds());
             Assert.Equal(4, tournament.GetPlayerMatches(1).Count);
@@ -285,11 +283,8 @@ namespace Game.Tests.CHA1
             AsReturningPlayer();
             opened.Clear();
             Tap("Panel/play");
-            // The quests changed since the last start (the server's first quests): their modal comes first.
-            Assert.True(WaitFor("QuestsV2Modal", 5f));
-            Tap("QuestsV2Modal(Clone)/CloseButton");
             Assert.True(Engine.RunUntil(() => opened.Contains("TournamentRoundScreen"), 20f));
-            Assert.Equal(new[] { "QuestsScreen", "TournamentStartScreen", "TournamentTreeScreen", "TournamentRoundScreen" }, opened.Take(4));
+            Assert.Equal(new[] { "TournamentStartScreen", "TournamentTreeScreen", "TournamentRoundScreen" }, opened.Take(3));
             Assert.True(Tournaments().IsTournamentStarted());
         }
 

@@ -147,13 +147,12 @@ namespace Game.Tests.Features
             Assert.Equal("Paramètres", Player.UiInspector.Find(settings + "Title").GetComponent<UnityEngine.UI.Text>().text);
         }
     
-        /// <summary>The CHA1 start: the quests if shown, then the tutorial slides if shown (and tapped).</summary>
+        /// <summary>The CHA1 start: the tutorial slides if shown (and tapped).</summary>
         private static bool TutorialShown(string tap)
         {
             System.Collections.Generic.List<string> rows = null;
             bool Shows(string view) { rows = new System.Collections.Generic.List<string>(Player.UiInspector.Describe()); return rows.Exists(r => r.Contains("/" + view + "(Clone)")); }
-            Assert.True(Engine.RunUntil(() => Shows("QuestsV2Modal") || Shows("FTUE") || Shows("MainMenuPrefab"), 20f));
-            if (Shows("QuestsV2Modal")) Player.UiInspector.Tap(Player.UiInspector.Find(rows.Find(r => r.EndsWith("QuestsV2Modal(Clone)/CloseButton [button]")).Split(' ')[0]));
+            Assert.True(Engine.RunUntil(() => Shows("FTUE") || Shows("MainMenuPrefab"), 20f));
             bool tutorial = Engine.RunUntil(() => Shows("FTUE"), 5f);
             if (tutorial && tap != null) Player.UiInspector.Tap(Player.UiInspector.Find(rows.Find(r => r.Contains(tap)).Split(' ')[0]));
             Engine.Run(2f);

@@ -56,8 +56,7 @@ namespace Game.Tests.Features
             Player.SceneSetup.Boot("cha1");
             Assert.True(Engine.RunUntil(() => Find("Panel/play") != null, 30f));
             Player.UiInspector.Tap(Find("Panel/play"));
-            Assert.True(Engine.RunUntil(() => Find("QuestsV2Modal(Clone)/CloseButton") != null || (GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted), 30f));
-            if (Find("QuestsV2Modal(Clone)/CloseButton") != null) Player.UiInspector.Tap(Find("QuestsV2Modal(Clone)/CloseButton"));
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
             Assert.True(Engine.RunUntil(() => File.Exists(scheduled) && File.ReadAllText(scheduled).Contains("free gift"), 30f));
 
             // Quitting forfeits the round, which ends the tournament; the ranks then hold the player.
