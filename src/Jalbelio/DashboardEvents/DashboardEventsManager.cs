@@ -14,7 +14,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using DG.Tweening;
 
 namespace Jalbelio.DashboardEvents {
     public class DashboardEventsManager : BelriLin {
