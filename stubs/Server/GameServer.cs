@@ -408,14 +408,16 @@ namespace GameServer
             var user = btoken != null
                 ? users.FirstOrDefault(u => u.Btoken == btoken)
                 : users.FirstOrDefault(u => u.Btoken == null && u.Devices.Contains(device));
-            var newUser = user == null;
-            if (newUser)
+            if (user == null)
             {
                 user = new User { CilId = Guid.NewGuid().ToString("N"), Btoken = btoken, CreatedAt = now };
                 users.Add(user);
             }
             if (device.Length > 0 && !user.Devices.Contains(device)) user.Devices.Add(device);
-            if (!user.Games.TryGetValue(game, out var doc))
+            // A user is new to each game it has no document of yet (the client then sends what it
+            // knows of the player; projectCount tells a first game from another).
+            var newUser = !user.Games.TryGetValue(game, out var doc);
+            if (newUser)
             {
                 user.Games[game] = doc = new JsonObject
                 {

@@ -221,6 +221,54 @@ namespace Game.Tests.Account
             Assert.Equal(seed, storage.TowerSeed);
         }
 
+        /// <summary>
+        /// Magic spent in a Tower round is in the cloud save: a fresh install of the same device
+        /// gets the spent balance back, not the install amount.
+        /// </summary>
+        [Fact]
+        public void MagicSpentInTowerIsBackAfterAFreshInstall()
+        {
+            BootTower(NewDataDir(), out CILManager cil);
+            string deviceId = PlayerPrefs.GetString("mh_device_id");
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
+            Engine.Run(1f);
+            Player.UiInspector.Tap(Player.UiInspector.Find("MHNavManager/CanvasScreen/menubar_slot/modal_base(Clone)/Content/MenuBar(Clone)/board_magic_button/MagicButton"));
+            Assert.True(Engine.RunUntil(() => Quantity(ServerDocument(cil), "magic") == 4, 10f));
+
+            BootTower(NewDataDir(deviceId), out cil);
+            Assert.Equal(4, Magic());
+        }
+
+        /// <summary>Tower's first start makes the device a new user of Tower: CIL sends what it knows of the player.</summary>
+        [Fact]
+        public void TowerFirstStartSendsThePlayersAiLevel()
+        {
+            BootTower(NewDataDir(), out CILManager cil);
+            Assert.True(Engine.RunUntil(() => ServerDocument(cil)["ai_level"] != null, 5f));
+        }
+
+        /// <summary>
+        /// A player logs in with Facebook from the CHA1 main menu and starts the game again with
+        /// the session kept: CIL syncs the Facebook identity.
+        /// </summary>
+        [Fact]
+        public void AKeptFacebookSessionSyncsItsIdentityAfterARestart()
+        {
+            string token = "tfb-" + Guid.NewGuid().ToString("N");
+            Environment.SetEnvironmentVariable("GAME_FACEBOOK_PROFILE", "{\"id\":\"1003\",\"name\":\"Di Fox\",\"first_name\":\"Di\",\"token_for_business\":\"" + token + "\"}");
+            // A returning player: the main menu, with its login button, comes first.
+            string dataDir = NewDataDir();
+            File.WriteAllText(Path.Combine(dataDir, "PlayerPrefs.json"), "{\"ftue_4_fin_main\":1}");
+            var cil = Boot(dataDir);
+            GameObject login = null;
+            Assert.True(Engine.RunUntil(() => (login = GameObject.Find("MHNavManager/CanvasScreen/main_menu_slot/modal_base(Clone)/Content/MainMenuPrefab(Clone)/facebook_button_login/FacebookLogin")) != null, 10f));
+            Player.UiInspector.Tap(login);
+            Assert.True(Engine.RunUntil(() => cil.HasData() && cil.currentDocument.GetFacebookBusinessToken() == token && !cil.syncInProgress, 10f));
+
+            cil = Boot(dataDir);
+            Assert.True(Engine.RunUntil(() => cil.currentDocument.GetFacebookBusinessToken() == token && !cil.syncInProgress, 10f));
+        }
+
         /// <summary>A start on a new day counts one more day played; another start that day does not.</summary>
         [Fact]
         public void DaysPlayedAreCounted()
