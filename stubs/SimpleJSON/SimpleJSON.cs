@@ -133,7 +133,9 @@ namespace SimpleJSON
             public JSONNode ParseDocument()
             {
                 SkipSpace();
-                if (pos >= text.Length) return null;
+                // As the library: text that opens no object or array (an error page, a plain
+                // message) builds no node.
+                if (pos >= text.Length || (text[pos] != '{' && text[pos] != '[')) return null;
                 var node = ParseValue();
                 SkipSpace();
                 if (pos < text.Length) throw Error("unexpected text after the value");

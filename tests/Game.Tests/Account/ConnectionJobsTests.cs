@@ -3,6 +3,7 @@ using System.IO;
 using BestHTTP.SocketIO;
 using GameServer;
 using Jalbelio.CIL;
+using Jalbelio.Currencies;
 using Jalbelio.Events;
 using Jalbelio.Framework.PersistentConnection;
 using UnityEngine;
@@ -64,6 +65,26 @@ namespace Game.Tests.Account
             Player.UiInspector.Tap(retry);
             Assert.True(Engine.RunUntil(() => popup == false, 10f));
             other.Close();
+        }
+
+        /// <summary>
+        /// A cloud sync that fails in an outage (the socket fails the requests it held) leaves CIL
+        /// free to sync: once the server is back, the next change reaches it.
+        /// </summary>
+        [Fact]
+        public void ASyncFailedInAnOutageDoesNotStopLaterSyncs()
+        {
+            var cil = Boot<CILManager>("cha1");
+            Assert.True(Engine.RunUntil(() => cil.HasData() && !cil.syncInProgress, 20f));
+            bool failed = false;
+            EventBus.Instance.AddListener<CilEventChannel.SyncFinished>(owner, e => failed |= !e.newDocumentWithSuccess);
+            ServerHost.Stop();
+            EventBus.Instance.Publish(new CurrenciesChannel.UpdateCurrencyQuantity<Currency.Magic>(1, CurrencyUpdateSource.Reward));
+            Assert.True(Engine.RunUntil(() => failed, 30f));
+
+            ServerHost.Start();
+            EventBus.Instance.Publish(new CurrenciesChannel.UpdateCurrencyQuantity<Currency.Magic>(1, CurrencyUpdateSource.Reward));
+            Assert.True(Engine.RunUntil(() => ServerHost.Current.CilIds.Count > 0, 30f));
         }
 
         /// <summary>The server going away shows the lost-connection popup; Try again once it is back reconnects and closes it.</summary>
