@@ -161,7 +161,8 @@ namespace Game.Tests.Leaderboard
                 EventBus.Instance.AddListener<LeaderboardChannel.RankUpdate>(this, e => ranks = e.latest);
                 Assert.True(Engine.RunUntil(() => ranks != null));
                 EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.Continue(new DrabeLia.AfterMenuLeaderboardMetaScreen()));
-                Engine.Run(1f);
+                // The ranks come before the splash screen has closed.
+                Engine.Run(2f);
                 return UiInspector.Find(modal) != null;
             };
             Assert.True(reset());
