@@ -18,6 +18,7 @@ namespace Jalbelio.BoardV2
 
         private long score;
         private bool isStuck;
+        private MovePayload lastCardSentMove;
 
         public int CardsSent { get; set; }
         public int CardsSentFirst { get; set; }
@@ -73,6 +74,7 @@ namespace Jalbelio.BoardV2
         public void AttachListeners(MovePayload movePayload)
         {
             movePayload.validCallback += AtValidMove;
+            movePayload.animationFinished += AtAnimationFinished;
         }
 
         /// <summary>
@@ -118,6 +120,10 @@ namespace Jalbelio.BoardV2
             {
                 CardsSent += playingCards;
                 deckResetCountSinceLastFoundationMove = 0;
+                if (playingCards > 0 && CardsSent == myBoard.boardController.boardState.GetAllCards(Card.Type.PlayingCard).Count)
+                {
+                    lastCardSentMove = movePayload;
+                }
             }
             else
             {
@@ -125,8 +131,26 @@ namespace Jalbelio.BoardV2
             }
         }
 
+        /// <summary>
+        /// Once the move that sent the last playing card has landed, and no undo took one back, the
+        /// player has sent all cards: the one place both games' boards publish it.
+        /// </summary>
+        private void AtAnimationFinished(MovePayload movePayload)
+        {
+            if (movePayload != lastCardSentMove)
+            {
+                return;
+            }
+            lastCardSentMove = null;
+            if (CardsSent == myBoard.boardController.boardState.GetAllCards(Card.Type.PlayingCard).Count)
+            {
+                myBoard.myBus.Publish(new BoardChannel.PlayerSentAllCards(myBoard.player));
+            }
+        }
+
         protected override void CustomRelease()
         {
+            lastCardSentMove = null;
             OnScoreUpdated = null;
         }
     }

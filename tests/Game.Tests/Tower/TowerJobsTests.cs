@@ -253,6 +253,32 @@ namespace Game.Tests.Tower
         }
 
         [Fact]
+        public void ARoundPlayedUntilTheBoardIsClearedEndsAndAddsTheNextFloor()
+        {
+            PlayerStorageTowerBase storage = StartRound();
+            int round = storage.RoundCurrent;
+            var board = Board();
+            // The player follows the game's hints (a card, a draw or the magic) until the round
+            // ends; once no card is face down the auto-win plays the rest.
+            for (int i = 0; i < 600 && GameKlondikeBase.Instance.GetUserBoard() == board && !board.managers.autoWin.isRunning; i++)
+            {
+                var hint = board.managers.hintManager.strategy.GetAvailableHint();
+                Assert.NotNull(hint);
+                if (hint.type == HintPowerUp.HintType.CardMove)
+                    Player.UiInspector.Tap(GameKlondikeBase.Instance.GetBoardView(board).GetCardView(hint.cards[0]).gameObject);
+                else if (hint.type == HintPowerUp.HintType.DrawCard || hint.type == HintPowerUp.HintType.ResetDeck)
+                    Player.UiInspector.Tap(GameKlondikeBase.Instance.GetBoardView(board).GetPileView(board.boardController.boardState.GetPile(Pile.Type.DeckDraw)).gameObject);
+                else
+                    Player.UiInspector.Tap(Player.UiInspector.Find(MenuBar + "board_magic_button/MagicButton"));
+                Engine.Run(1f);
+            }
+
+            Assert.True(Engine.RunUntil(() => storage.RoundCurrent == round + 1, 60f));
+            Assert.Equal(52, board.managers.playerGameData.CardsSent);
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f));
+        }
+
+        [Fact]
         public void TheMenuBarsMenuButtonOpensTheMenuAndItsSettings()
         {
             StartRound();

@@ -153,12 +153,6 @@ namespace Jalbelio.BoardV2.Score
                 }
 
                 movePayloadsWithScore.Remove(movePayload);
-
-                // The move that cleared the board has landed: the player has sent all cards.
-                if (kingsBonusApplied && movePayloadsWithScore.Count == 0)
-                {
-                    myBoard.myBus.Publish(new BoardChannel.PlayerSentAllCards(myBoard.player));
-                }
             }
         }
 
