@@ -252,30 +252,54 @@ namespace Game.Tests.Tower
             Assert.True(Engine.RunUntil(() => floor.GetComponentsInChildren<TowerItem>().Any(i => i.itemId == "default_chair"), 10f), "unboxing");
         }
 
+        /// <summary>The player follows the game's hint: taps its card, the draw pile or the magic button.</summary>
+        private static void FollowHint(Jalbelio.BoardV2.Hint.Hint hint)
+        {
+            Assert.NotNull(hint);
+            if (hint.type == HintPowerUp.HintType.CardMove)
+                Player.UiInspector.Tap(GameKlondikeBase.Instance.GetBoardView(Board()).GetCardView(hint.cards[0]).gameObject);
+            else if (hint.type == HintPowerUp.HintType.DrawCard || hint.type == HintPowerUp.HintType.ResetDeck)
+                TapDrawPile();
+            else
+                Player.UiInspector.Tap(Player.UiInspector.Find(MenuBar + "board_magic_button/MagicButton"));
+            Engine.Run(1f);
+        }
+
         [Fact]
         public void ARoundPlayedUntilTheBoardIsClearedEndsAndAddsTheNextFloor()
         {
             PlayerStorageTowerBase storage = StartRound();
             int round = storage.RoundCurrent;
             var board = Board();
-            // The player follows the game's hints (a card, a draw or the magic) until the round
-            // ends; once no card is face down the auto-win plays the rest.
-            for (int i = 0; i < 600 && GameKlondikeBase.Instance.GetUserBoard() == board && !board.managers.autoWin.isRunning; i++)
-            {
-                var hint = board.managers.hintManager.strategy.GetAvailableHint();
-                Assert.NotNull(hint);
-                if (hint.type == HintPowerUp.HintType.CardMove)
-                    Player.UiInspector.Tap(GameKlondikeBase.Instance.GetBoardView(board).GetCardView(hint.cards[0]).gameObject);
-                else if (hint.type == HintPowerUp.HintType.DrawCard || hint.type == HintPowerUp.HintType.ResetDeck)
-                    Player.UiInspector.Tap(GameKlondikeBase.Instance.GetBoardView(board).GetPileView(board.boardController.boardState.GetPile(Pile.Type.DeckDraw)).gameObject);
-                else
-                    Player.UiInspector.Tap(Player.UiInspector.Find(MenuBar + "board_magic_button/MagicButton"));
-                Engine.Run(1f);
-            }
+            // Once no card is face down the auto-win plays the rest.
+            for (int i = 0; i < 600 && !board.managers.autoWin.isRunning; i++)
+                FollowHint(board.managers.hintManager.strategy.GetAvailableHint());
 
             Assert.True(Engine.RunUntil(() => storage.RoundCurrent == round + 1, 60f));
             Assert.Equal(52, board.managers.playerGameData.CardsSent);
             Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f));
+        }
+
+        [Fact]
+        public void ACardDraggedOntoTheTopCardOfALongPileIsDropped()
+        {
+            StartRound();
+            var board = Board();
+            var hint = board.managers.hintManager.strategy.GetAvailableHint();
+            // The game is played by its hints until one lays a card on a pile of nine face-up cards.
+            for (int i = 0; i < 600 && !(hint.type == HintPowerUp.HintType.CardMove && hint.destination.type == Pile.Type.Tableau && hint.destination.Count - hint.destination.ValidFaceDownCount >= 9); i++)
+            {
+                FollowHint(hint);
+                hint = board.managers.hintManager.strategy.GetAvailableHint();
+            }
+            Card card = hint.cards[0];
+            Pile pile = hint.destination;
+            var view = GameKlondikeBase.Instance.GetBoardView(board);
+
+            Player.UiInspector.Drag(view.GetCardView(card).gameObject, view.GetCardView(pile.GetLastCard()).gameObject);
+            Engine.Run(1f);
+
+            Assert.Same(pile, board.boardController.boardState.GetPileForCard(card));
         }
 
         [Fact]
