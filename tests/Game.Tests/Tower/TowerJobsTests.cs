@@ -303,6 +303,27 @@ namespace Game.Tests.Tower
         }
 
         [Fact]
+        public void ATapOnABoxOnTheTowerShowsTheAchievementThatFurnishesItsSlot()
+        {
+            StartRound();
+            var board = WinRound();
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f));
+            Engine.Run(5f);
+            // The next floor's slots whose items are still locked hold boxes.
+            TowerItem box = BuiltFloors().Single(f => f.floorNumber == 2).GetComponentsInChildren<TowerItem>().First(i => i.isUnboxingContainer);
+
+            Player.UiInspector.Tap(box.gameObject);
+            Engine.Run(0.5f);
+
+            // Slot a2 takes the default clock, which floor 4 unlocks.
+            TowerItemPopup popup = UnityEngine.Object.FindObjectOfType<TowerItemPopup>();
+            Assert.Equal("a2", box.transform.parent.parent.name);
+            Assert.Equal("popup_boxes_container", popup.name);
+            Assert.Equal("Floor reached", popup.nameText.text);
+            Assert.Equal("2 / 4", popup.progressText.text);
+        }
+
+        [Fact]
         public void TheMenuBarsMenuButtonOpensTheMenuAndItsSettings()
         {
             StartRound();
