@@ -392,6 +392,23 @@ namespace Game.Tests.Tower
         }
 
         [Fact]
+        public void TheNewGameShopTellsWhereAGiveUpLeavesTheRun()
+        {
+            PlayerStorageTowerBase storage = StartRound();
+            storage.RoundCurrent = 7;
+            storage.ScoreMultiplier = 5;
+            Player.UiInspector.Tap(Player.UiInspector.Find(MenuBar + "NewGameButton"));
+            Engine.Run(2f);
+
+            // The default score settings halve the floor, divide the multiplier by one and start
+            // the score again from zero.
+            TowerGiveUpInfo info = UnityEngine.Object.FindObjectOfType<TowerGiveUpInfo>();
+            Assert.Equal("Floor 3", info.floorAfterGiveUp.text);
+            Assert.Equal("Score: 0", info.scoreAfterGiveUp.text);
+            Assert.Equal("Multiplier: 5", info.multiplierAfterGiveUp.text);
+        }
+
+        [Fact]
         public void GivingUpThroughTheNewGameShopEndsTheRun()
         {
             PlayerStorageTowerBase storage = StartRound();
