@@ -335,6 +335,22 @@ namespace Game.Tests.Tower
         }
 
         [Fact]
+        public void TheMenusSendUsFeedbackOpensItsModalWhichTheCloseButtonCloses()
+        {
+            StartRound();
+            Player.UiInspector.Tap(Player.UiInspector.Find(MenuBar + "slot_menubar_menu_button/MenuModalButton"));
+            Engine.Run(2f);
+            Player.UiInspector.Tap(Player.UiInspector.Find("MHNavManager/CanvasModal/extended_menu_slot/modal_base(Clone)/Content/MenuModal(Clone)/SendUsFeedback"));
+            Engine.Run(2f);
+            const string Modal = "MHNavManager/CanvasModal/send_us_feedback_slot/modal_base(Clone)/";
+            Assert.NotNull(Player.UiInspector.Find(Modal + "Content/SendUsFeedbackModal(Clone)"));
+
+            Player.UiInspector.Tap(Player.UiInspector.Find(Modal + "CloseModalButton"));
+            Engine.Run(2f);
+            Assert.Null(Player.UiInspector.Find(Modal + "Content/SendUsFeedbackModal(Clone)"));
+        }
+
+        [Fact]
         public void TheRunsStatsAreKeptAndSyncedAndTheTowerComesBackFurnished()
         {
             PlayerStorageTowerBase storage = StartRound();
