@@ -351,6 +351,20 @@ namespace Game.Tests.Tower
         }
 
         [Fact]
+        public void TheMenusLeaderboardIsTitledAndExplainedAsTheDailyBoard()
+        {
+            StartRound();
+            Player.UiInspector.Tap(Player.UiInspector.Find(MenuBar + "slot_menubar_menu_button/MenuModalButton"));
+            Engine.Run(2f);
+            Player.UiInspector.Tap(Player.UiInspector.Find("MHNavManager/CanvasModal/extended_menu_slot/modal_base(Clone)/Content/MenuModal(Clone)/Leaderboard"));
+            const string Modal = "MHNavManager/CanvasModal/modal_slot/modal_base(Clone)/Content/Modal(Clone)/";
+            Assert.True(Engine.RunUntil(() => Player.UiInspector.Find(Modal + "Ranks/Ranks/Info/leaderboard_info/Text") != null, 10f));
+
+            Assert.Equal("Daily leaderboard", Player.UiInspector.Find(Modal + "Title").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.StartsWith("Climb the tower today", Player.UiInspector.Find(Modal + "Ranks/Ranks/Info/leaderboard_info/Text").GetComponent<UnityEngine.UI.Text>().text);
+        }
+
+        [Fact]
         public void TheRunsStatsAreKeptAndSyncedAndTheTowerComesBackFurnished()
         {
             PlayerStorageTowerBase storage = StartRound();
