@@ -104,6 +104,7 @@ namespace GameServer
             lock (gate) events.Add(JsonNode.Parse(json).AsObject());
         }
 
+        /// <summary>A split test the operators run; a server with a folder keeps them in its state file's "split_tests".</summary>
         public void AddSplitTest(string slug, params Dictionary<string, string>[] versions)
         {
             lock (gate) splitTests.Add((slug, versions.ToList()));
@@ -319,6 +320,11 @@ namespace GameServer
             {
                 ["latest_app_version"] = latestAppVersion,
                 ["events"] = new JsonArray(events.Select(e => e.DeepClone()).ToArray()),
+                ["split_tests"] = new JsonArray(splitTests.Select(t => (JsonNode)new JsonObject
+                {
+                    ["slug"] = t.slug,
+                    ["versions"] = new JsonArray(t.versions.Select(v => (JsonNode)new JsonObject(v.Select(r => KeyValuePair.Create(r.Key, (JsonNode)r.Value)))).ToArray())
+                }).ToArray()),
                 ["quests"] = SaveQuests(),
                 ["users"] = new JsonArray(users.Select(u => (JsonNode)new JsonObject
                 {
@@ -348,6 +354,8 @@ namespace GameServer
             latestAppVersion = (string)state["latest_app_version"] ?? "";
             if (state["quests"] != null) LoadQuests(state["quests"].AsObject());
             if (state["events"] != null) events.AddRange(state["events"].AsArray().Select(e => e.DeepClone().AsObject()));
+            if (state["split_tests"] != null) splitTests.AddRange(state["split_tests"].AsArray().Select(t => ((string)t["slug"],
+                t["versions"].AsArray().Select(v => v.AsObject().ToDictionary(r => r.Key, r => (string)r.Value)).ToList())));
             foreach (var u in state["users"].AsArray())
             {
                 var user = new User { CilId = (string)u["cilId"], Btoken = (string)u["btoken"], CreatedAt = (long)u["created_at"] };

@@ -408,9 +408,10 @@ namespace Game.Tests.Tower
         [Fact]
         public void TheMagnetSendsThePlayableCardsToTheFoundationsByItself()
         {
+            // The magnet is a remote setting, off in the build's bundle: the operators' split test
+            // turns it on.
+            ServerHost.Current.AddSplitTest("magnet", new System.Collections.Generic.Dictionary<string, string> { ["magnetmhmodule_has_magnet_setting"] = "true" });
             Boot("tower");
-            // The magnet is a remote setting, off in the build's bundle.
-            MHModuleBundle.GetBuildBundle().Modules.OfType<MagnetMHModule>().Single().has_magnet_setting.OverwriteValue("true");
             Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
             var state = Board().boardController.boardState;
             int sent = state.GetFoundations().Sum(f => f.Count);
