@@ -324,6 +324,30 @@ namespace Game.Tests.Tower
         }
 
         [Fact]
+        public void TheRoundOfTheFourthFloorStartsWithoutError()
+        {
+            PlayerStorageTowerBase storage = StartRound();
+            storage.RoundCurrent = 3;
+            var errors = new System.Collections.Generic.List<string>();
+            Application.LogCallback atLog = (text, stack, type) => { if (type == LogType.Exception) errors.Add(text); };
+            Application.logMessageReceived += atLog;
+            try
+            {
+                var board = WinRound();
+                Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f));
+            }
+            finally
+            {
+                Application.logMessageReceived -= atLog;
+            }
+
+            // The Tower's own AI level rules: the CHA1 tournament's per-round modifier (rounds 1 to
+            // 3 only) takes no part.
+            Assert.Equal(4, storage.RoundCurrent);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
         public void TheMenuBarsMenuButtonOpensTheMenuAndItsSettings()
         {
             StartRound();
