@@ -240,7 +240,7 @@ namespace Game.Tests.Tower
             TowerFloorVM floor = BuiltFloors().Single(f => f.floorNumber == round + 1);
             Assert.StartsWith("layout_", floor.blueprintLayout.Slug);
             // The floor of the unlocked item's collection, its slots filled with boxes.
-            Assert.Equal("DefaultCollection", floor.blueprintCollection.Slug);
+            Assert.Equal("ClassicCollection", floor.blueprintCollection.Slug);
             Assert.Contains(floor.GetComponentsInChildren<TowerItem>(), i => i.isUnboxingContainer);
             // The floor reached unlocks the achievement's item (AchievementCollection: floor 2,
             // default_chair); the next round is dealt after the elevator and the new item is
@@ -386,6 +386,33 @@ namespace Game.Tests.Tower
 
             Assert.Equal("Daily leaderboard", Player.UiInspector.Find(Modal + "Title").GetComponent<UnityEngine.UI.Text>().text);
             Assert.StartsWith("Climb the tower today", Player.UiInspector.Find(Modal + "Ranks/Ranks/Info/leaderboard_info/Text").GetComponent<UnityEngine.UI.Text>().text);
+        }
+
+        [Fact]
+        public void TheCollectionShowsTheItemAnAchievementUnlockedAndNoOther()
+        {
+            StartRound();
+            var board = WinRound();
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f));
+            var errors = new System.Collections.Generic.List<string>();
+            Application.LogCallback atLog = (text, stack, type) => { if (type == LogType.Error) errors.Add(text); };
+            Application.logMessageReceived += atLog;
+            try
+            {
+                Player.UiInspector.Tap(Player.UiInspector.Find(MenuBar + "slot_menubar_menu_button/MenuModalButton"));
+                Engine.Run(2f);
+                Player.UiInspector.Tap(Player.UiInspector.Find("MHNavManager/CanvasModal/extended_menu_slot/modal_base(Clone)/Content/MenuModal(Clone)/CollectionButton/CollectionButton"));
+                Engine.Run(3f);
+            }
+            finally
+            {
+                Application.logMessageReceived -= atLog;
+            }
+
+            // Floor 2 unlocked the default chair: its achievement's cell holds the chair alone.
+            AchievementCell cell = UnityEngine.Object.FindObjectsOfType<AchievementCell>().Single(c => c.itemHolder.GetComponentInChildren<TowerItem>()?.itemId == "default_chair");
+            Assert.Single(cell.itemHolder.GetComponentsInChildren<TowerItem>());
+            Assert.Empty(errors);
         }
 
         [Fact]
