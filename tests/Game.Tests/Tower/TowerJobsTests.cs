@@ -240,7 +240,7 @@ namespace Game.Tests.Tower
             TowerFloorVM floor = BuiltFloors().Single(f => f.floorNumber == round + 1);
             Assert.StartsWith("layout_", floor.blueprintLayout.Slug);
             // The floor of the unlocked item's collection, its slots filled with boxes.
-            Assert.Equal("DefaultCollection", floor.blueprintCollection.Slug);
+            Assert.Equal("ClassicCollection", floor.blueprintCollection.Slug);
             Assert.Contains(floor.GetComponentsInChildren<TowerItem>(), i => i.isUnboxingContainer);
             // The floor reached unlocks the achievement's item (AchievementCollection: floor 2,
             // default_chair); the next round is dealt after the elevator and the new item is
@@ -252,6 +252,101 @@ namespace Game.Tests.Tower
             Assert.True(Engine.RunUntil(() => floor.GetComponentsInChildren<TowerItem>().Any(i => i.itemId == "default_chair"), 10f), "unboxing");
         }
 
+        /// <summary>The player follows the game's hint: taps its card, the draw pile or the magic button.</summary>
+        private static void FollowHint(Jalbelio.BoardV2.Hint.Hint hint)
+        {
+            Assert.NotNull(hint);
+            if (hint.type == HintPowerUp.HintType.CardMove)
+                Player.UiInspector.Tap(GameKlondikeBase.Instance.GetBoardView(Board()).GetCardView(hint.cards[0]).gameObject);
+            else if (hint.type == HintPowerUp.HintType.DrawCard || hint.type == HintPowerUp.HintType.ResetDeck)
+                TapDrawPile();
+            else
+                Player.UiInspector.Tap(Player.UiInspector.Find(MenuBar + "board_magic_button/MagicButton"));
+            Engine.Run(1f);
+        }
+
+        [Fact]
+        public void ARoundPlayedUntilTheBoardIsClearedEndsAndAddsTheNextFloor()
+        {
+            PlayerStorageTowerBase storage = StartRound();
+            int round = storage.RoundCurrent;
+            var board = Board();
+            // Once no card is face down the auto-win plays the rest.
+            for (int i = 0; i < 600 && !board.managers.autoWin.isRunning; i++)
+                FollowHint(board.managers.hintManager.strategy.GetAvailableHint());
+
+            Assert.True(Engine.RunUntil(() => storage.RoundCurrent == round + 1, 60f));
+            Assert.Equal(52, board.managers.playerGameData.CardsSent);
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f));
+        }
+
+        [Fact]
+        public void ACardDraggedOntoTheTopCardOfALongPileIsDropped()
+        {
+            StartRound();
+            var board = Board();
+            var hint = board.managers.hintManager.strategy.GetAvailableHint();
+            // The game is played by its hints until one lays a card on a pile of nine face-up cards.
+            for (int i = 0; i < 600 && !(hint.type == HintPowerUp.HintType.CardMove && hint.destination.type == Pile.Type.Tableau && hint.destination.Count - hint.destination.ValidFaceDownCount >= 9); i++)
+            {
+                FollowHint(hint);
+                hint = board.managers.hintManager.strategy.GetAvailableHint();
+            }
+            Card card = hint.cards[0];
+            Pile pile = hint.destination;
+            var view = GameKlondikeBase.Instance.GetBoardView(board);
+
+            Player.UiInspector.Drag(view.GetCardView(card).gameObject, view.GetCardView(pile.GetLastCard()).gameObject);
+            Engine.Run(1f);
+
+            Assert.Same(pile, board.boardController.boardState.GetPileForCard(card));
+        }
+
+        [Fact]
+        public void ATapOnABoxOnTheTowerShowsTheAchievementThatFurnishesItsSlot()
+        {
+            StartRound();
+            var board = WinRound();
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f));
+            Engine.Run(5f);
+            // The next floor's slots whose items are still locked hold boxes.
+            TowerItem box = BuiltFloors().Single(f => f.floorNumber == 2).GetComponentsInChildren<TowerItem>().First(i => i.isUnboxingContainer);
+
+            Player.UiInspector.Tap(box.gameObject);
+            Engine.Run(0.5f);
+
+            // Slot a2 takes the default clock, which floor 4 unlocks.
+            TowerItemPopup popup = UnityEngine.Object.FindObjectOfType<TowerItemPopup>();
+            Assert.Equal("a2", box.transform.parent.parent.name);
+            Assert.Equal("popup_boxes_container", popup.name);
+            Assert.Equal("Floor reached", popup.nameText.text);
+            Assert.Equal("2 / 4", popup.progressText.text);
+        }
+
+        [Fact]
+        public void TheRoundOfTheFourthFloorStartsWithoutError()
+        {
+            PlayerStorageTowerBase storage = StartRound();
+            storage.RoundCurrent = 3;
+            var errors = new System.Collections.Generic.List<string>();
+            Application.LogCallback atLog = (text, stack, type) => { if (type == LogType.Exception) errors.Add(text); };
+            Application.logMessageReceived += atLog;
+            try
+            {
+                var board = WinRound();
+                Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f));
+            }
+            finally
+            {
+                Application.logMessageReceived -= atLog;
+            }
+
+            // The Tower's own AI level rules: the CHA1 tournament's per-round modifier (rounds 1 to
+            // 3 only) takes no part.
+            Assert.Equal(4, storage.RoundCurrent);
+            Assert.Empty(errors);
+        }
+
         [Fact]
         public void TheMenuBarsMenuButtonOpensTheMenuAndItsSettings()
         {
@@ -261,6 +356,63 @@ namespace Game.Tests.Tower
             Player.UiInspector.Tap(Player.UiInspector.Find("MHNavManager/CanvasModal/extended_menu_slot/modal_base(Clone)/Content/MenuModal(Clone)/Settings"));
             Engine.Run(2f);
             Assert.NotNull(Player.UiInspector.Find("MHNavManager/CanvasModal/extended_settings_slot/modal_base(Clone)/Content/SettingsModal(Clone)/auto_hint_toggle/auto_hint_toggle"));
+        }
+
+        [Fact]
+        public void TheMenusSendUsFeedbackOpensItsModalWhichTheCloseButtonCloses()
+        {
+            StartRound();
+            Player.UiInspector.Tap(Player.UiInspector.Find(MenuBar + "slot_menubar_menu_button/MenuModalButton"));
+            Engine.Run(2f);
+            Player.UiInspector.Tap(Player.UiInspector.Find("MHNavManager/CanvasModal/extended_menu_slot/modal_base(Clone)/Content/MenuModal(Clone)/SendUsFeedback"));
+            Engine.Run(2f);
+            const string Modal = "MHNavManager/CanvasModal/send_us_feedback_slot/modal_base(Clone)/";
+            Assert.NotNull(Player.UiInspector.Find(Modal + "Content/SendUsFeedbackModal(Clone)"));
+
+            Player.UiInspector.Tap(Player.UiInspector.Find(Modal + "CloseModalButton"));
+            Engine.Run(2f);
+            Assert.Null(Player.UiInspector.Find(Modal + "Content/SendUsFeedbackModal(Clone)"));
+        }
+
+        [Fact]
+        public void TheMenusLeaderboardIsTitledAndExplainedAsTheDailyBoard()
+        {
+            StartRound();
+            Player.UiInspector.Tap(Player.UiInspector.Find(MenuBar + "slot_menubar_menu_button/MenuModalButton"));
+            Engine.Run(2f);
+            Player.UiInspector.Tap(Player.UiInspector.Find("MHNavManager/CanvasModal/extended_menu_slot/modal_base(Clone)/Content/MenuModal(Clone)/Leaderboard"));
+            const string Modal = "MHNavManager/CanvasModal/modal_slot/modal_base(Clone)/Content/Modal(Clone)/";
+            Assert.True(Engine.RunUntil(() => Player.UiInspector.Find(Modal + "Ranks/Ranks/Info/leaderboard_info/Text") != null, 10f));
+
+            Assert.Equal("Daily leaderboard", Player.UiInspector.Find(Modal + "Title").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.StartsWith("Climb the tower today", Player.UiInspector.Find(Modal + "Ranks/Ranks/Info/leaderboard_info/Text").GetComponent<UnityEngine.UI.Text>().text);
+        }
+
+        [Fact]
+        public void TheCollectionShowsTheItemAnAchievementUnlockedAndNoOther()
+        {
+            StartRound();
+            var board = WinRound();
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f));
+            var errors = new System.Collections.Generic.List<string>();
+            Application.LogCallback atLog = (text, stack, type) => { if (type == LogType.Error) errors.Add(text); };
+            Application.logMessageReceived += atLog;
+            try
+            {
+                Player.UiInspector.Tap(Player.UiInspector.Find(MenuBar + "slot_menubar_menu_button/MenuModalButton"));
+                Engine.Run(2f);
+                Player.UiInspector.Tap(Player.UiInspector.Find("MHNavManager/CanvasModal/extended_menu_slot/modal_base(Clone)/Content/MenuModal(Clone)/CollectionButton/CollectionButton"));
+                Engine.Run(3f);
+            }
+            finally
+            {
+                Application.logMessageReceived -= atLog;
+            }
+
+            // Floor 2 unlocked the default chair: its achievement's cell holds the chair alone.
+            AchievementCell cell = UnityEngine.Object.FindObjectsOfType<AchievementCell>().Single(c => c.itemHolder.GetComponentInChildren<TowerItem>()?.itemId == "default_chair");
+            Assert.Single(cell.itemHolder.GetComponentsInChildren<TowerItem>());
+            Assert.Empty(errors);
         }
 
         [Fact]
@@ -307,9 +459,10 @@ namespace Game.Tests.Tower
         [Fact]
         public void TheMagnetSendsThePlayableCardsToTheFoundationsByItself()
         {
+            // The magnet is a remote setting, off in the build's bundle: the operators' split test
+            // turns it on.
+            ServerHost.Current.AddSplitTest("magnet", new System.Collections.Generic.Dictionary<string, string> { ["magnetmhmodule_has_magnet_setting"] = "true" });
             Boot("tower");
-            // The magnet is a remote setting, off in the build's bundle.
-            MHModuleBundle.GetBuildBundle().Modules.OfType<MagnetMHModule>().Single().has_magnet_setting.OverwriteValue("true");
             Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
             var state = Board().boardController.boardState;
             int sent = state.GetFoundations().Sum(f => f.Count);
@@ -318,6 +471,23 @@ namespace Game.Tests.Tower
             // Whatever the draws turn up, no card a foundation takes is left for the player.
             Assert.Equal((null, null), FoundationMove(24));
             Assert.True(state.GetFoundations().Sum(f => f.Count) > sent);
+        }
+
+        [Fact]
+        public void TheNewGameShopTellsWhereAGiveUpLeavesTheRun()
+        {
+            PlayerStorageTowerBase storage = StartRound();
+            storage.RoundCurrent = 7;
+            storage.ScoreMultiplier = 5;
+            Player.UiInspector.Tap(Player.UiInspector.Find(MenuBar + "NewGameButton"));
+            Engine.Run(2f);
+
+            // The default score settings halve the floor, divide the multiplier by one and start
+            // the score again from zero.
+            TowerGiveUpInfo info = UnityEngine.Object.FindObjectOfType<TowerGiveUpInfo>();
+            Assert.Equal("Floor 3", info.floorAfterGiveUp.text);
+            Assert.Equal("Score: 0", info.scoreAfterGiveUp.text);
+            Assert.Equal("Multiplier: 5", info.multiplierAfterGiveUp.text);
         }
 
         [Fact]
