@@ -73,22 +73,20 @@ namespace Game.Tests.CHA1
         }
 
         /// <summary>
-        /// Ends the current round as the round does: each player's cards sent to the foundations
-        /// (one point each) make the score, unless the local player's score is given.
+        /// Ends the current round as the round does (BeforeStopGame, StopGame, TheGameHasFinished
+        /// with the players' boards). A given card count stands for the cards that player sent to
+        /// the foundations (one point each, unless the local player's score is given); without
+        /// one, the board keeps what was played.
         /// </summary>
-        private static void EndRound(PlayerMatch match, int localCards, int opponentCards, int localScore = -1)
+        private static void EndRound(PlayerMatch match, int localCards = -1, int opponentCards = -1, int localScore = -1)
         {
             foreach (var player in match.GetPlayerList())
             {
-                if (player.gameData == null) player.gameData = new PlayerGameData(player);
                 int cards = player.isLocalPlayer ? localCards : opponentCards;
-                player.gameData.trackPoints.Clear();
-                for (int i = 0; i < cards; i++) player.gameData.trackPoints[new Card()] = 1;
-                player.gameData.CardsSent = cards;
-                player.gameData.SetPlayerScore(player.isLocalPlayer && localScore >= 0 ? localScore : cards);
+                if (cards < 0) continue;
                 var board = GameKlondikeBase.Instance.GetPlayerBoard(player).managers.playerGameData;
                 board.CardsSent = cards;
-                board.Score = player.gameData.GetPlayerScore();
+                board.Score = player.isLocalPlayer && localScore >= 0 ? localScore : cards;
             }
             var result = new Jalbelio.BoardV2.EndGameResultBoardV2(match.GetPlayerList());
             EventBus.Instance.Publish(new GameChannel.BeforeStopGame(result));
@@ -122,13 +120,26 @@ namespace Game.Tests.CHA1
             Assert.True(WaitFor("StartRibbon"));
             Assert.Contains(Player.UiInspector.Describe(), row => row.EndsWith("/StartRibbon(Clone)/OpponentAvatar/Avatar " + opponent.GetFirstName()));
             Engine.Run(5f);
-            EndRound(practice.GetPracticeMatch(), 12, 7);
+            // Two magics send two cards to the player's foundations.
+            Tap("Buttons/MagicButton");
+            Engine.Run(3f);
+            Tap("Buttons/MagicButton");
+            Engine.Run(3f);
+            var user = GameKlondikeBase.Instance.GetUserBoard().managers.playerGameData;
+            var other = GameKlondikeBase.Instance.GetPlayerBoard(opponent).managers.playerGameData;
+            Assert.Equal(2, user.CardsSent);
+            EndRound(practice.GetPracticeMatch());
 
+            // The results count up to the boards' figures.
             Assert.True(WaitFor("GameResults"));
-            Assert.True(Engine.RunUntil(() => Text("UserTotalScore") == "12", 10f));
-            Assert.Equal("7", Text("OpponentTotalScore"));
+            Assert.True(Engine.RunUntil(() => Text("UserKingsBonus") == "0", 10f));
+            Assert.Equal(new[] { user.Score.ToString(), "2", user.CardsSentFirst.ToString() }, new[] { Text("UserTotalScore"), Text("UserCardsSent"), Text("UserSentFirst") });
+            Assert.Equal(other.Score.ToString(), Text("OpponentTotalScore"));
             Assert.Equal(opponent.GetFirstName(), Text("OpponentName"));
+            Assert.Equal("Round results", Text("Ribbon(Clone)/BackgroundGameResultWin/TitleText") ?? Text("Ribbon(Clone)/BackgroundGameResultLose/TitleText"));
             Assert.True(WaitFor("AfterPractice"));
+            Engine.Step();
+            Assert.Equal("Practice done! Now play your first tournament.", Text("AfterPractice(Clone)/Panel/MainText"));
         }
 
         [Fact]
