@@ -47,14 +47,15 @@ namespace UnityEngine.StandIn
             {
                 var path = name.TrimStart('/');
                 var first = path.Split('/')[0];
-                foreach (var r in roots.ToArray())
+                // As in Unity, a path without the leading '/' may start below a root.
+                foreach (var r in name.StartsWith("/") ? roots.ToArray() : AllGameObjects(false).ToArray())
                 {
                     if (r.isDestroyed || !r.activeInHierarchy || r.name != first) continue;
                     var rest = path.Substring(first.Length).TrimStart('/');
                     var t = rest.Length == 0 ? r.transform : r.transform.Find(rest);
                     if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
                 }
-                if (name.StartsWith("/")) return null;
+                return null;
             }
             return AllGameObjects(false).FirstOrDefault(g => g.name == name);
         }

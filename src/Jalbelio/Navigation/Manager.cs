@@ -33,6 +33,7 @@ namespace Jalbelio.Navigation
         private Dictionary<string, Node> nodes = new Dictionary<string, Node>();
         private NavStack navStack;
         private int openedCount;
+        private bool cleaningUp;
         private IEventBus eventBus = EventBus.Instance;
 
         public Manager(IScreenFlow flow)
@@ -286,8 +287,22 @@ namespace Jalbelio.Navigation
         /// </summary>
         private void CleanupAndResume(object rootArgs, bool always = false)
         {
+            // A screen closed while a closed one is detached (a modal acting in its AtModalDetach)
+            // is popped by the cleanup already running, which then resumes the new top.
+            if (cleaningUp)
+            {
+                return;
+            }
             NavObject before = navStack.Last();
-            navStack.CleanupClosedScreens(nodes, null);
+            cleaningUp = true;
+            try
+            {
+                navStack.CleanupClosedScreens(nodes, null);
+            }
+            finally
+            {
+                cleaningUp = false;
+            }
             NavObject top = navStack.Last();
             PublishDebugStack();
             if (top == null || (top == before && !always))

@@ -268,13 +268,30 @@ namespace Game.Tests.CHA1
         }
 
         [Fact]
-        public void MainMenuSettingsButtonOpensTheSettings()
+        public void MainMenuSettingsButtonOpensTheSettingsWhoseExtrasAndPlayDoAsTheMenus()
         {
             AsReturningPlayer();
             opened.Clear();
             Tap("slot_settings_button/SettingsButton/Button");
             Assert.True(WaitFor("SettingsModal", 5f));
             Assert.Equal(new[] { "SettingsScreen" }, opened);
+
+            // Extras and Play do what the main menu's buttons do: the shop, then a tournament.
+            Tap("SettingsModal(Clone)/Panel/Extras");
+            Assert.True(WaitFor("DefaultMagicShop", 5f));
+            Engine.Run(1f);
+            Tap("modal_shop/modal_base(Clone)/CloseModalButton");
+            Assert.True(Engine.RunUntil(() => !Shows("DefaultMagicShop"), 5f));
+            Tap("slot_settings_button/SettingsButton/Button");
+            Assert.True(WaitFor("SettingsModal", 5f));
+            opened.Clear();
+            Tap("SettingsModal(Clone)/Panel/Play");
+            Assert.True(WaitFor("QuestsV2Modal", 5f));
+            Engine.Run(1f);
+            Assert.Equal(new[] { "QuestsScreen" }, opened);
+            Tap("QuestsV2Modal(Clone)/CloseButton");
+            Assert.True(Engine.RunUntil(() => opened.Contains("TournamentRoundScreen"), 20f));
+            Assert.Equal(new[] { "QuestsScreen", "TournamentStartScreen", "TournamentTreeScreen", "TournamentRoundScreen" }, opened.Take(4));
         }
 
         [Fact]
@@ -369,12 +386,20 @@ namespace Game.Tests.CHA1
         }
 
         [Fact]
-        public void LeavingARoundThroughTheQuitScreenForfeitsIt()
+        public void ContinueOnTheQuitScreenGoesOnWithTheRoundAndQuitForfeitsIt()
         {
             var tournament = StartTournament();
             Assert.True(Engine.RunUntil(() => opened.Last() == "GameStartScreen", 20f));
             Engine.Run(5f);
             opened.Clear();
+            // Continue closes the quit screen and the round goes on.
+            Tap("game_modal/modal_base(Clone)/CloseModalButton");
+            Assert.True(WaitFor("QuitScreenModal", 5f));
+            Engine.Step();
+            Assert.Equal("Leave the tournament? You will lose this round.", Text("RibbonBackground/TournamentText"));
+            Tap("/ContinueButton");
+            Assert.True(Engine.RunUntil(() => !Shows("QuitScreenModal"), 5f));
+            Assert.True(Tournaments().IsTournamentStarted());
             Tap("game_modal/modal_base(Clone)/CloseModalButton");
             Assert.True(WaitFor("QuitScreenModal", 5f));
             Tap("/QuitButton");

@@ -143,7 +143,7 @@ namespace Game.Tests.CrossPromo
             Assert.True(Engine.RunUntil(() => manager != null && MHCrossPromo.GetInstance().bannerManager.finishedLoading, 20f));
             EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.Open(new AlraVex.DrabeLia.MagicShopMetaScreen()));
             Engine.Run(2f);
-            Player.UiInspector.Tap(Player.UiInspector.Find("MHNavManager/CanvasModal/modal_shop/modal_base(Clone)/CloseModalButton"));
+            Player.UiInspector.Tap(Player.UiInspector.Find("NavigationStarter/MHNavManager/CanvasModal/modal_shop/modal_base(Clone)/CloseModalButton"));
             Assert.True(Engine.RunUntil(() => logged.Contains("view shop"), 10f));
         }
 

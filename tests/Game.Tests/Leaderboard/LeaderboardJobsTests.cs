@@ -122,7 +122,7 @@ namespace Game.Tests.Leaderboard
 
             EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.Open(new DrabeLia.LeaderboardTournamentScreen(Jalbelio.Navigation.Manager.ScreenType.Modal, true)));
             Engine.Run(1f);
-            const string rows = "MHNavManager/CanvasModal/modal_slot/modal_base(Clone)/Content/LeaderboardModal(Clone)/Ranks/leaderboard_ranks_win/ElementsTopFour/leaderboard_elemets_top_four/";
+            const string rows = "NavigationStarter/MHNavManager/CanvasModal/modal_slot/modal_base(Clone)/Content/LeaderboardModal(Clone)/Ranks/leaderboard_ranks_win/ElementsTopFour/leaderboard_elemets_top_four/";
             Func<string, string> text = path => UiInspector.Find(rows + path).GetComponent<UnityEngine.UI.Text>().text;
             Assert.Equal("1", text("Row1/rank_row/Rank"));
             Assert.Equal("1,000", text("Row1/rank_row/ScoreRight"));
@@ -153,7 +153,7 @@ namespace Game.Tests.Leaderboard
             // before the leaderboard (the main menu's leaderboard button).
             Engine.Run(5f);
             ServerHost.Current.AdvanceClock(TimeSpan.FromDays(7));
-            const string modal = "MHNavManager/CanvasModal/modal_slot/modal_base(Clone)/Content/LeaderboardRewardPrefabFirstPlace(Clone)";
+            const string modal = "NavigationStarter/MHNavManager/CanvasModal/modal_slot/modal_base(Clone)/Content/LeaderboardRewardPrefabFirstPlace(Clone)";
             Func<bool> reset = () =>
             {
                 ranks = null;

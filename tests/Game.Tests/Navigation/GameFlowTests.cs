@@ -94,7 +94,7 @@ namespace Game.Tests.Navigation
 
             // The quit menu, which the back key opens from the main menu, over the flow's screens.
             EventBus.Instance.Publish(new NavigationChannel.Open(new DrabeLia.QuitMenuScreen(Manager.ScreenType.Modal)));
-            string continuePath = "MHNavManager/CanvasModal/quit_menu/modal_base(Clone)/Content/QuitMenuModal(Clone)/Panel/ContinueButton";
+            string continuePath = "NavigationStarter/MHNavManager/CanvasModal/quit_menu/modal_base(Clone)/Content/QuitMenuModal(Clone)/Panel/ContinueButton";
             Assert.Contains(continuePath + " [button]", Player.UiInspector.Describe());
             Player.UiInspector.Tap(Player.UiInspector.Find(continuePath));
             Engine.Step();

@@ -58,7 +58,7 @@ namespace Game.Tests.Store
             return root.GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
         }
 
-        const string Shop = "MHNavManager/CanvasModal/modal_shop/modal_base(Clone)/Content/DefaultMagicShop(Clone)/";
+        const string Shop = "NavigationStarter/MHNavManager/CanvasModal/modal_shop/modal_base(Clone)/Content/DefaultMagicShop(Clone)/";
         const string Products = Shop + "ProductsSlot/ShopProductsListViewPrefab/";
 
         static void OpenShop()
@@ -91,7 +91,7 @@ namespace Game.Tests.Store
             EventBus.Instance.Publish(new CurrenciesChannel.UpdateCurrencyQuantity<Currency.Magic>(-5, CurrencyUpdateSource.InGame));
             EventBus.Instance.Publish(new NavigationChannel.Open(new DrabeLia.MagicShopMetaScreen()));
             Engine.Run(1f);
-            var modal = "MHNavManager/CanvasModal/modal_shop/modal_base(Clone)/";
+            var modal = "NavigationStarter/MHNavManager/CanvasModal/modal_shop/modal_base(Clone)/";
             Assert.Equal("$0.99", Text(modal + "Content/WelcomePackagePrefab(Clone)/WelcomePackage/BuyBtn/Price"));
             UiInspector.Tap(UiInspector.Find(modal + "CloseModalButton"));
             Engine.Run(2f);
@@ -174,7 +174,7 @@ namespace Game.Tests.Store
 
             UiInspector.Tap(((Component)GameKlondikeBase.Instance).transform.Find("Buttons/MagicButton").gameObject);
             Engine.Run(2f);
-            var slider = "MHNavManager/CanvasModal/modal_convert_during_round/modal_base(Clone)/Content/ConvertDuringRoundModal(Clone)/ConvertSliderSlot/ConversionSlider/";
+            var slider = "NavigationStarter/MHNavManager/CanvasModal/modal_convert_during_round/modal_base(Clone)/Content/ConvertDuringRoundModal(Clone)/ConvertSliderSlot/ConversionSlider/";
             int magic = int.Parse(Text(slider + "Description/Movable/MagicQuantity"));
             UiInspector.Tap(UiInspector.Find(slider + "ConvertButton"));
             Engine.Run(3f);
