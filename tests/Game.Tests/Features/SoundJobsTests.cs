@@ -30,7 +30,8 @@ namespace Game.Tests.Features
             string dataDir = Path.Combine(Path.GetTempPath(), "sound-tests-" + Guid.NewGuid().ToString("N"));
             Assert.True(Boot(dataDir).GetSoundEffectsSetting());
 
-            UnityEngine.Object.FindObjectOfType<VolumeButton>().TurnOff(false);
+            // The player's press on the volume widget.
+            Player.UiInspector.Tap(UnityEngine.Object.FindObjectOfType<VolumeButton>().transform.Find("Toggle/SoundOff").gameObject);
             Engine.Run(2f);
 
             Assert.False(Boot(dataDir).GetSoundEffectsSetting());
