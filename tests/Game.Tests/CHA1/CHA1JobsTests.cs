@@ -353,6 +353,23 @@ namespace Game.Tests.CHA1
         }
     
         [Fact]
+        public void ARoundWonWithAllFourKingsShowsTheFourKingsAnimationBeforeTheResults()
+        {
+            AsReturningPlayer();
+            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.ResetStack(new DrabeLia.TournamentMetaScreen()));
+            Assert.True(Engine.RunUntil(() => opened.Contains("TournamentRoundScreen") && opened.Last() == "GameStartScreen", 20f));
+            Engine.Run(5f);
+            opened.Clear();
+            EndRound(((TournamentModel)Tournaments().GetCurrentTournamentModel()).GetCurrentUserMatch(), 52, 7);
+
+            // The four kings fly out of the foundations into their row, then the results follow.
+            Assert.True(WaitFor("4KingsAnimationModal", 5f));
+            Assert.True(Engine.RunUntil(() => GameObject.Find("ScaleContainer")?.GetComponentsInChildren<Jalbelio.CardAnimations.Card3D>().Count(c => c.value == CardValue.KING) == 4, 10f));
+            Assert.True(Engine.RunUntil(() => opened.Contains("GameResultsScreen"), 20f));
+            Assert.Equal(new[] { "FourKingsAnimationScreen", "GameResultsScreen" }, opened.Take(2));
+        }
+
+        [Fact]
         public void TheTrackedConditionsOfATournamentAdvanceTheirQuests()
         {
             foreach (var condition in new[] { "points_154", "points_154_round_3", "use_magic_win_round", "rematch_won", "win_4k_all_rounds", "tournament_won" })
