@@ -209,8 +209,11 @@ namespace Game.Tests.CHA1
             return balance;
         }
 
-        /// <summary>Loses round 1 of the running tournament and waits for the cooldown screen.</summary>
-        private void LoseRound()
+        /// <summary>
+        /// Loses round 1 of the running tournament and waits for the cooldown screen's slide: the
+        /// diamonds' (Slide2, with the time left) or, with a free-entry ticket, the ticket's.
+        /// </summary>
+        private void LoseRound(string slide = "Slide2")
         {
             var tournament = (TournamentModel)Tournaments().GetCurrentTournamentModel();
             PlayRound(tournament, 5, 12);
@@ -218,18 +221,18 @@ namespace Game.Tests.CHA1
             Assert.True(WaitFor("LeaderboardModal"));
             Tap("StartTournament/PlayButton");
             Assert.True(WaitFor("LeaderboardLose"));
-            Assert.True(Engine.RunUntil(() => !string.IsNullOrEmpty(Text("Slide2/TimeToNext/CooldownText")), 5f));
+            Assert.True(Engine.RunUntil(() => !string.IsNullOrEmpty(Text(slide == "Slide2" ? "Slide2/TimeToNext/CooldownText" : slide + "/balance_twncd/Balance")), 5f));
             Engine.Run(1f);
             Assert.Equal(1, tournament.GetRoundNumber());
             Assert.False(Tournaments().IsTournamentStarted());
         }
 
-        /// <summary>Taps the cooldown screen's start button; true when a new tournament's round opened.</summary>
-        private bool TapStart()
+        /// <summary>Taps the start button of the cooldown screen's slide; true when a new tournament's round opened.</summary>
+        private bool TapStart(string slide = "Slide2")
         {
             var before = Tournaments().GetCurrentTournamentModel();
             opened.Clear();
-            Tap("Slide2/StartButton");
+            Tap(slide + "/StartButton");
             Engine.Run(10f);
             return Tournaments().IsTournamentStarted() && before != Tournaments().GetCurrentTournamentModel() && opened.Contains("TournamentRoundScreen");
         }
@@ -249,6 +252,15 @@ namespace Game.Tests.CHA1
             EventBus.Instance.Publish(new CurrenciesChannel.UpdateCurrencyQuantity<Currency.TournamentWithoutCooldown>(1, CurrencyUpdateSource.QuestsV2));
             EventBus.Instance.Publish(new CurrenciesChannel.UpdateCurrencyQuantity<Currency.Diamonds>(5, CurrencyUpdateSource.Reward));
             Assert.True(TapStart());
+            Assert.Equal(0, Balance<Currency.TournamentWithoutCooldown>());
+            Assert.Equal(diamonds + 5, Balance<Currency.Diamonds>());
+
+            // A ticket held when the round is lost: the cooldown screen shows its slide, whose
+            // button spends it.
+            EventBus.Instance.Publish(new CurrenciesChannel.UpdateCurrencyQuantity<Currency.TournamentWithoutCooldown>(1, CurrencyUpdateSource.QuestsV2));
+            LoseRound("Slide2TWNCD");
+            Assert.Equal("1 X", Text("Slide2TWNCD/balance_twncd/Balance"));
+            Assert.True(TapStart("Slide2TWNCD"));
             Assert.Equal(0, Balance<Currency.TournamentWithoutCooldown>());
             Assert.Equal(diamonds + 5, Balance<Currency.Diamonds>());
 
