@@ -271,6 +271,29 @@ namespace Game.Tests.CHA1
             Assert.Equal(diamonds, Balance<Currency.Diamonds>());
         }
     
+        [Fact]
+        public void AfterALostTournamentWhoseQuestsChangedTheLeaderboardShowsTheQuestsThenItsPlayButton()
+        {
+            AsReturningPlayer();
+            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.ResetStack(new DrabeLia.TournamentMetaScreen()));
+            Assert.True(Engine.RunUntil(() => opened.Contains("TournamentRoundScreen"), 20f));
+            var tournament = (TournamentModel)Tournaments().GetCurrentTournamentModel();
+            // A won round advances the round winner quest; the next round is lost.
+            PlayRound(tournament, 12, 7);
+            PlayRound(tournament, 5, 12);
+
+            // The quests' slide first: a tap beside it closes it.
+            Func<bool> questsSlide = () => Player.UiInspector.Describe().Any(row => row.Split(' ')[0].EndsWith("/Slide1BackgroundClickHandler"));
+            Assert.True(WaitFor("LeaderboardModal"));
+            Assert.True(Engine.RunUntil(questsSlide, 5f));
+            Engine.Run(1f);
+            Tap("Slide1BackgroundClickHandler");
+            Assert.True(Engine.RunUntil(() => !questsSlide(), 5f));
+            Engine.Run(2f);
+            Tap("StartTournament/PlayButton");
+            Assert.True(WaitFor("LeaderboardLose"));
+        }
+
         /// <summary>A player back after the tutorial: the start flow goes to the main menu.</summary>
         private void AsReturningPlayer()
         {
