@@ -561,6 +561,8 @@ namespace GameServer
                 ["version_payload"] = new JsonObject { ["reset_at"] = (week + 1) * period - Now(), ["version"] = board.Version }
             };
             if (ranked.Count > 0) data["top_player"] = Row(ranked[0], 1, me);
+            // The first place as the landmark boards read it.
+            if (ranked.Count > 0) data["top_landmark"] = Row(ranked[0], 1, me);
             if (board.Last.TryGetValue(me, out var last))
             {
                 data["last_version"] = new JsonObject { ["rank"] = last.rank, ["points"] = last.points, ["reward"] = RankRewards[Math.Min(last.rank, RankRewards.Length) - 1], ["version"] = last.version };

@@ -132,6 +132,25 @@ namespace Game.Tests.Leaderboard
             Assert.Null(UiInspector.Find(rows + "Row1/rank_row/BackgroundMe"));
         }
     
+        [Fact]
+        public void WithNoPointsThisWeekTheLeaderboardShowsItsFirstPlaceInTheNoWinsView()
+        {
+            Submit("other-a", 1000);
+            // The player starts the game again: the ranks it fetches hold the other player only.
+            ranks = null;
+            SceneSetup.Boot("cha1");
+            EventBus.Instance.AddListener<LeaderboardChannel.RankUpdate>(this, e => ranks = e.latest);
+            Assert.True(Engine.RunUntil(() => ranks != null));
+
+            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.Open(new DrabeLia.LeaderboardTournamentScreen(Jalbelio.Navigation.Manager.ScreenType.Modal, true)));
+            Engine.Run(1f);
+            const string noWins = "NavigationStarter/MHNavManager/CanvasModal/modal_slot/modal_base(Clone)/Content/LeaderboardModal(Clone)/Ranks/leaderboard_ranks_win/NoWins/leaderboard_no_wins/";
+            Func<string, string> text = path => UiInspector.Find(noWins + path).GetComponent<UnityEngine.UI.Text>().text;
+            Assert.False(string.IsNullOrEmpty(text("NoWins/Text")));
+            Assert.Equal("1", text("FirstPlace/rank_row/Rank"));
+            Assert.Equal("1,000", text("FirstPlace/rank_row/ScoreRight"));
+        }
+
         static int Magic()
         {
             int quantity = -1;
@@ -161,8 +180,10 @@ namespace Game.Tests.Leaderboard
                 EventBus.Instance.AddListener<LeaderboardChannel.RankUpdate>(this, e => ranks = e.latest);
                 Assert.True(Engine.RunUntil(() => ranks != null));
                 EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.Continue(new DrabeLia.AfterMenuLeaderboardMetaScreen()));
+                // The start flow's screens (the splash) come first.
+                bool shown = Engine.RunUntil(() => UiInspector.Find(modal) != null, 5f);
                 Engine.Run(1f);
-                return UiInspector.Find(modal) != null;
+                return shown;
             };
             Assert.True(reset());
             int before = Magic();
