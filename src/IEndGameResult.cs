@@ -4,7 +4,8 @@
 public enum ResultType
 {
 	Won,
-	Won1K,
+	// The same result: the board reports a plain win as Won, the AI level reads it as Won1K.
+	Won1K = Won,
 	Won4K,
 	WonPoints,
 	Lost,
