@@ -405,6 +405,49 @@ namespace Game.Tests.CHA1
         }
 
         [Fact]
+        public void APlayerOutOfMagicAfterFiveRoundsGetsTheWelcomeGiftThenRateUs()
+        {
+            // A player back after five rounds.
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<StatsManager>>(this, e => e.instance.SetNumPlayedGames(5));
+            AsReturningPlayer();
+            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.ResetStack(new DrabeLia.TournamentMetaScreen()));
+            Assert.True(Engine.RunUntil(() => opened.Contains("TournamentRoundScreen") && opened.Last() == "GameStartScreen", 20f));
+            Engine.Run(5f);
+
+            // Every magic spent: the board's alert icon offers the gift.
+            for (int i = 0; i < 10 && Balance<Currency.Magic>() > 0; i++)
+            {
+                Tap("Buttons/MagicButton");
+                Engine.Run(3f);
+            }
+            Assert.Equal(0, Balance<Currency.Magic>());
+            Assert.True(Engine.RunUntil(() => Player.UiInspector.Describe().Any(row => row.Contains("/alert_icon_slot/Default")), 5f));
+            opened.Clear();
+            EndRound(((TournamentModel)Tournaments().GetCurrentTournamentModel()).GetCurrentUserMatch(), 12, 7);
+
+            // After the results: the gift, then rate us.
+            Assert.True(WaitFor("WelcomeGiftModal", 30f));
+            Engine.Run(1f);
+            Tap("WelcomeGiftModal(Clone)/ClaimButton");
+            Assert.True(WaitFor("RateUs", 10f));
+            Assert.Equal(2, Balance<Currency.Magic>());
+            Assert.Equal(new[] { "GameResultsScreen", "WelcomeGiftScreen", "RateUsScreen" }, opened.Where(screen => screen != "MagicShopScreen").Take(3));
+        }
+
+        [Fact]
+        public void AWonRoundRaisesThePlayersLevel()
+        {
+            AsReturningPlayer();
+            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.ResetStack(new DrabeLia.TournamentMetaScreen()));
+            Assert.True(Engine.RunUntil(() => opened.Contains("TournamentRoundScreen"), 20f));
+            var tournament = (TournamentModel)Tournaments().GetCurrentTournamentModel();
+            var user = tournament.GetCurrentUserMatch().GetLocalPlayer();
+            int level = user.GetLevel(false);
+            PlayRound(tournament, 12, 7);
+            Assert.Equal(level + 1, user.GetLevel(false));
+        }
+
+        [Fact]
         public void TheTrackedConditionsOfATournamentAdvanceTheirQuests()
         {
             foreach (var condition in new[] { "points_154", "points_154_round_3", "use_magic_win_round", "rematch_won", "win_4k_all_rounds", "tournament_won" })
