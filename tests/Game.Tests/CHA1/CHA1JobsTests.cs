@@ -73,22 +73,20 @@ namespace Game.Tests.CHA1
         }
 
         /// <summary>
-        /// Ends the current round as the round does: each player's cards sent to the foundations
-        /// (one point each) make the score, unless the local player's score is given.
+        /// Ends the current round as the round does (BeforeStopGame, StopGame, TheGameHasFinished
+        /// with the players' boards). A given card count stands for the cards that player sent to
+        /// the foundations (one point each, unless the local player's score is given); without
+        /// one, the board keeps what was played.
         /// </summary>
-        private static void EndRound(PlayerMatch match, int localCards, int opponentCards, int localScore = -1)
+        private static void EndRound(PlayerMatch match, int localCards = -1, int opponentCards = -1, int localScore = -1)
         {
             foreach (var player in match.GetPlayerList())
             {
-                if (player.gameData == null) player.gameData = new PlayerGameData(player);
                 int cards = player.isLocalPlayer ? localCards : opponentCards;
-                player.gameData.trackPoints.Clear();
-                for (int i = 0; i < cards; i++) player.gameData.trackPoints[new Card()] = 1;
-                player.gameData.CardsSent = cards;
-                player.gameData.SetPlayerScore(player.isLocalPlayer && localScore >= 0 ? localScore : cards);
+                if (cards < 0) continue;
                 var board = GameKlondikeBase.Instance.GetPlayerBoard(player).managers.playerGameData;
                 board.CardsSent = cards;
-                board.Score = player.gameData.GetPlayerScore();
+                board.Score = player.isLocalPlayer && localScore >= 0 ? localScore : cards;
             }
             var result = new Jalbelio.BoardV2.EndGameResultBoardV2(match.GetPlayerList());
             EventBus.Instance.Publish(new GameChannel.BeforeStopGame(result));
@@ -120,13 +118,26 @@ namespace Game.Tests.CHA1
             Assert.True(WaitFor("StartRibbon"));
             Assert.Contains(Player.UiInspector.Describe(), row => row.EndsWith("/StartRibbon(Clone)/OpponentAvatar/Avatar " + opponent.GetFirstName()));
             Engine.Run(5f);
-            EndRound(practice.GetPracticeMatch(), 12, 7);
+            // Two magics send two cards to the player's foundations.
+            Tap("Buttons/MagicButton");
+            Engine.Run(3f);
+            Tap("Buttons/MagicButton");
+            Engine.Run(3f);
+            var user = GameKlondikeBase.Instance.GetUserBoard().managers.playerGameData;
+            var other = GameKlondikeBase.Instance.GetPlayerBoard(opponent).managers.playerGameData;
+            Assert.Equal(2, user.CardsSent);
+            EndRound(practice.GetPracticeMatch());
 
+            // The results count up to the boards' figures.
             Assert.True(WaitFor("GameResults"));
-            Assert.True(Engine.RunUntil(() => Text("UserTotalScore") == "12", 10f));
-            Assert.Equal("7", Text("OpponentTotalScore"));
+            Assert.True(Engine.RunUntil(() => Text("UserKingsBonus") == "0", 10f));
+            Assert.Equal(new[] { user.Score.ToString(), "2", user.CardsSentFirst.ToString() }, new[] { Text("UserTotalScore"), Text("UserCardsSent"), Text("UserSentFirst") });
+            Assert.Equal(other.Score.ToString(), Text("OpponentTotalScore"));
             Assert.Equal(opponent.GetFirstName(), Text("OpponentName"));
+            Assert.Equal("Round results", Text("Ribbon(Clone)/BackgroundGameResultWin/TitleText") ?? Text("Ribbon(Clone)/BackgroundGameResultLose/TitleText"));
             Assert.True(WaitFor("AfterPractice"));
+            Engine.Step();
+            Assert.Equal("Practice done! Now play your first tournament.", Text("AfterPractice(Clone)/Panel/MainText"));
         }
 
         [Fact]
@@ -196,8 +207,11 @@ namespace Game.Tests.CHA1
             return balance;
         }
 
-        /// <summary>Loses round 1 of the running tournament and waits for the cooldown screen.</summary>
-        private void LoseRound()
+        /// <summary>
+        /// Loses round 1 of the running tournament and waits for the cooldown screen's slide: the
+        /// diamonds' (Slide2, with the time left) or, with a free-entry ticket, the ticket's.
+        /// </summary>
+        private void LoseRound(string slide = "Slide2")
         {
             var tournament = (TournamentModel)Tournaments().GetCurrentTournamentModel();
             PlayRound(tournament, 5, 12);
@@ -205,18 +219,18 @@ namespace Game.Tests.CHA1
             Assert.True(WaitFor("LeaderboardModal"));
             Tap("StartTournament/PlayButton");
             Assert.True(WaitFor("LeaderboardLose"));
-            Assert.True(Engine.RunUntil(() => !string.IsNullOrEmpty(Text("Slide2/TimeToNext/CooldownText")), 5f));
+            Assert.True(Engine.RunUntil(() => !string.IsNullOrEmpty(Text(slide == "Slide2" ? "Slide2/TimeToNext/CooldownText" : slide + "/balance_twncd/Balance")), 5f));
             Engine.Run(1f);
             Assert.Equal(1, tournament.GetRoundNumber());
             Assert.False(Tournaments().IsTournamentStarted());
         }
 
-        /// <summary>Taps the cooldown screen's start button; true when a new tournament's round opened.</summary>
-        private bool TapStart()
+        /// <summary>Taps the start button of the cooldown screen's slide; true when a new tournament's round opened.</summary>
+        private bool TapStart(string slide = "Slide2")
         {
             var before = Tournaments().GetCurrentTournamentModel();
             opened.Clear();
-            Tap("Slide2/StartButton");
+            Tap(slide + "/StartButton");
             Engine.Run(10f);
             return Tournaments().IsTournamentStarted() && before != Tournaments().GetCurrentTournamentModel() && opened.Contains("TournamentRoundScreen");
         }
@@ -236,6 +250,15 @@ namespace Game.Tests.CHA1
             EventBus.Instance.Publish(new CurrenciesChannel.UpdateCurrencyQuantity<Currency.TournamentWithoutCooldown>(1, CurrencyUpdateSource.QuestsV2));
             EventBus.Instance.Publish(new CurrenciesChannel.UpdateCurrencyQuantity<Currency.Diamonds>(5, CurrencyUpdateSource.Reward));
             Assert.True(TapStart());
+            Assert.Equal(0, Balance<Currency.TournamentWithoutCooldown>());
+            Assert.Equal(diamonds + 5, Balance<Currency.Diamonds>());
+
+            // A ticket held when the round is lost: the cooldown screen shows its slide, whose
+            // button spends it.
+            EventBus.Instance.Publish(new CurrenciesChannel.UpdateCurrencyQuantity<Currency.TournamentWithoutCooldown>(1, CurrencyUpdateSource.QuestsV2));
+            LoseRound("Slide2TWNCD");
+            Assert.Equal("1 X", Text("Slide2TWNCD/balance_twncd/Balance"));
+            Assert.True(TapStart("Slide2TWNCD"));
             Assert.Equal(0, Balance<Currency.TournamentWithoutCooldown>());
             Assert.Equal(diamonds + 5, Balance<Currency.Diamonds>());
 
@@ -267,6 +290,29 @@ namespace Game.Tests.CHA1
             Assert.False(cooldownNotification());
         }
     
+        [Fact]
+        public void AfterALostTournamentWhoseQuestsChangedTheLeaderboardShowsTheQuestsThenItsPlayButton()
+        {
+            AsReturningPlayer();
+            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.ResetStack(new DrabeLia.TournamentMetaScreen()));
+            Assert.True(Engine.RunUntil(() => opened.Contains("TournamentRoundScreen"), 20f));
+            var tournament = (TournamentModel)Tournaments().GetCurrentTournamentModel();
+            // A won round advances the round winner quest; the next round is lost.
+            PlayRound(tournament, 12, 7);
+            PlayRound(tournament, 5, 12);
+
+            // The quests' slide first: a tap beside it closes it.
+            Func<bool> questsSlide = () => Player.UiInspector.Describe().Any(row => row.Split(' ')[0].EndsWith("/Slide1BackgroundClickHandler"));
+            Assert.True(WaitFor("LeaderboardModal"));
+            Assert.True(Engine.RunUntil(questsSlide, 5f));
+            Engine.Run(1f);
+            Tap("Slide1BackgroundClickHandler");
+            Assert.True(Engine.RunUntil(() => !questsSlide(), 5f));
+            Engine.Run(2f);
+            Tap("StartTournament/PlayButton");
+            Assert.True(WaitFor("LeaderboardLose"));
+        }
+
         /// <summary>A player back after the tutorial: the start flow goes to the main menu.</summary>
         private void AsReturningPlayer()
         {
@@ -276,13 +322,30 @@ namespace Game.Tests.CHA1
         }
 
         [Fact]
-        public void MainMenuSettingsButtonOpensTheSettings()
+        public void MainMenuSettingsButtonOpensTheSettingsWhoseExtrasAndPlayDoAsTheMenus()
         {
             AsReturningPlayer();
             opened.Clear();
             Tap("slot_settings_button/SettingsButton/Button");
             Assert.True(WaitFor("SettingsModal", 5f));
             Assert.Equal(new[] { "SettingsScreen" }, opened);
+
+            // Extras and Play do what the main menu's buttons do: the shop, then a tournament.
+            Tap("SettingsModal(Clone)/Panel/Extras");
+            Assert.True(WaitFor("DefaultMagicShop", 5f));
+            Engine.Run(1f);
+            Tap("modal_shop/modal_base(Clone)/CloseModalButton");
+            Assert.True(Engine.RunUntil(() => !Shows("DefaultMagicShop"), 5f));
+            Tap("slot_settings_button/SettingsButton/Button");
+            Assert.True(WaitFor("SettingsModal", 5f));
+            opened.Clear();
+            Tap("SettingsModal(Clone)/Panel/Play");
+            Assert.True(WaitFor("QuestsV2Modal", 5f));
+            Engine.Run(1f);
+            Assert.Equal(new[] { "QuestsScreen" }, opened);
+            Tap("QuestsV2Modal(Clone)/CloseButton");
+            Assert.True(Engine.RunUntil(() => opened.Contains("TournamentRoundScreen"), 20f));
+            Assert.Equal(new[] { "QuestsScreen", "TournamentStartScreen", "TournamentTreeScreen", "TournamentRoundScreen" }, opened.Take(4));
         }
 
         [Fact]
@@ -341,6 +404,66 @@ namespace Game.Tests.CHA1
         }
     
         [Fact]
+        public void ARoundWonWithAllFourKingsShowsTheFourKingsAnimationBeforeTheResults()
+        {
+            AsReturningPlayer();
+            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.ResetStack(new DrabeLia.TournamentMetaScreen()));
+            Assert.True(Engine.RunUntil(() => opened.Contains("TournamentRoundScreen") && opened.Last() == "GameStartScreen", 20f));
+            Engine.Run(5f);
+            opened.Clear();
+            EndRound(((TournamentModel)Tournaments().GetCurrentTournamentModel()).GetCurrentUserMatch(), 52, 7);
+
+            // The four kings fly out of the foundations into their row, then the results follow.
+            Assert.True(WaitFor("4KingsAnimationModal", 5f));
+            Assert.True(Engine.RunUntil(() => GameObject.Find("ScaleContainer")?.GetComponentsInChildren<Jalbelio.CardAnimations.Card3D>().Count(c => c.value == CardValue.KING) == 4, 10f));
+            Assert.True(Engine.RunUntil(() => opened.Contains("GameResultsScreen"), 20f));
+            Assert.Equal(new[] { "FourKingsAnimationScreen", "GameResultsScreen" }, opened.Take(2));
+        }
+
+        [Fact]
+        public void APlayerOutOfMagicAfterFiveRoundsGetsTheWelcomeGiftThenRateUs()
+        {
+            // A player back after five rounds.
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<StatsManager>>(this, e => e.instance.SetNumPlayedGames(5));
+            AsReturningPlayer();
+            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.ResetStack(new DrabeLia.TournamentMetaScreen()));
+            Assert.True(Engine.RunUntil(() => opened.Contains("TournamentRoundScreen") && opened.Last() == "GameStartScreen", 20f));
+            Engine.Run(5f);
+
+            // Every magic spent: the board's alert icon offers the gift.
+            for (int i = 0; i < 10 && Balance<Currency.Magic>() > 0; i++)
+            {
+                Tap("Buttons/MagicButton");
+                Engine.Run(3f);
+            }
+            Assert.Equal(0, Balance<Currency.Magic>());
+            Assert.True(Engine.RunUntil(() => Player.UiInspector.Describe().Any(row => row.Contains("/alert_icon_slot/Default")), 5f));
+            opened.Clear();
+            EndRound(((TournamentModel)Tournaments().GetCurrentTournamentModel()).GetCurrentUserMatch(), 12, 7);
+
+            // After the results: the gift, then rate us.
+            Assert.True(WaitFor("WelcomeGiftModal", 30f));
+            Engine.Run(1f);
+            Tap("WelcomeGiftModal(Clone)/ClaimButton");
+            Assert.True(WaitFor("RateUs", 10f));
+            Assert.Equal(2, Balance<Currency.Magic>());
+            Assert.Equal(new[] { "GameResultsScreen", "WelcomeGiftScreen", "RateUsScreen" }, opened.Where(screen => screen != "MagicShopScreen").Take(3));
+        }
+
+        [Fact]
+        public void AWonRoundRaisesThePlayersLevel()
+        {
+            AsReturningPlayer();
+            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.ResetStack(new DrabeLia.TournamentMetaScreen()));
+            Assert.True(Engine.RunUntil(() => opened.Contains("TournamentRoundScreen"), 20f));
+            var tournament = (TournamentModel)Tournaments().GetCurrentTournamentModel();
+            var user = tournament.GetCurrentUserMatch().GetLocalPlayer();
+            int level = user.GetLevel(false);
+            PlayRound(tournament, 12, 7);
+            Assert.Equal(level + 1, user.GetLevel(false));
+        }
+
+        [Fact]
         public void TheTrackedConditionsOfATournamentAdvanceTheirQuests()
         {
             foreach (var condition in new[] { "points_154", "points_154_round_3", "use_magic_win_round", "rematch_won", "win_4k_all_rounds", "tournament_won" })
@@ -374,12 +497,20 @@ namespace Game.Tests.CHA1
         }
 
         [Fact]
-        public void LeavingARoundThroughTheQuitScreenForfeitsIt()
+        public void ContinueOnTheQuitScreenGoesOnWithTheRoundAndQuitForfeitsIt()
         {
             var tournament = StartTournament();
             Assert.True(Engine.RunUntil(() => opened.Last() == "GameStartScreen", 20f));
             Engine.Run(5f);
             opened.Clear();
+            // Continue closes the quit screen and the round goes on.
+            Tap("game_modal/modal_base(Clone)/CloseModalButton");
+            Assert.True(WaitFor("QuitScreenModal", 5f));
+            Engine.Step();
+            Assert.Equal("Leave the tournament? You will lose this round.", Text("RibbonBackground/TournamentText"));
+            Tap("/ContinueButton");
+            Assert.True(Engine.RunUntil(() => !Shows("QuitScreenModal"), 5f));
+            Assert.True(Tournaments().IsTournamentStarted());
             Tap("game_modal/modal_base(Clone)/CloseModalButton");
             Assert.True(WaitFor("QuitScreenModal", 5f));
             Tap("/QuitButton");
