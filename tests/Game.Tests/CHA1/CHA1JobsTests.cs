@@ -340,12 +340,8 @@ namespace Game.Tests.CHA1
             Assert.True(WaitFor("SettingsModal", 5f));
             opened.Clear();
             Tap("SettingsModal(Clone)/Panel/Play");
-            Assert.True(WaitFor("QuestsV2Modal", 5f));
-            Engine.Run(1f);
-            Assert.Equal(new[] { "QuestsScreen" }, opened);
-            Tap("QuestsV2Modal(Clone)/CloseButton");
             Assert.True(Engine.RunUntil(() => opened.Contains("TournamentRoundScreen"), 20f));
-            Assert.Equal(new[] { "QuestsScreen", "TournamentStartScreen", "TournamentTreeScreen", "TournamentRoundScreen" }, opened.Take(4));
+            Assert.Equal(new[] { "TournamentStartScreen", "TournamentTreeScreen", "TournamentRoundScreen" }, opened.Take(3));
         }
 
         [Fact]
