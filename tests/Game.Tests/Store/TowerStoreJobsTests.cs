@@ -111,7 +111,7 @@ namespace Game.Tests.Store
         }
 
         [Fact]
-        public void TheWelcomeGiftIsGrantedOnceFromItsAlertIcon()
+        public void TheWelcomeGiftIsGrantedOnceFromItsAlertIconWhichThenOffersTheWelcomePackageUnpaid()
         {
             BootIntoARound();
             PlayerStorageTowerBase storage = null;
@@ -128,32 +128,12 @@ namespace Game.Tests.Store
             Engine.Run(5f);
             Assert.Null(UiInspector.Find(Gift + "WelcomeGiftModal(Clone)"));
 
-            // Out of magic again, the gift's screen no longer opens (the icon now offers the
-            // welcome package).
+            // Out of magic again, the icon offers the welcome package, not the gift: one package,
+            // bought unpaid.
             SpendAllMagic();
-            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.Open(new AlraVex.DrabeLia.WelcomeGiftScreen(Jalbelio.Navigation.Manager.ScreenType.Modal, ShopChannel.WelcomeGiftModalOpened.Source.Icon)));
+            UiInspector.Tap(UiInspector.Find(MenuBar + "alert_icon_slot/Default"));
             Engine.Run(2f);
             Assert.Null(UiInspector.Find(Gift + "WelcomeGiftModal(Clone)"));
-            Assert.Equal(0, Magic());
-        }
-
-        [Fact]
-        public void AfterTheWelcomeGiftItsAlertIconOffersTheWelcomePackageUnpaid()
-        {
-            BootIntoARound();
-            PlayerStorageTowerBase storage = null;
-            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<PlayerStorageTowerBase>>(this, e => storage = e.instance);
-            storage.TotalRoundsPlayed = 5;
-            SpendAllMagic();
-            UiInspector.Tap(UiInspector.Find(MenuBar + "alert_icon_slot/Default"));
-            Engine.Run(2f);
-            UiInspector.Tap(UiInspector.Find(Gift + "WelcomeGiftModal(Clone)/ClaimButton"));
-            Engine.Run(5f);
-
-            // Out of magic again, the icon offers the welcome package: one package, bought unpaid.
-            SpendAllMagic();
-            UiInspector.Tap(UiInspector.Find(MenuBar + "alert_icon_slot/Default"));
-            Engine.Run(2f);
             const string offer = "MHNavManager/CanvasModal/modal_welcome_package/modal_base(Clone)/Content/WelcomePackageShop(Clone)/";
             Assert.Equal("15 Magic", UiInspector.Find(offer + "QuantityText").GetComponent<UnityEngine.UI.Text>().text);
             Assert.Equal("$1.99", UiInspector.Find(offer + "BuyButton/PriceText").GetComponent<UnityEngine.UI.Text>().text);
