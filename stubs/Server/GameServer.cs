@@ -301,7 +301,7 @@ namespace GameServer
                     case "UserData":
                     case "DeleteUser":
                     case "MoveToLdb":
-                        return (200, Leaderboard(last, segments.Length >= 2 ? segments[segments.Length - 2] : "v1", fields));
+                        return (200, Leaderboard(last, fields));
                     case "SplitTests": return (200, SplitTests(fields));
                     case "Get": return Xpromo(fields);
                     case "Quests":
@@ -517,7 +517,7 @@ namespace GameServer
         /// the player's tower score, its total; the others (global_weekly, tournament_weekly) the
         /// points won since the last request, which add up.
         /// </summary>
-        private string Leaderboard(string endpoint, string apiVersion, Dictionary<string, string> fields)
+        private string Leaderboard(string endpoint, Dictionary<string, string> fields)
         {
             var type = Get(fields, "type") ?? Get(fields, "ldb") ?? "global_weekly";
             var key = (Get(fields, "game") ?? "") + "/" + type;
@@ -571,9 +571,12 @@ namespace GameServer
                 ["landmarks"] = new JsonArray(),
                 ["version_payload"] = new JsonObject { ["reset_at"] = (week + 1) * period - Now(), ["version"] = board.Version }
             };
-            if (ranked.Count > 0) data["top_player"] = Row(ranked[0], 1, me);
-            // The first place as the landmark boards read it.
-            if (ranked.Count > 0) data["top_landmark"] = Row(ranked[0], 1, me);
+            if (ranked.Count > 0)
+            {
+                data["top_player"] = Row(ranked[0], 1, me);
+                // The first place as the landmark boards read it.
+                data["top_landmark"] = Row(ranked[0], 1, me);
+            }
             if (board.Last.TryGetValue(me, out var last))
             {
                 data["last_version"] = new JsonObject { ["rank"] = last.rank, ["points"] = last.points, ["reward"] = RankRewards[Math.Min(last.rank, RankRewards.Length) - 1], ["version"] = last.version };
