@@ -141,15 +141,13 @@ namespace Player
             ["detective"] = new[] { "board_magic_button", "board_powerup_undo" },
         };
 
-        /// <summary>The games whose starter's object holds the navigation canvas (the CHA1 settings find the main menu under the starter).</summary>
-        public static readonly HashSet<string> CanvasUnderStarter = new HashSet<string> { "cha1" };
-
         private static void AddStarter(string game)
         {
             if (GameRoots.TryGetValue(game, out var roots))
                 foreach (var root in roots) Add(new GameObject(root.Substring(root.LastIndexOf('.') + 1)), root);
             var starter = new GameObject("NavigationStarter");
-            if (CanvasUnderStarter.Contains(game)) GameObject.Find("MHNavManager").transform.SetParent(starter.transform);
+            // CHA1's starter object holds the navigation canvas: its settings find the main menu under the starter.
+            if (game == "cha1") GameObject.Find("MHNavManager").transform.SetParent(starter.transform);
             if (StarterSlots.TryGetValue(game, out var slots))
             {
                 // The debug scene's buttons are UI: the starter sits in the navigation canvas.
