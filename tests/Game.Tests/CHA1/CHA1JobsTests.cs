@@ -156,6 +156,14 @@ namespace Game.Tests.CHA1
             return (TournamentModel)Tournaments().GetCurrentTournamentModel();
         }
 
+        /// <summary>The tournament's meta screen, as the menus open it, up to its first round.</summary>
+        private TournamentModel OpenTournament()
+        {
+            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.ResetStack(new DrabeLia.TournamentMetaScreen()));
+            Assert.True(Engine.RunUntil(() => opened.Contains("TournamentRoundScreen"), 20f));
+            return (TournamentModel)Tournaments().GetCurrentTournamentModel();
+        }
+
         /// <summary>Plays the current round to its end and lets the flow go on to the next screens.</summary>
         private void PlayRound(TournamentModel tournament, int localCards, int opponentCards, int localScore = -1, Action during = null)
         {
@@ -294,9 +302,7 @@ namespace Game.Tests.CHA1
         public void AfterALostTournamentWhoseQuestsChangedTheLeaderboardShowsTheQuestsThenItsPlayButton()
         {
             AsReturningPlayer();
-            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.ResetStack(new DrabeLia.TournamentMetaScreen()));
-            Assert.True(Engine.RunUntil(() => opened.Contains("TournamentRoundScreen"), 20f));
-            var tournament = (TournamentModel)Tournaments().GetCurrentTournamentModel();
+            var tournament = OpenTournament();
             // A won round advances the round winner quest; the next round is lost.
             PlayRound(tournament, 12, 7);
             PlayRound(tournament, 5, 12);
@@ -379,9 +385,7 @@ namespace Game.Tests.CHA1
             Tap("QuestsV2Modal(Clone)/CloseButton");
 
             // Three rounds won: the tournament, each won round counted by the server.
-            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.ResetStack(new DrabeLia.TournamentMetaScreen()));
-            Assert.True(Engine.RunUntil(() => opened.Contains("TournamentRoundScreen"), 20f));
-            var tournament = (TournamentModel)Tournaments().GetCurrentTournamentModel();
+            var tournament = OpenTournament();
             PlayRound(tournament, 12, 7);
             PlayRound(tournament, 12, 7);
             PlayRound(tournament, 12, 7);
@@ -450,9 +454,7 @@ namespace Game.Tests.CHA1
         public void AWonRoundRaisesThePlayersLevel()
         {
             AsReturningPlayer();
-            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.ResetStack(new DrabeLia.TournamentMetaScreen()));
-            Assert.True(Engine.RunUntil(() => opened.Contains("TournamentRoundScreen"), 20f));
-            var tournament = (TournamentModel)Tournaments().GetCurrentTournamentModel();
+            var tournament = OpenTournament();
             var user = tournament.GetCurrentUserMatch().GetLocalPlayer();
             int level = user.GetLevel(false);
             PlayRound(tournament, 12, 7);
@@ -469,9 +471,7 @@ namespace Game.Tests.CHA1
             IEventBus board = null;
             EventBus.Instance.AddListener<GameChannel.StartGame>(this, e => board = e.boardBus);
             AsReturningPlayer();
-            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.ResetStack(new DrabeLia.TournamentMetaScreen()));
-            Assert.True(Engine.RunUntil(() => opened.Contains("TournamentRoundScreen"), 20f));
-            var tournament = (TournamentModel)Tournaments().GetCurrentTournamentModel();
+            var tournament = OpenTournament();
 
             // Round 1 won with all 52 cards and 150 points, after two undos and a magic spent.
             PlayRound(tournament, 52, 7, 150, () =>

@@ -474,30 +474,21 @@ namespace Game.Tests.Tower
         }
 
         [Fact]
-        public void TheNewGameShopTellsWhereAGiveUpLeavesTheRun()
-        {
-            PlayerStorageTowerBase storage = StartRound();
-            storage.RoundCurrent = 7;
-            storage.ScoreMultiplier = 5;
-            Player.UiInspector.Tap(Player.UiInspector.Find(MenuBar + "NewGameButton"));
-            Engine.Run(2f);
-
-            // The default score settings halve the floor, divide the multiplier by one and start
-            // the score again from zero.
-            TowerGiveUpInfo info = UnityEngine.Object.FindObjectOfType<TowerGiveUpInfo>();
-            Assert.Equal("Floor 3", info.floorAfterGiveUp.text);
-            Assert.Equal("Score: 0", info.scoreAfterGiveUp.text);
-            Assert.Equal("Multiplier: 5", info.multiplierAfterGiveUp.text);
-        }
-
-        [Fact]
         public void GivingUpThroughTheNewGameShopEndsTheRun()
         {
             PlayerStorageTowerBase storage = StartRound();
             storage.RoundCurrent = 6;
+            storage.ScoreMultiplier = 5;
             var board = Board();
             Player.UiInspector.Tap(Player.UiInspector.Find(MenuBar + "NewGameButton"));
             Engine.Run(2f);
+
+            // The shop tells where a give-up leaves the run: the default score settings halve the
+            // floor, divide the multiplier by one and start the score again from zero.
+            TowerGiveUpInfo info = UnityEngine.Object.FindObjectOfType<TowerGiveUpInfo>();
+            Assert.Equal("Floor 3", info.floorAfterGiveUp.text);
+            Assert.Equal("Score: 0", info.scoreAfterGiveUp.text);
+            Assert.Equal("Multiplier: 5", info.multiplierAfterGiveUp.text);
             string quit = Player.UiInspector.Describe().Select(row => row.Split(' ')[0]).First(path => path.EndsWith("NewGameShopModal(Clone)/Background/QuitButton"));
             Player.UiInspector.Tap(Player.UiInspector.Find(quit));
             // The reshuffle offered instead is refused.
