@@ -87,7 +87,10 @@ namespace Game.Tests.Account
             Assert.True(Engine.RunUntil(() => ServerHost.Current.CilIds.Count > 0, 30f));
         }
 
-        /// <summary>The server going away shows the lost-connection popup; Try again once it is back reconnects and closes it.</summary>
+        /// <summary>
+        /// The server going away shows the lost-connection popup; Try again while it is still away
+        /// gives the buttons back; Try again once it is back reconnects and closes it.
+        /// </summary>
         [Fact]
         public void LosingTheConnectionShowsItsPopupAndTryAgainRecovers()
         {
@@ -98,8 +101,15 @@ namespace Game.Tests.Account
 
             ServerHost.Stop();
             Assert.True(Engine.RunUntil(() => popup == true, 20f));
+            var tryAgain = GameObject.Find("MHNavManager/CanvasPopup/lost_connection/ModalPartialWithBackground(Clone)/Panel/TryAgain");
+            var button = tryAgain.GetComponent<UnityEngine.UI.Button>();
+            Engine.RunUntil(() => false, 1f);
+            Player.UiInspector.Tap(tryAgain);
+            Assert.False(button.interactable);
+            Assert.True(Engine.RunUntil(() => button.interactable, 20f));
+
             ServerHost.Start();
-            Player.UiInspector.Tap(GameObject.Find("MHNavManager/CanvasPopup/lost_connection/ModalPartialWithBackground(Clone)/Panel/TryAgain"));
+            Player.UiInspector.Tap(tryAgain);
             Assert.True(Engine.RunUntil(() => popup == false, 20f));
             Assert.Equal(PersistentConnectionStatus.Connected, connection.GetCurrentStatus());
         }

@@ -245,6 +245,12 @@ namespace Jalbelio.Framework.PersistentConnection
 							// A non-empty ping response means the internet is reachable while the
 							// socket is not, so the popup shows its servers-down message.
 							ShowLostConnectionAtResume(!string.IsNullOrEmpty(response));
+							// A popup that is up gets the failed test as its connect result, so the
+							// loader that Try again started stops while the socket is rebuilt.
+							if (lostConnectionModalShowing)
+							{
+								EventBus.Instance.Publish(new PersistentConnectionChannel.OnConnectRequestFinished(false, !string.IsNullOrEmpty(response)));
+							}
 							Connect();
 							if (string.IsNullOrEmpty(response))
 							{
