@@ -103,7 +103,7 @@ namespace Game.Tests.Account
             Assert.True(Engine.RunUntil(() => popup == true, 20f));
             var tryAgain = GameObject.Find("MHNavManager/CanvasPopup/lost_connection/ModalPartialWithBackground(Clone)/Panel/TryAgain");
             var button = tryAgain.GetComponent<UnityEngine.UI.Button>();
-            Engine.RunUntil(() => false, 1f);
+            Engine.Run(1f);
             Player.UiInspector.Tap(tryAgain);
             Assert.False(button.interactable);
             Assert.True(Engine.RunUntil(() => button.interactable, 20f));
