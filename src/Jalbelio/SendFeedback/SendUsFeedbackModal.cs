@@ -5,15 +5,16 @@ using Jalbelio.Modals;
 namespace Jalbelio.SendFeedback
 {
     /// <summary>
-    /// Content of the "send us feedback" modal: the close button and the back key close it.
+    /// Content of the "send us feedback" modal: the send button sends the feedback and closes it;
+    /// the close button and the back key close it.
     /// </summary>
     public class SendUsFeedbackModal : LanmeLia, IModalEventListener
     {
-        private ModalViewModel modalViewModel;
+        private ModalViewModel myModalView;
 
         public void AtModalAttach(ModalChannel.AtModalAttach e)
         {
-            modalViewModel = e.modalViewModel;
+            myModalView = e.modalViewModel;
         }
 
         public void AtModalShow(ModalChannel.AtModalShow e) { }
@@ -21,7 +22,7 @@ namespace Jalbelio.SendFeedback
 
         public void AtModalClickClose(ModalChannel.AtModalTouchClose e)
         {
-            modalViewModel.Finish();
+            myModalView.Finish();
         }
 
         public void AtModalHide(ModalChannel.AtModalHide e) { }
@@ -30,5 +31,14 @@ namespace Jalbelio.SendFeedback
         public void AtModalExit(ModalChannel.AtModalExit e) { }
         public void AtModalInAnimationFinished(ModalChannel.AtModalInAnimationFinished e) { }
         public void AtModalOutAnimationFinished(ModalChannel.AtModalOutAnimationFinished e) { }
+
+        /// <summary>
+        /// Called by the send button.
+        /// </summary>
+        public void Send()
+        {
+            EventBus.Instance.Publish(new SendUsFeedbackChannel.SendUsFeedbackSend());
+            myModalView.Finish();
+        }
     }
 }

@@ -375,6 +375,24 @@ namespace Game.Tests.Tower
         }
 
         [Fact]
+        public void TheFeedbacksSendButtonIsTrackedOnceAndClosesTheModal()
+        {
+            StartRound();
+            int sent = 0;
+            Jalbelio.Events.EventBus.Instance.AddListener<Jalbelio.Events.TrackingChannel.LogEvent>(this, e => { if (e.action == "Send us feedback" && e.label == "Send") sent++; });
+            Player.UiInspector.Tap(Player.UiInspector.Find(MenuBar + "slot_menubar_menu_button/MenuModalButton"));
+            Engine.Run(2f);
+            Player.UiInspector.Tap(Player.UiInspector.Find("MHNavManager/CanvasModal/extended_menu_slot/modal_base(Clone)/Content/MenuModal(Clone)/SendUsFeedback"));
+            Engine.Run(2f);
+            const string Modal = "MHNavManager/CanvasModal/send_us_feedback_slot/modal_base(Clone)/Content/SendUsFeedbackModal(Clone)";
+
+            Player.UiInspector.Tap(Player.UiInspector.Find(Modal + "/SendButton"));
+            Engine.Run(2f);
+            Assert.Equal(1, sent);
+            Assert.Null(Player.UiInspector.Find(Modal));
+        }
+
+        [Fact]
         public void TheMenusLeaderboardIsTitledAndExplainedAsTheDailyBoard()
         {
             StartRound();
