@@ -31,4 +31,35 @@ public class TrackingManagerTower : TrackingManager
             LogEvent("Magic", "Magic hint", GetTournamentTrackingLabel());
         }
     }
+
+    /// <summary>
+    /// The shops the Tower opens: its magic shop (the special sale's during that event), the
+    /// new-game shop, the reshuffle shop and the Basement's power shop. The rest are named by the
+    /// default tracking.
+    /// </summary>
+    protected override string GetShopTrackingData(DRADAFEN.ShopType shopType, Jalbelio.Currencies.CurrencyName currencyName, bool isMissOut)
+    {
+        if (shopType == DRADAFEN.ShopType.defaultShop)
+        {
+            return "Default shop";
+        }
+        else if (shopType == DRADAFEN.ShopType.specialSaleEventShop)
+        {
+            return "Sale shop";
+        }
+        else if (shopType == DRADAFEN.ShopType.newGameShop)
+        {
+            return "New game shop";
+        }
+        else if (shopType == DRADAFEN.ShopType.defaultReshuffleShop)
+        {
+            return "Reshuffle shop";
+        }
+        else if (shopType == DRADAFEN.ShopType.defaultPowerShop)
+        {
+            return "Power shop";
+        }
+
+        return base.GetShopTrackingData(shopType, currencyName, isMissOut);
+    }
 }

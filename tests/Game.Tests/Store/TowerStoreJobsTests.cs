@@ -111,6 +111,18 @@ namespace Game.Tests.Store
         }
 
         [Fact]
+        public void OpeningTheMagicShopIsTracked()
+        {
+            BootIntoARound();
+            SpendAllMagic();
+            var opened = new System.Collections.Generic.List<string>();
+            EventBus.Instance.AddListener<TrackingChannel.LogEvent>(this, e => { if (e.action == "Open") opened.Add(e.category); });
+            UiInspector.Tap(UiInspector.Find(MenuBar + "board_magic_button/MagicButton"));
+            Engine.Run(2f);
+            Assert.Contains("Default shop", opened);
+        }
+
+        [Fact]
         public void TheWelcomeGiftIsGrantedOnceFromItsAlertIconWhichThenOffersTheWelcomePackageUnpaid()
         {
             BootIntoARound();
