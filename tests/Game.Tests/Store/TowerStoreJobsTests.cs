@@ -155,6 +155,11 @@ namespace Game.Tests.Store
             BootIntoARound(stats => stats.SetNumPlayedGames(2), "1.0");
             Assert.Equal("2 Magic", UiInspector.Find(Gift + "GiftModal(Clone)/QuantityText").GetComponent<UnityEngine.UI.Text>().text);
             Assert.Equal(5 + 2, Magic());
+            Assert.Equal("Claim reward", UiInspector.Find(Gift + "GiftModal(Clone)/ClaimButton/Text").GetComponent<UnityEngine.UI.Text>().text);
+            // Claiming flies the magic into the modal's balance, then the modal closes.
+            UiInspector.Tap(UiInspector.Find(Gift + "GiftModal(Clone)/ClaimButton"));
+            Engine.Run(5f);
+            Assert.Null(UiInspector.Find(Gift + "GiftModal(Clone)"));
 
             BootIntoARound(null, "1.0");
             Assert.Null(UiInspector.Find(Gift + "GiftModal(Clone)"));
