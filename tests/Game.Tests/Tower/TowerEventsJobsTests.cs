@@ -254,17 +254,19 @@ namespace Game.Tests.Tower
 
         /// <summary>
         /// The event ends and the next start is in its post-event phase: its closing popup shows
-        /// the best floor, and once it is closed the round is on the tower again.
+        /// the best floor (house), and once it is closed the round is on the tower again.
         /// </summary>
-        [Fact]
-        public void AfterTheBasementEventEndsItsPostEventPopupShowsTheBestFloor()
+        [Theory]
+        [InlineData("basement_1_regular", "BasementFloors", "post_basement_popup", "Best floor: -1")]
+        [InlineData("trick_or_treat_regular", "SidewaysFloors", "post_trick_or_treat_popup", "Best house: 1")]
+        public void AfterABasementEventEndsItsPostEventPopupShowsTheBestFloor(string bundle, string floorSlots, string view, string bestFloor)
         {
             // The server keeps what it was sent in a folder, as the player's does, and its
             // operators' schedule moves on between the two starts.
             string serverData = Path.Combine(Path.GetTempPath(), "tower-events-server-" + Guid.NewGuid().ToString("N"));
             ServerHost.Stop();
             ServerHost.Start(serverData);
-            MoveIntoEvent("basement_1_regular", "BasementFloors", ",\"postevent_duration\":24,\"postevent_popup\":true");
+            MoveIntoEvent(bundle, floorSlots, ",\"postevent_duration\":24,\"postevent_popup\":true");
             ServerHost.Stop();
             string stateFile = Path.Combine(serverData, "server.json");
             var state = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(stateFile));
@@ -276,9 +278,9 @@ namespace Game.Tests.Tower
 
             Boot("tower");
             const string popup = "MHNavManager/CanvasModal/modal_dashboard_event_popup/modal_base(Clone)/";
-            const string info = popup + "Content/DashboardEventPopupModal(Clone)/EventPanel/EventSlot/post_basement_popup/EventInfoText";
+            string info = popup + "Content/DashboardEventPopupModal(Clone)/EventPanel/EventSlot/" + view + "/EventInfoText";
             Assert.True(Engine.RunUntil(() => Player.UiInspector.Find(info) != null, 30f));
-            Assert.Equal("Best floor: -1", Player.UiInspector.Find(info).GetComponent<Text>().text);
+            Assert.Equal(bestFloor, Player.UiInspector.Find(info).GetComponent<Text>().text);
             Engine.Run(1f);
             Player.UiInspector.Tap(Player.UiInspector.Find(popup + "CloseModalButton"));
             Assert.True(Engine.RunUntil(() => !BasementPlayerStorage.Instance.IsActive() && GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
