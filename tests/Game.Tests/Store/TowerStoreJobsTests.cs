@@ -123,6 +123,7 @@ namespace Game.Tests.Store
             UiInspector.Tap(UiInspector.Find(MenuBar + "alert_icon_slot/Default"));
             Engine.Run(2f);
             Assert.Equal(2, Magic());
+            Assert.Equal("Claim reward", UiInspector.Find(Gift + "WelcomeGiftModal(Clone)/ClaimButton/Text").GetComponent<UnityEngine.UI.Text>().text);
             // Claiming flies the magic into the modal's balance, then the modal closes.
             UiInspector.Tap(UiInspector.Find(Gift + "WelcomeGiftModal(Clone)/ClaimButton"));
             Engine.Run(5f);

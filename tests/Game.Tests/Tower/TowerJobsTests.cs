@@ -386,6 +386,9 @@ namespace Game.Tests.Tower
 
             Assert.Equal("Daily leaderboard", Player.UiInspector.Find(Modal + "Title").GetComponent<UnityEngine.UI.Text>().text);
             Assert.StartsWith("Climb the tower today", Player.UiInspector.Find(Modal + "Ranks/Ranks/Info/leaderboard_info/Text").GetComponent<UnityEngine.UI.Text>().text);
+            // No round won yet: the no-wins view says so.
+            Engine.Run(1f);
+            Assert.StartsWith("No wins yet", Player.UiInspector.Find(Modal + "Ranks/Ranks/NoWins/leaderboard_no_wins/Text").GetComponent<UnityEngine.UI.Text>().text);
         }
 
         [Fact]
