@@ -91,6 +91,8 @@ namespace Player
             Add(new GameObject("AnimationQueueManager"), "Jalbelio.BoardV2.AnimationQueueManager");
             // The sound settings and players the volume button and the game's sounds ask for.
             Add(new GameObject("SoundManager"), "SoundManager");
+            // The app's pause events (ApplicationPaused, AfterApplicationPaused, ApplicationResumed).
+            Add(new GameObject("ApplicationPauseManager"), "ApplicationPauseManager");
             BuildNavigationRoots();
             // Debug builds hold the debug menu (a swipe on it shows the entries the game registers).
             if (Debug.isDebugBuild) UnityEngine.Object.Instantiate(Resources.Load<GameObject>("DebugMenu/DebugMenu")).name = "DebugMenu";

@@ -40,8 +40,6 @@ namespace Jalbelio.BoardState
 			EventBus.Instance.AddListener<GameChannel.StartGame>(this, AtStartGame);
 			EventBus.Instance.AddListener<CurrenciesChannel.CurrencyQuantityHasBeenUpdated<Currency.Magic>>(this, AtMagicQuantityUpdate);
 			EventBus.Instance.AddListener<ApplicationChannel.ApplicationPaused>(this, AtApplicationPaused);
-			// The app going to the background during a round (ApplicationManager) saves the board too.
-			EventBus.Instance.AddListener<ApplicationChannel.ApplicationPausedInGame>(this, e => AtApplicationPaused(null));
 			EventBus.Instance.AddListener<GameChannel.TheGameHasFinished>(this, AtGameFinished);
 			EventBus.Instance.AddListener<QuitScreenChannel.QuitAppMenuClosed>(this, AtQuitMenuClosed);
 			EventBus.Instance.AddListener<Tower.Basement.BasementChannel.StartBasementTransition>(this, AtStartBasementTransition);

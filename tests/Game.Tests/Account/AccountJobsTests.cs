@@ -295,6 +295,19 @@ namespace Game.Tests.Account
             Assert.Equal(2, LoginTimesAfterStart(dataDir));
         }
 
+        /// <summary>A return from the background after longer than new_session_minimum_duration (900 s) records its hour; a short one does not.</summary>
+        [Fact]
+        public void AReturnAfterALongBreakCountsALogin()
+        {
+            Assert.Equal(1, LoginTimesAfterStart(NewDataDir()));
+            UserManager userManager = null;
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<UserManager>>(owner, e => userManager = e.instance);
+            Engine.Background(60f);
+            Assert.Single(userManager.loginTimesManager.lastLoginTimes.ToArray());
+            Engine.Background(901f);
+            Assert.Equal(2, userManager.loginTimesManager.lastLoginTimes.ToArray().Length);
+        }
+
         private static int LoginTimesAfterStart(string dataDir)
         {
             Boot(dataDir);

@@ -437,6 +437,21 @@ namespace Game.Tests.Tower
         }
 
         [Fact]
+        public void ARoundLeftToTheBackgroundIsSavedAndResumedAfterARestart()
+        {
+            StartRound();
+            var state = Board().boardController.boardState;
+            for (int i = 0; i < 3; i++) TapDrawPile();
+            int stock = state.GetPile(Pile.Type.DeckDraw).Count, discard = state.GetPile(Pile.Type.DeckDiscard).Count;
+            Engine.Background(5f);
+
+            StartRound();
+            state = Board().boardController.boardState;
+            Assert.Equal(stock, state.GetPile(Pile.Type.DeckDraw).Count);
+            Assert.Equal(discard, state.GetPile(Pile.Type.DeckDiscard).Count);
+        }
+
+        [Fact]
         public void AReshuffleDealsTheSameFloorAgainWithAnotherShuffle()
         {
             PlayerStorageTowerBase storage = StartRound();
