@@ -356,18 +356,18 @@ namespace GameServer
             if (state["events"] != null) events.AddRange(state["events"].AsArray().Select(e => e.DeepClone().AsObject()));
             if (state["split_tests"] != null) splitTests.AddRange(state["split_tests"].AsArray().Select(t => ((string)t["slug"],
                 t["versions"].AsArray().Select(v => v.AsObject().ToDictionary(r => r.Key, r => (string)r.Value)).ToList())));
-            foreach (var u in state["users"].AsArray())
+            foreach (var u in (state["users"] ?? new JsonArray()).AsArray())
             {
                 var user = new User { CilId = (string)u["cilId"], Btoken = (string)u["btoken"], CreatedAt = (long)u["created_at"] };
                 user.Devices.AddRange(u["devices"].AsArray().Select(d => (string)d));
                 foreach (var g in u["games"].AsObject()) user.Games[g.Key] = g.Value.DeepClone().AsObject();
                 users.Add(user);
             }
-            foreach (var p in state["pushes"].AsObject())
+            foreach (var p in (state["pushes"] ?? new JsonObject()).AsObject())
             {
                 pushes[p.Key] = p.Value.AsArray().Select(v => new KeyValuePair<string, string>((string)v["name"], (string)v["value"])).ToList();
             }
-            foreach (var b in state["boards"].AsObject())
+            foreach (var b in (state["boards"] ?? new JsonObject()).AsObject())
             {
                 var board = boards[b.Key] = new Board { Version = (int)b.Value["version"] };
                 foreach (var c in b.Value["scores"].AsArray())
