@@ -1,9 +1,11 @@
 using System;
 using System.IO;
+using System.Linq;
 using GameServer;
 using Jalbelio.Currencies;
 using Jalbelio.DashboardEvents;
 using Jalbelio.Events;
+using Jalbelio.Tower;
 using Player;
 using UnityEngine.StandIn;
 using Xunit;
@@ -99,16 +101,24 @@ namespace Game.Tests.DashboardEvents
     
 
         [Fact]
-        public void ACrossPromoChallengeIsCountedAndItsMultiplierRewardPaid()
+        public void ACrossPromoChallengesWonRoundBuildsTheEventsFloorAndTheChallengePaysItsMultiplier()
         {
             Boot("tower", "xpromo_challenge_tow_bis");
+            Assert.True(Engine.RunUntil(() => UiInspector.Find(Popup + "Content/DashboardEventPopupModal(Clone)") != null, 30f));
+            Assert.Equal("Build 20 floors to complete the challenge: 0 / 20", Text(Popup + "Content/DashboardEventPopupModal(Clone)/EventPanel/EventSlot/active_xpromo_challenge_tow_bis_popup/SubTitle"));
             StartARound();
             Assert.Equal("0 / 20 floors", Text(Label + "ProgressText"));
             PlayerStorageTowerBase storage = null;
             EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<PlayerStorageTowerBase>>(this, e => storage = e.instance);
             int before = storage.ScoreMultiplier;
-            // The module's twenty rounds to win, as the rounds' ends publish them.
-            for (int i = 0; i < 20; i++)
+            int round = storage.RoundCurrent;
+            // A won round while the event is on builds the next floor of the event's collections.
+            WinARound();
+            TowerFloorVM floor = UnityEngine.Object.FindObjectsOfType<TowerFloorVM>().Single(f => f.blueprintLayout != null && f.floorNumber == round + 1);
+            Assert.Equal("XpromoCollection", floor.blueprintCollection.Slug);
+            Assert.Equal("XpromoArchitectureCollection", floor.blueprintArchitectureCollection.Slug);
+            // The rest of the module's twenty rounds to win, as the rounds' ends publish them.
+            for (int i = 1; i < 20; i++)
             {
                 EventBus.Instance.Publish(new GameChannel.BeforeStopGame(new RoundResult(ResultType.Won, 100)));
             }
