@@ -73,6 +73,11 @@ namespace Jalbelio.BoardV2
 
         public void AttachListeners(MovePayload movePayload)
         {
+            // A hint only shows a move: it sends no card and resets no deck.
+            if (movePayload.moveCardSource == MovePayload.Source.Hint)
+            {
+                return;
+            }
             movePayload.validCallback += AtValidMove;
             movePayload.animationFinished += AtAnimationFinished;
         }

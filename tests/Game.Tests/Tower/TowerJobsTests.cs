@@ -280,6 +280,46 @@ namespace Game.Tests.Tower
             Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f));
         }
 
+        /// <summary>The player flips the auto-win switch of the settings the menu opens, and closes them.</summary>
+        private static void TapAutoWinSwitch()
+        {
+            Player.UiInspector.Tap(Player.UiInspector.Find(MenuBar + "slot_menubar_menu_button/MenuModalButton"));
+            Engine.Run(2f);
+            Player.UiInspector.Tap(Player.UiInspector.Find("MHNavManager/CanvasModal/extended_menu_slot/modal_base(Clone)/Content/MenuModal(Clone)/Settings"));
+            Engine.Run(2f);
+            Player.UiInspector.Tap(Player.UiInspector.Find("MHNavManager/CanvasModal/extended_settings_slot/modal_base(Clone)/Content/SettingsModal(Clone)/auto_win_toggle/auto_win_toggle/Switch"));
+            Player.UiInspector.Tap(Player.UiInspector.Find("MHNavManager/CanvasModal/extended_settings_slot/modal_base(Clone)/CloseModalButton"));
+            Engine.Run(2f);
+            Player.UiInspector.Tap(Player.UiInspector.Find("MHNavManager/CanvasModal/extended_menu_slot/modal_base(Clone)/CloseModalButton"));
+            Engine.Run(2f);
+        }
+
+        [Fact]
+        public void AutoWinSwitchedOnAfterTheLastFaceDownCardEndsTheRound()
+        {
+            PlayerStorageTowerBase storage = StartRound();
+            int round = storage.RoundCurrent;
+            var board = Board();
+            var state = board.boardController.boardState;
+            TapAutoWinSwitch();
+            Assert.False(AlraVex.UserProfileSettings.AutoWinSetting);
+            for (int i = 0; i < 600 && state.TableauCardCount(Card.Face.Down) > 0; i++)
+                FollowHint(board.managers.hintManager.strategy.GetAvailableHint());
+            Assert.Equal(0, state.TableauCardCount(Card.Face.Down));
+            Assert.False(board.managers.autoWin.isRunning);
+            // The idle board shows its hints meanwhile; they send no card.
+            Engine.Run(10f);
+
+            TapAutoWinSwitch();
+            Assert.True(AlraVex.UserProfileSettings.AutoWinSetting);
+            FollowHint(board.managers.hintManager.strategy.GetAvailableHint());
+
+            Assert.True(Engine.RunUntil(() => storage.RoundCurrent == round + 1, 60f));
+            Assert.Equal(52, board.managers.playerGameData.CardsSent);
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f));
+            Assert.Contains(BuiltFloors(), f => f.floorNumber == round + 1);
+        }
+
         [Fact]
         public void ACardDraggedOntoTheTopCardOfALongPileIsDropped()
         {
