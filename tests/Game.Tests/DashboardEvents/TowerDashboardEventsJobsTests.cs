@@ -106,6 +106,7 @@ namespace Game.Tests.DashboardEvents
             Boot("tower", "xpromo_challenge_tow_bis");
             Assert.True(Engine.RunUntil(() => UiInspector.Find(Popup + "Content/DashboardEventPopupModal(Clone)") != null, 30f));
             Assert.Equal("Build 20 floors to complete the challenge: 0 / 20", Text(Popup + "Content/DashboardEventPopupModal(Clone)/EventPanel/EventSlot/active_xpromo_challenge_tow_bis_popup/SubTitle"));
+            Assert.StartsWith("The Bistro ends in 22h", Text(Popup + "Content/DashboardEventPopupModal(Clone)/EventPanel/EventSlot/active_xpromo_challenge_tow_bis_popup/EventTimer"));
             StartARound();
             Assert.Equal("0 / 20 floors", Text(Label + "ProgressText"));
             PlayerStorageTowerBase storage = null;
