@@ -266,6 +266,7 @@ namespace Game.Tests.CHA1
             EventBus.Instance.Publish(new CurrenciesChannel.UpdateCurrencyQuantity<Currency.TournamentWithoutCooldown>(1, CurrencyUpdateSource.QuestsV2));
             LoseRound("Slide2TWNCD");
             Assert.Equal("1 X", Text("Slide2TWNCD/balance_twncd/Balance"));
+            Assert.Equal("Costs 5", Text("Slide2TWNCD/CostText"));
             Assert.True(TapStart("Slide2TWNCD"));
             Assert.Equal(0, Balance<Currency.TournamentWithoutCooldown>());
             Assert.Equal(diamonds + 5, Balance<Currency.Diamonds>());
