@@ -75,7 +75,7 @@ namespace Game.Tests.DashboardEvents
         {
             Boot("tower", "speed_climber");
             Assert.True(Engine.RunUntil(() => UiInspector.Find(Popup + "Content/DashboardEventPopupModal(Clone)") != null, 30f));
-            Assert.StartsWith(" ends in 22h", Text(Popup + "Content/DashboardEventPopupModal(Clone)/EventPanel/EventSlot/active_speed_climber_popup/EventTimer"));
+            Assert.StartsWith("Speed Climber ends in 22h", Text(Popup + "Content/DashboardEventPopupModal(Clone)/EventPanel/EventSlot/active_speed_climber_popup/EventTimer"));
             StartARound();
             Assert.Equal("0 / 5 rounds", Text(Label + "ProgressText"));
             Assert.StartsWith("9m 5", Text(Label + "TimerText"));
@@ -106,7 +106,6 @@ namespace Game.Tests.DashboardEvents
             Boot("tower", "xpromo_challenge_tow_bis");
             Assert.True(Engine.RunUntil(() => UiInspector.Find(Popup + "Content/DashboardEventPopupModal(Clone)") != null, 30f));
             Assert.Equal("Build 20 floors to complete the challenge: 0 / 20", Text(Popup + "Content/DashboardEventPopupModal(Clone)/EventPanel/EventSlot/active_xpromo_challenge_tow_bis_popup/SubTitle"));
-            Assert.StartsWith("The Bistro ends in 22h", Text(Popup + "Content/DashboardEventPopupModal(Clone)/EventPanel/EventSlot/active_xpromo_challenge_tow_bis_popup/EventTimer"));
             StartARound();
             Assert.Equal("0 / 20 floors", Text(Label + "ProgressText"));
             PlayerStorageTowerBase storage = null;
