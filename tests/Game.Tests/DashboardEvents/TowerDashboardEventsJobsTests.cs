@@ -75,7 +75,7 @@ namespace Game.Tests.DashboardEvents
         {
             Boot("tower", "speed_climber");
             Assert.True(Engine.RunUntil(() => UiInspector.Find(Popup + "Content/DashboardEventPopupModal(Clone)") != null, 30f));
-            Assert.StartsWith(" ends in 22h", Text(Popup + "Content/DashboardEventPopupModal(Clone)/EventPanel/EventSlot/active_speed_climber_popup/EventTimer"));
+            Assert.StartsWith("Speed Climber ends in 22h", Text(Popup + "Content/DashboardEventPopupModal(Clone)/EventPanel/EventSlot/active_speed_climber_popup/EventTimer"));
             StartARound();
             Assert.Equal("0 / 5 rounds", Text(Label + "ProgressText"));
             Assert.StartsWith("9m 5", Text(Label + "TimerText"));
