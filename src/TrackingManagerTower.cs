@@ -33,31 +33,31 @@ public class TrackingManagerTower : TrackingManager
     }
 
     /// <summary>
-    /// The shops the Tower opens: its magic shop (the special sale's during that event), the
-    /// new-game shop, the reshuffle shop and the Basement's power shop. The rest are named by the
-    /// default tracking.
+    /// The shops the Tower opens, by their TrackingConstants category: its magic shop (the special
+    /// sale's during that event), the new-game shop, the reshuffle shop and the Basement's power
+    /// shop. The rest are named by the default tracking.
     /// </summary>
     protected override string GetShopTrackingData(DRADAFEN.ShopType shopType, Jalbelio.Currencies.CurrencyName currencyName, bool isMissOut)
     {
         if (shopType == DRADAFEN.ShopType.defaultShop)
         {
-            return "Default shop";
+            return TrackingConstants.Category.DEFAULT_SHOP;
         }
         else if (shopType == DRADAFEN.ShopType.specialSaleEventShop)
         {
-            return "Sale shop";
+            return TrackingConstants.Category.SALE_SHOP;
         }
         else if (shopType == DRADAFEN.ShopType.newGameShop)
         {
-            return "New game shop";
+            return TrackingConstants.Category.NEW_GAME_SHOP;
         }
         else if (shopType == DRADAFEN.ShopType.defaultReshuffleShop)
         {
-            return "Reshuffle shop";
+            return TrackingConstants.Category.RESHUFFLE_SHOP;
         }
         else if (shopType == DRADAFEN.ShopType.defaultPowerShop)
         {
-            return "Power shop";
+            return TrackingConstants.Category.POWER_SHOP;
         }
 
         return base.GetShopTrackingData(shopType, currencyName, isMissOut);
