@@ -79,6 +79,11 @@ namespace Game.Tests.DashboardEvents
             StartARound();
             Assert.Equal("0 / 5 rounds", Text(Label + "ProgressText"));
             Assert.StartsWith("9m 5", Text(Label + "TimerText"));
+            // The slot's IN animation shows the label; away past its timer, OUT takes it down.
+            var slot = UiInspector.Find(Label).transform.parent.GetComponent<UnityEngine.CanvasGroup>();
+            Assert.Equal(1f, slot.alpha);
+            Engine.Background(1000f);
+            Assert.True(Engine.RunUntil(() => UiInspector.Find(Label) == null && slot.alpha == 0f, 5f));
         }
 
         [Fact]
