@@ -105,12 +105,14 @@ namespace Game.Tests.DashboardEvents
         }
     
 
-        [Fact]
-        public void ACrossPromoChallengesWonRoundBuildsTheEventsFloorAndTheChallengePaysItsMultiplier()
+        [Theory]
+        [InlineData("tower", "xpromo_challenge_tow_bis")]
+        [InlineData("bistro", "xpromo_challenge_bis_tow")]
+        public void ACrossPromoChallengesWonRoundBuildsTheEventsFloorAndTheChallengePaysItsMultiplier(string game, string bundle)
         {
-            Boot("tower", "xpromo_challenge_tow_bis");
+            Boot(game, bundle);
             Assert.True(Engine.RunUntil(() => UiInspector.Find(Popup + "Content/DashboardEventPopupModal(Clone)") != null, 30f));
-            Assert.Equal("Build 20 floors to complete the challenge: 0 / 20", Text(Popup + "Content/DashboardEventPopupModal(Clone)/EventPanel/EventSlot/active_xpromo_challenge_tow_bis_popup/SubTitle"));
+            Assert.Equal("Build 20 floors to complete the challenge: 0 / 20", Text(Popup + "Content/DashboardEventPopupModal(Clone)/EventPanel/EventSlot/active_" + bundle + "_popup/SubTitle"));
             StartARound();
             Assert.Equal("0 / 20 floors", Text(Label + "ProgressText"));
             PlayerStorageTowerBase storage = null;
