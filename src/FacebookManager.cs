@@ -481,6 +481,11 @@ public class FacebookManager : LanmeLia
         
         bool isLoggedIn = FB.IsLoggedIn;
         
+        if (sendAppEvents)
+        {
+            appEventsManager = fbModule.GetAppEventManager();
+        }
+        
         EventBus.Instance.Publish<FacebookChannel.SessionStart>(new FacebookChannel.SessionStart(isLoggedIn));
         
         // When LoginFB has already built userData, this call only returns the flag.
@@ -490,11 +495,6 @@ public class FacebookManager : LanmeLia
         if (isLoggedIn)
         {
             SaveUserFBLoginStatusOnStorage(true);
-        }
-        
-        if (sendAppEvents)
-        {
-            appEventsManager = fbModule.GetAppEventManager();
         }
     }
 

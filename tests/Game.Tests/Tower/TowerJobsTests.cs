@@ -513,6 +513,26 @@ namespace Game.Tests.Tower
         }
 
         [Fact]
+        public void TheStartAndAResumeActivateTheAppForFacebookAppEvents()
+        {
+            int activations = 0;
+            Application.LogCallback atLog = (text, stack, type) => activations += text == "[Facebook stand-in] app activated" ? 1 : 0;
+            Application.logMessageReceived += atLog;
+            try
+            {
+                StartRound();
+                Assert.Equal(1, activations);
+                Engine.Background(5f);
+                Engine.Run(1f);
+            }
+            finally
+            {
+                Application.logMessageReceived -= atLog;
+            }
+            Assert.Equal(2, activations);
+        }
+
+        [Fact]
         public void AReshuffleDealsTheSameFloorAgainWithAnotherShuffle()
         {
             PlayerStorageTowerBase storage = StartRound();
