@@ -161,6 +161,7 @@ namespace AlraVex
 			bus.Publish(new Jalbelio.Events.StickyChannel.RegisterNode(nameof(ConvertDuringRoundScreen), new ConvertDuringRoundNode()));
 			bus.Publish(new Jalbelio.Events.StickyChannel.RegisterNode(nameof(QuestsV2Screen), new QuestsV2Node()));
 			bus.Publish(new Jalbelio.Events.StickyChannel.RegisterNode(nameof(Jalbelio.Tower.SinglePlayerNavigationChannel.SettingsScreen), new SettingsMenuNode()));
+			bus.Publish(new Jalbelio.Events.StickyChannel.RegisterNode(nameof(GiftScreen), new GiftModalNode()));
 			bus.Publish(new Jalbelio.Events.StickyChannel.RegisterNode(nameof(WelcomeGiftScreen), new WelcomeGiftModalNode()));
 			bus.Publish(new Jalbelio.Events.StickyChannel.RegisterNode(nameof(LeaderboardTournamentScreen), new LeaderboardTournamentNode()));
 			bus.Publish(new Jalbelio.Events.StickyChannel.RegisterNode(nameof(Jalbelio.Tower.TowerNavigationChannel.WelcomePackageScreen), new Jalbelio.Tower.WelcomePackageNode()));

@@ -123,6 +123,7 @@ namespace Jalbelio.Leaderboard
 			EventBus.Instance.AddListener<NavigationChannelTournament.TournamentRoundEnd>(this, AtTournamentRoundEnd);
 			EventBus.Instance.AddListener<TournamentChannel.TournamentStarted>(this, AtTournamentStarted);
 			EventBus.Instance.AddListener<ApplicationChannel.ApplicationPaused>(this, AtApplicationPaused);
+			EventBus.Instance.AddListener<ApplicationChannel.ApplicationResumed>(this, AtApplicationResumed);
 			EventBus.Instance.AddListener<QuitScreenChannel.Quit>(this, AtQuitDuringTournamentTree);
 			EventBus.Instance.Publish<StickyChannel.ProviderRequestAsync<LeaderboardTournamentScore>>(new StickyChannel.ProviderRequestAsync<LeaderboardTournamentScore>(this));
 		}

@@ -22,6 +22,7 @@ namespace Game.Tests.CHA1
     {
         private readonly ITestOutputHelper output;
         private readonly System.Collections.Generic.List<string> opened = new System.Collections.Generic.List<string>();
+        private readonly System.Collections.Generic.List<string> exceptions = new System.Collections.Generic.List<string>();
 
         public CHA1JobsTests(ITestOutputHelper output)
         {
@@ -46,6 +47,7 @@ namespace Game.Tests.CHA1
         private void AtLog(string text, string stack, LogType type)
         {
             if (text.StartsWith("[NavMgr] Open ") && !text.StartsWith("[NavMgr] Open meta ")) opened.Add(text.Substring(14));
+            if (type == LogType.Exception) exceptions.Add(text);
         }
 
         private static bool Shows(string view)
@@ -452,6 +454,23 @@ namespace Game.Tests.CHA1
         }
 
         [Fact]
+        public void AReturningPlayerGetsTheAppUpdateGiftAtARoundsStartAndClaimClosesIt()
+        {
+            // The operators' split test gives this version the gift; the game starts again.
+            ServerHost.Current.AddSplitTest("app_update_gift", new System.Collections.Generic.Dictionary<string, string> { ["appupdategiftmanagermhmodule_valid_version"] = "1.0" });
+            Player.SceneSetup.Boot("cha1");
+            EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<StatsManager>>(this, e => e.instance.SetNumPlayedGames(5));
+            AsReturningPlayer();
+            int magic = Balance<Currency.Magic>();
+            OpenTournament();
+            Assert.True(WaitFor("GiftModal", 10f));
+            Assert.Equal(magic + 2, Balance<Currency.Magic>());
+            Engine.Run(1f);
+            Tap("GiftModal(Clone)/ClaimButton");
+            Assert.True(Engine.RunUntil(() => !Shows("GiftModal"), 5f));
+        }
+
+        [Fact]
         public void AWonRoundRaisesThePlayersLevel()
         {
             AsReturningPlayer();
@@ -531,6 +550,23 @@ namespace Game.Tests.CHA1
             Engine.Run(1f);
             Assert.Equal(ResultType.Forfeit, Tournaments().GetGameResult().GetResult());
             Assert.False(Tournaments().IsTournamentStarted());
+        }
+
+        [Fact]
+        public void ARoundForfeitedInTheBackgroundWhileItsCardsFadeInStartsNoRound()
+        {
+            AsReturningPlayer();
+            OpenTournament();
+            var game = GameKlondikeBase.Instance;
+            // The start screen has gone; a second after the deal the cards are still fading in.
+            Assert.True(Engine.RunUntil(() => game.dealWasDone && !Shows("StartRibbon"), 20f));
+            Engine.Run(1f);
+            Assert.False(game.gameStarted);
+            Engine.Background(1000f);
+            Engine.Run(10f);
+            Assert.Equal(ResultType.Forfeit, Tournaments().GetGameResult().GetResult());
+            Assert.False(game.gameStarted);
+            Assert.Empty(exceptions);
         }
 
         [Fact]

@@ -136,6 +136,23 @@ namespace Game.Tests.Leaderboard
         }
 
         [Fact]
+        public void AReturnFromTheBackgroundDuringATournamentKeepsTheMultiplierAtTheNextStart()
+        {
+            Assert.True(Engine.RunUntil(() => ranks != null));
+            var tournament = StartTournament();
+            // A won round raised the multiplier; the player leaves the app a moment, comes back,
+            // then starts the game again.
+            EndRound(tournament, ResultType.Won, 10);
+            Engine.Background(5f);
+            Engine.Run(2f);
+            SceneSetup.Boot("cha1");
+            ranks = null;
+            EventBus.Instance.AddListener<LeaderboardChannel.RankUpdate>(this, e => ranks = e.latest);
+            Assert.True(Engine.RunUntil(() => ranks != null));
+            Assert.Equal(2, Modules.Score().GetScoreMultiplier());
+        }
+
+        [Fact]
         public void TheTournamentLeaderboardShowsTheServerRanksWithThePlayersRank()
         {
             Assert.True(Engine.RunUntil(() => ranks != null));
@@ -175,6 +192,26 @@ namespace Game.Tests.Leaderboard
             Assert.False(string.IsNullOrEmpty(text("NoWins/Text")));
             Assert.Equal("1", text("FirstPlace/rank_row/Rank"));
             Assert.Equal("1,000", text("FirstPlace/rank_row/ScoreRight"));
+        }
+
+        [Fact]
+        public void WithTheServerUnreachableTheLeaderboardShowsItsNoDataView()
+        {
+            // The game starts with its server's address at a closed port.
+            var url = ServerHost.Current.Url;
+            ServerHost.Stop();
+            Environment.SetEnvironmentVariable(ServerHost.Setting, url);
+            SceneSetup.Boot("cha1");
+            Engine.Run(5f);
+            var exceptions = new List<string>();
+            UnityEngine.Application.LogCallback atLog = (text, stack, type) => { if (type == UnityEngine.LogType.Exception) exceptions.Add(text); };
+            UnityEngine.Application.logMessageReceived += atLog;
+            EventBus.Instance.Publish(new Jalbelio.Navigation.NavigationChannel.Open(new DrabeLia.LeaderboardTournamentScreen(Jalbelio.Navigation.Manager.ScreenType.Modal, true)));
+            Engine.Run(1f);
+            UnityEngine.Application.logMessageReceived -= atLog;
+            Environment.SetEnvironmentVariable(ServerHost.Setting, null);
+            Assert.NotNull(UiInspector.Find("NavigationStarter/MHNavManager/CanvasModal/modal_slot/modal_base(Clone)/Content/LeaderboardModal(Clone)/Ranks/leaderboard_ranks_win/NoData/leaderboard_no_data"));
+            Assert.Empty(exceptions);
         }
 
         static int Magic()

@@ -381,10 +381,11 @@ namespace Jalbelio.Solitaire.Championships {
 
 		/// <summary>
 		/// The AI and the timers start with GameChannel.StartGame, so the round begins only when
-		/// both the cards are shown and the start screen's countdown is over.
+		/// both the cards are shown and the start screen's countdown is over. Boards released
+		/// before their cards were shown (the round forfeited meanwhile) start none.
 		/// </summary>
 		protected void BeginRound() {
-			if (gameStarted || !cardsShown || !startScreenClosed) {
+			if (gameStarted || userBoard == null || !cardsShown || !startScreenClosed) {
 				return;
 			}
 			gameStarted = true;
