@@ -148,7 +148,8 @@ namespace DG.Tweening
                     RenderSegment(k, duration, k == nk ? nt : 0f, withCallbacks);
                 }
             }
-            bool reachedEnd = newPos >= full && !isBackwards;
+            // A callback that rewound or moved the tween leaves it where it put it, not complete.
+            bool reachedEnd = position >= full && !isBackwards;
             if (reachedEnd && !isComplete)
             {
                 if (withCallbacks && duration > 0f) onStepComplete?.Invoke();

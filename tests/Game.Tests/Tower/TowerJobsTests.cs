@@ -227,6 +227,24 @@ namespace Game.Tests.Tower
         }
 
         [Fact]
+        public void AfterAnAutoHintToDrawTheNextMoveIsHintedAgain()
+        {
+            StartRound();
+            var board = Board();
+            // The card moves are played until the round's hint is a draw.
+            for (var hint = board.managers.hintManager.strategy.GetAvailableHint(); hint.type == HintPowerUp.HintType.CardMove; hint = board.managers.hintManager.strategy.GetAvailableHint())
+                FollowHint(hint);
+            var hints = new System.Collections.Generic.List<HintPowerUp.HintType>();
+            board.myBus.AddListener<BoardChannel.HintAnimationStart>(this, e => hints.Add(e.type));
+            Assert.True(Engine.RunUntil(() => hints.Count > 0, 20f));
+            Assert.Equal(HintPowerUp.HintType.DrawCard, hints[0]);
+
+            TapDrawPile();
+            hints.Clear();
+            Assert.True(Engine.RunUntil(() => hints.Count > 0, 20f));
+        }
+
+        [Fact]
         public void WinningARoundBuildsTheNextFloorRunsTheElevatorAndUnlocksItsItems()
         {
             PlayerStorageTowerBase storage = StartRound();
