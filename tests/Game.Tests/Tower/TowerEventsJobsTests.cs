@@ -287,6 +287,26 @@ namespace Game.Tests.Tower
         }
 
         [Fact]
+        public void ABasementRoundLeftToTheBackgroundIsResumedAfterARestart()
+        {
+            MoveIntoEvent("basement_1_regular", "BasementFloors");
+            var state = GameKlondikeBase.Instance.GetUserBoard().boardController.boardState;
+            for (int i = 0; i < 3; i++)
+            {
+                Player.UiInspector.Tap(GameKlondikeBase.Instance.GetBoardView(GameKlondikeBase.Instance.GetUserBoard()).GetPileView(state.GetPile(Pile.Type.DeckDraw)).gameObject);
+                Engine.Run(1f);
+            }
+            int discard = state.GetPile(Pile.Type.DeckDiscard).Count;
+            Engine.Background(5f);
+
+            Boot("tower");
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
+            Engine.Run(1f);
+            Assert.True(BasementPlayerStorage.Instance.IsActive());
+            Assert.Equal(discard, GameKlondikeBase.Instance.GetUserBoard().boardController.boardState.GetPile(Pile.Type.DeckDiscard).Count);
+        }
+
+        [Fact]
         public void TheTrickOrTreatTowerBuildsItsSidewaysLayout()
         {
             TowerFloorVM floor = MoveIntoEvent("trick_or_treat_regular", "SidewaysFloors");

@@ -7,7 +7,7 @@ namespace Jalbelio.BoardV2.Undo
     /// <summary>
     /// Move history of a Klondike board. An undo replays each taken-back move reversed, as an Undo
     /// move. When a game starts on the user's board, the saved record takes the round's shuffle,
-    /// its modifiers (kept from the record when it already holds moves) and the player's starting
+    /// its modifiers (kept from the record when it has them) and the player's starting
     /// level, and is saved.
     /// </summary>
     public class KlondikeMoveHistory : MoveHistory
@@ -36,7 +36,7 @@ namespace Jalbelio.BoardV2.Undo
                 moveHistoryForStorage.scenario = shuffle.GetScenario();
             }
 
-            if (!moveHistoryForStorage.HasMoveHistory() && GameKlondikeBase.Instance != null)
+            if (moveHistoryForStorage.modifiers.Count == 0 && GameKlondikeBase.Instance != null)
             {
                 moveHistoryForStorage.modifiers = GameKlondikeBase.Instance.GetModifiers();
             }

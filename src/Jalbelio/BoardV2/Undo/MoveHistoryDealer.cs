@@ -75,8 +75,9 @@ namespace Jalbelio.BoardV2.Undo
 
             EventBus.Instance.Publish(new MoveHistoryChannel.MoveFromHistoryStarted());
 
-            // The record is rebuilt from the moves as they are replayed.
-            board.managers.moveHistory.moveHistoryForStorage.movePayloadList.Clear();
+            // The record is rebuilt from the moves as they are replayed, after the light deck's
+            // deal made since the load.
+            board.managers.moveHistory.moveHistoryForStorage.movePayloadList.RemoveRange(0, movesToReplay.Count);
 
             BoardState state = board.boardController.boardState;
             foreach (MovePayload stored in movesToReplay)
@@ -109,6 +110,13 @@ namespace Jalbelio.BoardV2.Undo
 
         private bool Replay(MovePayload stored, BoardState state)
         {
+            if (stored.moveCardSource == MovePayload.Source.Dealer)
+            {
+                // The light deck was dealt again, with the same seed, before the replay: its card
+                // is where the stored deal put it.
+                return state.GetPileForCard(stored.cards[0]) == state.GetPile(stored.destination);
+            }
+
             MovePayload move;
             switch (stored.moveCardType)
             {

@@ -245,7 +245,7 @@ namespace Jalbelio.Tower.Basement {
                 bool score = localData[basementScoreKey] != null && localData[basementScoreKey].AsLong == serverData[basementScoreKey].AsLong;
                 bool multi = localData[basementMultiplierKey] != null && localData[basementMultiplierKey].AsInt == serverData[basementMultiplierKey].AsInt;
                 bool shuffleId = localData[basementShuffleIdKey] != null && localData[basementShuffleIdKey].AsInt == serverData[basementShuffleIdKey].AsInt;
-                bool shuffleScenario = localData[basementShuffleScenarioKey] != null && localData[basementShuffleScenarioKey] == serverData[basementShuffleScenarioKey];
+                bool shuffleScenario = localData[basementShuffleScenarioKey] != null && localData[basementShuffleScenarioKey].Value == serverData[basementShuffleScenarioKey].Value;
                 bool transition = localData[basementTransitionCompleteKey] != null && localData[basementTransitionCompleteKey].AsBool == serverData[basementTransitionCompleteKey].AsBool;
                 if(!seed || !round || !score || !multi || !shuffleId || !shuffleScenario || !transition) {
                     this.Log("ShouldResetLocalStats true - something is different");
