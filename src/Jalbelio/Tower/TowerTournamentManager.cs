@@ -58,6 +58,9 @@ namespace Jalbelio.Tower
 			bool isReshuffle = gameResult != null && gameResult.GetResult() == ResultType.PreReshuffle;
 			modelAsTower.Init(shuffleManager, isReshuffle);
 			modelAsTower.RoundStarting(isReshuffle);
+			// The Tower's game node publishes no round start: the round starts here, once the
+			// model holds it as the started round.
+			EventBus.Instance.Publish(new NavigationChannelTournament.TournamentRoundStart());
 
 			if (!tournamentStarted)
 			{

@@ -576,5 +576,25 @@ namespace Game.Tests.Tower
             Assert.Equal(1, storage.TotalGaveUp);
             Assert.Equal(3, storage.RoundCurrent);
         }
+
+        [Fact]
+        public void TheRoundAfterTheFifthAsksForTheNotificationPermissionAndTheAnswerComesAtTheNextResume()
+        {
+            PlayerStorageTowerBase storage = StartRound();
+            storage.RoundCurrent = 5;
+            bool? granted = null;
+            Jalbelio.Events.EventBus.Instance.AddListener<Jalbelio.Notifications.NotificationsChannel.NotificationPermissionResponse>(this, e => granted = e.permissionGranted);
+            Assert.Equal(Jalbelio.Notifications.NotificationPermissionStatus.NotAsked, Jalbelio.Notifications.NotificationsProviderManager.Instance.GetNotificationPermissionStatus());
+
+            var board = WinRound();
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != board && GameKlondikeBase.Instance.gameStarted, 30f));
+            Assert.Equal(6, storage.RoundCurrent);
+            Assert.NotEqual(Jalbelio.Notifications.NotificationPermissionStatus.NotAsked, Jalbelio.Notifications.NotificationsProviderManager.Instance.GetNotificationPermissionStatus());
+            Assert.Null(granted);
+
+            // The permission dialog pauses the app: the answer is read when it comes back.
+            Engine.Background(1f);
+            Assert.True(granted);
+        }
     }
 }
