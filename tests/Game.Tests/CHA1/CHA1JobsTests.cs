@@ -552,20 +552,30 @@ namespace Game.Tests.CHA1
             Assert.False(Tournaments().IsTournamentStarted());
         }
 
-        [Fact]
-        public void ARoundForfeitedInTheBackgroundWhileItsCardsFadeInStartsNoRound()
+        /// <summary>
+        /// A long background at any moment of a round's start forfeits it: its boards just made,
+        /// their views being built, its cards fading in, the frame before it begins.
+        /// </summary>
+        [Theory]
+        [InlineData(0)]
+        [InlineData(7)]
+        [InlineData(60)]
+        [InlineData(114)]
+        public void ARoundForfeitedInTheBackgroundWhileItStartsStartsNoRoundAndTheNextIsPlayed(int frames)
         {
             AsReturningPlayer();
             OpenTournament();
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.GetUserBoard() != null, 20f));
             var game = GameKlondikeBase.Instance;
-            // The start screen has gone; a second after the deal the cards are still fading in.
-            Assert.True(Engine.RunUntil(() => game.dealWasDone && !Shows("StartRibbon"), 20f));
-            Engine.Run(1f);
+            for (int i = 0; i < frames; i++) Engine.Step();
             Assert.False(game.gameStarted);
             Engine.Background(1000f);
             Engine.Run(10f);
             Assert.Equal(ResultType.Forfeit, Tournaments().GetGameResult().GetResult());
             Assert.False(game.gameStarted);
+            Tap("MainMenuPrefab(Clone)/Panel/play");
+            Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
+            Engine.Run(1f);
             Assert.Empty(exceptions);
         }
 

@@ -62,6 +62,7 @@ namespace Jalbelio.Solitaire.Championships {
 		protected List<Player> players = new List<Player>();
 		protected List<SolitaireBoardModel> boards = new List<SolitaireBoardModel>();
 		protected Dictionary<SolitaireBoardModel, SolitaireBoardView> boardViews = new Dictionary<SolitaireBoardModel, SolitaireBoardView>();
+		protected List<SolitaireBoardView> initializedViews = new List<SolitaireBoardView>();
 		protected SolitaireBoardModel userBoard;
 		protected MultipleSolitaireBoardManagers sharedManagers;
 
@@ -69,6 +70,7 @@ namespace Jalbelio.Solitaire.Championships {
 		protected bool listenersAttached;
 		protected bool cardsShown;
 		protected bool startScreenClosed;
+		protected bool roundFinished;
 
 		public override bool dealWasDone { get; protected set; }
 		public override bool gameStarted { get; protected set; }
@@ -311,7 +313,9 @@ namespace Jalbelio.Solitaire.Championships {
 					InitComponents(go, b);
 				}, this.gameObject, false));
 
+				// Only a view whose init has ended has pooled cards and piles to release.
 				yield return StartCoroutine(view.Init());
+				initializedViews.Add(view);
 			}
 
 			if (userScoreView != null) {
@@ -381,11 +385,12 @@ namespace Jalbelio.Solitaire.Championships {
 
 		/// <summary>
 		/// The AI and the timers start with GameChannel.StartGame, so the round begins only when
-		/// both the cards are shown and the start screen's countdown is over. Boards released
-		/// before their cards were shown (the round forfeited meanwhile) start none.
+		/// both the cards are shown and the start screen's countdown is over. A round that has
+		/// finished, or whose boards were released, before their cards were shown (the round
+		/// forfeited meanwhile) starts none.
 		/// </summary>
 		protected void BeginRound() {
-			if (gameStarted || userBoard == null || !cardsShown || !startScreenClosed) {
+			if (gameStarted || roundFinished || userBoard == null || !cardsShown || !startScreenClosed) {
 				return;
 			}
 			gameStarted = true;
@@ -416,7 +421,13 @@ namespace Jalbelio.Solitaire.Championships {
 			}
 		}
 
+		/// <summary>
+		/// A round that finishes while its boards are still being built (forfeited in the
+		/// background) builds no more: nothing is attached to its boards after its StopGame.
+		/// </summary>
 		public void AtGameFinished(GameChannel.TheGameHasFinished e) {
+			StopAllCoroutines();
+			roundFinished = true;
 			gameStarted = false;
 			eventBus.RemoveAllListeners(this);
 			eventBus.RemoveStickyEvents(typeof(StickyChannel.ProviderRequestAsync<GameKlondikeBase>));
@@ -477,14 +488,16 @@ namespace Jalbelio.Solitaire.Championships {
 
 		/// <summary>
 		/// Called by GameModal on detach: the views give back their pooled cards and piles, and
-		/// the boards and shared managers stop listening.
+		/// the boards and shared managers stop listening. A round ended while its boards were
+		/// being built releases only the views already initialized.
 		/// </summary>
 		public void RecycleBoardV2() {
-			foreach (SolitaireBoardView view in boardViews.Values) {
+			foreach (SolitaireBoardView view in initializedViews) {
 				if (view != null) {
 					view.ReleasePooledObjects();
 				}
 			}
+			initializedViews.Clear();
 			if (sharedManagers != null) {
 				sharedManagers.Release();
 				sharedManagers = null;
