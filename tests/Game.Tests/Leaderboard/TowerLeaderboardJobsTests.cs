@@ -64,6 +64,7 @@ namespace Game.Tests.Leaderboard
             Assert.True(Engine.RunUntil(() => UiInspector.Find(row + "Score") != null, 10f));
             Assert.Equal("1", UiInspector.Find(row + "Rank").GetComponent<UnityEngine.UI.Text>().text);
             Assert.Equal("500", UiInspector.Find(row + "Score").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.Equal("100x", UiInspector.Find(row + "Reward/Amount").GetComponent<UnityEngine.UI.Text>().text);
         }
 
         [Fact]
