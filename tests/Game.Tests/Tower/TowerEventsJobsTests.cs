@@ -40,12 +40,12 @@ namespace Game.Tests.Tower
                 "\",\"eligible_payer_status\":\"\",\"eligible_platforms\":[\"android\"],\"activeevent_popup\":true" + options + "}}");
         }
 
-        private void Boot(string game)
+        private void Boot(string game, int seed = 1)
         {
             System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             // The same deal in every run, whatever ran before: some deals leave the basement
             // round's stock empty, with no card to draw.
-            UnityEngine.Random.InitState(1);
+            UnityEngine.Random.InitState(seed);
             Player.SceneSetup.Boot(game);
             EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<DashboardEventsManager>>(this, e => events = e.instance);
         }
@@ -62,10 +62,10 @@ namespace Game.Tests.Tower
         /// player into the event, whose tower screen and round open anew. The event tower's
         /// current floor, built in its own floor slots.
         /// </summary>
-        private TowerFloorVM MoveIntoEvent(string bundle, string floorSlots, string options = "")
+        private TowerFloorVM MoveIntoEvent(string bundle, string floorSlots, string options = "", int seed = 1)
         {
             ScheduleEvent(bundle, options);
-            Boot("tower");
+            Boot("tower", seed);
             Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
             GameKlondikeBase towerRound = GameKlondikeBase.Instance;
             const string closePopup = "MHNavManager/CanvasModal/modal_dashboard_event_popup/modal_base(Clone)/CloseModalButton";
@@ -286,11 +286,26 @@ namespace Game.Tests.Tower
             Assert.True(Engine.RunUntil(() => !BasementPlayerStorage.Instance.IsActive() && GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
         }
 
+        /// <summary>
+        /// In this deal magic puts the Ace of Hearts on its foundation and the Two of Hearts lying
+        /// on the light card follows it: the light card, turned up, flies to the light deck. The
+        /// round goes on and is left to the background.
+        /// </summary>
         [Fact]
         public void ABasementRoundLeftToTheBackgroundIsResumedAfterARestart()
         {
-            MoveIntoEvent("basement_1_regular", "BasementFloors");
-            var state = GameKlondikeBase.Instance.GetUserBoard().boardController.boardState;
+            MoveIntoEvent("basement_1_regular", "BasementFloors", "", 8);
+            var board = GameKlondikeBase.Instance.GetUserBoard();
+            var state = board.boardController.boardState;
+            LightCard light = state.GetTableauPiles().SelectMany(p => p.cards).Select(c => c.AsLightCard).Single(c => c != null);
+            Player.UiInspector.Tap(Player.UiInspector.Find("MHNavManager/CanvasScreen/menubar_slot/modal_base(Clone)/Content/MenuBar(Clone)/board_magic_button/MagicButton"));
+            Engine.Run(1f);
+            Player.UiInspector.Tap(GameKlondikeBase.Instance.GetBoardView(board).GetCardView(state.GetPileForCard(light).GetLastCard()).gameObject);
+            BasementTutorialPopupModal tip = null;
+            Assert.True(Engine.RunUntil(() => (tip = UnityEngine.Object.FindObjectOfType<BasementTutorialPopupModal>()) != null && tip.popupButton.interactable, 5f));
+            Player.UiInspector.Tap(tip.popupButton.gameObject);
+            Assert.True(Engine.RunUntil(() => !GameKlondikeBase.Instance.gamePaused, 5f));
+            Assert.Same(state.GetPile(Pile.Type.LightDeck), state.GetPileForCard(light));
             for (int i = 0; i < 3; i++)
             {
                 Player.UiInspector.Tap(GameKlondikeBase.Instance.GetBoardView(GameKlondikeBase.Instance.GetUserBoard()).GetPileView(state.GetPile(Pile.Type.DeckDraw)).gameObject);
@@ -298,12 +313,17 @@ namespace Game.Tests.Tower
             }
             int discard = state.GetPile(Pile.Type.DeckDiscard).Count;
             Engine.Background(5f);
+            int moves = board.managers.moveHistory.moveHistoryForStorage.movePayloadList.Count;
 
             Boot("tower");
             Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
             Engine.Run(1f);
             Assert.True(BasementPlayerStorage.Instance.IsActive());
-            Assert.Equal(discard, GameKlondikeBase.Instance.GetUserBoard().boardController.boardState.GetPile(Pile.Type.DeckDiscard).Count);
+            board = GameKlondikeBase.Instance.GetUserBoard();
+            Assert.Equal(discard, board.boardController.boardState.GetPile(Pile.Type.DeckDiscard).Count);
+            Assert.Equal(1, board.boardController.boardState.GetPile(Pile.Type.LightDeck).Count);
+            // Each move is in the record once, the light card's as well.
+            Assert.Equal(moves, board.managers.moveHistory.moveHistoryForStorage.movePayloadList.Count);
         }
 
         [Fact]

@@ -110,10 +110,11 @@ namespace Jalbelio.BoardV2.Undo
 
         private bool Replay(MovePayload stored, BoardState state)
         {
-            if (stored.moveCardSource == MovePayload.Source.Dealer)
+            if (stored.moveCardSource == MovePayload.Source.Dealer || stored.moveCardType == MovePayload.Type.LightCardGrow)
             {
-                // The light deck was dealt again, with the same seed, before the replay: its card
-                // is where the stored deal put it.
+                // The light deck was dealt again, with the same seed, before the replay, and a
+                // light card turned up by a replayed move was moved into the light deck by the
+                // board itself: the card is where the stored move put it.
                 return state.GetPileForCard(stored.cards[0]) == state.GetPile(stored.destination);
             }
 
@@ -152,7 +153,7 @@ namespace Jalbelio.BoardV2.Undo
                     // Drops and the moves of the older save format go back to the piles they went
                     // to, as long as the rules still allow it.
                     move = new MovePayload();
-                    move.moveCardType = stored.moveCardType == MovePayload.Type.LightCardGrow ? MovePayload.Type.LightCardGrow : MovePayload.Type.PileToPile;
+                    move.moveCardType = MovePayload.Type.PileToPile;
                     move.cards = state.GetCards(stored.cards);
                     move.source = state.GetPile(stored.source);
                     move.destination = state.GetPile(stored.destination);
