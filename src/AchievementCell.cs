@@ -49,7 +49,7 @@ public class AchievementCell : Jalbelio.Base.LanmeLia
 	/// </summary>
 	public virtual void InitCell(Jalbelio.Achievements.Achievement achievement, TowerItemStorage itemStorage, TowerColorPalette blueprintPalette, TowerCollectionKeeper boxesCollection)
 	{
-		if (item != null)
+		if (item != null || extraItem != null || currencyRewardPrefab != null)
 		{
 			ReleaseItemObject();
 		}
