@@ -98,7 +98,7 @@ public class AchievementsPage : HorizontalScrollSnapPage
 
   public override void FillWithDataIfNotLoaded(int newPageNumber)
   {
-    if (isDataLoaded == false)
+    if (isDataLoaded == false && achievementManager != null)
     {
       pageNumber = newPageNumber;
       StartCoroutine(FillPageWithData());
