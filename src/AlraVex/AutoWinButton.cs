@@ -27,6 +27,7 @@ namespace AlraVex
 
 			// Reset for each board, since this object is reused across games.
 			autoWinRunning = false;
+			listenToCardSentEvent = false;
 
 			eventTrigger = new ThrottleCallback(Trigger, "AutoWinButton");
 			// Clicks within 0.5 seconds of each other collapse into one trigger.
