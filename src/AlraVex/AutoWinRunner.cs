@@ -116,7 +116,7 @@ namespace AlraVex
 
 			while(true)
 			{
-				if(paused) {
+				while(paused) {
 					yield return new WaitForSeconds(clickerDelay);
 				}
 
