@@ -180,6 +180,7 @@ namespace AlraVex
 				return;
 			}
             string path = photoPath;
+            Player requestModel = playerModel;
             if (useCustomFBPictureSize)
             {
                 // Adds size parameters to the URL so the photo arrives at AvatarWidth by
@@ -188,6 +189,10 @@ namespace AlraVex
             }
 			new BestHTTP.HTTPRequest(new System.Uri(path), (request, response) =>
 			{
+				if (playerModel != requestModel)
+				{
+					return;
+				}
 				if(response != null && response.IsSuccess) {
 					// LoadImage resizes this 0x0 texture to match the downloaded image.
 					Texture2D tex = new Texture2D(0, 0);
