@@ -30,7 +30,7 @@ namespace AlraVex
 
         public virtual void AtMagicAction(BoardChannel.MagicActionEvent actionEv)
         {
-            if (CanUseMagic())
+            if (CanUseMagic() && GetNextCardForMagic() != null)
             {
                 UseMagic();
                 if (actionEv.callback != null)
