@@ -72,9 +72,12 @@ namespace AlraVex
 				heightReservedForSelected = Mathf.Abs(secondUpCardYOffsetPX);
 
 				heightReservedForAllFaceUpNotSelected = maxHeightForTableau - heightReservedForFaceDown - heightReservedForSelected - cardHeight;
-				// With 1 face-up card visibleCardsCount is 0, so the division yields an infinite
-				// or NaN offset.
-				cardUpYOffsetPX = -(heightReservedForAllFaceUpNotSelected) / visibleCardsCount;
+				// With 1 face-up card visibleCardsCount is 0, so the default offset is kept
+				// since there is no gap to share.
+				if (visibleCardsCount > 0)
+				{
+					cardUpYOffsetPX = -(heightReservedForAllFaceUpNotSelected) / visibleCardsCount;
+				}
 			}
 		}
 
