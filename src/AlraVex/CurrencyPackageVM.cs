@@ -57,8 +57,7 @@ namespace AlraVex
                 quantityText = transform.Find("TextQuantity").GetComponent<Text>();
             }
 
-            // The tag child is optional here, but EnableTagOnProduct and ReleaseObject use it
-            // without a null check.
+            // The tag child is optional here, but EnableTagOnProduct uses it without a null check.
             Transform tagTransform = this.transform.Find("TagBestValue");
             if (tagTransform != null)
             {
@@ -264,7 +263,10 @@ namespace AlraVex
             buyButton.onClick.RemoveAllListeners();
             clickableArea.onClick.RemoveAllListeners();
 
-            bestValueTagGO.SetActive(false);
+            if (bestValueTagGO != null)
+            {
+                bestValueTagGO.SetActive(false);
+            }
             buttonLoading.SetActive(false);
             buttonBuyText.SetActive(true);
             // Runs with the previous quantity still held, so interactability can be briefly stale
