@@ -25,16 +25,18 @@ namespace AlraVex {
 		public void Init (TournamentManager tManager) {
 			tournamentManager = tManager;
 
-			// When there is no current tournament, the practice branch dereferences
-			// tournamentManager and ribbonTitle without the null checks used above.
+			// When there is no current tournament, the practice branch sets the
+			// practice ribbon title, with the same null checks used above.
 			if (tournamentManager != null && tournamentManager.GetCurrentTournamentModel () != null) {
 				if (ribbonTitle != null) {
 					ribbonTitle.text = Language.Get("GAME_START_ROUND", new Dictionary<string, string>() {
 						{ "round_number", tournamentManager.GetCurrentTournamentModel ().GetRoundNumber ().ToString () }
 					});
 				}
-			} else if (tournamentManager.GetPracticeGameModel() != null) {
-				ribbonTitle.text = Language.Get("PRACTICE_START_RIBBON");
+			} else if (tournamentManager != null && tournamentManager.GetPracticeGameModel() != null) {
+				if (ribbonTitle != null) {
+					ribbonTitle.text = Language.Get("PRACTICE_START_RIBBON");
+				}
 			}
 
 			InitOnlineUsers ();
