@@ -22,6 +22,8 @@ namespace AlraVex {
 
         private bool isDoneWithCurrentCallback;
 
+        private int routineRun;
+
         private Action WaitCallback;
 
         public PlayerAutoControllerHintStrategy(IPlayerAutoController playerAutoController, Dictionary<string, float> minMaxTimings, HintStrategy hintStrategy, int magicCount, Dictionary<int[], int> chancesForMagic, int operationsCount) {
@@ -62,6 +64,7 @@ namespace AlraVex {
         public void Start() {
             if (this.state == PlayerAutoControllerStrategyState.Stopped) {
                 this.state = PlayerAutoControllerStrategyState.Playing;
+                this.routineRun++;
                 BelriLin.mono.StartCoroutine(StartRoutine());
             } else {
                 this.Log("PlayerAutoControllerHintStrategy Start but current state is " + this.state);
@@ -117,10 +120,14 @@ namespace AlraVex {
         /// increment shifts which operations can trigger magic.
         /// </summary>
         IEnumerator StartRoutine() {
+            int run = this.routineRun;
             this.timeStarted = Time.time;
             this.operationCount++;
             yield return BelriLin.mono.StartCoroutine(Delay(UnityEngine.Random.Range(this.minMaxTimings["min_start"], this.minMaxTimings["max_start"])));
             while (true) {
+                if (run != this.routineRun) {
+                    yield break;
+                }
                 // While paused, the loop sleeps in move-length steps and rechecks the state, so
                 // resuming can take up to max_move seconds.
                 if (this.state == PlayerAutoControllerStrategyState.Paused) {
