@@ -121,9 +121,9 @@ namespace AlraVex
 		{
 			if (e.board.player.isLocalPlayer) // Ai level is adjusted at beginning for local player
 			{
-				if (tournamentManager != null)
+				if (tournamentManager != null && tournamentManager.GetCurrentTournamentModel() != null)
 				{
-					// Unlike the BoardV2 handler, this does not check the current tournament model
+					// Like the BoardV2 handler, this checks the current tournament model
 					// for null.
 					e.board.player.gameData.SetLevelTemporaryModifier(PlayerAILevelHelper.GetModifierForRound(tournamentManager.GetCurrentTournamentModel().GetRoundNumber()));
 				}
