@@ -94,9 +94,9 @@ namespace AlraVex
 
             if (tournamentTracking != null && e.gameResult != null)
             {
-                // Stores the result on the last round before any check reads it. GetLastRound
-                // returns null when no round was started.
-                tournamentTracking.GetLastRound().SetEndGameResult(e.gameResult);
+                // Stores the result on the last round before any check reads it. RoundFinished
+                // ignores the call when no round was started.
+                tournamentTracking.RoundFinished(e.gameResult);
 
 #region winning conditions
 
