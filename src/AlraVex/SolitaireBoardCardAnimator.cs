@@ -123,6 +123,7 @@ namespace AlraVex
         /// </summary>
         void AtMoveCardWithMagic(BoardChannel.MoveCardWithMagic e)
         {
+            MovingPileModel reservedPile = GetFreePile();
             if (lockInputAtMagicUse)
             {                
                 // The lock reason includes value and suit, so the unlock in atFinish must build
@@ -134,20 +135,21 @@ namespace AlraVex
             switch (animationStyle)
             {
                 case AnimationStyle.Direct:
-                    DoDirectAnimation(e, GetFreePile());
+                    DoDirectAnimation(e, reservedPile);
                     break;
 
                 case AnimationStyle.Reveal:
-                    DoRevealAnimation(e, GetFreePile());
+                    DoRevealAnimation(e, reservedPile);
                     break;
 
                 case AnimationStyle.FromMagicButton:
-                    DoFromMagicButtonAnimation(e, GetFreePile());
+                    DoFromMagicButtonAnimation(e, reservedPile);
                     break;
 
-                // An unknown style claims no pile and runs no animation, but input may already
+                // An unknown style releases its pile and runs no animation, but input may already
                 // have been locked above with nothing to unlock it.
                 default:
+                    inUseMovingPiles.Remove(reservedPile);
                     break;
             }
         }
