@@ -519,12 +519,13 @@ namespace AlraVex
         //Do this on cliks and when we end the game abruptly
         private void StopCardAnimationQueue()
         {
-            for (int i = 0; i < moveAnimationsQueue.Count; i++)
+            var queueSnapshot = moveAnimationsQueue.ToArray();
+            for (int i = 0; i < queueSnapshot.Length; i++)
             {
-                // A completing callback removes its own sequence from moveAnimationsQueue. That
-                // can shift indexes while this loop runs, so the Clear calls below remove whatever
-                // the loop skipped.
-                moveAnimationsQueue[i].Kill(true);
+                // A completing callback removes its own sequence from moveAnimationsQueue, so the
+                // loop walks a copy and every sequence is killed. The Clear calls below empty the
+                // lists.
+                queueSnapshot[i].Kill(true);
             }
             moveAnimationsQueue.Clear();
             moveAnimationsQueueEvents.Clear();
