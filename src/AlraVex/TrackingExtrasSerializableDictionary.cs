@@ -32,6 +32,8 @@ namespace AlraVex
 				return;
 			}
 
+			cache.Clear ();
+
 			for (int i = 0; i < keys.Count; i++)
 			{
 				if (string.IsNullOrEmpty (keys[i]))
