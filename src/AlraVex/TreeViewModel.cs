@@ -144,7 +144,7 @@ namespace AlraVex
 		// While the tournament is running, the round number already points at the next round, so
 		// the tree being reported is the previous one. Once the tournament is finished, the last
 		// round is reported as is.
-		int roundForReportingAction = HasFinishedTournament() ? tournament.GetRoundNumber() : tournament.GetRoundNumber() - 1;
+		int roundForReportingAction = HasFinishedTournament() ? GetCurrentRound() : GetCurrentRound() - 1;
 		string action = string.Format("Tree {0}", roundForReportingAction);
 		return action;
 	}
@@ -361,7 +361,7 @@ namespace AlraVex
 			if (waitloadingForRound1Count <= 0)
 				{
 					string treeRound = GetTreeRoundAction();
-					if (round == tournament.GetRoundNumber() - 1)
+					if (round == GetCurrentRound() - 1)
 					{
 						BreadcrumbsTimeTracker.Instance.Track(treeRound, "All players loaded");
 					}
