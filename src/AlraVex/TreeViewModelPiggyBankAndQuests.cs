@@ -32,8 +32,8 @@ namespace AlraVex
         /// </summary>
         private bool isUpdateQuestRequestRunning;
         /// <summary>
-        /// Once this is set, WaitMatchAndAnimateWinner skips its own winner animation and leaves it
-        /// to AtFinishedUpdateProgressForQuests.
+        /// While this is set, the deferred winner animation is left to
+        /// AtFinishedUpdateProgressForQuests.
         /// </summary>
         private bool delayForUpdateRunning;
 
@@ -106,6 +106,7 @@ namespace AlraVex
 
                 if (delayForUpdateRunning)
                 {
+                    delayForUpdateRunning = false;
                     GenerateAvatarCloneAndAnimate(avatarToAnimate, avatarEnd, animationTimings["winner_duration"], callback, round);
                 }
             }
@@ -139,6 +140,7 @@ namespace AlraVex
         {
             // Waits one frame before deciding how long the opponent "plays".
             yield return null;
+            bool deferred = false;
             // Matches whose winner is the local player skip the artificial delay and animate at
             // once.
             if (!avatarToAnimate.GetModel().isLocalPlayer)
@@ -148,6 +150,7 @@ namespace AlraVex
                 if (isLocalPlayerMatch && isUpdateQuestRequestRunning)
                 {
                     delayForUpdateRunning = true;
+                    deferred = true;
 
                     this.avatarToAnimate = avatarToAnimate;
                     this.avatarEnd = avatarEnd;
@@ -177,7 +180,7 @@ namespace AlraVex
 
             // When the animation was deferred, it runs from AtFinishedUpdateProgressForQuests
             // instead, so it is never played twice.
-            if (!delayForUpdateRunning)
+            if (!deferred)
             {
                 GenerateAvatarCloneAndAnimate(avatarToAnimate, avatarEnd, animationTimings["winner_duration"], callback, round);
             }
