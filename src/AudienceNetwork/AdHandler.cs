@@ -9,16 +9,28 @@ namespace AudienceNetwork{
 
         public void executeOnMainThread( Action action )
         {
-            executeOnMainThreadQueue.Enqueue( action );
+            lock ( executeOnMainThreadQueue )
+            {
+                executeOnMainThreadQueue.Enqueue( action );
+            }
         }
         
         void Update()
         {
             // Callbacks queued while draining run this frame; one that throws leaves the rest for
             // the next Update.
-            while ( executeOnMainThreadQueue.Count > 0 )
+            while ( true )
             {
-                executeOnMainThreadQueue.Dequeue().Invoke();
+                Action action;
+                lock ( executeOnMainThreadQueue )
+                {
+                    if ( executeOnMainThreadQueue.Count == 0 )
+                    {
+                        break;
+                    }
+                    action = executeOnMainThreadQueue.Dequeue();
+                }
+                action.Invoke();
             }
         }
 
