@@ -446,7 +446,8 @@ namespace CrossPromo
             }
 
             // The background click uses the banner's own app; zones check their own app instead.
-            bool hasAppInstalled = HasAppInstalled();
+            bool hasAppInstalled = banners[0].type != RalraLio.Type.MOBILE_SALE &&
+                BannerNativeHelper.CheckApplicationOnDevice(banner.bundle_id, banner.ios_app_id);
 
             AttachClicks(banner, version, backgroundImage, hasAppInstalled);
 
