@@ -308,6 +308,10 @@ namespace CrossPromo
 		private IEnumerator ShowWithDelay(float delay = 0f)
 		{
 			yield return new WaitForSeconds(delay);
+			if (!bannerShowing || bannerAttacher == null)
+			{
+				yield break;
+			}
 			bannerAttacher.Show();
 			this.Log("Showing random banner!");
 		}
