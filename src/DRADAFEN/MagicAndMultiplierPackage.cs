@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace DRADAFEN
 {
@@ -31,8 +32,8 @@ namespace DRADAFEN
                 // Only the segment at index 4 of the underscore-split SKU is read as the price; a
                 // SKU with fewer segments leaves priceSku unchanged.
                 if (pos++ != SKU_INDEX_PRICE) continue;
-                // float.Parse uses the current culture and throws on a non-numeric segment.
-                priceSku = float.Parse(val);
+                // float.Parse uses the invariant culture and throws on a non-numeric segment.
+                priceSku = float.Parse(val, CultureInfo.InvariantCulture);
                 break;
             }
 
