@@ -317,7 +317,7 @@ namespace DRADAFEN
 
         /// <summary>
         /// The price is the third '_'-separated part, e.g. "a_b_4.99" gives 4.99. float.Parse
-        /// throws on a non-numeric part and uses the current culture's decimal format. When
+        /// throws on a non-numeric part and uses the invariant culture's decimal format. When
         /// TryParse fails, the product list stays empty.
         /// </summary>
         public override void ParseSku()
@@ -333,7 +333,7 @@ namespace DRADAFEN
                 switch (index)
                 {
                     case SKU_INDEX_PRICE:
-                        priceSku = float.Parse(part);
+                        priceSku = float.Parse(part, System.Globalization.CultureInfo.InvariantCulture);
                         break;
                 }
 
@@ -528,7 +528,7 @@ namespace DRADAFEN
                 switch (index)
                 {
                     case SKU_INDEX_PRICE:
-                        priceSku = float.Parse(part);
+                        priceSku = float.Parse(part, System.Globalization.CultureInfo.InvariantCulture);
                         break;
                 }
 
@@ -599,7 +599,7 @@ namespace DRADAFEN
                 switch (index)
                 {
                     case SKU_INDEX_PRICE:
-                        priceSku = float.Parse(part);
+                        priceSku = float.Parse(part, System.Globalization.CultureInfo.InvariantCulture);
                         break;
                 }
 
@@ -747,7 +747,7 @@ namespace DRADAFEN
                 switch (index)
                 {
                     case SKU_INDEX_PRICE:
-                        priceSku = float.Parse(part);
+                        priceSku = float.Parse(part, System.Globalization.CultureInfo.InvariantCulture);
                         break;
                     case SKU_INDEX_PURCHASE_NUMBER:
                         purchaseNumber = int.Parse(part);
@@ -811,7 +811,7 @@ namespace DRADAFEN
             {
                 if (index == 2)
                 {
-                    priceSku = float.Parse(skuArray[index]);
+                    priceSku = float.Parse(skuArray[index], System.Globalization.CultureInfo.InvariantCulture);
                     continue;
                 }
             }
