@@ -45,7 +45,7 @@ public class DebugGame:LanmeLia {
 	/// </summary>
 	void Update () {
 
-        if(Input.GetKeyUp(KeyCode.N))
+        if(Debug.isDebugBuild && Input.GetKeyUp(KeyCode.N))
         {
             EnableNewGameButton();
         }
