@@ -144,7 +144,7 @@ public class FacebookManager : LanmeLia
     {
         if (FB.IsLoggedIn)
         {
-            Debug.Log("FB token- expires: " + result.AccessToken.ExpirationTime.ToString() + " json: " + result.AccessToken.ToJson() + " lastRefresh: " + result.AccessToken.LastRefresh + " persmissions: " + result.AccessToken.Permissions + " token: " + result.AccessToken.TokenString + " userId: " + result.AccessToken.UserId);
+            Debug.Log("FB token- expires: " + result.AccessToken.ExpirationTime.ToString() + " lastRefresh: " + result.AccessToken.LastRefresh + " persmissions: " + result.AccessToken.Permissions + " userId: " + result.AccessToken.UserId);
         }
     }
 
@@ -234,9 +234,8 @@ public class FacebookManager : LanmeLia
         
         try
         {
-            // This is LINQ Contains on the array, so it matches only an entry exactly equal to
-            // "publish", not a scope that contains the word.
-            if (loginScope.Contains("publish"))
+            // Any scope entry whose name contains "publish" takes the publish path.
+            if (loginScope.Any(s => s.Contains("publish")))
             {
                 FB.LogInWithPublishPermissions(loginScope, OnLoginComplete);
             }
@@ -278,7 +277,7 @@ public class FacebookManager : LanmeLia
     
     public void AskPermission(string perm)
     {
-        // Unlike LoginFB, this is a substring test on the permission name, so "publish_actions"
+        // Like LoginFB, this is a substring test on the permission name, so "publish_actions"
         // takes the publish path.
         if (perm.Contains("publish"))
         {
@@ -458,6 +457,11 @@ public class FacebookManager : LanmeLia
     private void OnAskpermission(ILoginResult result)
     {
         Log("FBM", "OnAskpermission", result.ToString());
+        
+        if (null == result.AccessToken || null == userData)
+        {
+            return;
+        }
         
         SetPermissions(result.AccessToken.Permissions);
     }
