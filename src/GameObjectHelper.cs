@@ -17,11 +17,11 @@ public static class GameObjectHelper
 	public static void ClearChildren(Transform transform, bool forceDestroyImmediately = false)
 	{
 
-		// Forcing immediate destruction while iterating over the children can skip some of them,
-		// because the collection shrinks.
-		foreach (Transform child in transform)
+		// Children are taken from the last one, so immediate destruction, which shrinks the list,
+		// skips none of them.
+		for (int i = transform.childCount - 1; i >= 0; i--)
 		{
-			Clear(child.gameObject, forceDestroyImmediately);
+			Clear(transform.GetChild(i).gameObject, forceDestroyImmediately);
 		}
 	}
 
