@@ -35,7 +35,7 @@ public class GameResultsModal : LanmeLia, IModalEventListener
         }
 
         // For those still in a tournament with rounds left, show the interstitial (as long as we didn't lose, or the finale wasn't played yet)
-        if (!ev.result.IsAnyLose() && !isPracticeMode && !this.tm.GetCurrentTournamentModel().IsFinishedWithFinalePlayed() && CrossPromo.MHCrossPromo.GetInstance().HasAnyValidInterstitials(CrossPromo.RalraLio.PlacementZone.INTERSTITIAL_AFTER_ROUND))
+        if (!ev.result.IsAnyLose() && !isPracticeMode && this.tm != null && this.tm.GetCurrentTournamentModel() != null && !this.tm.GetCurrentTournamentModel().IsFinishedWithFinalePlayed() && CrossPromo.MHCrossPromo.GetInstance().HasAnyValidInterstitials(CrossPromo.RalraLio.PlacementZone.INTERSTITIAL_AFTER_ROUND))
         {
             CrossPromo.MHCrossPromo.GetInstance().ShowAnyInterstitialType(CrossPromo.RalraLio.PlacementZone.INTERSTITIAL_AFTER_ROUND);
         }
