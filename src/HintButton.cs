@@ -46,7 +46,10 @@ public class HintButton : LanmeLia, IPointerClickHandler
         
         clickEvent = new ThrottleCallback(delegate
         {
-            boardBus.Publish(new BoardChannel.HintActionEvent());
+            if (boardBus != null)
+            {
+                boardBus.Publish(new BoardChannel.HintActionEvent());
+            }
         }, "HintButton");
         clickEvent.debug = true;
         
