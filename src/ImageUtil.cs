@@ -32,6 +32,10 @@ public class ImageUtil {
     public static Texture2D LoadTextureFromBytes (string path, int width, int height) {
         TextureFormat tformat = TextureFormat.ARGB4444;
         TextAsset imageTextAsset = load(path);
+        if (imageTextAsset == null) {
+            Logger.Warn("No image found at " + path);
+            return null;
+        }
         Texture2D texture = new Texture2D(width, height, tformat, false);
         texture.LoadImage(imageTextAsset.bytes);
 
