@@ -68,7 +68,7 @@ public class JSONHelper {
 
 	public static bool HelperCopyCILDocData (JSONNode fromDoc, JSONNode toDoc, string gameId, string key) {
 		try {
-			JSONNode matchingGameJSON = new JSONNode();
+			JSONNode matchingGameJSON = null;
 			JSONNode gamesFromCIL = fromDoc["data"];
 			
 			foreach (JSONNode jsonNode in gamesFromCIL["games"].AsArray) {
@@ -107,7 +107,7 @@ public class JSONHelper {
 	/// </summary>
 	public static bool HelperCopyCILDocDataAndReset (JSONNode fromDoc, JSONNode toDoc, string gameId, string key, JSONData defaultValue) {
 		try {
-			JSONNode matchingGameJSON = new JSONNode();
+			JSONNode matchingGameJSON = null;
 			JSONNode gamesFromCIL = fromDoc["data"];
 						
 			foreach (JSONNode jsonNode in gamesFromCIL["games"].AsArray) {
@@ -134,7 +134,7 @@ public class JSONHelper {
 
 			if (matchingGameJSON == null && newJSONObjectToInsert[key] != null){
 				newJSONObjectToInsert.Add(key, defaultValue);
-			} else if (newJSONObjectToInsert != null) {
+			} else if (newJSONObjectToInsert != null && matchingGameJSON != null) {
 				newJSONObjectToInsert.Add(key, matchingGameJSON);
 			}
 
