@@ -317,7 +317,19 @@ namespace Jalbelio.Achievements
           cilAchievementList.RemoveAll((string ach) => ach == string.Empty);
         }
       }
-      cilAchievementList = GetAchievementIdLong(cilAchievementList);
+      List<string> longAchievementIds = new List<string>(cilAchievementList.Count);
+      foreach (string cilAchievementId in cilAchievementList)
+      {
+        try
+        {
+          longAchievementIds.Add(GetAchievementIdLong(cilAchievementId));
+        }
+        catch (UnityException)
+        {
+          this.Log($"Skipping unknown achievement id {cilAchievementId} from profile data");
+        }
+      }
+      cilAchievementList = longAchievementIds;
       return cilAchievementList;
     }
 

@@ -86,6 +86,21 @@ namespace Game.Tests.Features
             Assert.Equal("0 / 1", Text("Cell1/Top"));
         }
 
+        [Fact]
+        public void A_cloud_unlock_is_merged_at_the_next_start_beside_an_id_this_version_does_not_know()
+        {
+            Boot<AchievementManager>();
+            // Another app version saved an unlock of a condition this build lacks.
+            var data = new SimpleJSON.JSONClass();
+            data.Add("version", new SimpleJSON.JSONData(1));
+            data.Add("unlocked_ids", "zz_1,rp_1");
+            EventBus.Instance.Publish(new Jalbelio.CIL.CilEventChannel.CustomDataUpdated("achievements_data", data));
+            Engine.Run(3f);
+
+            AchievementManager achievements = Boot<AchievementManager>();
+            Assert.Equal(AchievementStatus.Unlocked, achievements.GetAchievements().Find(a => a.id == "rounds_played_1").status);
+        }
+
         /// <summary>
         /// Opens the settings over the board and closes them: the board, on top again once ready,
         /// runs the toasts (it runs them only when it comes on top once ready, which the start of
