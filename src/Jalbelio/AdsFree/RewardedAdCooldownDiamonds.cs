@@ -34,8 +34,8 @@ namespace Jalbelio.AdsFree
             {
                 return
                     moduleInstance != null
-                    && moduleInstance.session_limit_enabled.AsBool
-                    && moduleInstance.session_limit_max_count.AsInt > sessionAdsWatched;
+                    && (!moduleInstance.session_limit_enabled.AsBool
+                        || moduleInstance.session_limit_max_count.AsInt > sessionAdsWatched);
             }
             catch (System.Exception e)
             {
@@ -60,11 +60,11 @@ namespace Jalbelio.AdsFree
                     ResetDailyLimit();
                 }
 
-                // When the daily limit is disabled, this returns false, and so does CanSeeMoreAds.
+                // When the daily limit is disabled, this returns true and no daily limit applies.
                 return
                     moduleInstance != null
-                    && moduleInstance.daily_limit_enabled.AsBool
-                    && moduleInstance.daily_limit_max_count.AsInt > MHPlayerPrefs.GetPref(key_count, 0);
+                    && (!moduleInstance.daily_limit_enabled.AsBool
+                        || moduleInstance.daily_limit_max_count.AsInt > MHPlayerPrefs.GetPref(key_count, 0));
             }
             catch (System.Exception e)
             {
