@@ -49,7 +49,7 @@ namespace Jalbelio.Analytics
             var proxyURL = (string)null;
             var proxyPort = (string)null;
 
-            var javaSystem = new AndroidJavaObject("java.lang.System");
+            var javaSystem = new AndroidJavaClass("java.lang.System");
             proxyURL = javaSystem.CallStatic<string>("getProperty", "http.proxyHost");
             proxyPort = javaSystem.CallStatic<string>("getProperty", "http.proxyPort");
 
