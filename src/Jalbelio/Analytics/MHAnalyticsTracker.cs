@@ -48,7 +48,7 @@ namespace Jalbelio.Analytics
 			BestHTTP.HTTPManager.Setup();
 
 			//Init values for posting later on
-			var javaSystemInstance = new AndroidJavaObject("java.lang.System");
+			var javaSystemInstance = new AndroidJavaClass("java.lang.System");
 			string proxyHost = javaSystemInstance.CallStatic<string>("getProperty", "http.proxyHost");
 			string proxyPort = javaSystemInstance.CallStatic<string>("getProperty", "http.proxyPort");
 
@@ -459,7 +459,7 @@ namespace Jalbelio.Analytics
 			}
 			else
 			{
-				WWWRequest(analyticsURL + "?data=" + jsonToSend.ToString().ToBase64(), (success, error) =>
+				Loom.DispatchToMainThread(() => WWWRequest(analyticsURL + "?data=" + jsonToSend.ToString().ToBase64(), (success, error) =>
 				{
 					if (success)
 					{
@@ -479,7 +479,7 @@ namespace Jalbelio.Analytics
 					}
 
 					lastSentDataTime = Time.time;
-				});
+				}));
 			}
 		}
 
