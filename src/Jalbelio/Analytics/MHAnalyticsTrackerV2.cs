@@ -262,7 +262,10 @@ namespace Jalbelio.Analytics
                 newLogEvent.UpdateTimestamp(timestampManager.GetServerTimestampOffset());
             }
 
-            eventQueue.Add(newLogEvent);
+            lock (eventQueue)
+            {
+                eventQueue.Add(newLogEvent);
+            }
         }
 
         /// <summary>
@@ -377,7 +380,10 @@ namespace Jalbelio.Analytics
                 if (!exists)
                 {
                     // The event does not exist so add it...
-                    eventQueue.Add(ev);
+                    lock (eventQueue)
+                    {
+                        eventQueue.Add(ev);
+                    }
                 }
             }
         }
@@ -547,17 +553,20 @@ namespace Jalbelio.Analytics
         {
             List<TrackingLogEvent> list = new List<TrackingLogEvent>(count);
 
-            //Remove "DONE" events first...
-            eventQueue.RemoveAll(a => a.status == TrackingLogEvent.Status.Done);
-
-            foreach (TrackingLogEvent ev in eventQueue)
+            lock (eventQueue)
             {
-                if (ev.status == TrackingLogEvent.Status.TimestampFixed)
-                {
-                    list.Add(ev);
+                //Remove "DONE" events first...
+                eventQueue.RemoveAll(a => a.status == TrackingLogEvent.Status.Done);
 
-                    if (list.Count == count)
-                        break;
+                foreach (TrackingLogEvent ev in eventQueue)
+                {
+                    if (ev.status == TrackingLogEvent.Status.TimestampFixed)
+                    {
+                        list.Add(ev);
+
+                        if (list.Count == count)
+                            break;
+                    }
                 }
             }
 
