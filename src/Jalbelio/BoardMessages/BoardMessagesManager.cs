@@ -55,7 +55,7 @@ namespace Jalbelio.BoardMessages
             isValid = true;
             allBoards = new List<SolitaireBoardModel>();
             // Holds only the local board at first. Other boards join through
-            // BoardReadyAfterInitPlayer, so only those boards feed score updates here.
+            // BoardReadyAfterInitPlayer.
             allBoards.Add(board);
         }
 
@@ -102,8 +102,8 @@ namespace Jalbelio.BoardMessages
                 allBoards.Add(e.board);
                 
                 e.board.myBus.AddListener<BoardChannel.ScoreUpdateEvent>(this, ScoreUpdated);
-                // The local board is contained from the start, so it never gets a ScoreUpdateEvent
-                // listener. Score checks run only on other boards' updates.
+                // The local board is contained from the start; its ScoreUpdateEvent
+                // listener is added in AddLocalPlayerBoardListeners.
                 e.board.myBus.AddListener<BoardChannel.AfterCardsReachedDestination>(this, AfterCardsReachDestination);    
             }
         }
@@ -111,6 +111,7 @@ namespace Jalbelio.BoardMessages
         private void AddLocalPlayerBoardListeners()
         {
             myBoard.myBus.AddListener<BoardChannel.MoveCardsFromPileToPileWithAnimation>(this, AtMoveCards);
+            myBoard.myBus.AddListener<BoardChannel.ScoreUpdateEvent>(this, ScoreUpdated);
             myBoard.myBus.AddListener<BoardChannel.AfterCardsReachedDestination>(this, AfterCardsReachDestination);
         }
         
