@@ -194,6 +194,7 @@ namespace Jalbelio.BoardMessages
             {
                 if (cardToFoundationAndTakeTheLead.IsValid())
                 {
+                    localPlayerWasBehind = false;
                     return this.GetShowMessageEvent(this.cardToFoundationAndTakeTheLead);
                 }
             }
@@ -213,7 +214,7 @@ namespace Jalbelio.BoardMessages
                 }
             }
             
-            // Runs only when no message was returned above. A returned message leaves the behind
+            // Runs only when no message was returned above. The 25 point message leaves the behind
             // flag unchanged until the next score update.
             if (diff < 0)
             {
