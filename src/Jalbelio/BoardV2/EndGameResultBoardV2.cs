@@ -274,21 +274,21 @@ namespace Jalbelio.BoardV2
             if (!AllPlayersFinishedLoading())
                 return 154; 
 
-            long oponentBestScore = 154; 
+            long? oponentBestScore = null; 
             foreach(var player in players)
             {
                 if(player.isLocalPlayer == false)
                 {
                     long otherPlayerScore = GameKlondikeBase.Instance.GetPlayerBoard(player).managers.playerGameData.Score; 
-                    if (otherPlayerScore < oponentBestScore)
+                    if (oponentBestScore == null || otherPlayerScore > oponentBestScore)
                         oponentBestScore = otherPlayerScore;
                 }
             }
 
             var localPlayerScore= GetLocalUserScore();
 
-            // Can be negative when the local score is higher than the lowest opponent score.
-            return (oponentBestScore - localPlayerScore); 
+            // Can be negative when the local score is higher than the best opponent score.
+            return ((oponentBestScore ?? 154) - localPlayerScore); 
         }
 
 		protected bool AllPlayersFinishedLoading()
