@@ -125,9 +125,9 @@ namespace Jalbelio.BoardV2
 
         private void AddSecondsToCounter(int totalDuration, int fasterDuration, bool sendFasterEvent)
         {
-            // Adds the new duration to the time left, on top of the current totalTime, then caps
-            // it at the configured end-game duration.
-            totalTime += remainingSeconds + totalDuration;
+            // Adds the new duration to the time left, then caps it at the configured end-game
+            // duration.
+            totalTime = remainingSeconds + totalDuration;
 
             if (totalTime > endGameTimerMHModule.end_game_timer_duration.AsInt)
                 totalTime = endGameTimerMHModule.end_game_timer_duration.AsInt;
