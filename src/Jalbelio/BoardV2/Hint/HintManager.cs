@@ -63,10 +63,8 @@ namespace Jalbelio.BoardV2.Hint
                     // An undo drops the newest history entry so the history stays aligned with the
                     // moves still on the board.
                     lastNonPowerUpHintTypes.RemoveLast();
-                    return;
                 }
-
-				if (movePayload.moveCardType == MovePayload.Type.Magic)
+				else if (movePayload.moveCardType == MovePayload.Type.Magic)
 				{
 					if (lastHintType != null && lastHintType.Value == HintPowerUp.HintType.Magic)
 					{
@@ -93,6 +91,9 @@ namespace Jalbelio.BoardV2.Hint
                     lastHintType = null;
                     myBoard.managers.inputBlocker.LockItem(InputBlocker.BlockedComponent.Hint, this);
                 }
+
+                if (movePayload.moveCardSource == MovePayload.Source.Undo)
+                    return;
 
                 Hint nonPowerUpHint = strategy.GetAvailableHintWihtoutMagic();
                 if (nonPowerUpHint != null)
