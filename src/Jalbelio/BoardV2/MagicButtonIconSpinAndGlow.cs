@@ -17,9 +17,10 @@ namespace Jalbelio.BoardV2
         {
             loop = DOTween.Sequence();
             // The first spin comes after one delay of loopTime, then once per interval. The
-            // sequence has no loops set, so with the 15 default it fires once at 15 s and ends at
-            // 30 s.
+            // sequence loops without end, so with the 15 default it fires at 15 s, 30 s, 45 s and
+            // so on.
             loop.SetDelay(loopTime);
+            loop.SetLoops(-1);
 
             loop.AppendCallback(() =>
             {
