@@ -55,9 +55,9 @@ namespace Jalbelio.BoardV2 {
 		public void CopyGridLayoutValuesFromParent () {
 			GridLayoutGroup thisGridLayout = GetComponent<GridLayoutGroup>();
 			if (thisGridLayout != null && thisGridLayout.enabled) {
-				// GetComponentInParent also checks this object first, so it can return this same
-				// layout.
-				GridLayoutGroup parentGridLayout = GetComponentInParent<GridLayoutGroup>();
+				// GetComponentInParent also checks the object it is called on, so the search
+				// starts at the parent.
+				GridLayoutGroup parentGridLayout = transform.parent != null ? transform.parent.GetComponentInParent<GridLayoutGroup>() : null;
 				if (parentGridLayout != null && parentGridLayout.enabled) {
 					thisGridLayout.spacing = parentGridLayout.spacing;
 				}
