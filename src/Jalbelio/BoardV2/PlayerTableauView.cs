@@ -46,9 +46,8 @@ namespace Jalbelio.BoardV2 {
 		public void CopyGridLayoutValuesFromParent () {
 			GridLayoutGroup thisGridLayout = GetComponent<GridLayoutGroup>();
 			if (thisGridLayout != null && thisGridLayout.enabled) {
-				// GetComponentInParent also checks this object first, so it may find this same
-				// layout.
-				GridLayoutGroup parentGridLayout = GetComponentInParent<GridLayoutGroup>();
+				// The search starts at the parent, so this object's own layout is skipped.
+				GridLayoutGroup parentGridLayout = transform.parent != null ? transform.parent.GetComponentInParent<GridLayoutGroup>() : null;
 				if (parentGridLayout != null && parentGridLayout.enabled) {
 					thisGridLayout.spacing = parentGridLayout.spacing;
 				}
