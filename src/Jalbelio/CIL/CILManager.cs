@@ -928,7 +928,8 @@ namespace Jalbelio.CIL
                 EventBus.Instance.Publish(new CilEventChannel.SyncFinished(false, this));
                 EventBus.Instance.Publish(new CilEventChannel.DocumentUpdate(this, currentDocument, false));
                 EventBus.Instance.Publish(new CilEventChannel.AfterDocumentUpdate(this, currentDocument, false));
-                previousDocument = new CILDocument(JSONHelper.DeepCopy(currentDocument.GetServerResponse()), GetGameIDCIL());
+                if (currentDocument != null)
+                    previousDocument = new CILDocument(JSONHelper.DeepCopy(currentDocument.GetServerResponse()), GetGameIDCIL());
                 return;
             }
 
