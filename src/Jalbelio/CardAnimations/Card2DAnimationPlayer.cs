@@ -320,7 +320,7 @@ namespace Jalbelio.CardAnimations
             {
                 int count = allFoundations[0].cards.Count;
                 
-                for (int i = count - 1; i > 0; i--)
+                for (int i = count - 1; i >= 0; i--)
                 {
                     foreach (Pile pile in allFoundations)
                     {
@@ -447,7 +447,7 @@ namespace Jalbelio.CardAnimations
             }
 
             System.Collections.Generic.List<Vector3> finalPath = new System.Collections.Generic.List<Vector3>();
-            float[] durations = new float[cards.Count];
+            float[] durations = new float[animationOptions.cardCount];
             float delay = 0;
             float fadeDelay = animationOptions.fadeDelay;
             
