@@ -503,9 +503,12 @@ namespace Jalbelio.DashboardEvents
             else
             {
                 statusCache.Clear();
-                // With no pre-event, times before startDateTime skip this block. IsActive fails
-                // for them and so does the post check, so they fall through to Finished here.
-                // IsInactive would instead call them Inactive.
+                // With no pre-event, times before startDateTime are Inactive, as in IsInactive.
+                if (preEventDurationInHours == 0 && currentTimestamp < startDateTime)
+                {
+                    statusCache[currentTimestamp] = Status.Inactive;
+                    return Status.Inactive;
+                }
                 if (preEventDurationInHours != 0)
                 {
                     int preEventStartDateTime = startDateTime - DateTimeUtil.ConvertHoursToSeconds(preEventDurationInHours);

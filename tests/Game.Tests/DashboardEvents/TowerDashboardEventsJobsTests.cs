@@ -28,13 +28,13 @@ namespace Game.Tests.DashboardEvents
         AlraVex.Player user;
         int eventRewards;
 
-        void Boot(string game, string bundle)
+        void Boot(string game, string bundle, long startsIn = -3600)
         {
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "tower-events-tests-" + Guid.NewGuid().ToString("N")));
             ServerHost.Stop();
             ServerHost.Start();
             long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-            ServerHost.Current.AddEvent("{\"name\":\"Test event\",\"slug\":\"" + bundle + "_test\",\"active\":true,\"options\":{\"start_datetime\":" + (now - 3600) +
+            ServerHost.Current.AddEvent("{\"name\":\"Test event\",\"slug\":\"" + bundle + "_test\",\"active\":true,\"options\":{\"start_datetime\":" + (now + startsIn) +
                 ",\"end_datetime\":" + (now + 22 * 3600 + 1800) + ",\"duration\":24,\"preevent_duration\":0,\"postevent_duration\":0,\"functionality_bundle\":\"" + bundle + "\",\"has_event_completed\":true," +
                 "\"eligible_payer_status\":\"\",\"eligible_platforms\":[\"android\"],\"event_title_label\":true,\"challenge_label\":true,\"activeevent_popup\":true,\"completeevent_popup\":true}}");
             System.Threading.SynchronizationContext.SetSynchronizationContext(null);
@@ -84,6 +84,15 @@ namespace Game.Tests.DashboardEvents
             Assert.Equal(1f, slot.alpha);
             Engine.Background(1000f);
             Assert.True(Engine.RunUntil(() => UiInspector.Find(Label) == null && slot.alpha == 0f, 5f));
+        }
+
+        /// <summary>An event with no pre-event that starts later gets its start reminder.</summary>
+        [Fact]
+        public void AnEventStartingLaterGetsItsStartReminder()
+        {
+            Boot("tower", "speed_climber", 3600);
+            int start = Jalbelio.Notifications.NotificationsIDs.GetDashboardEventNotificationId("speed_climber", true);
+            Assert.True(Engine.RunUntil(() => Jalbelio.Notifications.NotificationsProviderManager.Instance.GetScheduledNotifications().Contains(start), 30f));
         }
 
         [Fact]
