@@ -105,7 +105,7 @@ namespace Jalbelio.DashboardEvents
         {
             loading = false;
             // On any exception the method retries with a null event, which resolves to the
-            // "no_event" panel. If attaching that panel throws as well, the method recurses again.
+            // "no_event" panel. If attaching that panel throws as well, the error is only logged.
             try
             {
                 var prefabSlugs = GetPrefabSlugForEvent(activeDashboardEvent);
@@ -133,7 +133,10 @@ namespace Jalbelio.DashboardEvents
             catch (Exception ex)
             {
                 Logger.Error(ex.Message);
-                AddEventPrefabIntoSlot(null);
+                if (activeDashboardEvent != null)
+                {
+                    AddEventPrefabIntoSlot(null);
+                }
             }
         }
 
