@@ -98,6 +98,7 @@ namespace Jalbelio.DashboardEvents
 
             // A device flag reset also clears the completed-sets count, unlike the normal reset.
             EventBus.Instance.AddListener<CilEventChannel.ResetDeviceFlags>(this, delegate (CilEventChannel.ResetDeviceFlags ev) {
+                completedSetsCount = 0;
                 ResetValues(true);
                 StopTimer();
             });
