@@ -148,6 +148,11 @@ namespace Jalbelio.FAN
         {
             this.Log("Banner release.");
             Hide();
+            if (bannerData != null)
+            {
+                bannerData.Dispose();
+                bannerData = null;
+            }
             // Removes the provider listener so a later manager publish does not reload a released
             // slot.
             EventBus.Instance.RemoveAllListeners(this);
