@@ -16,6 +16,8 @@ namespace Jalbelio.FTUE
 
         private bool released;
 
+        private Sequence delaySequence;
+
         public void OnAnimationFinished()
         {
             if (callback != null)
@@ -38,6 +40,11 @@ namespace Jalbelio.FTUE
             released = true;
             callback = null;
             StopAllCoroutines();
+            if (delaySequence != null)
+            {
+                delaySequence.Kill();
+                delaySequence = null;
+            }
             PoolManager.ReleaseObject(gameObject);
         }
 
@@ -51,6 +58,7 @@ namespace Jalbelio.FTUE
             {
                 gameObject.SetActive(false);
                 Sequence s = DOTween.Sequence();
+                delaySequence = s;
                 s.AppendInterval(delayInSeconds);
                 s.AppendCallback(() =>
                 {
