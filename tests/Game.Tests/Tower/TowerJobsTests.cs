@@ -531,6 +531,26 @@ namespace Game.Tests.Tower
         }
 
         [Fact]
+        public void ARoundSavedBeforeTheAppDiedInItsNextSaveIsResumedFromTheBackup()
+        {
+            StartRound();
+            var state = Board().boardController.boardState;
+            for (int i = 0; i < 3; i++) TapDrawPile();
+            int stock = state.GetPile(Pile.Type.DeckDraw).Count, discard = state.GetPile(Pile.Type.DeckDiscard).Count;
+            Engine.Background(5f);
+            string saved = Path.Combine(Application.persistentDataPath, "boardStateLocalStorageKey.dat");
+            Assert.True(Engine.RunUntil(() => File.Exists(saved) && new FileInfo(saved).Length > 0, 5f));
+            Engine.Run(1f);
+            // The next save moved the file to its backup, then the app died before writing.
+            File.Move(saved, Path.ChangeExtension(saved, ".bck"), true);
+
+            StartRound();
+            state = Board().boardController.boardState;
+            Assert.Equal(stock, state.GetPile(Pile.Type.DeckDraw).Count);
+            Assert.Equal(discard, state.GetPile(Pile.Type.DeckDiscard).Count);
+        }
+
+        [Fact]
         public void TheStartAndAResumeActivateTheAppForFacebookAppEvents()
         {
             int activations = 0;

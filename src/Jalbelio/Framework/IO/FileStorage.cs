@@ -145,8 +145,8 @@ namespace Jalbelio.Framework.IO {
         /// </summary>
 		/// <param name="obj">Object which should be saved.</param>
 		private void SaveFileMainThread(T obj) {
-			// Errors are reported and logged but not rethrown, so callers cannot tell that the
-			// save failed.
+			// Errors are reported and logged, then rethrown so callers can tell that the save
+			// failed.
 			try {
 				switch (encoding)
 				{
@@ -174,6 +174,7 @@ namespace Jalbelio.Framework.IO {
 				Bugsnag.AddToTab("filestorage","error",e.Message);
 				Bugsnag.AddToTab("filestorage","path",filePath);
 				Logger.Error("Could not save " + GetType().ToString() + " to file storage!");
+				throw;
 			}
 		}
 
@@ -248,6 +249,7 @@ namespace Jalbelio.Framework.IO {
                 Bugsnag.AddToTab("filestorage","error",e.Message);
                 Bugsnag.AddToTab("filestorage","path",filePath);
 				Logger.Error("Could not save " + GetType().ToString() + " to file storage!");
+                throw;
             }
         }
 
@@ -290,14 +292,16 @@ namespace Jalbelio.Framework.IO {
         /// <returns>T.</returns>
         public T LoadFile()
         {
-			// A missing main file counts as a first run. Empty main and backup files are created
-			// and default(T) is returned.
+			// A missing main file with no backup counts as a first run. Empty main and backup
+			// files are created and default(T) is returned.
 			T value = default(T);
-			if (!File.Exists(filePath))
-			{
-				File.Create(filePath).Dispose();
-                File.Create(backupFilePath).Dispose();
-				return default(T);
+			lock(savingAlreadyRunning) {
+				if (!File.Exists(filePath) && !File.Exists(backupFilePath))
+				{
+					File.Create(filePath).Dispose();
+					File.Create(backupFilePath).Dispose();
+					return default(T);
+				}
 			}
 
 			switch (encoding)
