@@ -127,9 +127,9 @@ namespace Jalbelio.Leaderboard
         }
 
         /// <summary>
-        /// Both fetch variants send the pending score. It is written back as an absolute value on
-        /// failure or when offline, and reset to 0 on success. Example: 40 pending, success gives
-        /// 0, failure keeps 40.
+        /// Both fetch variants send the pending score. It is written back as an absolute value when
+        /// offline; on success the sent amount is subtracted, and on failure the pending score is
+        /// kept. Example: 40 pending, success gives 0, failure keeps 40.
         /// </summary>
         private void FetchRanksAllCases(LeaderboardTypes.Types type)
         {
@@ -153,9 +153,9 @@ namespace Jalbelio.Leaderboard
 
             GetRankDataFromServer(totalScore, type, success => {
                 if(success)
-                    SetPointsAbsolute(type, 0);
+                    SetPointsAbsolute(type, GetPointsToIncrement(type) - totalScore);
                 else
-                    SetPointsAbsolute(type, totalScore);
+                    SetPointsAbsolute(type, GetPointsToIncrement(type));
             });
         }
 
