@@ -97,8 +97,8 @@ namespace Jalbelio.Leaderboard
 			}
 
 			// When several isMe rows come back, only rows with both oldPoints and oldRank at zero
-			// are dropped. If every user row is zero, the first is kept. Removing rows leaves gaps
-			// in orderInServerData.
+			// are dropped. If every user row is zero, the first is kept. Remaining rows are then
+			// renumbered so orderInServerData matches the list index.
 			if (userRows.Count > 1) 
 			{
 				List<LeaderboardRanksRow> zeroUserRows = new List<LeaderboardRanksRow>();
@@ -117,6 +117,11 @@ namespace Jalbelio.Leaderboard
 				for(int i = startIndex; i < zeroUserRows.Count; ++i)
 				{
 					serverRanks.Remove(zeroUserRows[i]);
+				}
+
+				for(int i = 0; i < serverRanks.Count; ++i)
+				{
+					serverRanks[i].orderInServerData = i;
 				}
 			}
 
