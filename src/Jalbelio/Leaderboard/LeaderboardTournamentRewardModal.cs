@@ -145,8 +145,9 @@ namespace Jalbelio.Leaderboard {
             if (shopModel != null) {
                 Slide2In ();
             } else {
-                // canClose is still false here from Slide1Out, so this Finish returns without
-                // closing the modal.
+                // canClose is still false here from Slide1Out, so it is re-enabled before Finish
+                // closes the modal.
+                canClose = true;
                 Finish ();
             }
         }
