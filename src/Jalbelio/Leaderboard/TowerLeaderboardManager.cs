@@ -338,7 +338,7 @@ namespace Jalbelio.Leaderboard
 			if (leaderboardRankData != null)
 			{
 				//Tower specific
-				int rewardVersionViewed = towerLeaderboardCILData.GetLdbLastRewardVersionViewed(ldbTypesManager.GetCurrentLeaderboardType());
+				int rewardVersionViewed = towerLeaderboardCILData.GetLdbLastRewardVersionViewed(type);
 				int currentRewardVersion = leaderboardRankData.GetLastVersionVersion();
 				// Unlike the splash check, any difference counts as new, including a lower version
 				// from the server.
@@ -366,7 +366,7 @@ namespace Jalbelio.Leaderboard
 						ResetTowerForHOFLeaderboardReset(dataForType.lastLeaderboardRank);
 					}
 
-					towerLeaderboardCILData.SetLdbLastRewardVersionViewed(ldbTypesManager.GetCurrentLeaderboardType(), currentRewardVersion);
+					towerLeaderboardCILData.SetLdbLastRewardVersionViewed(type, currentRewardVersion);
 
 					TryToMoveUserToHOF(dataForType);
 					PublishLeaderboardResetEvent(type, dataForType);
