@@ -36,6 +36,7 @@ namespace Jalbelio.Navigation {
             // we will consider it ready and we'll replace balance with actual price.
             EventBus.Instance.Publish<PackagesStatus>(new PackagesStatus(this, new PackagesStatus.ReadyCallback(() => {
                 packagesLoaded = true;
+                UpdateUI();
             } )));
 
             UpdateUI();
