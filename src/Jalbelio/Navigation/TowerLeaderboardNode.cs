@@ -126,9 +126,10 @@ namespace Jalbelio.Navigation {
 					isValid = true;
 				}
 			}
-			Log("alreadyMoving=" + ldbManager.alreadyMovingUserToNewLdb + " movingToNewLeaderboard=" + movingToNewLeaderboard);
+			bool alreadyMoving = ldbManager != null && ldbManager.alreadyMovingUserToNewLdb;
+			Log("alreadyMoving=" + alreadyMoving + " movingToNewLeaderboard=" + movingToNewLeaderboard);
 			// A move to a new leaderboard overrides the result above.
-			if (ldbManager.alreadyMovingUserToNewLdb || movingToNewLeaderboard) {
+			if (alreadyMoving || movingToNewLeaderboard) {
 				isValid = false;
 			}
 			// Cleared so a reset event hides the board for this one check only.
