@@ -145,7 +145,7 @@ namespace Jalbelio.Shops.Gift
         public bool ShouldShowGiftModal() {
             bool valid = true;
 
-            if(module.sync_with_cil.AsBool && cilManager == null) {
+            if(module.sync_with_cil.AsBool && (cilManager == null || cilManager.currentDocument == null)) {
                 this.Log("NOT showing modal because CIL is not ready!");
                 return false;
             }
