@@ -128,8 +128,8 @@ namespace Jalbelio.Shops.Gift
             // earlier events are ignored.
             animationsStarted = true;
 
-            // Currencies other than Magic and Diamonds start no animation, so the pop-up would
-            // then stay open.
+            // Currencies other than Magic and Diamonds start no animation, so the pop-up closes
+            // at once.
             switch (GetRewardCurrencyName())
             {
                 case CurrencyName.Magic:
@@ -137,6 +137,9 @@ namespace Jalbelio.Shops.Gift
                     break;
                 case CurrencyName.Diamonds:
                     EventBus.Instance.Publish<ShopChannel.CurrencyPackReceived<Currency.Diamonds>>(new ShopChannel.CurrencyPackReceived<Currency.Diamonds>(animationHolder.transform.position));
+                    break;
+                default:
+                    modalViewModel.Finish();
                     break;
             }
         }
