@@ -170,7 +170,7 @@ namespace Jalbelio.Shops
 
 		    SimpleJSON.JSONClass jclass = null;
 
-		    if (cilManager.currentDocument.projectCustomDataFields[cilClaimedKey] != null)
+		    if (cilManager.currentDocument.projectCustomDataFields != null && cilManager.currentDocument.projectCustomDataFields[cilClaimedKey] != null)
 		    {
 		        jclass = cilManager.currentDocument.projectCustomDataFields[cilClaimedKey].AsObject;
 		    }
@@ -200,7 +200,7 @@ namespace Jalbelio.Shops
 
             SimpleJSON.JSONClass jclass = null;
 
-			if (cilManager.currentDocument.projectCustomDataFields[cilClaimedKey] != null)
+			if (cilManager.currentDocument.projectCustomDataFields != null && cilManager.currentDocument.projectCustomDataFields[cilClaimedKey] != null)
 			{
                 jclass = cilManager.currentDocument.projectCustomDataFields[cilClaimedKey].AsObject;
 			}
