@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 namespace Jalbelio.SplitTests
@@ -68,7 +69,7 @@ namespace Jalbelio.SplitTests
 			{
 				int result = 0;
 				// Unparsable or empty text yields 0, the same as a real "0", so callers cannot
-				// tell the two apart. float and double parsing use the current culture's decimal
+				// tell the two apart. float and double parsing use the invariant culture's decimal
 				// separator.
 				if ( int.TryParse(Value, out result))
 				{
@@ -88,7 +89,7 @@ namespace Jalbelio.SplitTests
 			get
 			{
 				float result = 0;
-				if (float.TryParse(Value, out result))
+				if (float.TryParse(Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result))
 				{
 					return result;
 				}
@@ -96,7 +97,7 @@ namespace Jalbelio.SplitTests
 			}
 			protected set
 			{
-				Value = value.ToString();
+				Value = value.ToString(CultureInfo.InvariantCulture);
 			}
 		}
 
@@ -106,7 +107,7 @@ namespace Jalbelio.SplitTests
 			get
 			{
 				double result = 0;
-				if (double.TryParse(Value, out result))
+				if (double.TryParse(Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result))
 				{
 					return result;
 				}
@@ -114,7 +115,7 @@ namespace Jalbelio.SplitTests
 			}
 			protected set
 			{
-				Value = value.ToString();
+				Value = value.ToString(CultureInfo.InvariantCulture);
 			}
 		}
 
