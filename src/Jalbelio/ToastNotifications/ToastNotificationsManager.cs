@@ -164,7 +164,7 @@ namespace Jalbelio.ToastNotifications
 
 		protected virtual IEnumerator ResumeWithDelay(float delay = 0f)
 		{
-			bool statusBefore = true;
+			bool statusBefore = running;
 			if (delay != 0)
 			{
 				yield return new WaitForSeconds(delay);
