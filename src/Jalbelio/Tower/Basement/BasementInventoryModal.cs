@@ -161,6 +161,10 @@ namespace Jalbelio.Tower.Basement {
             foreach (IPoolRelease po in pooledObjects) {
                 po.ReleaseObject();
             }
+
+            foreach (ScrapsBalance sb in scrapsBalanceHolder.GetComponentsInChildren<ScrapsBalance>(true)) {
+                PoolManager.ReleaseObject(sb.gameObject);
+            }
         }
 
         private string GetSlotName(BasementPlayerStorage.InventoryItem item) {
