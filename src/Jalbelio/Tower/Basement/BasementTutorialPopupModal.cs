@@ -131,9 +131,9 @@ namespace Jalbelio.Tower.Basement
                         popupText.text = BasementLocalizations.GetEmptyPowerFTUEInfo();
                         break;
                 }
-                // This assigns a world position, not a local one, so these coordinates depend on
-                // the canvas setup.
-                contentHolder.transform.position = powerPosition;
+                // This assigns a local position, so these coordinates are relative to the
+                // parent.
+                contentHolder.transform.localPosition = powerPosition;
             }
             else
             {
@@ -155,7 +155,7 @@ namespace Jalbelio.Tower.Basement
                         popupText.text = BasementLocalizations.GetGeneratorFTUEInfo();
                         break;
                 }
-                contentHolder.transform.position = lightCardPosition;
+                contentHolder.transform.localPosition = lightCardPosition;
             }
 
 
