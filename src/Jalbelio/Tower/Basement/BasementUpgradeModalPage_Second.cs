@@ -219,9 +219,10 @@ namespace Jalbelio.Tower.Basement
                 Vector3 endScale;
                 Vector3 endPosition;
                 // A capped tile gets no doubled value. Only the generator counter is stepped down,
-                // at build time and not inside the sequence, and no delay is added.
+                // inside the sequence at this pass's turn, and no delay is added.
                 if (highlight && capped)
                 {
+                    s.AppendCallback(() => {
                     // The remaining-parts count after this pass. It goes negative on the extra
                     // pass past the last part, which hides the generator. For example, with 4
                     // parts, pass 1 shows 2.
@@ -236,6 +237,7 @@ namespace Jalbelio.Tower.Basement
                         generatorText.gameObject.SetActive(false);
                         myGeneratorSlot.gameObject.SetActive(false);
                     }
+                    });
                 }
                 else
                 {
