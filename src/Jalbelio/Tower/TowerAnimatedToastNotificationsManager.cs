@@ -171,9 +171,9 @@ namespace Jalbelio.Tower
 
         protected override IEnumerator ResumeWithDelay(float delay = 0)
         {
-            // statusBefore is always true, so after the delay the coroutine quits only if running
-            // is false.
-            bool statusBefore = true;
+            // statusBefore records running at the start, so after the delay the coroutine quits
+            // only if running changed to false meanwhile.
+            bool statusBefore = running;
             
             if (delay != 0)
             {
