@@ -138,10 +138,11 @@ namespace Jalbelio.Tower
                     }
                 }
                 
-                // Tiling is applied without recalculating after a skin change, so tile counts and
-                // clones from the previous skin stay until the same skin is applied again.
+                // Clones from the previous skin are recycled and tiling is recalculated, so every
+                // cell shows the new skin.
                 currentSkin = skinType;
-                ApplyTileable(false);
+                RecycleTileable();
+                ApplyTileable(true);
             }
             else
             {
@@ -282,6 +283,8 @@ namespace Jalbelio.Tower
                         // Recycling first puts the original layers back at their stored positions,
                         // so the origin below is not added twice.
                         RecycleTileable();
+                        horizontalTileCount = newHTC;
+                        verticalTileCount = newVTC;
 
                         tileableClones = new List<GameObject>();
                         for (int x = 0; x < horizontalTileCount; x++)
@@ -313,10 +316,10 @@ namespace Jalbelio.Tower
                                     parent.transform.SetParent(transform);
                                     GameObjectHelper.ResetLocalPositionScaleRotation(parent);
                                     GameObjectHelper.CopyRectTransform(gameObject, parent);
-                                    // Positive y raises cells although origin sits at the top
-                                    // edge, so rows beyond the first are placed upward from the
-                                    // top cell.
-                                    parent.GetComponent<RectTransform>().anchoredPosition = origin + new Vector2((x) * maxWidth, (y) * maxHeight);
+                                    // Positive y raises cells and origin sits at the top edge, so
+                                    // rows beyond the first are placed downward from the top
+                                    // cell.
+                                    parent.GetComponent<RectTransform>().anchoredPosition = origin + new Vector2((x) * maxWidth, -(y) * maxHeight);
                                     tileableClones.Add(parent);
 
                                     if (isUnboxingContainer)
