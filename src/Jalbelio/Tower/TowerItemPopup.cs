@@ -45,7 +45,7 @@ namespace Jalbelio.Tower
 			this.layout = layout;
 			this.container = container;
 			this.itemContainer = itemContainer;
-			content.position = Vector3.zero;
+			content.localPosition = Vector3.zero;
 
 			this.allItemsForSlot = allItemsForSlot;
 
