@@ -122,9 +122,8 @@ public class TowerManagerOffice : BelriLin
 			if (itemUnlockHistory.GetTowerSeed() != towerSeed) {
 				Logger.Error("Found corrupted unlock history , resetting it now!");
 				itemUnlockHistory.ResetUnlockHistory(true);
-				// The retry passes towerSeed + floorNumber as the seed, and the pick then adds
-				// floorNumber again, so the retried roll differs from the first.
-				return this.GetRandomCollectionBasedOnWeight(floorNumber, towerSeed + floorNumber);
+				// The retry passes the same tower seed, so the retried roll uses the same seed.
+				return this.GetRandomCollectionBasedOnWeight(floorNumber, towerSeed);
 			} else {
 				Logger.Error("New unlocked item is not part of a valid collection. Setting it as unlocked!");
 				var newItems = itemUnlockHistory.GetNewItemsIds(floorNumber);
@@ -132,7 +131,7 @@ public class TowerManagerOffice : BelriLin
 				// Only the first new item is marked viewed. Each retry clears one blocking item
 				// until a collection passes or none are new.
 				itemStorage.ItemViewed(newItem);
-				return this.GetRandomCollectionBasedOnWeight(floorNumber, towerSeed + floorNumber);
+				return this.GetRandomCollectionBasedOnWeight(floorNumber, towerSeed);
 			}
 		}
 
@@ -250,15 +249,12 @@ public class TowerManagerOffice : BelriLin
 				continue;
 			}
 			
-			// Here the stair rule and validity are checked before the split test override is
-			// applied. So the weight check in IsLayoutValid sees the configured weight, not the
-			// override.
+			// Here the stair rule is checked before the split test override is applied. Validity
+			// is checked after it, so the weight check in IsLayoutValid sees the override.
 			if (!CheckLayoutFloorPositionRule(layoutKeeper, floorNumber, towerSeed))
 			{
 				continue;
 			}
-
-			if (!IsLayoutValid(layoutKeeper, floorNumber))continue;
 
 			IWeight iweight = layoutKeeper;
 
@@ -267,6 +263,8 @@ public class TowerManagerOffice : BelriLin
 				iweight.SetWeight(lastSplitTestsData.GetValueFor(layoutKeeper.GetSplitTestResourceNameWeight(), layoutKeeper.GetWeight().ToString()).AsInt);
 				this.Log("Override WEIGHT from split test" + layoutKeeper.Slug);
 			}
+
+			if (!IsLayoutValid(layoutKeeper, floorNumber))continue;
 
 			validLayouts.Add(iweight);
 
