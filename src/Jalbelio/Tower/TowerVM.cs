@@ -668,9 +668,9 @@ namespace Jalbelio.Tower
                 {
                     EventBus.Instance.Publish(new TowerChannel.TowerFloorUpAnimationFinished());
 
-                    // A tower placed at the top recycles elsewhere (through FakeLevelUpAnimation),
+                    // A Default tower placed at the top recycles elsewhere (through FakeLevelUpAnimation),
                     // so recycling here would rotate the pool twice.
-                    if (!towerOnTheTopPartOfScreen)
+                    if (!towerOnTheTopPartOfScreen || towerManagerOffice.currentTowerType == TowerType.TrickOrTreat)
                     {
                         RecycleBottomToTop(isDebug);
                     }
