@@ -219,10 +219,12 @@ namespace Jalbelio.UniqueActiveSession
 
         private void AtKickedFromRoom(PersistentConnectionChannel.KickedFromRoom e)
         {
-            // A kick before the board is ready is only recorded. The popup is shown once a
+            // A kick before the board is ready turns off syncing at once. The popup is shown once a
             // board-ready event arrives.
             if (!gameReady)
             {
+                joinedRoom = false;
+                EventBus.Instance.Publish(new CilEventChannel.SetCILCanSendData(false));
                 kickedFromRoomBeforeBoardReady = true;
                 return;
             }

@@ -68,6 +68,32 @@ namespace Game.Tests.Account
         }
 
         /// <summary>
+        /// The same user joining from a second device before this one's round is ready stops this
+        /// one's cloud sync at once, not only when the board is ready.
+        /// </summary>
+        [Fact]
+        public void ASecondDeviceJoiningBeforeTheBoardIsReadyStopsThisOnesSyncAtOnce()
+        {
+            var cil = Boot<CILManager>("tower");
+            bool joined = false, boardReady = false;
+            bool? canSend = null;
+            EventBus.Instance.AddListener<PersistentConnectionChannel.OnJoinedRoom>(owner, e => joined = true);
+            EventBus.Instance.AddListener<Jalbelio.BoardV2.BoardV2Channel.BoardReadyAfterInitPlayer>(owner, e => boardReady |= e.boardModel.isLocalUser);
+            EventBus.Instance.AddListener<CilEventChannel.SetCILCanSendData>(owner, e => canSend = e.enabled);
+            Assert.True(Engine.RunUntil(() => joined, 30f));
+
+            var other = new SocketManager(new Uri("wss://mp-1.multiplayer.example:443/socket.io/"), new SocketOptions
+            {
+                AdditionalQueryParams = new PlatformSupport.Collections.ObjectModel.ObservableDictionary<string, string> { { "game", "dev_tow1" } }
+            });
+            other.Socket.On(SocketIOEventTypes.Connect, (socket, packet, args) => socket.Emit("device_join", cil.currentDocument.cilID));
+            other.Open();
+            Assert.True(Engine.RunUntil(() => canSend == false || boardReady, 10f));
+            Assert.False(boardReady);
+            other.Close();
+        }
+
+        /// <summary>
         /// A cloud sync that fails in an outage (the socket fails the requests it held) leaves CIL
         /// free to sync: once the server is back, the next change reaches it.
         /// </summary>
