@@ -197,6 +197,7 @@ namespace Jalbelio.UniqueActiveSession
 
             retrySequence.Kill();
             retrySequence = null;
+            requestedToJoinRoom = false;
 
             StartOutAnimation();
 
