@@ -92,7 +92,7 @@ namespace Jalbelio.Utils {
 		/// Groups the thousands: 1234567 gives "1,234,567" under en-US.
 		/// </summary>
 		public static string GetFormattedNumberLocalized (this long value, string cultureName = "en-US") {
-			string result = value.ToString ("#,##0", CultureInfo.CurrentCulture);
+			string result = value.ToString ("#,##0", CultureInfo.GetCultureInfo(cultureName));
 			return result;
 		}
 	}
