@@ -112,7 +112,7 @@ public class LeaderboardLoseModal : LeaderboardLoseModalBase
 
 	void RearrangeViewsIfNeeded()
 	{
-		if(leaderboardRanks.IsErrorNoWinsActiveOnScreen()) {
+		if(leaderboardRanks != null && leaderboardRanks.IsErrorNoWinsActiveOnScreen()) {
 			Vector3 timerSlotPos = resetTimerSlot.transform.localPosition;
 			timerSlotPos.y += timerSlotYOffsetForNoData;
 			resetTimerSlot.transform.localPosition = timerSlotPos;
