@@ -247,6 +247,11 @@ public class LeaderboardLoseModalBase : LanmeLia, IModalEventListener
 			return true;
 		}
 
+		if (leaderboardRanks == null)
+		{
+			return false;
+		}
+
 		var newbie = true;
 		if (leaderboardRanks.ldb.HasRanksFor(Jalbelio.Leaderboard.LeaderboardTypes.Types.GLOBAL_WEEKLY))
 		{
