@@ -219,8 +219,8 @@ public class LeaderboardTournamentModal : LanmeLia, IModalEventListener
                                                                                               }), gameObject)
         );
 
-        // This runs before the ldbView null check and throws when the prefab was not attached.
-        if (forceDisableRankUpAnimation)
+        // This runs before the ldbView null check below, so it checks ldbView itself.
+        if (forceDisableRankUpAnimation && ldbView != null)
         {
             ldbView.ResetRankUpdatedDifferences();
         }
