@@ -44,7 +44,7 @@ public class MHPlayerPrefs
                {
                    if (MHPlayerPrefs.isDirty)
                    {
-                       MHPlayerPrefs.Save();
+                       PlayerPrefs.Save();
                        MHPlayerPrefs.isDirty = false;
                    }
                }, 1f, string.Empty);
