@@ -76,6 +76,6 @@ public class MHScreen : GameEvent
 
 	public override int GetHashCode()
 	{
-		return base.GetHashCode();
+		return ToString().GetHashCode();
 	}
 }
