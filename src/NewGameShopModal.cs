@@ -235,6 +235,11 @@ public class NewGameShopModal : LanmeLia, IModalEventListener
 
 	private void Quit()
 	{
+		if (Time.time - modalOpenedTime < closeDelayInterval)
+		{
+			return;
+		}
+
 		modalAction = ModalAction.GiveUp;
 		ToggleButtons(false);
 
@@ -325,9 +330,14 @@ public class NewGameShopModal : LanmeLia, IModalEventListener
 	/// </summary>
 	protected void StartFillProductList()
 	{
+		if (fillProductListInvokeLoop != null)
+		{
+			fillProductListInvokeLoop.Kill();
+		}
 		fillProductListInvokeLoop = DOTween.Sequence();
 		fillProductListInvokeLoop.AppendCallback(FillProductList);
 		fillProductListInvokeLoop.AppendInterval(3f);
+		fillProductListInvokeLoop.SetLoops(-1);
 
 		fillProductListInvokeLoop.Play();
 	}
@@ -476,6 +486,7 @@ public class NewGameShopModal : LanmeLia, IModalEventListener
 	
 	public void AtTheGameHasStopped(GameChannel.StopGame e)
 	{
+		modalAction = ModalAction.Continue;
 		FinishModal();
 	}
 
@@ -514,6 +525,10 @@ public class NewGameShopModal : LanmeLia, IModalEventListener
 
 	public void AtModalDetach(ModalChannel.AtModalDetach e)
 	{
+		if (fillProductListInvokeLoop != null)
+		{
+			fillProductListInvokeLoop.Kill();
+		}
 		EventBus.Instance.RemoveAllListeners(this);
 	}
 

@@ -636,6 +636,25 @@ namespace Game.Tests.Tower
         }
 
         [Fact]
+        public void AQuitTappedAsTheNewGameShopOpensIsIgnored()
+        {
+            StartRound();
+            var board = Board();
+            int newGames = 0;
+            Jalbelio.Events.EventBus.Instance.AddListener<GameChannel.NewGameSinglePlayerPressed>(this, e => newGames++);
+            Player.UiInspector.Tap(Player.UiInspector.Find(MenuBar + "NewGameButton"));
+            Engine.Run(0.1f);
+
+            // Within the dialog's first half second a quit neither closes it nor starts a new game.
+            string quit = Player.UiInspector.Describe().Select(row => row.Split(' ')[0]).First(path => path.EndsWith("NewGameShopModal(Clone)/Background/QuitButton"));
+            Player.UiInspector.Tap(Player.UiInspector.Find(quit));
+            Engine.Run(2f);
+            Assert.Equal(0, newGames);
+            Assert.Same(board, Board());
+            Assert.NotNull(Player.UiInspector.Find(quit));
+        }
+
+        [Fact]
         public void TheRoundAfterTheFifthAsksForTheNotificationPermissionAndTheAnswerComesAtTheNextResume()
         {
             PlayerStorageTowerBase storage = StartRound();
