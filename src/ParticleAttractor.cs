@@ -80,7 +80,7 @@ public class ParticleAttractor : LanmeLia {
 			tweener.Goto(this.timers[particleUUID], false);
 			particles[i].position = tweenerValue;
 
-			if(particles[i].remainingLifetime <= 0) {
+			if(particles[i].remainingLifetime <= Time.deltaTime) {
 				Debug.Log("FOund a particle that will soon be killed!! Sherlock be aware!");
 				toPositions.Remove(particleUUID);
 				fromPosition.Remove(particleUUID);
