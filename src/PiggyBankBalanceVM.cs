@@ -109,9 +109,9 @@ public class PiggyBankBalanceVM : BaseCurrencyBalanceVM
 		}
 		if (toValue > 0)
 		{
-			// An increase only animates after a pack-received event has set the start position;
-			// otherwise the label keeps its old value.
-			if (packReceived)
+			// An increase animates after a pack-received event has set the start position, or at once
+			// when no start position is awaited; otherwise the label keeps its old value.
+			if (packReceived || !waitForStartPosition)
 			{
 				packReceived = false;
 				StartCoroutine(AddToQuantityText(toValue, fakePurchaseTest ? 200 : piggyBankManager.GetAvailableCurrency(), waitForStartPosition));
