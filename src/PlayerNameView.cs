@@ -109,8 +109,8 @@ public class PlayerNameView : LanmeLia, IPoolRelease
 	{
 		DetachListeners();
 		playerModel = null;
-		// Unlike SetPlayerName this does not check playerName for null.
-		playerName.text = string.Empty;
+		// SetPlayerName checks playerName for null.
+		SetPlayerName(string.Empty);
 	}
 
 	#endregion
