@@ -126,8 +126,8 @@ public class PlayerScore : BelriLin, IPlayerScore
 
 		playerBoard.myBus.Publish(new BoardChannel.ScoreUpdateEvent(totalScore, playerOldScore, player, e.cards, false));
 		
-		// The all-cards bonus compares the running CardsSent with the deck size, so an undo that
-		// lowers CardsSent lets the bonus be earned again.
+		// The all-cards bonus compares the running CardsSent with the deck size; an undo that
+		// lowers CardsSent takes the bonus back, so it can be earned again.
 		bool localPlayerHasSentAllCards = player.gameData.CardsSent == player.gameData.board.deckModel.GetItemsCount();
 		
 		if(localPlayerHasSentAllCards)
@@ -155,7 +155,8 @@ public class PlayerScore : BelriLin, IPlayerScore
 	}
 
 	/// <summary>
-	/// Subtracts whatever the card earned; a card missing from trackPoints changes nothing.
+	/// Subtracts whatever the card earned, and the all-cards bonus when every card was sent; a card
+	/// missing from trackPoints changes nothing.
 	/// </summary>
 	private void SubstractPointsOnUndoAction(Card undidCard) 
 	{
@@ -164,7 +165,9 @@ public class PlayerScore : BelriLin, IPlayerScore
 			if(item.Key == undidCard)
 			{
 				long oldScore = player.gameData.GetPlayerScore();
-				long newScore = oldScore - item.Value;
+				int allCardsBonus = (player.gameData.CardsSent == player.gameData.board.deckModel.GetItemsCount() && player.gameData.KingsBonus >= ROUND_WIN_4K_BONUS) ? ROUND_WIN_4K_BONUS : 0;
+				player.gameData.KingsBonus -= allCardsBonus;
+				long newScore = oldScore - item.Value - allCardsBonus;
 				player.gameData.SetPlayerScore(newScore);
 
 				playerBoard.myBus.Publish(new BoardChannel.ScoreUpdateEvent(newScore, oldScore, player, new List<Card>(){undidCard}, false));
