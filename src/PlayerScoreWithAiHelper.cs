@@ -1,6 +1,8 @@
 using AlraVex;
 public class PlayerScoreWithAiHelper : PlayerScore
 {
+    private bool allCardsBonusGiven;
+
     public PlayerScoreWithAiHelper(Player player, BonusManager bonusManager = null) : base(player, bonusManager)
     {
     }
@@ -22,7 +24,8 @@ public class PlayerScoreWithAiHelper : PlayerScore
             // points and counted as sent by the helper.
             if (!gameStarted || bonusManager == null)
             {
-                player.gameData.trackPoints.Add(e.cards[0], scoreForPlay);
+                if (!player.gameData.trackPoints.ContainsKey(e.cards[0]))
+                    player.gameData.trackPoints.Add(e.cards[0], scoreForPlay);
                 player.gameData.CardsSentByAiHelper++;
                 return;
             }
@@ -46,8 +49,9 @@ public class PlayerScoreWithAiHelper : PlayerScore
                 playerBoard.myBus.Publish(new BoardChannel.ScoreUpdateEvent(newPlayerScore, playerScore, player, e.cards, false));
             }
         }
-        if (player.gameData.CardsSent == player.gameData.board.deckModel.GetItemsCount())
+        if (!allCardsBonusGiven && player.gameData.CardsSent == player.gameData.board.deckModel.GetItemsCount())
         {
+            allCardsBonusGiven = true;
             Logger.Info("ScoreManager - player sent all the cards to foundation bonus");
             playerScore = player.gameData.GetPlayerScore();
             newPlayerScore = playerScore + PlayerScore.ROUND_WIN_4K_BONUS;
