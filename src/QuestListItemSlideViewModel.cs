@@ -194,6 +194,13 @@ public class QuestListItemSlideViewModel : LanmeLia
       InitComponents();
 
       if (backgroundImage != null) backgroundImage.color = backgroundColor;
+      if (this.questName != null) this.questName.gameObject.SetActive(true);
+      if (this.questDescription != null) this.questDescription.gameObject.SetActive(true);
+      if (this.questIcon != null) this.questIcon.gameObject.SetActive(true);
+      if (button != null) button.gameObject.SetActive(true);
+      if (progressBar != null) progressBar.gameObject.SetActive(true);
+      if (this.timeRemaining != null) this.timeRemaining.gameObject.SetActive(true);
+      if (this.rewardCount != null) this.rewardCount.gameObject.SetActive(true);
       if (this.questName != null) this.questName.text = questName;
       if (this.questDescription != null) this.questDescription.text = questDescription;
       if (this.questIcon != null) this.questIcon.sprite = questIcon;
@@ -229,8 +236,10 @@ public class QuestListItemSlideViewModel : LanmeLia
          string cooldownText = string.Empty;
          if (questTime != null)
          {
-            // A new countdown is made on every update and the earlier one is not stopped here;
+            // A new countdown is made on every update, so the earlier one is stopped first;
             // StopTimer only reaches the latest one.
+            if (countdown != null)
+               countdown.StopCount();
             countdown = new Jalbelio.Timers.SmarterCountdown(questName + "QuestCountdown");
             // Absolute distance from now to the quest time, for example a time 90 seconds in the
             // past or in the future gives 90.
