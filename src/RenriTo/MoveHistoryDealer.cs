@@ -78,7 +78,7 @@ namespace RenriTo
                 // The history is dropped if a card cannot be found. A move the rules reject is
                 // also dropped, unless it is a draw-pile move, a discard-pile move, a magic move
                 // or an undo.
-                if (cards == null || cards.Count == 0 ||
+                if (cards == null || cards.Count == 0 || cards.Count < moveData.movedCards.Count ||
                     (!board.cardRules.CanAddCards(cards, toPile, fromPile) &&
                      toPile.pileType != CardPileType.Deck_Draw &&
                      fromPile.pileType != CardPileType.Deck_Discard &&
