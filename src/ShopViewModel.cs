@@ -199,10 +199,12 @@ public class ShopViewModel : LanmeLia, IShopListVM
         if (!e.package.IsStorePackage() || e.result == PurchaseResult.success || e.result == PurchaseResult.notValid)
         {
             this.purchasedPackage = e.package;
-            // The indexer throws KeyNotFoundException for a package that has no view in this shop.
-            GameObject go = this.allPackagesGO[e.package];
+            // A package that has no view in this shop skips the animation.
+            GameObject go;
+            this.allPackagesGO.TryGetValue(e.package, out go);
             if (go == null)
             {
+                this.RefreshPackageVisiblity();
                 return;
             }
             switch (e.package.currencyType)
@@ -227,27 +229,30 @@ public class ShopViewModel : LanmeLia, IShopListVM
 
     private void AtDailyFreeClaimed(CurrenciesChannel.RewardWasClaimed<Jalbelio.Currencies.Rewards.FreeMagicCooldown> e)
     {
-        // The indexer throws if the claimed package has no free view here, even though
-        // freePackagesGO itself is not null.
-        if (this.freePackagesGO != null && this.freePackagesGO[e.package] != null)
+        // A claimed package with no free view here is ignored, even though freePackagesGO itself
+        // is not null.
+        GameObject freeGo;
+        if (this.freePackagesGO != null && this.freePackagesGO.TryGetValue(e.package, out freeGo) && freeGo != null)
         {
-            Vector3 spawnPosition = this.freePackagesGO[e.package].transform.position;
+            Vector3 spawnPosition = freeGo.transform.position;
             EventBus.Instance.Publish(new ShopChannel.CurrencyPackReceived<Currency.Magic>(spawnPosition, true));
         }
     }
     private void AtDailyFreeClaimed(CurrenciesChannel.RewardWasClaimed<Jalbelio.Currencies.Rewards.FreeDiamondsCooldown> e)
     {
-        if (this.freePackagesGO != null && this.freePackagesGO[e.package] != null)
+        GameObject freeGo;
+        if (this.freePackagesGO != null && this.freePackagesGO.TryGetValue(e.package, out freeGo) && freeGo != null)
         {
-            Vector3 spawnPosition = this.freePackagesGO[e.package].transform.position;
+            Vector3 spawnPosition = freeGo.transform.position;
             EventBus.Instance.Publish(new ShopChannel.CurrencyPackReceived<Currency.Diamonds>(spawnPosition, true));
         }
     }
     private void AtAdsFreeCooldownClaimed(CurrenciesChannel.RewardWasClaimed<Jalbelio.AdsFree.RewardedAdCooldownDiamonds> e)
     {
-        if (this.freePackagesGO != null && this.freePackagesGO[e.package] != null)
+        GameObject freeGo;
+        if (this.freePackagesGO != null && this.freePackagesGO.TryGetValue(e.package, out freeGo) && freeGo != null)
         {
-            Vector3 spawnPosition = this.freePackagesGO[e.package].transform.position;
+            Vector3 spawnPosition = freeGo.transform.position;
             EventBus.Instance.Publish(new ShopChannel.CurrencyPackReceived<Currency.Diamonds>(spawnPosition, true));
         }
     }
