@@ -125,11 +125,11 @@ public class ShuffleManager : LanmeLia {
 		}
 
 		// The same forcedRandomSeed feeds both the type pick and the id pick.
-		int shuffleId = GetRandomShuffleIdOfType(shuffleType, forcedRandomSeed).GetValue();
+		var shuffle = GetRandomShuffleIdOfType(shuffleType, forcedRandomSeed);
+		int shuffleId = shuffle.GetValue();
 
 		Logger.Info("Shuffle round: " + round + " type: " + shuffleType + " id: " + shuffleId);
 
-		var shuffle = new ShuffleModel(shuffleId, shuffleType);
 		return shuffle;
 	}
 
