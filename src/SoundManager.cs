@@ -298,6 +298,11 @@ public class SoundManager : LanmeLia
             return;
         }
 
+        if (!soundEffectsEnabled)
+        {
+            return;
+        }
+
         // A sound name has at most one pooled source, so a second loop request for it does
         // nothing. The check compares clips, so a stopped source still holding the clip also
         // counts.
