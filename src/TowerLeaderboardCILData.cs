@@ -80,8 +80,8 @@ public class TowerLeaderboardCILData : BelriLin
         if (cilManager != null && cilManager.currentDocument != null && cilManager.currentDocument.projectCustomDataFields != null)
         {
             JSONNode jSONNode = cilManager.currentDocument.projectCustomDataFields["leaderboard_data"];
-            // A type name that does not parse throws inside the loop. The entries parsed before it
-            // are kept and the rest are dropped, and only an error is logged.
+            // An entry whose type name does not parse is skipped with a logged error; the other
+            // entries are kept.
             try
             {
                 if (jSONNode != null && jSONNode["types_array"] != null)
@@ -91,7 +91,15 @@ public class TowerLeaderboardCILData : BelriLin
                     foreach (JSONNode item in jSONNode["types_array"].AsArray)
                     {
                         LeaderboardCILData leaderboardCILData = new LeaderboardCILData();
-                        leaderboardCILData.type = (LeaderboardTypes.Types)Enum.Parse(typeof(LeaderboardTypes.Types), item["type"], true);
+                        try
+                        {
+                            leaderboardCILData.type = (LeaderboardTypes.Types)Enum.Parse(typeof(LeaderboardTypes.Types), item["type"], true);
+                        }
+                        catch (Exception parseEx)
+                        {
+                            Logger.Error("Could not load leaderboard data from CIL : " + parseEx.Message);
+                            continue;
+                        }
                         leaderboardCILData.version = item["version"].AsInt;
                         leaderboardCILData.lastRewardVersion = item["last_reward_version"].AsInt;
                         leaderboardCILData.activeEvent = item["active_event"].Value;
@@ -133,8 +141,33 @@ public class TowerLeaderboardCILData : BelriLin
             jSONNode.Add("active_event", new JSONData(ldbDatum.activeEvent));
             jSONArray.Add(jSONNode);
         }
+        AddUnparsedStoredEntries(jSONArray);
         jSONClass.Add("types_array", jSONArray);
         return jSONClass;
+    }
+
+    private void AddUnparsedStoredEntries(JSONArray jSONArray)
+    {
+        if (cilManager == null || cilManager.currentDocument == null || cilManager.currentDocument.projectCustomDataFields == null)
+        {
+            return;
+        }
+        JSONNode jSONNode = cilManager.currentDocument.projectCustomDataFields["leaderboard_data"];
+        if (jSONNode == null || jSONNode["types_array"] == null)
+        {
+            return;
+        }
+        foreach (JSONNode item in jSONNode["types_array"].AsArray)
+        {
+            try
+            {
+                Enum.Parse(typeof(LeaderboardTypes.Types), item["type"], true);
+            }
+            catch (Exception)
+            {
+                jSONArray.Add(item);
+            }
+        }
     }
 
     public void SaveCurrentDataInCIL(LeaderboardTypes.Types ldbType, int version, bool switchingLeaderboardType)
