@@ -110,7 +110,7 @@ namespace UndoPowerUp
 
         public void OnPointerClick(PointerEventData data)
         {
-            if (clickEvent != null && backButtonEnabledDuringTutorial)
+            if (clickEvent != null && backButtonEnabledDuringTutorial && (button == null || button.interactable))
             {
                 clickEvent.Trigger();
             }
