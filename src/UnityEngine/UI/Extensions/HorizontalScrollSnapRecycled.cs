@@ -535,6 +535,7 @@ namespace UnityEngine.UI.Extensions
             if (cellIndex <= 0)
             {
                 elements[elements.Length - 1].transform.SetAsFirstSibling();
+                elements = content.GetComponentsInChildren<LayoutElement>();
                 cellIndex++;
                 content.anchoredPosition = new Vector2(content.anchoredPosition.x - cellSize.x, content.anchoredPosition.y);
             }
@@ -542,6 +543,7 @@ namespace UnityEngine.UI.Extensions
             {
                 LayoutElement firstChild = content.GetComponentInChildren<LayoutElement>();
                 firstChild.transform.SetAsLastSibling();
+                elements = content.GetComponentsInChildren<LayoutElement>();
                 cellIndex--;
                 content.anchoredPosition = new Vector2(content.anchoredPosition.x + cellSize.x, content.anchoredPosition.y);
             }
