@@ -38,7 +38,7 @@ namespace AlraVex
 
         public override void AtMagicAction(BoardChannel.MagicActionEvent actionEv)
         {
-            if(board.player != null && board.player.isLocalPlayer && CanUseMagic()) {
+            if(board.player != null && board.player.isLocalPlayer && CanUseMagic() && GetNextCardForMagic() != null) {
                 IShopManager shopManager = null;
                 // The shop manager is set only if the provider answers synchronously during
                 // AddListener; otherwise it stays null and the normal magic path runs. Each magic
