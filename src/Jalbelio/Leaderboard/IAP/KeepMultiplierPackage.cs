@@ -28,7 +28,7 @@ namespace Jalbelio.Leaderboard.IAP {
             foreach(string token in tokens) {
                 switch(i) {
                     case SKU_INDEX_PRICE:
-                        priceSku = float.Parse(token);
+                        priceSku = float.Parse(token, System.Globalization.CultureInfo.InvariantCulture);
                         break;
 
                     default:
