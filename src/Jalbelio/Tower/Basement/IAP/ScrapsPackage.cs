@@ -37,7 +37,7 @@ namespace Jalbelio.Tower.Basement.IAP
             {
                 if (index == SKU_INDEX_PRICE)
                 {
-                    priceSku = float.Parse(token);
+                    priceSku = float.Parse(token, System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 index++;
