@@ -451,30 +451,30 @@ namespace Jalbelio.Framework.IO {
 		}
 
 		/// <summary>
-		/// Despite the name this moves the file, so the source is gone afterwards. Failures are
+		/// Moves the file, so the source is gone afterwards. Failures are
 		/// only logged.
 		/// </summary>
-		public void CopyOldErrorFile(string fileName) {
+		public void MoveOldErrorFile(string fileName) {
 
 			string filename = Path.Combine(StoragePath.persistentDataPath,  fileName + ".dat");
 
 			if(!File.Exists(filename)) {
-				Logger.Info("CopyOldErrorFile : old file not found!");
+				Logger.Info("MoveOldErrorFile : old file not found!");
 				return;
 			}
 			string externalPath = GetAndroidExternalStoragePath();
 			if(string.IsNullOrEmpty(externalPath)) {
-				Logger.Info("CopyOldErrorFile : external path is emtpy!");
+				Logger.Info("MoveOldErrorFile : external path is emtpy!");
 				return;
 			}
 			string externalfilename = Path.Combine(externalPath,  fileName + ".dat");
 
 			try {
 				File.Move(filename,externalfilename);
-				Logger.Info("CopyOldErrorFile : moved from \"" + filename + "\" to \"" + externalfilename + "\"");
+				Logger.Info("MoveOldErrorFile : moved from \"" + filename + "\" to \"" + externalfilename + "\"");
 			}
 			catch(Exception e) {
-				Logger.Info("CopyOldErrorFile : could not copy from \"" + filename + "\" to \"" + externalfilename + "\". Error " + e.Message);
+				Logger.Info("MoveOldErrorFile : could not copy from \"" + filename + "\" to \"" + externalfilename + "\". Error " + e.Message);
 			}
 		}
 
