@@ -93,7 +93,7 @@ namespace Game.Tests.Board
 
         private static GameObject Button(string name)
         {
-            return ((Component)GameKlondikeBase.Instance).transform.Find("Buttons/" + name).gameObject;
+            return GameKlondikeBase.Instance.transform.Find("Buttons/" + name).gameObject;
         }
 
         private static void Drag(GameObject card, GameObject onto)

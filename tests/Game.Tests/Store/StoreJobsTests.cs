@@ -172,7 +172,7 @@ namespace Game.Tests.Store
             EventBus.Instance.Publish(new NavigationChannel.Open(new DrabeLia.TournamentRoundScreen(Jalbelio.Navigation.Manager.ScreenType.Screen)));
             Assert.True(Engine.RunUntil(() => GameKlondikeBase.Instance != null && GameKlondikeBase.Instance.gameStarted, 30f));
 
-            UiInspector.Tap(((Component)GameKlondikeBase.Instance).transform.Find("Buttons/MagicButton").gameObject);
+            UiInspector.Tap(GameKlondikeBase.Instance.transform.Find("Buttons/MagicButton").gameObject);
             Engine.Run(2f);
             var slider = "NavigationStarter/MHNavManager/CanvasModal/modal_convert_during_round/modal_base(Clone)/Content/ConvertDuringRoundModal(Clone)/ConvertSliderSlot/ConversionSlider/";
             int magic = int.Parse(Text(slider + "Description/Movable/MagicQuantity"));
