@@ -112,7 +112,7 @@ namespace Player
         /// What the scene holds for navigation: "AnimationManager" (coroutine host of plain
         /// models), the "MHNavManager" canvas with one Canvas&lt;ScreenType&gt; layer per screen
         /// type, the resource loader, SlotManager, NodeTransitionsViewModel and BackButtonManager.
-        /// Components are found by name, so a part that is not in the build yet is left out.
+        /// Components are found by name, so a type the build does not hold is left out.
         /// </summary>
         public static void BuildNavigationRoots()
         {

@@ -1,5 +1,5 @@
 /// <summary>
-/// The rate-us modal's answer, apart so that the round events build without the rate helper.
+/// The rate-us modal's answer.
 /// </summary>
 public partial class NavigationChannelTournament
 {
