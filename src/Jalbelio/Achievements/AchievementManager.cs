@@ -317,19 +317,7 @@ namespace Jalbelio.Achievements
           cilAchievementList.RemoveAll((string ach) => ach == string.Empty);
         }
       }
-      List<string> longAchievementIds = new List<string>(cilAchievementList.Count);
-      foreach (string cilAchievementId in cilAchievementList)
-      {
-        try
-        {
-          longAchievementIds.Add(GetAchievementIdLong(cilAchievementId));
-        }
-        catch (UnityException)
-        {
-          this.Log($"Skipping unknown achievement id {cilAchievementId} from profile data");
-        }
-      }
-      cilAchievementList = longAchievementIds;
+      cilAchievementList = GetAchievementIdLong(cilAchievementList);
       return cilAchievementList;
     }
 
@@ -621,7 +609,16 @@ namespace Jalbelio.Achievements
     {
       List<string> retList = new List<string>(achievementIds.Count);
       foreach (string id in achievementIds)
-        retList.Add(GetAchievementIdLong(id));
+      {
+        try
+        {
+          retList.Add(GetAchievementIdLong(id));
+        }
+        catch (UnityException)
+        {
+          this.Log($"Skipping unknown achievement id {id}");
+        }
+      }
       return retList;
     }
 
