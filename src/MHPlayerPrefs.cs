@@ -302,57 +302,57 @@ public class MHPlayerPrefs
     /// <param name="defaultValue"></param>
     public static int[] GetPrefArray(string key, int[] defaultValue = default(int[]))
     {
-        return PlayerPrefsArray.GetIntArray(key);
+        return HasKey(key) ? PlayerPrefsArray.GetIntArray(key) : defaultValue;
     }
 
     public static float[] GetPrefArray(string key, float[] defaultValue = default(float[]))
     {
-        return PlayerPrefsArray.GetFloatArray(key);
+        return HasKey(key) ? PlayerPrefsArray.GetFloatArray(key) : defaultValue;
     }
 
     public static string[] GetPrefArray(string key, string[] defaultValue = default(string[]))
     {
-        return PlayerPrefsArray.GetStringArray(key);
+        return HasKey(key) ? PlayerPrefsArray.GetStringArray(key) : defaultValue;
     }
 
     public static bool[] GetPrefArray(string key, bool[] defaultValue = default(bool[]))
     {
-        return PlayerPrefsArray.GetBoolArray(key);
+        return HasKey(key) ? PlayerPrefsArray.GetBoolArray(key) : defaultValue;
     }
 
     public static Color[] GetPrefArray(string key, Color[] defaultValue = default(Color[]))
     {
-        return PlayerPrefsArray.GetColourArray(key);
+        return HasKey(key) ? PlayerPrefsArray.GetColourArray(key) : defaultValue;
     }
 
     public static Color32[] GetPrefArray(string key, Color32[] defaultValue = default(Color32[]))
     {
-        return PlayerPrefsArray.GetColour32Array(key);
+        return HasKey(key) ? PlayerPrefsArray.GetColour32Array(key) : defaultValue;
     }
 
     public static Vector2[] GetPrefArray(string key, Vector2[] defaultValue = default(Vector2[]))
     {
-        return PlayerPrefsArray.GetVector2Array(key);
+        return HasKey(key) ? PlayerPrefsArray.GetVector2Array(key) : defaultValue;
     }
 
     public static Vector3[] GetPrefArray(string key, Vector3[] defaultValue = default(Vector3[]))
     {
-        return PlayerPrefsArray.GetVector3Array(key);
+        return HasKey(key) ? PlayerPrefsArray.GetVector3Array(key) : defaultValue;
     }
 
     public static Vector4[] GetPrefArray(string key, Vector4[] defaultValue = default(Vector4[]))
     {
-        return PlayerPrefsArray.GetVector4Array(key);
+        return HasKey(key) ? PlayerPrefsArray.GetVector4Array(key) : defaultValue;
     }
 
     public static Quaternion[] GetPrefArray(string key, Quaternion[] defaultValue = default(Quaternion[]))
     {
-        return PlayerPrefsArray.GetQuaternionArray(key);
+        return HasKey(key) ? PlayerPrefsArray.GetQuaternionArray(key) : defaultValue;
     }
 
     public static Rect[] GetPrefArray(string key, Rect[] defaultValue = default(Rect[]))
     {
-        return PlayerPrefsArray.GetRectArray(key);
+        return HasKey(key) ? PlayerPrefsArray.GetRectArray(key) : defaultValue;
     }
 
 
