@@ -119,7 +119,9 @@ public class QuitMenuVM : LanmeLia, IModalEventListener
    /// </summary>
    public void Finish()
     {
-        quitButtonPressed = false;
+        // Once the modal is closing, a late close tap leaves the choice already made.
+        if (!myModalView.GetModel().CurrentStatus.HasValue)
+            quitButtonPressed = false;
 
         if (hasCustomAnimations)
         {
