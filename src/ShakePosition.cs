@@ -66,13 +66,13 @@ public class ShakePosition : TriggerCustom {
 	/// </summary>
 	public void Stop(){
 
+		// Only a running shake has a stored position to restore.
 		if(runningRotateAnim != null){
 			runningRotateAnim.Pause();
 			runningRotateAnim = null;
+			rectTr.anchoredPosition = oldPosition;
 		}
 
-		// Restores the stored position; before any Play this is the zero vector.
-		rectTr.anchoredPosition = oldPosition;
 		oldPosition = Vector3.zero;
 
 		if (onComplete != null)
