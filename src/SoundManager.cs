@@ -273,11 +273,9 @@ public class SoundManager : LanmeLia
 
         if (!e.loop)
         {
-            // A zero delay plays at full volume scale; e.volume is only applied on the delayed
-            // path and the looping path.
             if (e.delay == 0)
             {
-                PlayOneShot(audioClipDictionary[e.soundName]);
+                PlayOneShot(audioClipDictionary[e.soundName], e.volume);
             }
             else
             {
