@@ -54,14 +54,21 @@ namespace Jalbelio.Framework.Modules
                 {
                     modulesToIgnoreAtAsyncInit.Add(slug);
                     
-                    module.AtStartApp();
-                    if (string.IsNullOrEmpty(module.managerFeatureSlug) ||
-                        string.IsNullOrEmpty(module.managerResourceSlug)) continue;
-                    var skinSlugs = new FeatureSkinElementSlugs(module.managerFeatureSlug, module.managerResourceSlug);
-                    var prefab = ResourceLoader.GetSkinAsset(skinSlugs) as GameObject;
+                    try
+                    {
+                        module.AtStartApp();
+                        if (string.IsNullOrEmpty(module.managerFeatureSlug) ||
+                            string.IsNullOrEmpty(module.managerResourceSlug)) continue;
+                        var skinSlugs = new FeatureSkinElementSlugs(module.managerFeatureSlug, module.managerResourceSlug);
+                        var prefab = ResourceLoader.GetSkinAsset(skinSlugs) as GameObject;
 
-                    Transform instance = GameObject.Instantiate(prefab).transform;
-                    instance.SetParent(transform);
+                        Transform instance = GameObject.Instantiate(prefab).transform;
+                        instance.SetParent(transform);
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogException(e);
+                    }
                 }
             }
         }
@@ -99,25 +106,25 @@ namespace Jalbelio.Framework.Modules
                 try
                 {
                     module.AtStartApp();
+                    if (string.IsNullOrEmpty(module.managerFeatureSlug) || string.IsNullOrEmpty(module.managerResourceSlug))
+                    {
+                        if (progressCallback!=null)
+                        {
+                            var progress = (currentModule * 100) / totalModules;
+                            progressCallback(progress);
+                        }
+                        continue;
+                    }
+                    var skinSlugs = new FeatureSkinElementSlugs(module.managerFeatureSlug, module.managerResourceSlug);
+                    var prefab = ResourceLoader.GetSkinAsset(skinSlugs) as GameObject;
+                    
+                    Transform instance = GameObject.Instantiate(prefab).transform;
+                    instance.SetParent(transform);
                 }
                 catch (Exception e)
                 {
                     Debug.LogException(e);
                 }
-                if (string.IsNullOrEmpty(module.managerFeatureSlug) || string.IsNullOrEmpty(module.managerResourceSlug))
-                {
-                    if (progressCallback!=null)
-                    {
-                        var progress = (currentModule * 100) / totalModules;
-                        progressCallback(progress);
-                    }
-                    continue;
-                }
-                var skinSlugs = new FeatureSkinElementSlugs(module.managerFeatureSlug, module.managerResourceSlug);
-                var prefab = ResourceLoader.GetSkinAsset(skinSlugs) as GameObject;
-                
-                Transform instance = GameObject.Instantiate(prefab).transform;
-                instance.SetParent(transform);
 
                 if (progressCallback!=null)
                 {
