@@ -668,8 +668,8 @@ namespace Jalbelio.DashboardEvents {
 
         public List<DashboardEvent> GetAllDashboardEvents() {
             // This returns the backing list itself, not a copy. Changes made by a caller affect
-            // the manager.
-            return allDashboardEvents.ToList();
+            // the manager. Before any events are loaded it returns a new empty list.
+            return allDashboardEvents != null ? allDashboardEvents.ToList() : new List<DashboardEvent>();
         }
 
         public List<DashboardEvent> GetEnabledDashboardEvents() {
