@@ -31,7 +31,7 @@ namespace Jalbelio.Framework.PersistentConnection
         /// Given as a float in seconds, unlike the millisecond socket settings above.
         /// </summary>
         public MHModuleProperty socketEventMaxResponseTime      = new MHModuleProperty("socket_event_max_response_time", 5.0f);
-        public MHModuleProperty socketSplashScreenReconnectResponseTime = new MHModuleProperty("socket_event_max_response_time", 2.0f);
+        public MHModuleProperty socketSplashScreenReconnectResponseTime = new MHModuleProperty("socket_splash_screen_reconnect_response_time", 2.0f);
         public MHModuleProperty uniqueActiveSession             = new MHModuleProperty("unique_active_session", true);
         public MHModuleProperty socketConnectionBaseURL         = new MHModuleProperty("socket_base_url", "https://mp-1.multiplayer.example/where");
         public MHModuleProperty socketIoURL                     = new MHModuleProperty("socket_io_url", "mp-1.multiplayer.example");
