@@ -439,12 +439,17 @@ namespace AlraVex
             if (movingCards == null || movingCards.Count == 0)
             {
                 Logger.Warn ("AtMovingPileEndDrag but no cards in the moving pile.");
+                currentMovingPile = null;
+                sourceMovingPile = null;
+                dragCard = null;
                 return;
             }
 
 			if (currentMovingPile == null)
             {
                 Logger.Warn("AtMovingPileEndDrag but currentMovingPile is null.");
+                sourceMovingPile = null;
+                dragCard = null;
 				return;
 			}
 
