@@ -134,16 +134,17 @@ namespace AlraVex
 			
 			List<Card> cardsToMove = new List<Card>(boardViewModel.getModel().pileDiscard.GetCardsList());
 
+			// Returns early if a card is still in transit, before any card is turned face down,
+			// leaving the counter unchanged.
+			if (cardsToMove.Exists(card => card != null && card.hasViewInTransit))
+				return;
+
 			//turn all discard pile cards facedown (because we are resetting the deck)
 			foreach (var card in cardsToMove)
 			{
 				if (card == null)
 					throw new Exception("Try to deck reset but one card is null in pileDiscard.GetCardsList()");
 
-				// Returns early if a card is still in transit, leaving cards earlier in the list
-				// already turned face down and the counter unchanged.
-				if (card.hasViewInTransit)
-					return;
 				card.TurnFaceDown();
 			}
 
