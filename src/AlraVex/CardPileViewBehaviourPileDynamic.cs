@@ -44,6 +44,7 @@ namespace AlraVex
 			secondUpCardYOffsetPX = -(cardHeight * secondUpCardYOffsetPX_MP); 
 
 			blockedCardViewCount = pileVM.GetModel().GetBlockedCardsCount();
+			int faceDownCardViewCount = pileVM.GetModel().GetFaceDownCardsCount();
 			visibleCardsCount = pileVM.GetModel().GetCardsCount() - blockedCardViewCount;
 			secondUpCardNum = visibleCardsCount > 1 ? 1 : 0;
 			// One face-up card is the full cardHeight in the formula, so only the rest add
@@ -53,7 +54,7 @@ namespace AlraVex
 			// Example with cardHeight 100, 3 face-down and 4 face-up: 100 + 30*3 + 10*3 + 50 =
 			// 270, compared against maxHeightForTableau.
 			float worstCaseScenaioCalc = cardHeight + Mathf.Abs(cardUpYOffsetPX) * visibleCardsCount;
-			worstCaseScenaioCalc += Mathf.Abs(cardDownYOffsetPX) * blockedCardViewCount;
+			worstCaseScenaioCalc += Mathf.Abs(cardDownYOffsetPX) * faceDownCardViewCount + Mathf.Abs(cardUpBlockedYOffsetPX) * (blockedCardViewCount - faceDownCardViewCount);
 			worstCaseScenaioCalc += Mathf.Abs(secondUpCardYOffsetPX) * secondUpCardNum;
 
 			// When too tall, face-down gaps shrink to 5% and the leftover height is shared evenly
@@ -66,7 +67,7 @@ namespace AlraVex
 				}
 
 				cardDownYOffsetPX = -(cardHeight * 0.05f);
-				heightReservedForFaceDown = Mathf.Abs(cardDownYOffsetPX) * blockedCardViewCount;
+				heightReservedForFaceDown = Mathf.Abs(cardDownYOffsetPX) * faceDownCardViewCount + Mathf.Abs(cardUpBlockedYOffsetPX) * (blockedCardViewCount - faceDownCardViewCount);
 
 				secondUpCardYOffsetPX = -(cardHeight * secondUpCardYOffsetPX_MP);
 				heightReservedForSelected = Mathf.Abs(secondUpCardYOffsetPX);
