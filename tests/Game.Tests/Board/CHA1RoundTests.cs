@@ -324,6 +324,20 @@ namespace Game.Tests.Board
         }
 
         [Fact]
+        public void A_round_that_ends_while_the_AI_plays_leaves_the_AI_not_stuck()
+        {
+            var board = StartRound();
+            var opponent = OpponentBoard();
+            ListenForRoundEnd();
+            LatePosition(board);
+            View(board).DistributeCardsToPiles();
+            TapDrawPile(board);
+            Assert.True(Engine.RunUntil(() => roundEnd != null, 60f));
+            Engine.Run(5f);
+            Assert.False(opponent.managers.playerGameData.IsStuck);
+        }
+
+        [Fact]
         public void An_opponent_that_sends_every_card_ends_the_round_lost_by_4K()
         {
             StartRound();

@@ -171,8 +171,9 @@ namespace Jalbelio.BoardV2.Opponent
 
                     case PlayerAutoControllerBoardV2State.Stopped:
                         // Reached after Stop, but Exit skips the fake-move delays because the
-                        // state is already Stopped.
-                        yield return BelriLin.mono.StartCoroutine(Exit(withStuck: true));
+                        // state is already Stopped. Only a stop during the game (a narrow-loss
+                        // purchase) marks the AI stuck; the game's own StopGame does not.
+                        yield return BelriLin.mono.StartCoroutine(Exit(withStuck: isGameStarted));
                         yield break;
 
                     case PlayerAutoControllerBoardV2State.Playing:
