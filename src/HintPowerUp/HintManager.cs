@@ -134,7 +134,7 @@ namespace HintPowerUp
         }
 
         /// <summary>
-        /// Publishes Enabled only for card-move or magic hints; draw and reset hints still exist
+        /// Publishes Lighted only for card-move or magic hints; draw and reset hints still exist
         /// but leave the hint button Disabled.
         /// </summary>
         public void CheckHintState()
